@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace AlteDex
+{
+    public class OBRELINDummyEvent : MonoBehaviour
+    {
+        void Start()
+        {
+            // Reaches this object and its children, with no error if nothing handles OnSpawned.
+            BroadcastMessage("OnSpawned", SendMessageOptions.DontRequireReceiver);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace AlteDex
+{
+    public partial class OBRELINTurnTable : MonoBehaviour
+    {
+        void Update()
+        {
+            // Multiplying on the right spins about the local Y axis by speed degrees per second.
+            transform.rotation = transform.rotation * Quaternion.Euler(0, speed * Time.deltaTime, 0);
+        }
+    }
+}

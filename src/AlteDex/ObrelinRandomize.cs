@@ -1,0 +1,35 @@
+using UnityEngine;
+
+namespace AlteDex
+{
+    /// <summary>
+    /// Helper component to randomize the object scale and rotation.
+    /// </summary>
+    public partial class OBRELINRandomize : MonoBehaviour
+    {
+        // Use this for initialization
+        void Awake()
+        {
+            transform =  GetComponent<Transform>();
+            // The scale is captured once, so each enable scales from the original instead of
+            // compounding.
+            defaultScale = transform.localScale;
+        }
+        void OnEnable()
+        {
+            if (RandomScale)
+            {
+                // Apply random scale
+                transform.localScale = defaultScale * Random.Range(MinScale, MaxScale);
+            }
+
+            // The angle is multiplied onto the current rotation, so repeated enables accumulate
+            // spin around local Z.
+            if (RandomRotation)
+            {
+                // Rotate explosion randomly
+                transform.rotation *= Quaternion.Euler(0, 0, Random.Range(MinRotation, MaxRotaion));
+            }            
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+using Debug = UnityEngine.Debug;
+
+public partial class BotTestTarget : MonoBehaviour
+{
+    public float currDist;
+
+    private void Update()
+    {
+        currDist = Vector3.Distance(Bot.position, Target.position);
+        
+        if (currDist > targetDistance)
+        {
+            speed = Mathf.MoveTowards(speed, minSpeed, acc * Time.deltaTime);
+        }
+        else
+        {
+            speed = Mathf.MoveTowards(speed, maxSpeed, acc * Time.deltaTime);
+        }
+        
+        var distance = 1f / Spline.GetArcLength();
+        t += distance * speed * Time.deltaTime;
+
+        Target.position = Spline.GetPosition(t % 1);
+    }
+}

@@ -1,0 +1,48 @@
+using DesertWars;
+using TMPro;
+using UnityDI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace DesertWars
+{
+    public partial class ChipItem : MonoBehaviour
+    {
+        public string InstanceId { get; private set; }
+
+        public bool IsSelected
+        {
+            get
+            {
+                return _isSeleted;
+            }
+            set
+            {
+                _isSeleted = value;
+                _selected.SetActiveFast(value);
+            }
+        }
+
+        public void Setup(ChipPicker picker, int index, string instanceId, LordaraLib.SharedLogic.Modules.ChipDef def)
+        {
+            // Injection happens in Setup rather than Awake, so the injected modules are available
+            // only after Setup.
+            ContainerHolder.Container.BuildUp(this);
+            _index      = index;
+            _chipPicker = picker;
+            InstanceId  = instanceId;
+            _chipDef    = def;
+            _name.text  = $"<color=#{_rarity.GetRarity(def.Rarity).GetHexColor()}>{def.Name}</color>";
+            IsSelected  = false;
+
+            // The chip is shown as installed when any car id is returned for this instance.
+            _installed.SetActive(!string.IsNullOrEmpty(_chipModule.GetInstalledChipCarId(InstanceId)));
+        }
+
+        public void Click()
+        {
+            // Only the index is passed, so the picker decides the selection and sets IsSelected.
+            _chipPicker.OnChipClick(_index);
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using UnityEngine.Serialization;
+
+namespace DesertWars
+{
+    public partial class DiagonalCutSlider : MonoBehaviour
+    {
+        [ContextMenu("OnValueChange")]
+        public void OnValueChange()
+        {
+            OnValueChange(MyValue, 0, MaxValue);
+        }
+
+        public void OnValueChange(float value, float minValue, float maxValue)
+        {
+            if (_inversePoints)
+            {
+                _points.SetText("{0} {1}", Mathf.RoundToInt(maxValue), Mathf.RoundToInt(value));
+            }
+            else
+            {
+                _points.SetText("{0} {1}", Mathf.RoundToInt(value), Mathf.RoundToInt(maxValue));
+            }
+
+            // maxValue 0 makes the width infinite or NaN.
+            var fillWidth = _parentFill.rect.width * value / maxValue;
+            var cornerWidth = _corner.rectTransform.rect.width;
+            if (fillWidth <= cornerWidth)
+            {
+                _fill.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 0);
+                // Within the corner width, only the corner image fills. Its share is
+                // cornerWidth/100*fillWidth, which matches the real share only when the corner is
+                // 10 units wide.
+                float val = cornerWidth / 100 * fillWidth;
+                _corner.fillAmount = val;
+                return;
+            }
+            _corner.fillAmount = 1;
+            _fill.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, fillWidth + 1);
+            // Pulls the fill 8 units left so it overlaps the corner, and the extra unit above
+            // closes the seam.
+            _fill.offsetMin = new Vector2(-8, _fill.offsetMin.y);
+        }
+    }
+}

@@ -1,0 +1,107 @@
+using DesertWars;
+using LordaraLib.DailyReward;
+using LordaraLib.DailyReward.Modules;
+using LordaraLib.TaskQueueLib;
+using LordaraLib.UI;
+using UnityDI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace DesertWars
+{
+    public partial class MenuInitializer : MonoBehaviour
+    {
+
+        private void Awake()
+        {
+            ContainerHolder.Container.BuildUp(this);
+        }
+
+        public void GotoMainMenu(bool showResults)
+        {
+            // Guards against a second switch starting while one queue runs; it is cleared only in
+            // OnQueueComplete.
+            if (_isSwitching)
+            {
+                return;
+            }
+
+            // Already in the menu scene, so nothing is done.
+            if (SceneManager.GetActiveScene().name == "Main")
+            {
+                return;
+            }
+
+            _isSwitching = true;
+            _taskQueue = new TaskQueue();
+
+            //Show Loading Screen
+            _taskQueue.AddTask(new TaskShowLoadingScreen("Garage"));
+
+            _taskQueue.AddTask(new TaskWaitForSeconds(0.70000005f));       
+            _taskQueue.AddTask(new TaskHideScreen<HUD>());
+            _taskQueue.AddTask(new TaskCloseScreen<RespawnScreen>());
+            _taskQueue.AddTask(new TaskHideScreen<MatchStatisticScreen>());
+            // Disconnects before unloading the game scene, then loads the menu background scene.
+            _taskQueue.AddTask(new TaskDisconnectPhoton());
+            _taskQueue.AddTask(new TaskUnloadGameScene());
+            _taskQueue.AddTask(new TaskLoadScene("main_menu_bg_new", false));
+            _taskQueue.AddTask(new TaskSetVisibilityByTag(true, "Garage"));
+            _taskQueue.AddTask(new TaskSetVisibilityByTag(true, "MenuBg"));
+            _taskQueue.AddTask(new TaskShowScreen<MainMenuScreen>(GuiScreenType.Independent));
+            _taskQueue.AddTask(new TaskShowScreen<PlayerStatsOverlay>(GuiScreenType.Default));
+            if (showResults)
+                _taskQueue.AddTask(new TaskShowBattleResults());
+           
+            _taskQueue.AddTask(new TaskHideScreen<LoadingScreen>());
+
+            _taskQueue.OnQueueComplete = () =>
+            {
+                //Check First Battle Finished. 
+                _isSwitching = false;
+                
+                // The flag is cleared first, so a failure later in this callback cannot block
+                // further switches.
+                if (!_tutorialModule.FirstBattleFinished)
+                {
+                    Tutorial.CurrentStep = TutorialStep.StartBattle;
+                }
+
+                // With no garage car, menu cars are loaded and the quest screen and FixUIDisappear
+                // re-enable below are skipped.
+                if (SetupCarScreen.GarageCar == null)
+                {
+                    Initializer.Instance.LoadMenuCarsAndStuff();
+                    return;
+                }
+                else
+                {
+                    if (_tutorialModule.LookedAtCareerGoals)
+                    {
+                        // Only the first matching quest-screen tab opens, in this priority order.
+                        if (_dailyRewardModule.IsShowDailyRewardsPage(_sharedTime.Now))
+                        {
+                            _gui.Show<QuestScreen>().ShowDailyReawards();
+                        }
+                        else if (_questsModule.AnyCompletedQuests)
+                        {
+                            _gui.Show<QuestScreen>().ShowCombatMissions();
+                        }
+                        else if (_questsModule.AnyCompletedCareerQuests || _questsModule.AnyCompleteSteps)
+                        {
+                            _gui.Show<QuestScreen>().ShowCareerGoals();
+                        }
+                        else if (_achievementModule.AnyRewardAvailable)
+                        {
+                            _gui.Show<QuestScreen>().ShowAchievements();
+                        }
+                    }
+                }
+            
+                FixUIDisappear.instance.enabled = true;
+            };
+
+            _taskQueue.RunQueue();
+        }
+    }
+}

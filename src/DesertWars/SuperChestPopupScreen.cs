@@ -1,0 +1,43 @@
+using DesertWars.Protection;
+using LordaraLib.ServerShared;
+using LordaraLib.SharedLogic.Modules;
+using TMPro;
+using UnityDI;
+using UnityEngine;
+using UnityEngine.Assertions;
+using UnityEngine.UI;
+using LordaraLib.SharedLogicClient.SharedLogicCommand;
+
+namespace DesertWars
+{
+    public partial class SuperChestPopupScreen : MonoBehaviour
+    {
+        private void Awake()
+        {
+            ContainerHolder.Container.BuildUp(this);
+        }
+
+        private void OnEnable()
+        {
+            // Listeners are added on every enable and removed on disable, so repeated openings
+            // never stack handlers.
+            _closeOnTapAnywhere.onClick.AddListener(CloseOnTapAnywhere);
+            _closeButton.onClick.AddListener(CloseOnTapAnywhere);
+            // The progress target of 25 stars is fixed here, and only the current count is tinted.
+            _progressText.text = $"<color=#74E3E8FF>{_kingChestModule.Stars}</color>/{25}";
+        }
+
+        private void OnDisable()
+        {
+            _closeOnTapAnywhere.onClick.RemoveAllListeners();
+            _closeButton.onClick.RemoveAllListeners();
+        }
+
+        private void CloseOnTapAnywhere()
+        {
+            _gui.Hide(gameObject);
+        }
+
+    }
+
+}

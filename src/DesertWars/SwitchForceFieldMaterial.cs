@@ -1,0 +1,53 @@
+using UnityEngine;
+using System.Collections;
+
+namespace DesertWars
+{
+
+	public partial class SwitchForceFieldMaterial : MonoBehaviour
+	{
+		private IEnumerator Start()
+		{
+			opacity = Shader.PropertyToID("_Opacity");
+			multiplyer = Shader.PropertyToID("_VertexColorMultiplier");
+
+
+			// Copies the shared assets so the per-frame opacity writes below do not alter every
+			// renderer using the original materials.
+			_allyMaterial = Instantiate(_allyMaterial);
+			_enemyMaterial = Instantiate(_enemyMaterial);
+
+			// Waits a second before the first team check, presumably so team data is set after
+			// joining.
+			yield return new WaitForSeconds(1);
+
+			while (true)
+			{
+				var fieldMobile = _forcefieldMobile;
+				// Team can change mid-match, so the choice is re-evaluated every second rather
+				// than once.
+				var material = PhotonNetwork.player.GetTeam() != _team ? _enemyMaterial : _allyMaterial;
+
+				_renderer.material = material;
+				fieldMobile.mat = material;
+
+				yield return new WaitForSeconds(1);
+			}
+		}
+
+		void Update()
+		{
+			if (_renderer.isVisible)
+			{
+				// Distance in bubble radii minus one: 0 at the surface, 1 one radius outside; Lerp
+				// clamps, so inside the bubble gives 0.125 opacity and beyond two radii gives 0.4.
+				var distance = (Camera.main.transform.position - transform.position).magnitude / bubleRadius;
+
+				distance--;
+
+				_renderer.sharedMaterial.SetFloat(opacity, Mathf.Lerp(0.125f, 0.4f, distance));
+				_renderer.sharedMaterial.SetFloat(multiplyer, Mathf.Lerp(4, 2.5f, distance));
+			}
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+using DG.Tweening;
+using UnityEngine;
+using Random = UnityEngine.Random;
+
+namespace DesertWars
+{
+    public partial class TweenBlinkingText : MonoBehaviour
+    {
+        private void Start()
+        {
+            // Plays once on Start, so later re-enables do not punch again.
+            transform.DOPunchScale(_scale, _duration, _vibrato, _elasticity);
+        }
+    }
+}

@@ -1,0 +1,430 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using AlteDex;
+using Main;
+using CalteBex;
+using LordaraLib;
+using LordaraLib.Localization;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
+using LordaraLib.UI;
+using S;
+using TMPro;
+using UnityDI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace DesertWars
+{
+  public partial class WeaponSelectScreen : MonoBehaviour
+  {
+    private void Awake()
+    {
+      ContainerHolder.Container.BuildUp<WeaponSelectScreen>(this);
+      this.res = Screen.currentResolution;
+      foreach (WeaponDef weaponDef in this._definitions.WeaponDefs)
+      {
+        ItemView itemView = UnityEngine.Object.Instantiate<ItemView>(this._itemViewPrefab, this._container, false);
+        itemView.Setup(this._definitions.WeaponDefDict[weaponDef.Id]);
+        itemView.OnSelect += new Action<ItemView>(this.OnSelect);
+        this._items.Add(itemView);
+      }
+      this.UpdateOffers();
+    }
+
+    private void SetupGrid()
+    {
+      Vector2 cellSize;
+      // Width over height decides the layout: below 1.45 the weapons sit in two fixed rows,
+      // otherwise in one scrolling row; e.g. 1920x1080 gives about 1.78, which means one row.
+      float ratio = (float) Screen.width / (float) Screen.height;
+      bool twoRows = ratio < 1.45f;
+      this._grid.constraintCount = twoRows ? 2 : 1;
+      ((LayoutGroup) this._grid).CalculateLayoutInputVertical();
+      RectTransform component1 = ((Component) this._grid).GetComponent<RectTransform>();
+      ScrollRect component2 = ((Component) this._scrollRectTransform).GetComponent<ScrollRect>();
+      ((Behaviour) component2).enabled = !twoRows;
+      if (twoRows)
+      {
+        component1.anchorMin = new Vector2(0.5f, 0.5f);
+        component1.anchorMax = new Vector2(0.5f, 0.5f);
+        component1.pivot = new Vector2(0.5f, 0.5f);
+        ((Transform) component1).SetParent((Transform) this._scrollRectTransform);
+        component1.anchoredPosition = Vector2.zero;
+        Vector2 sizeDelta1 = this._scrollRectTransform.sizeDelta;
+        ref Vector2 local = ref sizeDelta1;
+        double top = (double) ((LayoutGroup) this._grid).padding.top;
+        cellSize = this._grid.cellSize;
+        double num1 = (double) cellSize.y * 2.0;
+        double num2 = (double) this._grid.spacing.y;
+        // Fits the frame to exactly two rows: top padding plus two cell heights plus one row gap;
+        // e.g. padding 10, cell 200 and gap 20 give 430.
+        double num3 = top + num1 + num2;
+        local.y = (float) num3;
+        this._scrollRectTransform.sizeDelta = sizeDelta1;
+      }
+      else
+      {
+        component1.anchorMin = new Vector2(0.0f, 1f);
+        component1.anchorMax = new Vector2(0.0f, 1f);
+        component1.pivot = new Vector2(0.0f, 1f);
+        ((Transform) component1).SetParent((Transform) component2.viewport);
+        Vector2 sizeDelta = this._scrollRectTransform.sizeDelta;
+        if ((double) ratio > 1.85 && (double) ratio < 2.0)
+        {
+          sizeDelta.x = this.wideScreenScrollXPos;
+        }
+        else if ((double) ratio >= 2.0)
+        {
+          sizeDelta.x = 2f;
+          for (int index = 0; index < this._items.Count; ++index)
+            ((Component) this._items[index]).transform.localScale = this._res22Scale;
+          this._infoContainer.transform.localScale = this._res22Scale;
+          this._grid.spacing = (Vector2) this._gridSpacing22;
+        }
+        else
+        {
+          sizeDelta.x = 2f;
+        }
+        ref Vector2 local1 = ref sizeDelta;
+        double top = (double) ((LayoutGroup) this._grid).padding.top;
+        cellSize = this._grid.cellSize;
+        double y = (double) cellSize.y;
+        // One row needs only the top padding plus one cell height.
+        double num = top + y;
+        local1.y = (float) num;
+        this._scrollRectTransform.sizeDelta = sizeDelta;
+        if ((UnityEngine.Object) this.target == (UnityEngine.Object) null)
+        {
+          component1.anchoredPosition = Vector2.zero;
+        }
+        else
+        {
+          // IndexOf returns -1 if the target holds no ItemView from this list, which shifts the
+          // grid one cell the wrong way.
+          int num1 = this._items.IndexOf(((Component) this.target).GetComponent<ItemView>());
+          float num2 = this._scrollRectTransform.rect.width / 2f;
+          Vector2 cellSize1 = this._grid.cellSize;
+          double num3 = (double) cellSize1.x * num1;
+          Vector2 spacing = this._grid.spacing;
+          double x = (double) spacing.x;
+          double num4 = (double) num1;
+          double num5 = x * num4;
+          double num6 = (double) num2;
+          // Offset of the chosen cell's left edge minus half the frame width; e.g. index 3, cell
+          // 200 and gap 20 give 660, minus 400 for an 800 frame, so the grid moves left by 260.
+          double y1 = num3 + num5 - num6;
+          component1.anchoredPosition = new Vector2(-(float) y1, 0.0f);
+        }
+      }
+      // Resets the scroll content so the offset set above is not added on top of an earlier scroll
+      // position.
+      component2.content.anchoredPosition = Vector2.zero;
+    }
+
+    private void OnWeaponsUpgradeStarted(UpgradeInfo info)
+    {
+      // Passes true only when the upgrade that started belongs to the weapon on show.
+      this._selectedItemView.SetUpgradeInProgress(info.Def.ItemId == this._selectedItemView.ItemId);
+    }
+
+    private void Start()
+    {
+      this._localizationData.OnChangeLocale += new Action(this.UpdateOffers);
+      this._offersModule.OnBuyOffer.Subscribe((Action<OfferDef, List<ChestsRewardDef>>) ((x, y) => this.UpdateOffers()));
+      this._offersModule.OnAddedOffer.Subscribe((Action<OfferState>) (x => this.UpdateOffers()));
+      if (Tutorial.CurrentStep == TutorialStep.WeaponSelection)
+      {              
+        ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == "ShotGun"));
+        if ((UnityEngine.Object) itemView != (UnityEngine.Object) null)
+          ((Behaviour) ((Component) itemView).GetComponent<Tutorial>()).enabled = true;
+      }
+    }
+
+    private void OnDestroy()
+    {
+      this._localizationData.OnChangeLocale -= new Action(this.UpdateOffers);
+    }
+
+    private void UnlockWeapon()
+    {
+      WeaponUpgradeDef upgrade = this._weaponsModule.GetNextOrLastUpgrade(this._selectedItemView.ItemId);
+      // Unlocking costs the token price of the first upgrade step, paid in tokens of this weapon.
+      if (this._moneyModule.Tokens(this._selectedItemView.ItemId) >= upgrade.TokenPrice)
+      {
+        SharedLogicCommand.WeaponsModule.UnlockWeapon(this._selectedItemView.ItemId);
+        // Records that the unlock was shown for this weapon, so the unlock notice is not shown
+        // again.
+        PlayerPrefsExtended.SetBool("ITEM_UNLOCK_SHOWN_" + this._selectedItemView.ItemId, true);
+        // A newly unlocked weapon is equipped at once.
+        this.Equip();
+      }
+      else
+        this.ShowNotEnoughTokens();
+    }
+
+    private void OnWeaponUnlocked(string weaponId)
+    {
+      if (this._offersModule.HasOfferForItem(weaponId))
+        this._notificationsManager.AddNotification(new NotificationContainer()
+        {
+          ContentId = weaponId,
+          Type = NotificationType.Offer
+        });
+      this.FullRedraw();
+    }
+
+    public void Upgrade()
+    {
+      WeaponUpgradeDef upgrade = this._weaponsModule.GetNextOrLastUpgrade(this._selectedItemView.ItemId);
+      // For a locked weapon, the upgrade button unlocks it instead.
+      if (!this._weaponsModule.IsWeaponUnlocked(this._selectedItemView.ItemId))
+      {
+        this.UnlockWeapon();
+      }
+      else
+      {
+        // Only one upgrade can run at a time. If it is for this screen's weapon, the upgrade
+        // screen opens; if it is for another weapon, a conflict dialog shows when tokens are
+        // enough, and the token hint shows otherwise.
+        if (this._upgradesModule.CurrentUpgrade.HasValue)
+        {
+          if (this._definitions.WeaponDefDict.ContainsKey(this._upgradesModule.CurrentUpgrade.Value.Def.ItemId) && this._definitions.WeaponDefDict[this._upgradesModule.CurrentUpgrade.Value.Def.ItemId].Id == this._upgradeDef.ItemId)
+            this._gui.Show<UpgradeScreen>(GuiScreenType.Upgrade, false).ShowUpgrade<WeaponUpgradeDef>(new UpgradeInfo(upgrade), this._definitions.WeaponUpgradeDefs);
+          else if (this._moneyModule.Tokens(this._selectedItemView.ItemId) >= upgrade.TokenPrice)
+            this._dialogUtils.ShowUpgradeConflict();
+          else
+            this._dialogUtils.WhereToGetWeaponTokensHint();
+        }
+        else
+          this._gui.Show<UpgradeScreen>(GuiScreenType.Upgrade, false).ShowUpgrade<WeaponUpgradeDef>(new UpgradeInfo(upgrade), this._definitions.WeaponUpgradeDefs);
+      }
+    }
+
+    public void StartUpgrade()
+    {
+      SharedLogicCommand.UpgradesModule.BuyUpgrade(this._nextUpgradeDef.Id);
+    }
+
+    private void OnWeaponsUpgradeFinished(UpgradeInfo info)
+    {
+      ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == info.Def.ItemId));
+      if ((UnityEngine.Object) itemView != (UnityEngine.Object) null)
+        itemView.SetUpgradeInProgress(false);
+      this.FullRedraw();
+    }
+    
+    private void FullRedraw()
+    {
+      List<WeaponDef> weaponDefs = this._definitions.WeaponDefs;
+      for (int index = 0; index < this._items.Count; ++index)
+        this._items[index].Setup(this._definitions.WeaponDefDict[weaponDefs[index].Id]);
+      this.UpdateButtons();
+      this.UpdateOffers();
+    }
+
+    private void OnEnable()
+    {
+      // Subscribed here and removed in OnDisable, so a hidden screen does not redraw. Removal
+      // works because each delegate is compared by its target and method.
+      this._moneyModule.OnTokenChanged.Subscribe(new Action(this.FullRedraw));
+      this._carsModule.OnWeaponChanged.Subscribe(new Action<string>(this.OnWeaponChanged));
+      this._weaponsModule.OnWeaponsChanged.Subscribe(new Action(this.FullRedraw));
+      this._weaponsModule.OnUnlockCompleted.Subscribe(new Action<string>(this.OnWeaponUnlocked));
+      this._upgradesModule.OnUpgradeFinished.Subscribe(new Action<UpgradeInfo>(this.OnWeaponsUpgradeFinished));
+      this._upgradesModule.OnUpgradeStarted.Subscribe(new Action<UpgradeInfo>(this.OnWeaponsUpgradeStarted));
+      ((TMP_Text) this._description).fontSizeMax = this._localizationData.IsAsian ? 32f : 24f;
+      // Before a garage car exists there is nothing to aim the camera at, so nothing is selected.
+      if ((UnityEngine.Object) SetupCarScreen.GarageCar == (UnityEngine.Object) null)
+        return;
+      ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == this._carsModule.ActiveCarClone.MainWeaponId));
+      this.OnSelect(itemView);
+    }
+
+    private void OnDisable()
+    {
+      // If the player looked at a weapon without equipping it, the car's models are set back to
+      // the weapon it really has.
+      if ((UnityEngine.Object) this._selectedItemView != (UnityEngine.Object) null && this._selectedItemView.ItemId != this._carsModule.CurrentMainWeapon.Id)
+        this.OnWeaponChanged(this._carsModule.CurrentMainWeapon.Id);
+      this._moneyModule.OnTokenChanged.Unsubscribe(new Action(this.FullRedraw));
+      this._carsModule.OnWeaponChanged.Unsubscribe(new Action<string>(this.OnWeaponChanged));
+      this._weaponsModule.OnWeaponsChanged.Unsubscribe(new Action(this.FullRedraw));
+      this._weaponsModule.OnUnlockCompleted.Unsubscribe(new Action<string>(this.OnWeaponUnlocked));
+      this._upgradesModule.OnUpgradeFinished.Unsubscribe(new Action<UpgradeInfo>(this.OnWeaponsUpgradeFinished));
+      this._upgradesModule.OnUpgradeStarted.Unsubscribe(new Action<UpgradeInfo>(this.OnWeaponsUpgradeStarted));
+    }
+
+    private void UpdateOffers()
+    {
+      if (this._offersModule.HasOffer(OfferType.WeaponsRestricted))
+      {
+        OfferState currentOffer = this._offersModule.GetCurrentOffer(OfferType.WeaponsRestricted);
+        ((Component) this._offerBanner).gameObject.SetActive(true);
+        this._offerBanner.SetOffer(currentOffer);
+      }
+      else
+        ((Component) this._offerBanner).gameObject.SetActive(false);
+    }
+
+    private void OnSelect(ItemView itemView)
+    {
+      for (int index = 0; index < this._items.Count; ++index)
+        this._items[index].Selected = (UnityEngine.Object) this._items[index] == (UnityEngine.Object) itemView;
+      this._selectedItemView = itemView;
+      this.OnWeaponChanged(this._selectedItemView.ItemId);
+      // SetupCarScreen.GarageCar must be set here, because nothing checks it for null.
+      GarageCameraController.instance.SetWeaponSelectionCam(SetupCarScreen.GarageCar._weaponRight);
+      // The target is saved so that SetupGrid can scroll this item to the middle of the frame.
+      this.target = ((Component) itemView).GetComponent<RectTransform>();
+    }
+
+    public void OnSelect(string itemId, bool highlight = false)
+    {
+      ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == itemId));
+      // itemView is null for an unknown id, which throws here.
+      itemView.HighLight(highlight);
+      this.OnSelect(itemView);
+    }
+
+    private void OnWeaponChanged(string weaponId)
+    {
+      WeaponDef defById = this._weaponsModule.GetDefById(weaponId);
+      F3DFXController componentInChildren1 = ((Component) SetupCarScreen.GarageCar).GetComponentInChildren<F3DFXController>(true);
+      componentInChildren1.WeaponDef = defById;
+      F3DFXController componentInChildren2 = ((Component) SetupCarScreen.CurrentCar).GetComponentInChildren<F3DFXController>(true);
+      componentInChildren2.WeaponDef = defById;
+
+      // The weapon on the current car is moved to the menu background layer so the menu camera
+      // renders it.
+      int layer = LayerMask.NameToLayer("MenuBackgroundCar");
+
+      foreach (Transform trf in ((Component) componentInChildren2).GetComponentsInChildren<Transform>(true))
+        ((Component) trf).gameObject.layer = layer;
+      this.FullRedraw();
+    }
+
+    private void UpdateButtons()
+    {
+      WeaponDef weaponDef = this._definitions.WeaponDefDict[this._selectedItemView.ItemId];
+      ((TMP_Text) this._description).text = this._localizationData.Get(weaponDef.Description);
+      ((TMP_Text) this._name).text = this._localizationData.Get(weaponDef.Name);
+      int index;
+      for (index = 0; index < this._buttons.Count; ++index)
+        ((Component) ((Component) this._buttons[index]).transform.parent).gameObject.SetActive(false);      
+      if (this._weaponsModule.IsWeaponUnlocked(this._selectedItemView.ItemId))
+      {
+        ((Component) ((Component) this._equippedButton).transform.parent).gameObject.SetActive(this._selectedItemView.Equipped);
+        ((Component) ((Component) this._equipButton).transform.parent).gameObject.SetActive(!this._selectedItemView.Equipped);
+      }
+      ((Component) this._upgradeButton).gameObject.SetActive(!this._weaponsModule.IsLastUpgradeInstalled(this._selectedItemView.ItemId));
+      // Before the first upgrade, the stats come from the first upgrade step.
+      this._upgradeDef = this._weaponsModule.GetUpgrade(this._selectedItemView.ItemId) ?? this._weaponsModule.GetFirstUpgrade(this._selectedItemView.ItemId);
+      this._nextUpgradeDef = this._weaponsModule.GetNextOrLastUpgrade(this._selectedItemView.ItemId);
+      int num1 = this._moneyModule.Tokens(this._selectedItemView.ItemId);
+      ((TMP_Text) this._upgradeCost).text = string.Format("{0}/{1}", (object) num1, (object) this._nextUpgradeDef.TokenPrice);
+      // Fill share clamped to 0 to 1; e.g. 30 of 20 tokens still fills it fully. A price of 0
+      // gives infinity, or NaN when the player also has 0 tokens.
+      float num2 = Mathf.Clamp01((float) num1 / (float) this._nextUpgradeDef.TokenPrice);
+      this._upgradeSliderFill.fillAmount = num2;
+      this._upgradeReanyAnim.SetActive((double) num2 >= 1.0);
+      this._damage.text = Mathf.RoundToInt(this._upgradeDef.UIDamage).ToString();
+      // StringCache.builder is shared, so it is cleared before every use.
+      StringCache.builder.Length = 0;
+      StringCache.builder.ConcatFormat<string, int, string>(this._parameterFormat, this._localizationData.Get("damage"), Mathf.RoundToInt(this._upgradeDef.UIDamage), string.Empty);
+      ((TMP_Text) this._damage).SetText(StringCache.builder);
+      this._tooltips[0].SetupTooltip(Tooltip.TipType.DamageParameter, null);
+      StringCache.builder.Length = 0;
+      StringCache.builder.ConcatFormat<string, int, string>(this._parameterFormat, this._localizationData.Get("Distance"), this._upgradeDef.MaxDistance, this._localizationData.Get("meters_short"));
+      ((TMP_Text) this._range).SetText(StringCache.builder);
+      this._tooltips[1].SetupTooltip(Tooltip.TipType.DistanceParameter, null);
+      StringCache.builder.Length = 0;
+      if (this._firearms.Contains(this._upgradeDef.ItemId))
+      {
+        StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("firerate"), this._upgradeDef.UI_FireRate.ToString("G3"), this._localizationData.Get("seconds_short"));
+        ((TMP_Text) this._fireRate).SetText(StringCache.builder);
+        this._tooltips[2].SetupTooltip(Tooltip.TipType.FirerateParameter, null);
+      }
+      else if (this._beams.Contains(this._upgradeDef.ItemId))
+      {
+        StringCache.builder.Append(this._localizationData.Get("beam"));
+        ((TMP_Text) this._fireRate).SetText(StringCache.builder);
+        this._tooltips[2].SetupTooltip(Tooltip.TipType.FirerateBeamParameter, null);
+      }
+      else
+        Debug.LogError((object) ("Can't set firerate for " + this._upgradeDef.ItemId));
+      StringCache.builder.Length = 0;
+      this._specialGO.SetActive(true);
+      // Only these weapons show a special stat; every other weapon hides that row.
+      if (this._upgradeDef.ItemId == "SoloGun" || this._upgradeDef.ItemId == "RailGun")
+      {
+        StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("Impulse"), this._upgradeDef.UI_Special.ToString("G3"), string.Empty);
+        ((TMP_Text) this._special).SetText(StringCache.builder);
+        this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_impulse");
+        this._tooltips[3].SetupTooltip(Tooltip.TipType.ImpulseParameter, null);
+      }
+      else if (this._upgradeDef.ItemId == "Seeker")
+      {
+        StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("blast_radius"), this._upgradeDef.UI_Special.ToString("G3"), this._localizationData.Get("meters_short"));
+        ((TMP_Text) this._special).SetText(StringCache.builder);
+        this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_burstradius");
+        this._tooltips[3].SetupTooltip(Tooltip.TipType.BlastRadiusParameter, null);
+      }
+      else if (this._upgradeDef.ItemId == "FlameRed")
+      {
+        StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("burn_damage"), this._upgradeDef.UI_Special.ToString("G3"), string.Empty);
+        ((TMP_Text) this._special).SetText(StringCache.builder);
+        this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_burndamage");
+        this._tooltips[3].SetupTooltip(Tooltip.TipType.BurnDamageParameter, null);
+      }
+      else
+        this._specialGO.SetActive(false);
+      StringCache.builder.Length = 0;
+      // Levels are counted from zero, while the screen shows them from one.
+      StringCache.builder.Append(this._upgradeDef.Level + 1);
+      ((TMP_Text) this._level).SetText(StringCache.builder);
+      StringCache.builder.Length = 0;
+      StringCache.builder.Append(!this._weaponsModule.IsWeaponUnlocked(this._selectedItemView.ItemId) ? this._localizationData.Get("unlock") : this._localizationData.Get("toUpgrade"));
+      ((TMP_Text) this._upgradeButtonText).SetText(StringCache.builder);
+      this._rarity.ColorElements(weaponDef.Rarity, this._rarityImages);
+      this._rarity.ColorElements(weaponDef.Rarity, this._rarityTexts);
+      UpgradeInfo? currentUpgrade = this._upgradesModule.CurrentUpgrade;
+      this._upgradeSlider.gameObject.SetActiveFast(!currentUpgrade.HasValue || currentUpgrade.Value.Def.ItemId != weaponDef.Id);
+      ((Component) this._upgradeTime).gameObject.SetActiveFast(currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == weaponDef.Id);
+      if (currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == weaponDef.Id)
+        ((TMP_Text) this._upgradeButtonText).text = this._localizationData.Get("upgrade_speed_up");
+      this._upgradeMarker.ShowMarker(this._weaponsModule.IsReadyToUnlock(this._selectedItemView.ItemId), num1 >= this._nextUpgradeDef.TokenPrice);
+    }
+
+    public void Equip()
+    {
+      SharedLogicCommand.CarsModule.SetActiveWeapon(this._selectedItemView.ItemId);
+    }
+
+    private void ShowNotEnoughTokens()
+    {
+      this._dialogUtils.WhereToGetWeaponTokensHint();
+    }
+
+    private void Update()
+    {
+      UpgradeInfo? currentUpgrade = this._upgradesModule.CurrentUpgrade;
+      if (currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == this._selectedItemView.ItemId)
+      {
+        TimeSpan timeSpan = this._upgradesModule.RemainUpgradeTime(this._sharedTime.Now);
+        // Remaining time below zero means the upgrade is over but not yet finished on the server
+        // side, so the label shows the completed text.
+        if (timeSpan.TotalSeconds < 0.0)
+          ((TMP_Text) this._upgradeButtonText).text = this._localizationData.Get("upgrade_completed");
+        else
+        {
+          this._stringBuilder.Length = 0;
+          this._stringBuilder.Append(StringCache.FormatTime(timeSpan, this._localizationData));
+          ((TMP_Text) this._upgradeTime).SetText(this._stringBuilder);
+        }
+      }
+    }
+  }
+}

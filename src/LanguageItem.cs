@@ -1,0 +1,15 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityDI;
+
+public partial class LanguageItem : MonoBehaviour
+{
+    public void SetSelected(bool isSelected)
+    {
+        // Index 1 of _colors is the selected color and index 0 the unselected one, so _colors
+        // needs at least two entries.
+        _selected.color = _colors[isSelected ? 1 : 0];
+        Name.color = _colors[isSelected ? 1 : 0];
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public partial class MagnifyingScrollEffect : MonoBehaviour
+{
+    private void Start()
+    {
+        _scrollrect = GetComponent<ScrollRect>();
+        // Horizontal midpoint in pixels, for example 540 on a 1080-wide screen.
+        _screenCenter = Screen.width / 2f;
+    }
+}

@@ -1,0 +1,18 @@
+using UnityDI;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ReplayKitButton : MonoBehaviour
+{
+    private void Awake()
+    {
+        ContainerHolder.Container.BuildUp<ReplayKitButton>(this);
+
+        // Turns itself off right after injection, so the button never shows.
+        gameObject.SetActive(false);
+    }
+
+    public void ToggleRecording()
+    {
+    }
+}

@@ -1,0 +1,124 @@
+using System.Collections;
+using DesertWars;
+using UnityEngine;
+using UnityDI;
+
+[RequireComponent(typeof(Rigidbody))]
+public partial class RigidbodyView : Photon.MonoBehaviour
+{
+    private void Awake()
+    {
+        UnityDI.ContainerHolder.Container.BuildUp(this);
+        _rigidbody = GetComponent<Rigidbody>();
+        _owner = GetComponent<CarScript>();
+    }
+
+    public void Teleport()
+    {
+        teleport = true;
+    }
+
+    public void ForceTeleport()
+    {
+        _forceTeleport = true;
+    }
+
+    public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
+    {
+        if (stream.isWriting)
+        {
+            stream.SendNext(_rigidbody.position);
+            stream.SendNext(_rigidbody.rotation);
+            stream.SendNext(_rigidbody.velocity);
+            stream.SendNext(_rigidbody.angularVelocity);
+            // The teleport flag is sent once and then cleared, so receivers snap only on that one
+            // packet.
+            stream.SendNext(teleport);
+            teleport = false;
+            // The owner always simulates physics itself.
+            if (!_owner._vehicleController.enabled)
+            {
+                _owner._vehicleController.enabled = true;
+                _rigidbody.useGravity = true;
+            }
+        }
+        else
+        {
+            networkPosition = (Vector3)stream.ReceiveNext();
+            networkRotation = (Quaternion)stream.ReceiveNext();
+            _rigidbody.velocity = (Vector3)stream.ReceiveNext();
+            _rigidbody.angularVelocity = (Vector3)stream.ReceiveNext();
+            var isTeleported = (bool)stream.ReceiveNext();
+            // Remote copies turn off local vehicle physics and gravity while updates keep
+            // arriving.
+            if (_owner._vehicleController.enabled)
+            {
+                _owner._vehicleController.enabled = false;
+                _rigidbody.useGravity = false;
+            }
+            lastSync = Time.time;
+            if (isTeleported || _forceTeleport)
+            {
+                _rigidbody.position = networkPosition;
+                _rigidbody.rotation = networkRotation;
+                _forceTeleport = false;
+                return;
+            }
+            // Lag is the one-way delay in seconds; position and rotation are pushed forward by
+            // velocity times lag.
+            lag = Mathf.Abs((float)(PhotonNetwork.time - info.timestamp));
+            var networkRelativeVelocity = _rigidbody.velocity * lag;
+
+            // An error of more than 6 m starts a coroutine that drags the car back with its hit
+            // box disabled.
+            if ((_rigidbody.position - networkPosition).magnitude > 6f)
+                StartCoroutine(Spring());
+
+            networkPosition += networkRelativeVelocity;
+
+            if (Quaternion.Angle(_rigidbody.rotation, networkRotation) > 15)
+                _rigidbody.rotation = networkRotation;
+            // Applies angular velocity to Euler angles as if they were degrees per second.
+            networkRotation.eulerAngles = networkRotation.eulerAngles + _rigidbody.angularVelocity * lag;
+        }
+    }
+
+    private IEnumerator Spring()
+    {
+        springing = true;
+        _owner.damageable.hitBox.enabled = false;
+
+        // Step speed equals the current speed, so a car standing still never closes the gap.
+        while ((_rigidbody.position - networkPosition).magnitude > 0.5f)
+        {
+            _rigidbody.position = Vector3.MoveTowards(_rigidbody.position, networkPosition, Time.deltaTime * _rigidbody.velocity.magnitude);
+            _rigidbody.rotation = Quaternion.Lerp(_rigidbody.rotation, networkRotation, Time.deltaTime);
+            yield return null;
+        }
+        _owner.TurnOnColliderSafely();
+
+        springing = false;
+    }
+
+    public void FixedUpdate()
+    {
+        if (!SceneManagerExtensions.IsInMainMenu && !photonView.isMine && !springing)
+        {
+            var syncTime = Time.time - lastSync;
+            // If no packet has come within two send intervals, local physics takes over. Example:
+            // a send rate of 10 gives 0.2 s.
+            var timeThreshold = (2f / PhotonNetwork.sendRateOnSerialize);
+            if (lastSync != 0 && syncTime < timeThreshold)
+            {
+                // Moves at most fixedDeltaTime metres, or 10× that many degrees, per physics step.
+                _rigidbody.position = Vector3.MoveTowards(_rigidbody.position, networkPosition, Time.fixedDeltaTime);
+                _rigidbody.rotation = Quaternion.RotateTowards(_rigidbody.rotation, networkRotation, Time.fixedDeltaTime * 10);
+            }
+            else
+            {
+                _owner._vehicleController.enabled = true;
+                _rigidbody.useGravity = true;
+            }
+        }
+    }
+}

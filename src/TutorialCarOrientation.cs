@@ -1,0 +1,31 @@
+using UnityEngine;
+
+public partial class TutorialCarOrientation : MonoBehaviour
+{
+
+    private void Start()
+    {
+        _rigidbody = GetComponent<Rigidbody>();
+    }
+
+    private void FixedUpdate()
+    {
+        var localAngularVelocity = transform.InverseTransformDirection(_rigidbody.angularVelocity);
+
+        var yAngleErrorr = Mathf.DeltaAngle(TargetAngle, _rigidbody.transform.localEulerAngles.y);
+
+        var zSpringTorque = -_springConstant * yAngleErrorr - _dampingCoeff * localAngularVelocity.y;
+
+        // The spring and damping act around the local y axis, turning the car toward TargetAngle.
+        _rigidbody.AddRelativeTorque(0, zSpringTorque, 0);
+        
+        // Once the world heading is within 30 degrees of the target, the component removes itself
+        // and steering is no longer forced.
+        if (Mathf.Abs(Mathf.DeltaAngle(TargetAngle, this.transform.eulerAngles.y)) < 30f)
+        {
+            Destroy(this);   
+        }
+       
+    }
+
+}

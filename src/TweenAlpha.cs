@@ -1,0 +1,26 @@
+using System.Collections;
+using System.Collections.Generic;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+public partial class TweenAlpha : MonoBehaviour
+{
+    void OnEnable()
+    {
+        // Kills every running DOTween tween in the game, not only this object's.
+        DOTween.KillAll();
+        _material = GetComponent<Image>().material;
+        // The material is shared by every Image that uses it, so the fade shows on all of them.
+        _material.DOFade(1, 0.01f);
+        StartCoroutine(DoTweenAlpha());
+    }
+
+    IEnumerator DoTweenAlpha()
+    {
+        // Waits one frame so the reset to full alpha lands before the endless yoyo fade to 0
+        // starts.
+        yield return new WaitForEndOfFrame();
+        _material.DOFade(0f, 0.5f).SetLoops(-1, LoopType.Yoyo);
+    }
+}
