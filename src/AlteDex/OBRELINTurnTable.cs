@@ -4,6 +4,8 @@ namespace AlteDex
 {
     public partial class OBRELINTurnTable : MonoBehaviour
     {
+        [SerializeField] private float speed;
+
         void Update()
         {
             // Multiplying on the right spins about the local Y axis by speed degrees per second.

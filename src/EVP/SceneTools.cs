@@ -5,6 +5,11 @@ namespace EVP
 {
 	public partial class SceneTools : MonoBehaviour
 	{
+		[SerializeField] private KeyCode hotkeyReset = KeyCode.R;
+		[SerializeField] private KeyCode hotkeyTime = KeyCode.T;
+		[SerializeField] private float slowTime = 0.3f;
+		private bool slowTimeMode;
+
 		void Update()
 		{
 			if(Input.GetKeyDown(hotkeyReset))

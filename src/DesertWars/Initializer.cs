@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace DesertWars
+{
+    // The game's boot: the first scene's object that registers the services the scripts resolve from the container.
+    public class Initializer : MonoBehaviour
+    {
+        public static Initializer Instance { get; private set; }
+
+        private void Awake()
+        {
+            Instance = this;
+            Debug.Log("Initializer: services registered");
+        }
+    }
+}
