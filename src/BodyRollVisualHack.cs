@@ -2,6 +2,11 @@ using UnityEngine;
 
 public partial class BodyRollVisualHack : MonoBehaviour
 {
+    [SerializeField] private Rigidbody _rigidbody;
+    [SerializeField] private Transform _centerOfMass;
+    [SerializeField] private Transform _target;
+    [SerializeField] private Transform _source;
+
     private void Start()
     {
         // Taken from a marker object instead of being computed from colliders.

@@ -3,6 +3,15 @@ using Debug = UnityEngine.Debug;
 
 public partial class BotTestTarget : MonoBehaviour
 {
+    public Transform Bot;
+    public Transform Target;
+    public Spline Spline;
+    public float targetDistance;
+    public float minSpeed;
+    public float maxSpeed;
+    public float acc;
+    private float speed;
+    private float t;
     public float currDist;
 
     private void Update()

@@ -2,6 +2,10 @@ using UnityEngine;
 
 public partial class TutorialCarOrientation : MonoBehaviour
 {
+    public float TargetAngle;
+    [SerializeField] private float _springConstant = 1f;
+    [SerializeField] private float _dampingCoeff = 1f;
+    private Rigidbody _rigidbody;
 
     private void Start()
     {

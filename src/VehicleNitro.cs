@@ -2,6 +2,14 @@ using UnityEngine;
 
 public partial class VehicleNitro : MonoBehaviour
 {
+	public enum Mode { Impulse, Pulse }
+
+	[SerializeField] private Mode mode;
+	[SerializeField] private KeyCode key;
+	[SerializeField] private float maxVelocity;
+	[SerializeField] private float value;
+	private Rigidbody m_rigidbody;
+
 	private void OnEnable()
 	{
 		m_rigidbody = GetComponent<Rigidbody>();

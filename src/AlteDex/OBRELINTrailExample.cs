@@ -4,6 +4,10 @@ namespace AlteDex
 {
     public partial class OBRELINTrailExample : MonoBehaviour
     {
+        public float TimeMult;
+        public float Mult;
+        private Vector3 defaultPos;
+
         void Start()
         {
             defaultPos = transform.position;

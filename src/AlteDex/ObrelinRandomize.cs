@@ -7,6 +7,15 @@ namespace AlteDex
     /// </summary>
     public partial class OBRELINRandomize : MonoBehaviour
     {
+        public bool RandomScale;
+        public float MinScale;
+        public float MaxScale;
+        public bool RandomRotation;
+        public float MinRotation;
+        public float MaxRotaion;
+        private new Transform transform;
+        private Vector3 defaultScale;
+
         // Use this for initialization
         void Awake()
         {

@@ -4,6 +4,11 @@ namespace AlteDex
 {
     public partial class OBRELINRift : MonoBehaviour
     {
+        public float RotationSpeed;
+        public float MorphSpeed;
+        public float MorphFactor;
+        private Vector3 dScale;
+
         // Use this for initialization
         void Start()
         {

@@ -5,6 +5,8 @@ namespace DesertWars
 {
 	public partial class AnimatedPickableSpawn : MonoBehaviour
 	{
+		[SerializeField] private Transform _slot;
+		[SerializeField] private Animation _animation;
 		Action _onReadyToSpawn;
 
 		public Transform Slot

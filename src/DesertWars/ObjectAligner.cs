@@ -1,9 +1,12 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace DesertWars
 {
     public partial class ObjectAligner : MonoBehaviour
     {
+        public List<Transform> Targets = new List<Transform>();
+
         public Vector3 position
         {
             get { return transform.position; }

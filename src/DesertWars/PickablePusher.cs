@@ -5,6 +5,9 @@ namespace DesertWars
 {
 	public partial class PickablePusher : MonoBehaviour
 	{
+		[SerializeField] private LayerMask _affectLayers;
+		[SerializeField] private int _force;
+
 		void OnTriggerStay(Collider other)
 		{
 			if( LayerUtils.IsIntersect(_affectLayers, other.gameObject.layer ) )

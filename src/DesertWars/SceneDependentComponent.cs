@@ -5,6 +5,10 @@ namespace DesertWars
 {
     public partial class SceneDependentComponent : MonoBehaviour
     {
+        [SerializeField] private bool _activeInMenu;
+        [SerializeField] private bool _activeInBattle;
+        [SerializeField] private Behaviour[] _components;
+
         void Start()
         {
             var sceneName = SceneManager.GetActiveScene().name;

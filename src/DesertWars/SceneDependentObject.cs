@@ -5,6 +5,9 @@ namespace DesertWars
 {
     public partial class SceneDependentObject : MonoBehaviour
     {
+        public bool ActiveInMenu;
+        public bool ActiveInBattle;
+
         private void Start()
         {
             var sceneName = SceneManager.GetActiveScene().name;

@@ -5,6 +5,11 @@ namespace EVP
 	[RequireComponent(typeof(Rigidbody))]
 	public partial class RigidbodyImpulse : MonoBehaviour
 	{
+		[SerializeField] private KeyCode key;
+		[SerializeField] private Vector3 direction;
+		[SerializeField] private float velocity;
+		private Rigidbody m_rigidbody;
+
 		private void OnEnable()
 		{
 			m_rigidbody = GetComponent<Rigidbody>();

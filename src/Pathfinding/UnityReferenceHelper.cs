@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pathfinding.Serialization;
 using Pathfinding.Util;
 
 namespace Pathfinding {
@@ -9,6 +8,8 @@ namespace Pathfinding {
 	[ExecuteInEditMode]
 	[HelpURL("http://docs.example/astar/docs/class_pathfinding_1_1_unity_reference_helper.php")]
 	public partial class UnityReferenceHelper : MonoBehaviour {
+		[SerializeField] private string guid;
+
 		/// <summary>
 		/// Empty only before Reset has run on this component.
 		/// </summary>
