@@ -139,22 +139,19 @@ public class MotionTests : SceneTest
         var nitro = body.GetComponent<VehicleNitro>();
         Set(nitro, "value", 5f);
         Set(nitro, "maxVelocity", 8f);
-        Input.SetKey(KeyCode.N, true);
-        Engine.Step(0.02f);
-        Engine.Step(0.02f);
-        Engine.Step(0.02f);
+        void Press()
+        {
+            Input.SetKey(KeyCode.N, false);
+            Engine.Step(0.02f);
+            Input.SetKey(KeyCode.N, true);
+            Engine.Step(0.02f);
+            Engine.Step(0.02f);
+        }
+        Press();
         Assert.Equal(5f, body.velocity.z, 3);
-        Input.SetKey(KeyCode.N, false);
-        Engine.Step(0.02f);
-        Input.SetKey(KeyCode.N, true);
-        Engine.Step(0.02f);
-        Engine.Step(0.02f);
+        Press();
         Assert.Equal(10f, body.velocity.z, 3);
-        Input.SetKey(KeyCode.N, false);
-        Engine.Step(0.02f);
-        Input.SetKey(KeyCode.N, true);
-        Engine.Step(0.02f);
-        Engine.Step(0.02f);
+        Press();
         Assert.Equal(10f, body.velocity.z, 3);
     }
 
