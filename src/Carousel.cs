@@ -4,6 +4,20 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public partial class Carousel : MonoBehaviour {
+    public ScrollRect scrollRect;
+    [SerializeField] private GridLayoutGroup grid;
+
+    private static readonly Vector3[] _corners;
+    private readonly List<GameObject> listItems = new List<GameObject>();
+    private bool initialized;
+    private Action<GameObject, int> callback;
+    private GameObject prefab;
+    private int numElements;
+    private int minElements;
+    private int positionIndex;
+    private Vector2 lastNormalizedPosition;
+    private Vector2 lastPosition;
+
     /// <summary>
     /// One corner buffer shared by every instance, reused by GetRelativeBounds so it does not
     /// allocate per call.

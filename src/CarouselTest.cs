@@ -3,6 +3,8 @@ using UnityEngine.UI;
 
 public partial class CarouselTest : MonoBehaviour
 {
+    [SerializeField] private GameObject prefab;
+
     private void Start()
     {
         var carousel = GetComponent<Carousel>();

@@ -4,6 +4,10 @@ using UnityEngine.UI;
 [RequireComponent(typeof(Scrollbar))]
 public partial class DotScrollbar : MonoBehaviour
 {
+    [SerializeField] private Image[] _dots;
+    private Scrollbar _scrollbar;
+    private int _currentIdx;
+
     private void Awake()
     {
         _scrollbar = GetComponent<Scrollbar>();

@@ -1,9 +1,11 @@
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
 public partial class FakeTimer : MonoBehaviour {
+    [SerializeField] private int _timeLeft = 60;
+    private Text _text;
+
     private void OnEnable()
     {
         _text = GetComponent<Text>();

@@ -1,10 +1,10 @@
 using UnityDI;
-using UnityDI.UnityComponent.Localization;
 using UnityEngine;
-using UnityEngine.UI;
 
 public partial class GarageCarousel : MonoBehaviour
 {
+    [SerializeField] private GameObject prefab;
+
     private void Start()
     {
         // Fills injected members before Init, because Init runs the callback at once for the first

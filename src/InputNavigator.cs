@@ -5,6 +5,10 @@ using UnityEngine.UI;
 
 public partial class InputNavigator : MonoBehaviour
 {
+    public KeyCode[] NavigationKeys;
+    private EventSystem system;
+    private bool _keyDown;
+
     void Start()
     {
         system = EventSystem.current;

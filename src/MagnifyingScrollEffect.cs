@@ -3,6 +3,9 @@ using UnityEngine.UI;
 
 public partial class MagnifyingScrollEffect : MonoBehaviour
 {
+    private ScrollRect _scrollrect;
+    private float _screenCenter;
+
     private void Start()
     {
         _scrollrect = GetComponent<ScrollRect>();

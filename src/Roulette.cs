@@ -5,6 +5,15 @@ using UnityEngine.UI;
 
 public partial class Roulette : MonoBehaviour
 {
+  [SerializeField] private GridLayoutGroup grid;
+  [SerializeField] private float baseSpeed;
+  [SerializeField] private string[] chestRarities;
+  private float speed;
+  private int count;
+  private Vector3 startingPos;
+  private Action _onDone;
+  private Animation currentAnimation;
+
   public void Spin(ChestType type, Action onDone)
   {
     speed = baseSpeed;

@@ -2,6 +2,10 @@ using UnityEngine;
 
 public partial class iOSSubscriptionInfo : MonoBehaviour
 {
+    [SerializeField] private RectTransform _content;
+    [SerializeField] private float offsetIos;
+    [SerializeField] private float offsetNormal;
+
 	void Start () {
         // The editor counts as iOS so the terms panel can be checked without a device.
         if (Application.platform == RuntimePlatform.IPhonePlayer || Application.isEditor)

@@ -5,6 +5,11 @@ namespace DesertWars
 {
     public partial class CircularSegmentedSlider : MonoBehaviour
     {
+        [SerializeField] private Transform _segmentsContainer;
+        [SerializeField] private int _totalSegments;
+        [SerializeField] private Image _segmentImage;
+        private Image[] _segments;
+
         public void CreateSlider(float progress)
         {
             // Goes backwards so that destroying children does not shift the indexes still to come.

@@ -5,6 +5,16 @@ namespace DesertWars
 {
     public partial class ComparsionProgressBar : MonoBehaviour
     {
+        [SerializeField] private Image _icon;
+        [SerializeField] private Text _name;
+        [SerializeField] private Text _currentValue;
+        [SerializeField] private Text _deltaValue;
+        [SerializeField] private float _minimalNormalizedValue;
+        [SerializeField] private Image _topBar;
+        [SerializeField] private Image _bottonBar;
+        [SerializeField] private Color _positiveDeltaColor;
+        [SerializeField] private Color _negativeDeltaColor;
+
         public void SetData(Sprite iconSprite, string barName, float currentValue, float newValue, float minValue, float maxValue)
         {
             _icon.sprite = iconSprite;
@@ -52,6 +62,12 @@ namespace DesertWars
 
     public partial class LimitedRangeProgressBar : MonoBehaviour
     {
+        public float MinValue;
+        public float MaxValue;
+        public float MinRange;
+        public float MaxRange;
+        [SerializeField] private Image _bar;
+        [SerializeField] private Text _text;
 
         public float Value
         {

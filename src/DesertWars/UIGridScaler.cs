@@ -5,6 +5,12 @@ namespace DesertWars
 {
     public partial class UIGridScaler : MonoBehaviour
     {
+        [SerializeField] private GridLayoutGroup _grid;
+        [SerializeField] private bool _useCustomConstraints;
+        [SerializeField] private int _customColsConstraint;
+        [SerializeField] private int _customRowsConstraint;
+        private float aspectCell;
+
         private void OnEnable()
         {
             if (_grid == null)

@@ -19,12 +19,21 @@ namespace UnityEngine
 
         public static void Quit() => quitting?.Invoke();
 
+        /// <summary>The last address the player asked the device to open; the stand-in device opens nothing.</summary>
+        public static string openedURL { get; private set; }
+        public static void OpenURL(string url)
+        {
+            openedURL = url;
+            Debug.Log("Application.OpenURL: " + url);
+        }
+
         internal static void Reset()
         {
             platform = RuntimePlatform.LinuxPlayer;
             systemLanguage = SystemLanguage.English;
             targetFrameRate = -1;
             quitting = null;
+            openedURL = null;
         }
     }
 

@@ -34,6 +34,9 @@ namespace UnityEngine
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (parent == _parent) return;
+            // A UI rect keeps its anchored position, unless a copy is being assembled (Object.Instantiate).
+            var rect = this as RectTransform;
+            Vector2 anchored = rect != null ? rect.anchoredPosition : default;
             Vector3 position = this.position, scale = lossyScale;
             Quaternion rotation = this.rotation;
             bool was = gameObject.activeInHierarchy;
@@ -47,6 +50,7 @@ namespace UnityEngine
                 var parentScale = _parent != null ? _parent.lossyScale : Vector3.one;
                 _localScale = new Vector3(Div(scale.x, parentScale.x), Div(scale.y, parentScale.y), Div(scale.z, parentScale.z));
             }
+            else if (rect != null && (parent == null || parent.gameObject.constructed)) rect.anchoredPosition = anchored;
             if (was != gameObject.activeInHierarchy) Engine.Activate(gameObject, !was);
         }
 
@@ -120,6 +124,15 @@ namespace UnityEngine
             if (_parent != null) point = _parent.InverseTransformPoint(point);
             var local = Quaternion.Inverse(_localRotation) * (point - _localPosition);
             return new Vector3(Div(local.x, _localScale.x), Div(local.y, _localScale.y), Div(local.z, _localScale.z));
+        }
+
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                var o = InverseTransformPoint(Vector3.zero);
+                return new Matrix4x4(InverseTransformPoint(Vector3.right) - o, InverseTransformPoint(Vector3.up) - o, InverseTransformPoint(Vector3.forward) - o, new Vector4(o.x, o.y, o.z, 1f));
+            }
         }
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
