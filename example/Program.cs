@@ -2,6 +2,7 @@
 // loads it as build scene 0, steps frames and prints the log; Escape quits, as on the device.
 using DesertWars;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 public static class BootScene
@@ -13,6 +14,7 @@ public static class BootScene
         new GameObject("Initializer", typeof(Initializer));
         new GameObject("ScatterRoot", typeof(ScatterRoot));
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
+        new GameObject("EventSystem", typeof(EventSystem));
     }
 
     public static void Load()
