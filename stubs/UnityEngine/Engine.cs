@@ -20,7 +20,7 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
         internal static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
 
-        internal static event Action FixedStepped, Updated, Resetting;
+        internal static event Action FixedStepped, Updated, Rendering, Resetting;
 
         class Invocation { public MonoBehaviour owner; public string method; public float time, repeat; }
 
@@ -34,7 +34,7 @@ namespace UnityEngine
         /// <summary>Puts an asset (a prefab, a sprite, a text) where Resources.Load finds it.</summary>
         public static void RegisterResource(string path, Object asset) => Assets[path] = asset;
 
-        /// <summary>Runs one frame: fixed steps, Start, Update, Invoke, coroutines, LateUpdate, end of frame.</summary>
+        /// <summary>Runs one frame: fixed steps, Start, Update, Invoke, coroutines, LateUpdate, rendering, end of frame.</summary>
         public static void Step(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
@@ -53,6 +53,7 @@ namespace UnityEngine
             ResumeCoroutines(Coroutine.Phase.Frame);
             Updated?.Invoke();
             foreach (var b in Live()) if (b.isActiveAndEnabled) Call(b, "LateUpdate");
+            Rendering?.Invoke();
             ResumeCoroutines(Coroutine.Phase.EndOfFrame);
             foreach (var due in TimedDestroys.Where(d => d.time <= Time.time).ToArray())
             {
