@@ -3,6 +3,9 @@ using UnityEngine;
 
 public partial class DelayedParticleSystemCollision : MonoBehaviour
 {
+	[SerializeField] private ParticleSystem _particleSystem;
+	[SerializeField] private float _delay;
+
 	/// <summary>
 	/// Collision is held off for _delay seconds after each enable. Disabling the object stops the
 	/// coroutine, and collision stays off until the next enable.

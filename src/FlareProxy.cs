@@ -4,6 +4,10 @@ using System.Collections.Generic;
 
 public partial class FlareProxy : MonoBehaviour
 {
+    public static List<FlareProxy> Instances { get; private set; }
+
+    [SerializeField] private Color32 _color;
+
     public static int InstanceListTimestamp { get; private set; }
 
     static FlareProxy()

@@ -4,6 +4,20 @@ using System.Collections.Generic;
 
 public partial class FlaresRenderer : MonoBehaviour
 {
+	[SerializeField] private Mesh _flareMesh;
+	[SerializeField] private Texture _flareTexture;
+	[SerializeField] private Material _material;
+	[SerializeField] private bool _drawOcclusionBuffer;
+
+	private Mesh _mesh;
+	private Material _flareIntensityMaterial;
+	private Material _blitAddMaterial;
+	private int _instanceListTimestamp = -1;
+	private readonly List<Vector3> _vertices = new List<Vector3>();
+	private readonly List<Color> _colors = new List<Color>();
+	private readonly List<int> _indices = new List<int>();
+	private readonly List<int> _triangles = new List<int>();
+
 	void Start ()
 	{
 		_mesh = new Mesh();

@@ -3,6 +3,8 @@ using UnityEngine;
 [ExecuteInEditMode]
 public partial class PlanarShadowCaster : MonoBehaviour
 {
+	public Renderer _renderer;
+
 	void OnEnable()
 	{
 		// Reset is not called outside the editor, so the renderer is looked up here when missing.

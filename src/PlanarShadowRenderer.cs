@@ -5,6 +5,21 @@ using System.Collections.Generic;
 [ExecuteInEditMode]
 public partial class PlanarShadowRenderer : MonoBehaviour
 {
+	[SerializeField] private int _shadowResolutionX;
+	[SerializeField] private int _shadowResolutionY;
+	[SerializeField] private float _shadowNearClipPlane;
+	[SerializeField] private float _shadowFarClipPlane;
+
+	private readonly List<Renderer> _renderers = new List<Renderer>();
+	private readonly ShadowOrthoMatrix _shadowOrthoMatrix = new ShadowOrthoMatrix();
+	private Color _farClipPlaneDepth;
+	private Material _shadowcasterMaterial;
+	private Camera _camera;
+	private Camera _targetCamera;
+	private RenderTexture _shadowTexture;
+	private UnityEngine.Rendering.CommandBuffer _commandBuffer;
+	private bool _shouldUpdateCommandBuffer;
+
 	public static PlanarShadowRenderer Instance { get; private set; }
 
 	/// <summary>
@@ -189,6 +204,17 @@ public partial class PlanarShadowRenderer : MonoBehaviour
 
 	partial class ShadowOrthoMatrix
 	{
+		static readonly Vector3[] FrustumPoints;
+
+		public Camera MainCamera;
+		public Camera LightCamera;
+		public float ShadowNearClipPlane;
+		public float ShadowFarClipPlane;
+		public float FarClipPlane;
+		public Vector3 Offset;
+
+		readonly List<Vector3> _transformedFrustumPoints;
+
 		public ShadowOrthoMatrix()
 		{
 			_transformedFrustumPoints = new List<Vector3>(8);

@@ -2,6 +2,11 @@ using UnityEngine;
 
 public partial class SetMeshRendererSettings : MonoBehaviour
 {
+    [SerializeField] private Renderer _renderer;
+    [SerializeField] private UnityEngine.Rendering.ReflectionProbeUsage _reflectionProbeUsage;
+
+    private UnityEngine.Rendering.ReflectionProbeUsage _defaultReflectionProbeUsage;
+
     private void Awake()
     {
         // Captured in Awake, before the first OnEnable overwrites it, so OnDisable can restore the

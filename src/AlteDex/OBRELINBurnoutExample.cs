@@ -4,6 +4,9 @@ namespace AlteDex
 {
     public partial class OBRELINBurnoutExample : MonoBehaviour
     {
+        private int BurnoutID;
+        private MeshRenderer[] turretParts;
+
         void Start()
         {
             BurnoutID = Shader.PropertyToID("_BurnOut");

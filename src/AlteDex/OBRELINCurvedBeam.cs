@@ -6,6 +6,12 @@ namespace AlteDex
 	[RequireComponent(typeof(LineRenderer))]
     public partial class OBRELINCurvedBeam : MonoBehaviour
     {
+        public Transform dest;
+        public int curvePoints;
+        public float curveHeight;
+        public float UVTime;
+        public float beamScale;
+
         LineRenderer lineRenderer;
         float initialBeamOffset = 0;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DesertWars;
 using UnityEngine;
@@ -7,6 +8,15 @@ namespace AlteDex
 {
     public partial class OBRELINWeaponView : MonoBehaviour
     {
+        public List<OBRELINWeaponPreset> Presets = new List<OBRELINWeaponPreset>();
+
+        public GameObject CurrentWeaponInstance;
+        public HitChance HitChance;
+        public Transform Yaw;
+        public Transform Pitch;
+        public ObjectAligner[] ShootSlots;
+        public Action<Transform> OnChangeModel = delegate { };
+
         public ObjectAligner[] TurretSocket
         {
             get

@@ -5,6 +5,17 @@ namespace AlteDex
     // Additional helper component for the lightning beam
     partial class ObrelinLightningAdditional: MonoBehaviour 
     {
+        public LineRenderer LineRendererMain;
+        public bool Oscillate;
+        public float OscillateTime;
+        public int Points;
+        public float BeamLength;
+        public float Amplitude;
+        public bool AnimateUV;
+        public float UVTime;
+
+        private float initialBeamOffset;
+        private int OscillateTimerID = -1;
 
         private void Awake()
         {

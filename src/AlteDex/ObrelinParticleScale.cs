@@ -8,6 +8,9 @@ namespace AlteDex
     [ExecuteInEditMode]
     public partial class OBRELINParticleScale : MonoBehaviour
     {
+        public float ParticleScale = 1.0f;
+        private float prevScale;
+
         void Start()
         {
             // Save the original scale

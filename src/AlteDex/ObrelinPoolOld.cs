@@ -8,6 +8,17 @@ namespace AlteDex
     /// </summary>
     public partial class OBRELINPoolOld : MonoBehaviour
     {
+        public static OBRELINPoolOld instance;
+
+        public Transform[] poolItems;
+        public int[] poolLength;
+        public AudioClip[] audioPoolItems;
+        public int[] audioPoolLength;
+        public Transform audioSourcePrefab;
+
+        private Dictionary<Transform, Transform[]> pool;
+        private Dictionary<AudioClip, AudioSource[]> audioPool;
+
         // Use this for initialization
         void Start()
         {

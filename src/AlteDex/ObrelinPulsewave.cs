@@ -5,6 +5,19 @@ namespace AlteDex
     // This script animates the pulse wave
     public partial class OBRELINPulsewave : MonoBehaviour
     {
+        public bool Reverse;
+        public Vector3 ScaleSize;
+        public Color defaultColor;
+        public AnimationCurve alphaCurve;
+        public float duration;
+        public float maxAlpha;
+
+        private new Transform transform;
+        private MeshRenderer meshRenderer;
+        private int tintColorRef;
+        private float timer;
+        private Color color;
+
         //Caches component
         void Awake()
         {

@@ -5,6 +5,13 @@ namespace DesertWars
 
 	public partial class ScrollingUVs : MonoBehaviour
 	{
+		[SerializeField] private Renderer _renderer;
+		[SerializeField] private int materialIndex;
+		[SerializeField] private Vector2 uvAnimationRate = new Vector2(1.0f, 0.0f);
+		[SerializeField] private string textureName = "_MainTex";
+
+		private Vector2 uvOffset = Vector2.zero;
+
 		private void LateUpdate()
 		{
 			// Offset keeps accumulating while the renderer is disabled, so scrolling stays in

@@ -8,6 +8,13 @@ namespace OBDEZA
 {
     partial class RainBox : MonoBehaviour
     {
+        private RainManager manager;
+        private MeshFilter mf;
+        private Transform cachedTransform;
+        private float cachedMinY;
+        private float cachedAreaHeight;
+        private float cachedFallingSpeed;
+
         // Use this for initialization
         IEnumerator Start()
         {
@@ -37,7 +44,7 @@ namespace OBDEZA
             if (mf == null) return;
             if (mf.sharedMesh == null)
             {
-                manager.GetPreGennedMesh();
+                mf.sharedMesh = manager.GetPreGennedMesh();
                 return;
             }
             cachedTransform.Rotate(0.0f, Time.deltaTime * manager.rotationSpeed, 0.0f);

@@ -4,9 +4,28 @@ namespace OBDEZA
 {
     partial class RainManager : MonoBehaviour
     {
+        public float minYPosition;
+        public float areaSize;
+        public float areaHeight;
+        public float fallingSpeed;
+        public float rotationSpeed;
+        public float particleSize;
+        public float flakeRandom;
+        public int numberOfParticles;
+        public Mesh[] preGennedMeshes;
+
+        [SerializeField] private Camera _camera;
+
+        private int preGennedIndex;
+        private RainBox[] _boxes;
+        private Vector3 _lastCameraPosition;
+        private float _distanceToReplaceSnow;
+        private bool _isTrackingCamera;
+
         // Use this for initialization
         public void Start()
         {
+            Init();
         }
 
         /// <summary>

@@ -125,6 +125,8 @@ namespace UnityEngine
         static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
         public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+        // FlaresRenderer scales a flare's Color32 by its facing factor into a Color.
+        public static Color operator *(Color32 a, float b) => (Color)a * b;
 
         public override bool Equals(object other) => other is Color32 c && Equals(c);
         public bool Equals(Color32 other) => r == other.r && g == other.g && b == other.b && a == other.a;

@@ -1,0 +1,16 @@
+using System;
+using DesertWars;
+using UnityEngine;
+
+namespace AlteDex
+{
+    /// <summary>
+    /// A weapon model of the weapon view, by effect type.
+    /// </summary>
+    [Serializable]
+    public class OBRELINWeaponPreset
+    {
+        public F3DFXType Type;
+        public GameObject Prefab;
+    }
+}
