@@ -294,4 +294,37 @@ public class EffectsTests : SceneTest
         var expected = Matrix4x4.Ortho(-10, 10, -10, 10, -10, 10);
         for (int i = 0; i < 16; i++) Assert.Equal(expected[i], light.projectionMatrix[i], 3);
     }
+
+    class ViewportProbe : MonoBehaviour { public Rect seen; void OnPreRender() => seen = BlurBehind.viewport; }
+
+    [Fact]
+    public void WeaponViewSwapsThePresetModelAndExposesItsShootSlots()
+    {
+        var model = new GameObject("Sniper", typeof(MeshRenderer), typeof(HitChance));
+        foreach (var part in new[] { "yaw", "pitch", "shootslot1", "shootslot2" }) new GameObject(part).transform.SetParent(model.transform);
+        var view = Make<OBRELINWeaponView>("View");
+        view.Presets.Add(new OBRELINWeaponPreset { Type = F3DFXType.Sniper, Prefab = model });
+        Transform changed = null;
+        view.OnChangeModel = t => changed = t;
+        view.SetCurrentWeapon(F3DFXType.Sniper);
+        var weapon = view.CurrentWeaponInstance;
+        Assert.Equal((view.transform, weapon.transform), (weapon.transform.parent, changed));
+        Assert.Equal(("yaw", "pitch", 2), (view.Yaw.name, view.Pitch.name, view.TurretSocket.Length));
+        Assert.Equal(weapon.GetComponent<HitChance>(), view.HitChance);
+        Assert.True(weapon.GetComponent<PestelMeshCombiner>().IncludeThisTransformToCombine);
+        view.SetCurrentWeapon(F3DFXType.LaserTazer);
+        Engine.Step(0.1f);
+        Assert.True(view.CurrentWeaponInstance == null);
+    }
+
+    [Fact]
+    public void BlurBehindViewportIsSetAroundTheCamerasRender()
+    {
+        var camera = Make<Camera>("UiCamera");
+        camera.rect = new Rect(0.5f, 0, 0.5f, 1);
+        camera.gameObject.AddComponent<BlurBehindViewport>();
+        var probe = camera.gameObject.AddComponent<ViewportProbe>();
+        camera.Render();
+        Assert.Equal((new Rect(0.5f, 0, 0.5f, 1), new Rect(0, 0, 1, 1)), (probe.seen, BlurBehind.viewport));
+    }
 }

@@ -73,8 +73,12 @@ namespace UnityEngine
         /// <summary>Empties the scene, the clock, the device's state and the registries, for a new run.</summary>
         public static void Reset()
         {
-            foreach (var go in Objects.ToArray()) go.destroyed = true;
-            foreach (var go in Objects) foreach (var c in go.components) c.destroyed = true;
+            // The scene unloads as on quitting: every object gets its OnDisable and OnDestroy, so statics they keep are emptied.
+            foreach (var go in Objects.Where(g => g.transform.parent == null).ToArray())
+            {
+                try { DestroyNow(go); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
             Objects.Clear();
             Coroutines.Clear();
             Invocations.Clear();
