@@ -1,4 +1,4 @@
-// Stand-in for DOTween's settings and shortcut extensions: loops, ease, delay, callbacks, and the transform shortcuts.
+// Stand-in for DOTween's settings and shortcut extensions: loops, ease, delay, callbacks, and the shortcuts of transforms, materials and audio sources.
 using UnityEngine;
 
 namespace DG.Tweening
@@ -61,6 +61,12 @@ namespace DG.Tweening
             DOTween.To(() => target.localPosition, x => target.localPosition = snapping ? new Vector3(Mathf.Round(x.x), Mathf.Round(x.y), Mathf.Round(x.z)) : x, endValue, duration);
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) =>
             DOTween.To(() => target.localPosition.y, y => target.localPosition = new Vector3(target.localPosition.x, snapping ? Mathf.Round(y) : y, target.localPosition.z), endValue, duration);
+        public static Tweener DOFade(this Material target, float endValue, float duration) =>
+            DOTween.To(() => target.color.a, a => target.color = new Color(target.color.r, target.color.g, target.color.b, a), endValue, duration);
+        public static Tweener DOFade(this AudioSource target, float endValue, float duration) =>
+            DOTween.To(() => target.volume, v => target.volume = v, endValue, duration);
+        public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false) =>
+            DOTween.To(() => target.anchoredPosition.x, x => target.anchoredPosition = new Vector2(snapping ? Mathf.Round(x) : x, target.anchoredPosition.y), endValue, duration);
         public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f) =>
             new PunchTweener<Vector3>(() => target.localScale, x => target.localScale = x, (start, swing) => start + punch * swing, duration, vibrato, elasticity);
     }
