@@ -1,9 +1,13 @@
 // The start: plays Unity's part for the boot scene. It creates the scene's objects as the scene file holds them,
 // loads it as build scene 0, steps frames and prints the log; Escape quits, as on the device.
+using System.Reflection;
 using DesertWars;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityStandardAssets.ImageEffects;
 
 public static class BootScene
 {
@@ -11,10 +15,33 @@ public static class BootScene
 
     public static void Build()
     {
-        new GameObject("Initializer", typeof(Initializer));
+        var ui = Add<Gui>("UI", null,
+            "_canvas", Add<Canvas>("Canvas", null), "_popUpCanvas", Add<Canvas>("PopUpCanvas", null), "_uiCamera", Add<Camera>("UICamera", null));
+        var rarity = Add<Rarity>("Rarity", null, "_rarityContainers", new[]
+        {
+            new LootboxContentDescription { Color = new Color(0.8f, 0.8f, 0.8f), ColorWithAlpha = new Color(0.8f, 0.8f, 0.8f, 0.5f) },
+            new LootboxContentDescription { Color = new Color(0.2f, 0.5f, 1f), ColorWithAlpha = new Color(0.2f, 0.5f, 1f, 0.5f) },
+            new LootboxContentDescription { Color = new Color(0.6f, 0.3f, 0.9f), ColorWithAlpha = new Color(0.6f, 0.3f, 0.9f, 0.5f) },
+            new LootboxContentDescription { Color = new Color(1f, 0.6f, 0.1f), ColorWithAlpha = new Color(1f, 0.6f, 0.1f, 0.5f) }
+        });
+        Add<Initializer>("Initializer", null, "_gui", ui, "_rarity", rarity);
         new GameObject("ScatterRoot", typeof(ScatterRoot));
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
         new GameObject("EventSystem", typeof(EventSystem));
+        var mainCamera = new GameObject("Main Camera", typeof(Camera), typeof(BlurOptimized), typeof(MainCameraBlurController)) { tag = "MainCamera" };
+    }
+
+    // As the scene loader does: the object is made, its serialized fields set by name, then it wakes.
+    public static T Add<T>(string name, Transform parent, params object[] fields) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        var component = go.AddComponent<T>();
+        for (int i = 0; i < fields.Length; i += 2)
+            typeof(T).GetField((string)fields[i], BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, fields[i + 1]);
+        go.SetActive(true);
+        return component;
     }
 
     public static void Load()

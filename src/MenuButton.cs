@@ -1,8 +1,5 @@
-using System.Linq;
 using DarkTonic.MasterAudio;
-using DesertWars;
-using DesertWars.Reporting;
-using LordaraLib.Localization;
+using LordaraLib.SharedLogic.Modules;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -13,6 +10,26 @@ using UnityEngine.UI;
 [RequireComponent(typeof(Button))]
 public partial class MenuButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerExitHandler, IPointerEnterHandler
 {
+    [Inject] private LocalizationData _localizationData;
+    [SerializeField] private Button _button;
+    [SerializeField] private TMP_Text _name;
+    [SerializeField] private GameObject _normal;
+    [SerializeField] private GameObject _active;
+    [SerializeField] private GameObject _pressed;
+    [SerializeField] private GameObject _disabled;
+    [SerializeField] private Transform _content;
+    [SerializeField] private GameObject _notification;
+    [SerializeField] private GameObject _freeIndicator;
+    [SerializeField] private GameObject _upgradeIndicator;
+    [SerializeField] private bool _isVerticalPanel;
+    [SerializeField] private Vector3 _activePosition;
+    [SerializeField] private Vector3 _activePositionVertical;
+    [SerializeField] private Vector3 _pressedPosition;
+    [SerializeField] private Vector3 _pressedPositionVertical;
+    private ButtonState _state;
+    private string _nameNotLocalized;
+    private bool _isPointerInside;
+
     /// <summary>
     /// Every assignment redraws the visuals, even when the value is unchanged.
     /// </summary>

@@ -1,12 +1,20 @@
 using System;
 using System.Collections.Generic;
 using DesertWars;
+using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
 
 public abstract partial class MenuScreenBase : MonoBehaviour
 {
+    [Inject] protected Gui _gui;
+    [SerializeField] protected MenuButton _menuButton;
+    [SerializeField] protected GameObject _controlsPanel;
+    [SerializeField] protected Transform _controlsPanelTransform;
+    protected List<MenuButton> _buttons;
+    protected Dictionary<string, UnityEngine.Events.UnityAction> _actions;
+
     protected void CreateControls()
     {
         // Controls are built only once; later calls keep the existing buttons.

@@ -1,15 +1,13 @@
-using Pestel.SharedLogic.Modules;
-using PestelLib.SharedLogic;
-using PestelLib.SharedLogicClient;
-using PestelLib.UI;
+using LordaraLib.SharedLogic.Modules;
 using TMPro;
-using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
 
 public partial class Rarity : MonoBehaviour
 {  
+    [SerializeField] private LootboxContentDescription[] _rarityContainers;
+
     public LootboxContentDescription GetRarity(int index)
     {
         // Only the upper bound is checked; a negative index reaches the array access instead.

@@ -1,4 +1,4 @@
-using PestelLib.Localization;
+using LordaraLib.SharedLogic.Modules;
 using System.Text;
 using TMPro;
 using UnityDI;
@@ -8,6 +8,11 @@ namespace DesertWars
 {
     public partial class LocalizeTextmeshProUGUI : MonoBehaviour
     {
+        [SerializeField] private TextMeshProUGUI _text;
+        [SerializeField] private string _key;
+        [SerializeField] private string _prependSprite;
+        private LocalizationData _localizationData;
+
         /// <summary>
         /// Resolves the localization service, subscribes, then renders once, so the text shows the
         /// current locale without waiting for a change event.

@@ -8,6 +8,10 @@ namespace DesertWars
     [RequireComponent(typeof(Camera))]
     public partial class MainCameraBlurController : MonoBehaviour
     {
+        [Inject] private LordaraLib.UI.Gui _gui;
+        private Camera _mainCamera;
+        private BlurOptimized _blur;
+
         private void Awake()
         {
             ContainerHolder.Container.BuildUp(this);

@@ -1,5 +1,5 @@
 using DarkTonic.MasterAudio;
-using S;
+using LordaraLib.SharedLogic.Modules;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -11,7 +11,7 @@ namespace DesertWars
     {
         #region Injections
         [Inject]
-        private GUI _gui;
+        private LordaraLib.UI.Gui _gui;
         [Inject]
         private LocalizationData _localizationData;
         #endregion

@@ -1,9 +1,14 @@
+using LordaraLib.SharedLogic.Modules;
 using UnityEngine;
 
 namespace DesertWars
 {
 	public partial class TabElement : MonoBehaviour
 	{
+		[SerializeField] private CanvasGroup _canvasGroup;
+		[SerializeField] private GameObject _isActive;
+		private ITabPage _page;
+
 		public void Awake()
 		{
 			// The page component is looked up on the canvas group's object; without a canvas group

@@ -6,6 +6,8 @@ namespace DesertWars
 {
 	public partial class TabPanel : MenuScreenBase
 	{
+		public List<TabElement> tabs = new List<TabElement>();
+
 		public void HideAll()
 		{
 			// Every tab is hidden and its animations stopped before another is shown, so only one

@@ -7,6 +7,8 @@ namespace DesertWars
 {
     public partial class TaskCloseScreen<T> : Task where T : MonoBehaviour
     {
+        [Inject] private LordaraLib.UI.Gui _gui;
+
         public override void Run()
         {
             // Tasks are created with new, so dependencies are injected when run, not when

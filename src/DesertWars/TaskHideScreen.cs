@@ -6,6 +6,8 @@ namespace DesertWars
 {
     public partial class TaskHideScreen<T> : Task where T : MonoBehaviour
     {
+        [Inject] private LordaraLib.UI.Gui _gui;
+
         public override void Run()
         {
             // Injected at run time because the task is built with new inside a queue.

@@ -8,6 +8,9 @@ namespace DesertWars
 {
     public partial class TaskShowScreen<T> : Task where T : MonoBehaviour
     {
+        [Inject] private Gui _gui;
+        private readonly GuiScreenType _guiScreenType;
+
         /// <summary>
         /// The screen type is stored now, but the GUI dependency is injected only when Run is
         /// called.

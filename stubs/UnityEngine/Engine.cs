@@ -31,6 +31,14 @@ namespace UnityEngine
             SceneBuilders[name] = build;
         }
 
+        /// <summary>Makes a prefab: an object that is not in the scene and does not wake, whose copies are.</summary>
+        public static GameObject CreatePrefab(string name)
+        {
+            var prefab = new GameObject(name, false);
+            Objects.Remove(prefab);
+            return prefab;
+        }
+
         /// <summary>Puts an asset (a prefab, a sprite, a text) where Resources.Load finds it.</summary>
         public static void RegisterResource(string path, Object asset) => Assets[path] = asset;
 

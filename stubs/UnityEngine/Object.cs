@@ -127,7 +127,7 @@ namespace UnityEngine
                 bool engineType = t.Namespace != null && t.Namespace.StartsWith("UnityEngine");
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly && !engineType || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly && !engineType || f.IsDefined(typeof(NonSerializedAttribute))) continue;
                     if (!engineType && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (!engineType && !IsSerializable(f.FieldType)) continue;
                     f.SetValue(to, CopyValue(f.GetValue(from), map, engineType));

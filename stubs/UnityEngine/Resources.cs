@@ -18,7 +18,7 @@ namespace UnityEngine
             var file = Directory.Exists(folder) ? Directory.GetFiles(folder, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
             if (file != null && systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
                 return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
-            if (typeof(GameObject).IsAssignableFrom(systemTypeInstance) || typeof(Component).IsAssignableFrom(systemTypeInstance) || systemTypeInstance == typeof(Object)
+            if (typeof(TextAsset).IsAssignableFrom(systemTypeInstance) || typeof(GameObject).IsAssignableFrom(systemTypeInstance) || typeof(Component).IsAssignableFrom(systemTypeInstance) || systemTypeInstance == typeof(Object)
                 || systemTypeInstance.IsAbstract || systemTypeInstance.GetConstructor(Type.EmptyTypes) == null)
                 return null;
             var blank = (Object)Activator.CreateInstance(systemTypeInstance);
