@@ -1,4 +1,5 @@
-// Stand-in for DOTween (DG.Tweening): tweens and sequences that the player loop advances every frame in scaled time.
+// Stand-in for DOTween (DG.Tweening): tweens and sequences that the player loop advances every frame in scaled time;
+// in safe mode, as by default, a tween whose target is missing is killed with a warning.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,7 +20,16 @@ namespace DG.Tweening
         {
             Engine.Updated += () =>
             {
-                foreach (var tween in Active.ToArray()) if (tween.active && tween.parent == null) tween.Advance(Time.deltaTime);
+                foreach (var tween in Active.ToArray())
+                {
+                    if (!tween.active || tween.parent != null) continue;
+                    try { tween.Advance(Time.deltaTime); }
+                    catch (NullReferenceException e)
+                    {
+                        Debug.LogWarning("DOTween: the target of a tween is missing; the tween was killed (" + e.Message + ")");
+                        tween.Kill();
+                    }
+                }
             };
             Engine.Resetting += Active.Clear;
         }

@@ -10,6 +10,8 @@ namespace UnityEngine
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Pivot = new Vector2(0.5f, 0.5f);
         Vector2 m_SizeDelta = new Vector2(100f, 100f);
 
+        public enum Axis { Horizontal, Vertical }
+
         Rect ParentRect => parent is RectTransform p ? p.rect : default;
 
         // Where the pivot sits in the parent when anchoredPosition is zero.
@@ -64,6 +66,15 @@ namespace UnityEngine
                 sizeDelta -= offset;
                 anchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
             }
+        }
+
+        /// <summary>Makes the rect this size along the axis, whatever its anchors.</summary>
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            int i = (int)axis;
+            var delta = m_SizeDelta;
+            delta[i] = size - ParentRect.size[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
+            sizeDelta = delta;
         }
 
         /// <summary>Bottom left, top left, top right, bottom right, in world space.</summary>

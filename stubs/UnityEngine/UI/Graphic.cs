@@ -4,9 +4,13 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : MonoBehaviour
     {
+        static Material s_DefaultUI;
         [SerializeField] Color m_Color = Color.white;
+        [SerializeField] Material m_Material;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
+        // With none set, the default UI material that every such Graphic shares.
+        public virtual Material material { get => m_Material != null ? m_Material : s_DefaultUI ??= new Material(Shader.Find("UI/Default")); set => m_Material = value; }
         public RectTransform rectTransform => (RectTransform)transform;
     }
 

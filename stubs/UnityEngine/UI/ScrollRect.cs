@@ -12,7 +12,10 @@ namespace UnityEngine.UI
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         [SerializeField] RectTransform m_Content, m_Viewport;
+        public enum MovementType { Unrestricted, Elastic, Clamped }
+
         [SerializeField] bool m_Horizontal = true, m_Vertical = true;
+        [SerializeField] MovementType m_MovementType = MovementType.Elastic;
         [SerializeField] Scrollbar m_HorizontalScrollbar, m_VerticalScrollbar;
         [NonSerialized] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         Vector2 m_PrevPosition;
@@ -23,6 +26,7 @@ namespace UnityEngine.UI
         public RectTransform viewRect => m_Viewport != null ? m_Viewport : (RectTransform)transform;
         public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
         public bool vertical { get => m_Vertical; set => m_Vertical = value; }
+        public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
         public Scrollbar horizontalScrollbar { get => m_HorizontalScrollbar; set => m_HorizontalScrollbar = value; }
         public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set => m_VerticalScrollbar = value; }
         public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
