@@ -1,7 +1,9 @@
 // The start: plays Unity's part for the boot scene. It creates the scene's objects as the scene file holds them,
 // loads it as build scene 0, steps frames and prints the log; Escape quits, as on the device.
+using System.Reflection;
 using DesertWars;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
@@ -11,10 +13,35 @@ public static class BootScene
 
     public static void Build()
     {
+        new GameObject("Main Camera", typeof(Camera), typeof(CameraStack)).tag = "MainCamera";
+        new GameObject("Garage Camera", typeof(Camera), typeof(SwitchCamerasWithAnim)).GetComponent<Camera>().enabled = false;
+        new GameObject("FixUIDisappear", typeof(FixUIDisappear));
         new GameObject("Initializer", typeof(Initializer));
+        Load<MusicController>("MusicController", "_menuMusic", Music("MenuMusic"), "_battleMusic", new[] { Music("BattleMusic1"), Music("BattleMusic2") });
+        Load<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", new AudioMixer());
         new GameObject("ScatterRoot", typeof(ScatterRoot));
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
         new GameObject("EventSystem", typeof(EventSystem));
+    }
+
+    // An object whose serialized fields the scene sets: the loader sets them by name before the object wakes.
+    static T Load<T>(string name, params object[] fields) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var component = go.AddComponent<T>();
+        for (int i = 0; i < fields.Length; i += 2)
+            typeof(T).GetField((string)fields[i], BindingFlags.Instance | BindingFlags.NonPublic).SetValue(component, fields[i + 1]);
+        go.SetActive(true);
+        return component;
+    }
+
+    static AudioSource Music(string name)
+    {
+        var source = new GameObject(name).AddComponent<AudioSource>();
+        source.enabled = false;
+        source.volume = 0f;
+        return source;
     }
 
     public static void Load()

@@ -3,6 +3,9 @@ using UnityEngine;
 
 public partial class AdsButtonTweener : MonoBehaviour
 {
+    [SerializeField] private Transform _targetPosition;
+    private Vector3 _originalPosition;
+
     void Awake()
     {
         // Rest position is captured once; Hide always returns here.

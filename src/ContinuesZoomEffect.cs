@@ -4,6 +4,11 @@ using UnityEngine;
 
 public partial class ContinuesZoomEffect : MonoBehaviour
 {
+    [SerializeField] private float _scale;
+    [SerializeField] private float _duration;
+    [SerializeField] private Ease _ease;
+    private Tweener _zooming;
+
     private void OnEnable()
     {
         // Kills the loop left over from the previous enable so two yoyo tweens never fight over

@@ -6,6 +6,14 @@ using UnityEngine.EventSystems;
 [RequireComponent(typeof(Button))]
 public partial class SimpleButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 {
+    [SerializeField] private RectTransform _pressed;
+    [SerializeField] private RectTransform _pressedText;
+    private ButtonState _state;
+    private Vector3 _initialPosition;
+    private Vector3 _pressedPosition;
+    private Vector3 _initialTextPosition;
+    private Vector3 _pressedTextPosition;
+
     public ButtonState State
     {
         get

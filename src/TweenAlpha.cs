@@ -6,6 +6,8 @@ using UnityEngine.UI;
 
 public partial class TweenAlpha : MonoBehaviour
 {
+    private Material _material;
+
     void OnEnable()
     {
         // Kills every running DOTween tween in the game, not only this object's.

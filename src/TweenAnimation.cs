@@ -5,6 +5,12 @@ using Random = UnityEngine.Random;
 
 public partial class TweenAnimation : MonoBehaviour
 {
+    [SerializeField] private RectTransform _target;
+    [SerializeField] private RectTransform _effect;
+    [SerializeField] private float _duration;
+    [SerializeField] private float _backDuration;
+    private Sequence _seq;
+
     private void OnEnable()
     {
         TryToKillSeq();

@@ -8,7 +8,16 @@ using Random = UnityEngine.Random;
 
 public partial class TweenToPosition : MonoBehaviour
 {
-    void Start()
+    [SerializeField] private Vector2 _offset;
+    [SerializeField] private bool _playOnStart;
+    [SerializeField] private float _delay;
+    [SerializeField] private float _durationToOrigin;
+    [SerializeField] private float _durationToAway;
+    [SerializeField] private GameObject _scrollRect;
+    private Vector3 _origin;
+    private Vector3 _away;
+
+    void Awake()
     {
         DOTween.Init();
 

@@ -6,6 +6,8 @@ namespace DesertWars
 {
     public partial class AudioMixerSettingsLoader : MonoBehaviour
     {
+        [SerializeField] private AudioMixer _audioMixer;
+
         private void Start()
         {
             // Keys that were never saved read as 0, which is passed as the mixer value.

@@ -1,12 +1,19 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using UnityEngine.Serialization;
 
 namespace DesertWars
 {
     public partial class DiagonalCutSlider : MonoBehaviour
     {
+        public float MyValue;
+        public float MaxValue;
+        [SerializeField] private bool _inversePoints;
+        [SerializeField] private TMP_Text _points;
+        [SerializeField] private RectTransform _parentFill;
+        [SerializeField] private Image _corner;
+        [SerializeField] private RectTransform _fill;
+
         [ContextMenu("OnValueChange")]
         public void OnValueChange()
         {

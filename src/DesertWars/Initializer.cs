@@ -1,3 +1,4 @@
+using UnityDI;
 using UnityEngine;
 
 namespace DesertWars
@@ -10,6 +11,7 @@ namespace DesertWars
         private void Awake()
         {
             Instance = this;
+            ContainerHolder.Container.RegisterInstance(FindObjectOfType<SwitchCamerasWithAnim>());
             Debug.Log("Initializer: services registered");
         }
     }

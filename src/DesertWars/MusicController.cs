@@ -1,6 +1,5 @@
 using DesertWars;
 using DG.Tweening;
-using LordaraLib.TaskQueueLib;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -8,6 +7,11 @@ namespace DesertWars
 {
     public partial class MusicController : MonoBehaviour
     {
+        [SerializeField] private AudioSource _menuMusic;
+        [SerializeField] private AudioSource[] _battleMusic;
+        private AudioSource currentMusic;
+        private Tweener _tweener;
+
         private void Start()
         {
             SceneManager.activeSceneChanged += SceneManagerOnActiveSceneChanged;

@@ -8,6 +8,15 @@ namespace DesertWars
 {
 	public partial class SwitchCamerasWithAnim : MonoBehaviour
 	{
+		FixUIDisappear fixUIDisappear;
+
+		// The garage camera is the one this sits on; it joins the menu's shared camera stack while shown.
+		void Awake()
+		{
+			_camera = GetComponent<Camera>();
+			_stack = CameraStack.Cameras;
+		}
+
 		/// <summary>
 		/// Guards Show so a second call before Hide does not push the same camera onto the stack
 		/// again.

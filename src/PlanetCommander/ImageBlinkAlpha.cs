@@ -6,6 +6,17 @@ namespace PlanetCommander
 {
     public partial class ImageBlinkAlpha : MonoBehaviour
     {
+        [SerializeField] private Image _targetImage;
+        [SerializeField] private float _minAlpha;
+        [SerializeField] private float _maxAlpha;
+        [SerializeField] private float _blinkPeriod;
+        [SerializeField] private bool _inverseBlink;
+        [SerializeField] private bool _randomDelay;
+        [SerializeField] private bool _disableOnComplete;
+        [SerializeField] private int _loops;
+        private Color _initialColor;
+        private Sequence _seq;
+
         private void OnEnable()
         {
             StartBlink();

@@ -5,6 +5,19 @@ namespace PlanetCommander
 {
     public partial class ImageBlinkEffect : MonoBehaviour
     {
+        [SerializeField] private Transform _target;
+        [SerializeField] private Transform _parent;
+        [SerializeField] private Transform _onCompleteEffectTarget;
+        [SerializeField] private bool _leftToRight;
+        [SerializeField] private float _delay;
+        [SerializeField] private float _randomDelayMin;
+        [SerializeField] private float _randomDelayMax;
+        [SerializeField] private float _speed;
+        [SerializeField] private float _blinkInterval;
+        private Vector3 _originalPosition;
+        private Vector3 _endPosition;
+        private Sequence _sequence;
+
         private void Awake()
         {
             if(_target != null)
