@@ -5,6 +5,7 @@ using DesertWars;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityStandardAssets.ImageEffects;
@@ -15,33 +16,44 @@ public static class BootScene
 
     public static void Build()
     {
-        var ui = Add<Gui>("UI", null,
-            "_canvas", Add<Canvas>("Canvas", null), "_popUpCanvas", Add<Canvas>("PopUpCanvas", null), "_uiCamera", Add<Camera>("UICamera", null));
-        var rarity = Add<Rarity>("Rarity", null, "_rarityContainers", new[]
+        var ui = Add<Gui>("UI", "_canvas", Add<Canvas>("Canvas"), "_popUpCanvas", Add<Canvas>("PopUpCanvas"), "_uiCamera", Add<Camera>("UICamera"));
+        var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
         {
             new LootboxContentDescription { Color = new Color(0.8f, 0.8f, 0.8f), ColorWithAlpha = new Color(0.8f, 0.8f, 0.8f, 0.5f) },
             new LootboxContentDescription { Color = new Color(0.2f, 0.5f, 1f), ColorWithAlpha = new Color(0.2f, 0.5f, 1f, 0.5f) },
             new LootboxContentDescription { Color = new Color(0.6f, 0.3f, 0.9f), ColorWithAlpha = new Color(0.6f, 0.3f, 0.9f, 0.5f) },
             new LootboxContentDescription { Color = new Color(1f, 0.6f, 0.1f), ColorWithAlpha = new Color(1f, 0.6f, 0.1f, 0.5f) }
         });
-        Add<Initializer>("Initializer", null, "_gui", ui, "_rarity", rarity);
+        var garage = new GameObject("Garage Camera", typeof(Camera), typeof(SwitchCamerasWithAnim));
+        garage.GetComponent<Camera>().enabled = false;
+        new GameObject("FixUIDisappear", typeof(FixUIDisappear));
+        Add<Initializer>("Initializer", "_gui", ui, "_rarity", rarity, "_switchCamerasWithAnim", garage.GetComponent<SwitchCamerasWithAnim>());
+        new GameObject("Main Camera", typeof(Camera), typeof(CameraStack), typeof(BlurOptimized), typeof(MainCameraBlurController)).tag = "MainCamera";
+        Add<MusicController>("MusicController", "_menuMusic", Music("MenuMusic"), "_battleMusic", new[] { Music("BattleMusic1"), Music("BattleMusic2") });
+        Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", new AudioMixer());
         new GameObject("ScatterRoot", typeof(ScatterRoot));
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
         new GameObject("EventSystem", typeof(EventSystem));
-        var mainCamera = new GameObject("Main Camera", typeof(Camera), typeof(BlurOptimized), typeof(MainCameraBlurController)) { tag = "MainCamera" };
     }
 
     // As the scene loader does: the object is made, its serialized fields set by name, then it wakes.
-    public static T Add<T>(string name, Transform parent, params object[] fields) where T : Component
+    public static T Add<T>(string name, params object[] fields) where T : Component
     {
         var go = new GameObject(name);
         go.SetActive(false);
-        go.transform.SetParent(parent, false);
         var component = go.AddComponent<T>();
         for (int i = 0; i < fields.Length; i += 2)
             typeof(T).GetField((string)fields[i], BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, fields[i + 1]);
         go.SetActive(true);
         return component;
+    }
+
+    static AudioSource Music(string name)
+    {
+        var source = new GameObject(name).AddComponent<AudioSource>();
+        source.enabled = false;
+        source.volume = 0f;
+        return source;
     }
 
     public static void Load()

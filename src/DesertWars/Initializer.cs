@@ -12,6 +12,7 @@ namespace DesertWars
     {
         [SerializeField] private Gui _gui;
         [SerializeField] private Rarity _rarity;
+        [SerializeField] private SwitchCamerasWithAnim _switchCamerasWithAnim;
 
         public static Initializer Instance { get; private set; }
 
@@ -21,6 +22,7 @@ namespace DesertWars
             var container = ContainerHolder.Container;
             container.RegisterInstance(_gui);
             container.RegisterInstance(_rarity);
+            container.RegisterInstance(_switchCamerasWithAnim);
             container.RegisterInstance(new LocalizationData(JsonConvert.DeserializeObject<LocalizationDefContainer>(Resources.Load<TextAsset>("Localization").text)));
             container.RegisterInstance(new SpritesDatabase());
             Debug.Log("Initializer: services registered");
