@@ -42,13 +42,25 @@ public static class BootScene
         var go = new GameObject(name);
         go.SetActive(false);
         var component = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2)
-            typeof(T).GetField((string)fields[i], BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, fields[i + 1]);
+        for (int i = 0; i < fields.Length; i += 2) Set(component, (string)fields[i], fields[i + 1]);
         go.SetActive(true);
         return component;
     }
 
-    static AudioSource Music(string name)
+    // A serialized field, declared on the object's class or a base of it, set by name.
+    public static void Set(object target, string field, object value)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f == null) continue;
+            f.SetValue(target, value);
+            return;
+        }
+        throw new System.MissingFieldException(target.GetType().Name, field);
+    }
+
+    public static AudioSource Music(string name)
     {
         var source = new GameObject(name).AddComponent<AudioSource>();
         source.enabled = false;

@@ -207,7 +207,6 @@ public class EffectsTests : SceneTest
     [Fact]
     public void FlareProxyRegistersWhileEnabledAndReportsItsColour()
     {
-        FlareProxy.Instances.Clear();
         Engine.Step(0.1f);
         var a = Make<FlareProxy>("A", "_color", new Color32(255, 200, 0, 255));
         var b = Make<FlareProxy>("B");
@@ -221,7 +220,6 @@ public class EffectsTests : SceneTest
     [Fact]
     public void FlaresRendererBuildsTheFlareMeshAndCompositesItInOnRenderImage()
     {
-        FlareProxy.Instances.Clear();
         var quad = new Mesh { vertices = new Vector3[4], uv = new Vector2[4], triangles = new[] { 0, 1, 2, 0, 2, 3 } };
         var blur = NewMaterial();
         var flares = Make<Camera>("Camera").gameObject.AddComponent<FlaresRenderer>();

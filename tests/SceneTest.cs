@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityDI;
 using UnityEngine;
 using Xunit;
@@ -15,25 +14,8 @@ public abstract class SceneTest
         ContainerHolder.Container = new Container();
     }
 
-    protected static T Make<T>(string name, params object[] fields) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2) Set(component, (string)fields[i], fields[i + 1]);
-        go.SetActive(true);
-        return component;
-    }
+    // Built as the scene loader builds the boot scene.
+    protected static T Make<T>(string name, params object[] fields) where T : Component => BootScene.Add<T>(name, fields);
 
-    protected static void Set(object target, string field, object value)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f == null) continue;
-            f.SetValue(target, value);
-            return;
-        }
-        throw new System.MissingFieldException(target.GetType().Name, field);
-    }
+    protected static void Set(object target, string field, object value) => BootScene.Set(target, field, value);
 }

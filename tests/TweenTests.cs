@@ -162,14 +162,6 @@ public class TweenTests : SceneTest
         Near(Vector3.one, text.transform.localScale);
     }
 
-    static AudioSource Music(string name)
-    {
-        var source = new GameObject(name).AddComponent<AudioSource>();
-        source.enabled = false;
-        source.volume = 0f;
-        return source;
-    }
-
     [Fact]
     public void MusicControllerFadesMenuMusicInMainAndStopMusicFadesItOut()
     {
@@ -178,8 +170,8 @@ public class TweenTests : SceneTest
         MusicController music = null;
         Engine.RegisterScene("Main", () =>
         {
-            menu = Music("Menu");
-            battle = new[] { Music("Battle1"), Music("Battle2") };
+            menu = BootScene.Music("Menu");
+            battle = new[] { BootScene.Music("Battle1"), BootScene.Music("Battle2") };
             music = Make<MusicController>("Music", "_menuMusic", menu, "_battleMusic", battle);
         });
         SceneManager.LoadScene("Main");
