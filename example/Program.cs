@@ -1,22 +1,31 @@
 // The start: plays Unity's part for the boot scene. It creates the scene's objects as the scene file holds them,
 // loads it as build scene 0, steps frames and prints the log; Escape quits, as on the device.
+using System.Collections.Generic;
 using System.Reflection;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using UnityStandardAssets.ImageEffects;
 
 public static class BootScene
 {
-    public const string Name = "Boot";
+    public const string Name = "Main";
 
     public static void Build()
     {
-        var ui = Add<Gui>("UI", "_canvas", Add<Canvas>("Canvas"), "_popUpCanvas", Add<Canvas>("PopUpCanvas"), "_uiCamera", Add<Camera>("UICamera"));
+        var ui = Add<Gui>("UI", "_canvas", Add<Canvas>("Canvas"), "_popUpCanvas", Add<Canvas>("PopUpCanvas"), "_uiCamera", Add<Camera>("UICamera"), "_screens", new List<GameObject>
+        {
+            ScreenPrefab<ProfileScreen>(),
+            ScreenPrefab<MessageBoxScreen>("_caption", typeof(TextMeshProUGUI), "_description", typeof(TextMeshProUGUI), "_buttonA", typeof(Button), "_buttonALabel", typeof(TextMeshProUGUI)),
+            ScreenPrefab<GenericMessageBoxScreen>("_icon", typeof(Image), "_caption", typeof(TextMeshProUGUI), "_description", typeof(TextMeshProUGUI), "_buttonA", typeof(Button),
+                "_buttonALabel", typeof(TextMeshProUGUI), "_buttonB", typeof(Button), "_buttonBLabel", typeof(TextMeshProUGUI), "_tapAnywhere", typeof(Button))
+        });
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
         {
             new LootboxContentDescription { Color = new Color(0.8f, 0.8f, 0.8f), ColorWithAlpha = new Color(0.8f, 0.8f, 0.8f, 0.5f) },
@@ -58,6 +67,20 @@ public static class BootScene
             return;
         }
         throw new System.MissingFieldException(target.GetType().Name, field);
+    }
+
+    // A screen prefab as Gui._screens holds it: each serialized field is a child part of the given type. Gui makes a copy when it is shown.
+    public static GameObject ScreenPrefab<T>(params object[] parts) where T : Component
+    {
+        var prefab = Engine.CreatePrefab(typeof(T).Name);
+        var screen = prefab.AddComponent<T>();
+        for (int i = 0; i < parts.Length; i += 2)
+        {
+            var part = new GameObject(((string)parts[i]).TrimStart('_'));
+            part.transform.SetParent(prefab.transform, false);
+            Set(screen, (string)parts[i], part.AddComponent((System.Type)parts[i + 1]));
+        }
+        return prefab;
     }
 
     public static AudioSource Music(string name)

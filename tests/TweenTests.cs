@@ -165,17 +165,10 @@ public class TweenTests : SceneTest
     [Fact]
     public void MusicControllerFadesMenuMusicInMainAndStopMusicFadesItOut()
     {
-        AudioSource menu = null;
-        AudioSource[] battle = null;
-        MusicController music = null;
-        Engine.RegisterScene("Main", () =>
-        {
-            menu = BootScene.Music("Menu");
-            battle = new[] { BootScene.Music("Battle1"), BootScene.Music("Battle2") };
-            music = Make<MusicController>("Music", "_menuMusic", menu, "_battleMusic", battle);
-        });
-        SceneManager.LoadScene("Main");
-        Engine.Step(0f);
+        BootScene.Load();
+        var music = Object.FindObjectOfType<MusicController>();
+        var menu = GameObject.Find("MenuMusic").GetComponent<AudioSource>();
+        var battle = new[] { GameObject.Find("BattleMusic1").GetComponent<AudioSource>(), GameObject.Find("BattleMusic2").GetComponent<AudioSource>() };
         Engine.Step(1f);
         Assert.True(menu.enabled);
         Assert.Equal(1f, menu.volume, 3);

@@ -31,14 +31,10 @@ public class UiFrameworkTests : SceneTest
         ContainerHolder.Container.RegisterInstance(_localization);
     }
 
+    List<GameObject> Screens => (List<GameObject>)typeof(Gui).GetField("_screens", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_gui);
+
     // A screen prefab the GUI makes on demand.
-    T ScreenPrefab<T>(string name) where T : Component
-    {
-        var prefab = Engine.CreatePrefab(name);
-        var screen = prefab.AddComponent<T>();
-        ((List<GameObject>)typeof(Gui).GetField("_screens", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(_gui)).Add(prefab);
-        return screen;
-    }
+    void ScreenPrefab<T>() where T : Component => Screens.Add(BootScene.ScreenPrefab<T>());
 
     static GameObject Child(string name, Component parent)
     {
@@ -232,14 +228,29 @@ public class UiFrameworkTests : SceneTest
     public void ProfileScreenButtonsClickAndCloseHidesIt()
     {
         Boot();
-        var prefab = ScreenPrefab<ProfileScreen>("ProfileScreen");
-        Child("Hidden", prefab).AddComponent<Button>().gameObject.SetActive(false);
+        Child("Hidden", Screens.Find(s => s.GetComponent<ProfileScreen>() != null).transform).AddComponent<Button>().gameObject.SetActive(false);
         var profile = _gui.Show<ProfileScreen>();
         profile.GetComponentInChildren<Button>(true).onClick.Invoke();
         Assert.Equal(new[] { "UiClick" }, MasterAudio.Played);
         profile.Close();
         Assert.False(profile.gameObject.activeSelf);
         Assert.Null(_gui.TopScreen);
+    }
+
+    [Fact]
+    public void BootUiOpensTheMessageBoxesAndTheProfileScreen()
+    {
+        Boot();
+        bool ok = false;
+        var box = GenericMessageBoxScreen.Show(new GenericMessageBoxDef { Caption = "Offline", ButtonALabel = "OK", ButtonAAction = () => ok = true });
+        Assert.Equal((Component)box, _gui.TopDialog);
+        Assert.False(box.transform.Find("buttonB").gameObject.activeSelf);
+        box.transform.Find("buttonA").GetComponent<Button>().onClick.Invoke();
+        Assert.True(ok);
+        var message = MessageBoxScreen.Show(new MessageBoxDef { Caption = "Sale" });
+        Assert.Equal("Sale", message.transform.Find("caption").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal((Component)message, _gui.TopDialog);
+        Assert.Equal((Component)_gui.Show<ProfileScreen>(), _gui.TopScreen);
     }
 
     [Fact]
@@ -255,8 +266,7 @@ public class UiFrameworkTests : SceneTest
     public void ScreenTasksShowHideAndCloseInQueueOrder()
     {
         Boot();
-        ScreenPrefab<ProfileScreen>("ProfileScreen");
-        ScreenPrefab<LoadingScreen>("LoadingScreen");
+        ScreenPrefab<LoadingScreen>();
         bool done = false;
         var queue = new TaskQueue { OnQueueComplete = () => done = true };
         queue.AddTask(new TaskShowScreen<LoadingScreen>(GuiScreenType.Overlay));
@@ -284,8 +294,7 @@ public class UiFrameworkTests : SceneTest
     {
         Boot();
         var blur = GameObject.FindWithTag("MainCamera").GetComponent<BlurOptimized>();
-        ScreenPrefab<MainMenuScreen>("MainMenuScreen");
-        ScreenPrefab<ProfileScreen>("ProfileScreen");
+        ScreenPrefab<MainMenuScreen>();
         _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
         Assert.False(blur.enabled);
         _gui.Show<ProfileScreen>(GuiScreenType.SetupCarScreen);
@@ -300,8 +309,7 @@ public class UiFrameworkTests : SceneTest
     public void GuiKeepsDialogsAboveScreensAndReusesOrRemakesThem()
     {
         Boot();
-        ScreenPrefab<ProfileScreen>("ProfileScreen");
-        ScreenPrefab<MainMenuScreen>("MainMenuScreen");
+        ScreenPrefab<MainMenuScreen>();
         var menu = _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
         var dialog = _gui.Show<ProfileScreen>(GuiScreenType.Dialog, false);
         Assert.Equal(_gui.PopUpCanvas.transform, dialog.transform.parent);
