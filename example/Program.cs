@@ -3,8 +3,11 @@
 using System.Collections.Generic;
 using System.Reflection;
 using DesertWars;
+using LordaraLib.SharedLogic;
+using LordaraLib.SharedLogic.Defs;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
+using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -24,7 +27,10 @@ public static class BootScene
             ScreenPrefab<ProfileScreen>(),
             ScreenPrefab<MessageBoxScreen>("_caption", typeof(TextMeshProUGUI), "_description", typeof(TextMeshProUGUI), "_buttonA", typeof(Button), "_buttonALabel", typeof(TextMeshProUGUI)),
             ScreenPrefab<GenericMessageBoxScreen>("_icon", typeof(Image), "_caption", typeof(TextMeshProUGUI), "_description", typeof(TextMeshProUGUI), "_buttonA", typeof(Button),
-                "_buttonALabel", typeof(TextMeshProUGUI), "_buttonB", typeof(Button), "_buttonBLabel", typeof(TextMeshProUGUI), "_tapAnywhere", typeof(Button))
+                "_buttonALabel", typeof(TextMeshProUGUI), "_buttonB", typeof(Button), "_buttonBLabel", typeof(TextMeshProUGUI), "_tapAnywhere", typeof(Button)),
+            TokenPacksScreenPrefab(),
+            TooltipPopupPrefab(),
+            ChipPickerPrefab()
         });
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
         {
@@ -36,7 +42,8 @@ public static class BootScene
         var garage = new GameObject("Garage Camera", typeof(Camera), typeof(SwitchCamerasWithAnim));
         garage.GetComponent<Camera>().enabled = false;
         new GameObject("FixUIDisappear", typeof(FixUIDisappear));
-        Add<Initializer>("Initializer", "_gui", ui, "_rarity", rarity, "_switchCamerasWithAnim", garage.GetComponent<SwitchCamerasWithAnim>());
+        var definitions = Add<DefinitionsContainer>("Definitions", "_definitions", Json<Definitions>("Definitions"), "_localizationDefContainer", Json<LocalizationDefContainer>("Localization"));
+        Add<Initializer>("Initializer", "_gui", ui, "_rarity", rarity, "_switchCamerasWithAnim", garage.GetComponent<SwitchCamerasWithAnim>(), "_definitionsContainer", definitions);
         new GameObject("Main Camera", typeof(Camera), typeof(CameraStack), typeof(BlurOptimized), typeof(MainCameraBlurController)).tag = "MainCamera";
         Add<MusicController>("MusicController", "_menuMusic", Music("MenuMusic"), "_battleMusic", new[] { Music("BattleMusic1"), Music("BattleMusic2") });
         Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", new AudioMixer());
@@ -52,6 +59,7 @@ public static class BootScene
         go.SetActive(false);
         var component = go.AddComponent<T>();
         for (int i = 0; i < fields.Length; i += 2) Set(component, (string)fields[i], fields[i + 1]);
+        (component as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         go.SetActive(true);
         return component;
     }
@@ -72,16 +80,63 @@ public static class BootScene
     // A screen prefab as Gui._screens holds it: each serialized field is a child part of the given type. Gui makes a copy when it is shown.
     public static GameObject ScreenPrefab<T>(params object[] parts) where T : Component
     {
-        var prefab = Engine.CreatePrefab(typeof(T).Name);
-        var screen = prefab.AddComponent<T>();
+        return Parts(Engine.CreatePrefab(typeof(T).Name).AddComponent<T>(), parts).gameObject;
+    }
+
+    // Each serialized field of the component set to a new child object (for a GameObject field) or to a component on it.
+    public static T Parts<T>(T component, params object[] parts) where T : Component
+    {
         for (int i = 0; i < parts.Length; i += 2)
         {
-            var part = new GameObject(((string)parts[i]).TrimStart('_'));
-            part.transform.SetParent(prefab.transform, false);
-            Set(screen, (string)parts[i], part.AddComponent((System.Type)parts[i + 1]));
+            var part = Child(((string)parts[i]).TrimStart('_'), component.transform);
+            var type = (System.Type)parts[i + 1];
+            Set(component, (string)parts[i], type == typeof(GameObject) ? part : (object)part.AddComponent(type));
         }
+        return component;
+    }
+
+    public static GameObject Child(string name, Transform parent)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent, false);
+        return child;
+    }
+
+    // A token pack card: its button, the item's icon on a blur of its rarity colour, the amounts and the price.
+    static TokenPackItem TokenPack(Transform parent)
+    {
+        var pack = Parts(Child("Pack", parent).AddComponent<TokenPackItem>(), "icon", typeof(Image), "blur", typeof(Image),
+            "packAmountText", typeof(TextMeshProUGUI), "packFreeAmountText", typeof(TextMeshProUGUI), "priceText", typeof(TextMeshProUGUI));
+        Set(pack, "button", pack.GetComponent<Button>());
+        return pack;
+    }
+
+    static GameObject TokenPacksScreenPrefab()
+    {
+        var prefab = ScreenPrefab<TokenPacksScreen>("_closeButton", typeof(Button), "_onTapButton", typeof(Button), "_blocker", typeof(GameObject), "_screenContainer", typeof(RectTransform));
+        Set(prefab.GetComponent<TokenPacksScreen>(), "prefab", TokenPack(Child("Packs", prefab.transform).transform));
+        Set(prefab.GetComponent<TokenPacksScreen>(), "unlockPrefab", TokenPack(prefab.transform));
         return prefab;
     }
+
+    // The hint's box is 400 x 160.
+    static GameObject TooltipPopupPrefab()
+    {
+        var prefab = ScreenPrefab<TooltipPopup>("_close", typeof(Button), "_popup", typeof(RectTransform), "_arrow", typeof(RectTransform), "_text", typeof(TextMeshProUGUI));
+        ((RectTransform)prefab.transform.Find("popup")).sizeDelta = new Vector2(400, 160);
+        return prefab;
+    }
+
+    static GameObject ChipPickerPrefab()
+    {
+        var prefab = ScreenPrefab<ChipPicker>("_content", typeof(RectTransform));
+        var chip = Parts(Child("Chip", prefab.transform.Find("content")).AddComponent<ChipItem>(), "_selected", typeof(GameObject), "_name", typeof(TextMeshProUGUI), "_installed", typeof(GameObject));
+        chip.gameObject.SetActive(false);
+        Set(prefab.GetComponent<ChipPicker>(), "_chipPrefab", chip);
+        return prefab;
+    }
+
+    static T Json<T>(string resource) => JsonConvert.DeserializeObject<T>(Resources.Load<TextAsset>(resource).text);
 
     public static AudioSource Music(string name)
     {

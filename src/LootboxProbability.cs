@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
+using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using UnityDI;
@@ -7,6 +10,23 @@ using UnityEngine;
 
 public partial class LootboxProbability : MonoBehaviour
 {
+	[Inject] private LocalizationData _localization;
+	[Inject] private Definitions _definitions;
+
+	private SortedDictionary<string, float> common => DropTable("chest_free");
+	private SortedDictionary<string, float> rare => DropTable("chest_golden");
+	private SortedDictionary<string, float> epic => DropTable("chest_mega");
+	private SortedDictionary<string, float> legendary => DropTable("chest_supreme");
+	private SortedDictionary<string, float> battleCrate => DropTable("battle_crate");
+	private IDictionary<string, ChestsRewardDef> _chestsRewardDefs => _definitions.ChestsRewardDefDict;
+
+	// The chest's drop table in the definitions: reward id → chance in percent, in ordinal order of the ids.
+	private SortedDictionary<string, float> DropTable(string chestTag)
+	{
+		return new SortedDictionary<string, float>(_definitions.ChestDropDefs.Where(drop => drop.ChestTag == chestTag)
+			.ToDictionary(drop => drop.RewardId, drop => drop.Chance), StringComparer.Ordinal);
+	}
+
 	private void Awake()
 	{
 		ContainerHolder.Container.BuildUp(this);

@@ -1,19 +1,40 @@
 using System.Collections;
 using System.Linq;
+using System.Text;
 using DarkTonic.MasterAudio;
 using DesertWars;
-using DG.Tweening;
-using Lordara.Utils;
+using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
-using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Purchasing;
 
 public partial class TokenPacksScreen : MonoBehaviour
 {
+    [SerializeField] private Button _closeButton;
+    [SerializeField] private Button _onTapButton;
+    [SerializeField] private TokenPackItem prefab;
+    [SerializeField] private TokenPackItem unlockPrefab;
+    [SerializeField] private GameObject _blocker;
+    [SerializeField] private RectTransform _screenContainer;
+    [SerializeField] private string priceFormat = "{0} {1}";
+
+    [Inject] private Purchaser _purchaser;
+    [Inject] private CarsModule _carsModule;
+    [Inject] private Definitions _defs;
+    [Inject] private SpritesDatabase _spriteDatabase;
+    [Inject] private Rarity _rarity;
+    [Inject] private LocalizationData _localizationData;
+    [Inject] private GameStatisticsModule _gameStatisticsModule;
+    [Inject] private Gui _gui;
+
+    private bool _blocked;
+    private string _itemId;
+    private readonly TokenPackItem[] packItems = new TokenPackItem[3];
+    private BankCardsDef[] currentPacks;
+    private readonly StringBuilder _stringBuilder = new StringBuilder();
+
     /// <summary>
     /// Context-menu hook that only clears _blocked; nothing shown here reads that field.
     /// </summary>

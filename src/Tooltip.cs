@@ -1,14 +1,60 @@
 using System;
+using System.Text;
 using DesertWars;
 using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.Utils;
 [RequireComponent(typeof(Button))]
 public partial class Tooltip : MonoBehaviour
 {
+    public enum TipType
+    {
+        SoftMoney,
+        HardMoney,
+        BattlePoints,
+        Crate,
+        CarToken,
+        WeaponToken,
+        DurabilityParameter,
+        SpeedParameter,
+        RamDamageParameter,
+        MobilityParameter,
+        FirerateParameter,
+        FirerateBeamParameter,
+        ImpulseParameter,
+        BlastRadiusParameter,
+        BurnDamageParameter,
+        DamageParameter,
+        DistanceParameter
+    }
+
+    public enum Side
+    {
+        Up,
+        Down,
+        Left,
+        Right
+    }
+
+    [SerializeField] private Button button;
+    [SerializeField] private Side _side;
+    [SerializeField] private RectTransform _target;
+    [SerializeField] private Vector3 _offset;
+
+    [Inject] private Gui _gui;
+    [Inject] private LocalizationData _localizationData;
+    [Inject] private DefinitionsContainer _definitions;
+    [Inject] private Rarity _rarity;
+
+    private RectTransform _rect;
+    private TipType _tipType;
+    private BaseItem _itemDef;
+    private readonly StringBuilder _stringBuilder = new StringBuilder();
+    private readonly StringBuilder _nameBuilder = new StringBuilder();
+    private TooltipPopup _tooltip;
+
     private void Awake()
     {
         ContainerHolder.Container.BuildUp(this);

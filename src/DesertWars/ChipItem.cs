@@ -1,13 +1,24 @@
-using DesertWars;
+using LordaraLib.SharedLogic.Modules;
 using TMPro;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace DesertWars
 {
     public partial class ChipItem : MonoBehaviour
     {
+        [SerializeField] private GameObject _selected;
+        [SerializeField] private TextMeshProUGUI _name;
+        [SerializeField] private GameObject _installed;
+
+        [Inject] private Rarity _rarity;
+        [Inject] private ChipModule _chipModule;
+
+        private bool _isSeleted;
+        private int _index;
+        private ChipPicker _chipPicker;
+        private LordaraLib.SharedLogic.Modules.ChipDef _chipDef;
+
         public string InstanceId { get; private set; }
 
         public bool IsSelected

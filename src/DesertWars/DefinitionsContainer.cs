@@ -9,6 +9,9 @@ namespace DesertWars
 {
 	public partial class DefinitionsContainer : MonoBehaviour, ISerializationCallbackReceiver
 	{
+		[SerializeField] private Definitions _definitions;
+		[SerializeField] private LocalizationDefContainer _localizationDefContainer;
+
 		public Definitions Defs => _definitions;
 		public LocalizationDefContainer LocalizationDefContainer => _localizationDefContainer;
 

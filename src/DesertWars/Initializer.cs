@@ -1,4 +1,4 @@
-using LordaraLib.SharedLogic.Defs;
+using System.Collections.Generic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using Newtonsoft.Json;
@@ -13,6 +13,10 @@ namespace DesertWars
         [SerializeField] private Gui _gui;
         [SerializeField] private Rarity _rarity;
         [SerializeField] private SwitchCamerasWithAnim _switchCamerasWithAnim;
+        [SerializeField] private DefinitionsContainer _definitionsContainer;
+
+        private SharedTime _sharedTime;
+        private UpgradesModule _upgradesModule;
 
         public static Initializer Instance { get; private set; }
 
@@ -23,9 +27,41 @@ namespace DesertWars
             container.RegisterInstance(_gui);
             container.RegisterInstance(_rarity);
             container.RegisterInstance(_switchCamerasWithAnim);
-            container.RegisterInstance(new LocalizationData(JsonConvert.DeserializeObject<LocalizationDefContainer>(Resources.Load<TextAsset>("Localization").text)));
+            container.RegisterInstance(_definitionsContainer);
+            var defs = _definitionsContainer.Defs;
+            container.RegisterInstance(defs);
+            container.RegisterInstance(new LocalizationData(_definitionsContainer.LocalizationDefContainer));
             container.RegisterInstance(new SpritesDatabase());
+            _sharedTime = new SharedTime();
+            container.RegisterInstance(_sharedTime);
+
+            // The player's profile: a new player's, as nothing is saved between runs.
+            var profile = Load<UserProfile>("UserProfile");
+            var money = new MoneyModule(defs, profile.Money);
+            var weapons = new WeaponsModule(defs, profile.Weapons, money);
+            var cars = new CarsModule(defs, profile.Cars, money, weapons);
+            _upgradesModule = new UpgradesModule(defs, profile.Upgrades, _sharedTime, money, cars, weapons);
+            container.RegisterInstance(money);
+            container.RegisterInstance(weapons);
+            container.RegisterInstance(cars);
+            container.RegisterInstance(_upgradesModule);
+            container.RegisterInstance(new GameStatisticsModule(defs, profile.Statistics));
+            container.RegisterInstance(new ChipModule(defs, profile.Chips));
+
+            var purchaser = new Purchaser();
+            container.RegisterInstance(purchaser);
+            purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             Debug.Log("Initializer: services registered");
+        }
+
+        private void Update()
+        {
+            _upgradesModule.Update(_sharedTime.Now);
+        }
+
+        private static T Load<T>(string resource)
+        {
+            return JsonConvert.DeserializeObject<T>(Resources.Load<TextAsset>(resource).text);
         }
     }
 }

@@ -5,13 +5,56 @@ using TMPro;
 using LordaraLib.SharedLogic.Modules;
 using UnityEngine.EventSystems;
 using System.Globalization;
-using LordaraLib.Localization;
 using UnityDI;
 
 namespace DesertWars
 {
     public partial class ItemView : MonoBehaviour, IPointerClickHandler
     {
+        [SerializeField] private GameObject _lockedState;
+        [SerializeField] private GameObject _highlight;
+        [SerializeField] private GameObject _readyToUnlockState;
+        [SerializeField] private GameObject _upgradeSliderCanvasGroup;
+        [SerializeField] private GameObject _upgradeLevelTxt;
+        [SerializeField] private Image _icon;
+        [SerializeField] private Image[] _rarityImages;
+        [SerializeField] private TextMeshProUGUI _partsAmount;
+        [SerializeField] private TextMeshProUGUI _upgradeTime;
+        [SerializeField] private TextMeshProUGUI _upgradeLevel;
+        [SerializeField] private Image _upgradeSliderFill;
+        [SerializeField] private Sprite _defaultSliderSprite;
+        [SerializeField] private Sprite _readySliderSprite;
+        [SerializeField] private Color _defaultUpgradeSignColor;
+        [SerializeField] private Color _readyUpgradeSignColor;
+        [SerializeField] private UpgradeMarker _upgradeMarker;
+        [SerializeField] private Material _lockedMaterial;
+        [SerializeField] private ParticleSystem _upgradeInProgress;
+        [SerializeField] private Image _selected;
+        [SerializeField] private Image _equipped;
+
+        [Inject] private CarsModule _carsModule;
+        [Inject] private WeaponsModule _weaponsModule;
+        [Inject] private MoneyModule _moneyModule;
+        [Inject] private UpgradesModule _upgradesModule;
+        [Inject] private SharedTime _sharedTime;
+        [Inject] private SpritesDatabase _spritesDatabase;
+        [Inject] private Rarity _rarity;
+        [Inject] private DefinitionsContainer _definitions;
+        [Inject] private LocalizationData _localization;
+
+        private CarUpgradeDef _currentUpgradeDef;
+        private CarUpgradeDef _carNextUpgrade;
+        private WeaponUpgradeDef _weaponUpgradeDef;
+        private WeaponUpgradeDef _weaponNextUpgrade;
+        private int _tokensCount;
+        private bool _canUpgrade;
+        private float sliderValue;
+        private int _levelValue;
+
+        public string ItemId { get; private set; }
+
+        public event Action<ItemView> OnSelect = EmptySelectHandler;
+
         private void Awake()
         {
             // Dependencies are injected here, before Setup or Update can use the modules.

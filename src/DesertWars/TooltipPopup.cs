@@ -9,6 +9,17 @@ namespace DesertWars
 {
     public partial class TooltipPopup : MonoBehaviour
     {
+        [SerializeField] private Button _close;
+        [SerializeField] private RectTransform _popup;
+        [SerializeField] private RectTransform _arrow;
+        [SerializeField] private TMP_Text _text;
+
+        [Inject] private LordaraLib.UI.Gui _gui;
+
+        private List<Quaternion> _angles;
+        private List<Vector3> _positions;
+        private int _side;
+
         void Awake()
         {
             ContainerHolder.Container.BuildUp(this);

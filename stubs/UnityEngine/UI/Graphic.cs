@@ -10,7 +10,8 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         // With none set, the default UI material that every such Graphic shares.
-        public virtual Material material { get => m_Material != null ? m_Material : s_DefaultUI ??= new Material(Shader.Find("UI/Default")); set => m_Material = value; }
+        public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
+        public virtual Material defaultMaterial => s_DefaultUI ??= new Material(Shader.Find("UI/Default"));
         public RectTransform rectTransform => (RectTransform)transform;
     }
 

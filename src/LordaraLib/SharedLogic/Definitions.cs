@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LordaraLib.SharedLogic.Modules;
+
+namespace LordaraLib.SharedLogic
+{
+    // The game's definitions, as the definitions asset holds them; OnAfterDeserialize builds the lookups by id.
+    [Serializable]
+    public class Definitions
+    {
+        public List<CarDef> CarDefs = new List<CarDef>();
+        public List<WeaponDef> WeaponDefs = new List<WeaponDef>();
+        public List<CarUpgradeDef> CarUpgradeDefs = new List<CarUpgradeDef>();
+        public List<WeaponUpgradeDef> WeaponUpgradeDefs = new List<WeaponUpgradeDef>();
+        public List<SkillDef> SkillDefs = new List<SkillDef>();
+        public List<ChestsRewardDef> ChestsRewardDefs = new List<ChestsRewardDef>();
+        public List<ChestDef> ChestDefs = new List<ChestDef>();
+        public List<ChestDropDef> ChestDropDefs = new List<ChestDropDef>();
+        public List<BankCardsDef> BankCardsDefs = new List<BankCardsDef>();
+        public List<SoftMoneyShopItemDef> SoftMoneyShopItemDefs = new List<SoftMoneyShopItemDef>();
+        public List<ChipDef> ChipDefs = new List<ChipDef>();
+
+        [NonSerialized] public Dictionary<string, CarDef> CarDefDict;
+        [NonSerialized] public Dictionary<string, WeaponDef> WeaponDefDict;
+        [NonSerialized] public Dictionary<string, CarUpgradeDef> CarUpgradeDefDict;
+        [NonSerialized] public Dictionary<string, WeaponUpgradeDef> WeaponUpgradeDefDict;
+        [NonSerialized] public Dictionary<string, SkillDef> SkillDefDict;
+        [NonSerialized] public Dictionary<string, ChestsRewardDef> ChestsRewardDefDict;
+        [NonSerialized] public Dictionary<string, ChipDef> ChipDefDict;
+
+        public void OnAfterDeserialize()
+        {
+            CarDefDict = CarDefs.ToDictionary(def => def.Id);
+            WeaponDefDict = WeaponDefs.ToDictionary(def => def.Id);
+            CarUpgradeDefDict = CarUpgradeDefs.ToDictionary(def => def.Id);
+            WeaponUpgradeDefDict = WeaponUpgradeDefs.ToDictionary(def => def.Id);
+            SkillDefDict = SkillDefs.ToDictionary(def => def.Id);
+            ChestsRewardDefDict = ChestsRewardDefs.ToDictionary(def => def.Id);
+            ChipDefDict = ChipDefs.ToDictionary(def => def.Id);
+        }
+    }
+}

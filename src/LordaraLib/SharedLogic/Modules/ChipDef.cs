@@ -1,0 +1,9 @@
+using System;
+
+namespace LordaraLib.SharedLogic.Modules
+{
+    [Serializable]
+    public class ChipDef : BaseItem
+    {
+    }
+}

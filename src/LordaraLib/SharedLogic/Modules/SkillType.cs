@@ -1,0 +1,9 @@
+namespace LordaraLib.SharedLogic.Modules
+{
+    public enum SkillType
+    {
+        BonusDamageOnCooldown,
+        ExtraRamDamage,
+        AddArmor
+    }
+}

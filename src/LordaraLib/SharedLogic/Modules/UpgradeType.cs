@@ -1,0 +1,8 @@
+namespace LordaraLib.SharedLogic.Modules
+{
+    public enum UpgradeType
+    {
+        Car,
+        Weapon
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace LordaraLib.SharedLogic.Modules
+{
+    // The player's profile, one state per module; a new player starts from Resources/UserProfile.
+    [Serializable]
+    public class UserProfile
+    {
+        public CarsModule.ModuleState Cars = new CarsModule.ModuleState();
+        public WeaponsModule.ModuleState Weapons = new WeaponsModule.ModuleState();
+        public MoneyModule.ModuleState Money = new MoneyModule.ModuleState();
+        public UpgradesModule.ModuleState Upgrades = new UpgradesModule.ModuleState();
+        public GameStatisticsModule.ModuleState Statistics = new GameStatisticsModule.ModuleState();
+        public ChipModule.ModuleState Chips = new ChipModule.ModuleState();
+    }
+}

@@ -1,0 +1,42 @@
+using UnityDI;
+
+namespace LordaraLib.SharedLogicClient
+{
+    // The commands the client sends to the shared logic, one nested class a module; each runs on the player's module.
+    public static class SharedLogicCommand
+    {
+        private static T Module<T>()
+        {
+            return ContainerHolder.Container.Resolve<T>();
+        }
+
+        public static class CarsModule
+        {
+            public static void SetActiveCar(string carId) => Module<SharedLogic.Modules.CarsModule>().SetActiveCar(carId);
+            public static void UnlockCar(string carId) => Module<SharedLogic.Modules.CarsModule>().UnlockCar(carId);
+            public static void SetActiveWeapon(string weaponId) => Module<SharedLogic.Modules.CarsModule>().SetActiveWeapon(weaponId);
+        }
+
+        public static class WeaponsModule
+        {
+            public static void UnlockWeapon(string weaponId) => Module<SharedLogic.Modules.WeaponsModule>().UnlockWeapon(weaponId);
+        }
+
+        public static class UpgradesModule
+        {
+            public static void BuyUpgrade(string upgradeId) => Module<SharedLogic.Modules.UpgradesModule>().BuyUpgrade(upgradeId);
+            public static void SpeedUpUpgrade() => Module<SharedLogic.Modules.UpgradesModule>().SpeedUpUpgrade();
+        }
+
+        public static class MoneyModule
+        {
+            public static bool TryToSpend(int ingame, int real) => Module<SharedLogic.Modules.MoneyModule>().TryToSpend(ingame, real);
+            public static void BuySoftPack(string id) => Module<SharedLogic.Modules.MoneyModule>().BuySoftPack(id);
+        }
+
+        public static class GameStatisticsModule
+        {
+            public static void AddStartedGames() => Module<SharedLogic.Modules.GameStatisticsModule>().AddStartedGames();
+        }
+    }
+}
