@@ -51,10 +51,13 @@ namespace DesertWars
             var purchaser = new Purchaser();
             container.RegisterInstance(purchaser);
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
+            // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over
+            // until it is finished.
+            InvokeRepeating(nameof(UpdateSharedLogic), 1f, 1f);
             Debug.Log("Initializer: services registered");
         }
 
-        private void Update()
+        private void UpdateSharedLogic()
         {
             _upgradesModule.Update(_sharedTime.Now);
         }

@@ -78,7 +78,7 @@ namespace LordaraLib.SharedLogic.Modules
             }
         }
 
-        // Run each frame: installs the running upgrade once its time is over.
+        // Run by the timer check: installs the running upgrade once its time is over.
         public void Update(DateTime now)
         {
             if (State.UpgradeId != null && RemainUpgradeTime(now) <= TimeSpan.Zero)
