@@ -12,6 +12,6 @@ namespace LordaraLib.SharedLogic.Modules
         }
 
         // The module's part of the profile.
-        internal TState State { get; }
+        protected TState State { get; }
     }
 }
