@@ -26,6 +26,7 @@ namespace LordaraLib.SharedLogic.Modules
         public ModuleEvent<string> OnWeaponChanged { get; } = new ModuleEvent<string>();
 
         protected override List<CarUpgradeDef> Upgrades => Defs.CarUpgradeDefs;
+        protected override Dictionary<string, CarUpgradeDef> UpgradeDict => Defs.CarUpgradeDefDict;
 
         public string ActiveCarId => State.ActiveCarId;
 
@@ -45,7 +46,7 @@ namespace LordaraLib.SharedLogic.Modules
             }
         }
 
-        public WeaponDef CurrentMainWeapon => Defs.WeaponDefDict[GetMainWeaponIdbyCarId(ActiveCarId)];
+        public WeaponDef CurrentMainWeapon => _weapons.GetDefById(GetMainWeaponIdbyCarId(ActiveCarId));
         public CarUpgradeDef CurrentCarUpgrade => GetUpgrade(ActiveCarId);
         public WeaponUpgradeDef CurrentWeaponUpgrade => _weapons.GetUpgrade(GetMainWeaponIdbyCarId(ActiveCarId));
 

@@ -19,6 +19,7 @@ namespace LordaraLib.SharedLogic.Modules
         public ModuleEvent<string> OnUnlockCompleted { get; } = new ModuleEvent<string>();
 
         protected abstract List<TUpgrade> Upgrades { get; }
+        protected abstract Dictionary<string, TUpgrade> UpgradeDict { get; }
 
         // The id of the item's installed upgrade; null while the item is locked.
         protected abstract string InstalledUpgradeId(string itemId);
@@ -28,7 +29,7 @@ namespace LordaraLib.SharedLogic.Modules
         public TUpgrade GetUpgrade(string itemId)
         {
             var id = InstalledUpgradeId(itemId);
-            return id == null ? null : Upgrades.First(upgrade => upgrade.Id == id);
+            return id == null ? null : UpgradeDict[id];
         }
 
         public TUpgrade GetFirstUpgrade(string itemId)

@@ -20,6 +20,7 @@ namespace LordaraLib.SharedLogic.Modules
         public ModuleEvent OnWeaponsChanged { get; } = new ModuleEvent();
 
         protected override List<WeaponUpgradeDef> Upgrades => Defs.WeaponUpgradeDefs;
+        protected override Dictionary<string, WeaponUpgradeDef> UpgradeDict => Defs.WeaponUpgradeDefDict;
 
         public WeaponDef GetDefById(string weaponId)
         {
