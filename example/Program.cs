@@ -30,7 +30,8 @@ public static class BootScene
                 "_buttonALabel", typeof(TextMeshProUGUI), "_buttonB", typeof(Button), "_buttonBLabel", typeof(TextMeshProUGUI), "_tapAnywhere", typeof(Button)),
             TokenPacksScreenPrefab(),
             TooltipPopupPrefab(),
-            ChipPickerPrefab()
+            ChipPickerPrefab(),
+            QuestRewardPopupPrefab()
         });
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
         {
@@ -43,7 +44,9 @@ public static class BootScene
         garage.GetComponent<Camera>().enabled = false;
         new GameObject("FixUIDisappear", typeof(FixUIDisappear));
         var definitions = Add<DefinitionsContainer>("Definitions", "_definitions", Json<Definitions>("Definitions"), "_localizationDefContainer", Json<LocalizationDefContainer>("Localization"));
-        Add<Initializer>("Initializer", "_gui", ui, "_rarity", rarity, "_switchCamerasWithAnim", garage.GetComponent<SwitchCamerasWithAnim>(), "_definitionsContainer", definitions);
+        var ads = new GameObject("AdsManager", typeof(AdsManager)).GetComponent<AdsManager>();
+        Add<Initializer>("Initializer", "_gui", ui, "_rarity", rarity, "_switchCamerasWithAnim", garage.GetComponent<SwitchCamerasWithAnim>(), "_definitionsContainer", definitions,
+            "_adsManager", ads);
         new GameObject("Main Camera", typeof(Camera), typeof(CameraStack), typeof(BlurOptimized), typeof(MainCameraBlurController)).tag = "MainCamera";
         Add<MusicController>("MusicController", "_menuMusic", Music("MenuMusic"), "_battleMusic", new[] { Music("BattleMusic1"), Music("BattleMusic2") });
         Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", new AudioMixer());
@@ -133,6 +136,16 @@ public static class BootScene
         var chip = Parts(Child("Chip", prefab.transform.Find("content")).AddComponent<ChipItem>(), "_selected", typeof(GameObject), "_name", typeof(TextMeshProUGUI), "_installed", typeof(GameObject));
         chip.gameObject.SetActive(false);
         Set(prefab.GetComponent<ChipPicker>(), "_chipPrefab", chip);
+        return prefab;
+    }
+
+    // The reward popup: its buttons and texts, a money reward ([0]) and a card reward ([1]).
+    static GameObject QuestRewardPopupPrefab()
+    {
+        var prefab = ScreenPrefab<QuestRewardPopupScreen>("_closeOnTapAnywhere", typeof(Button), "_closeButton", typeof(Button), "_button", typeof(Button), "_doubleButton", typeof(Button),
+            "_singleText", typeof(TextMeshProUGUI), "_doubleText", typeof(TextMeshProUGUI), "_amount", typeof(TextMeshProUGUI), "_itemIcon", typeof(Image), "_itemRarity", typeof(Image),
+            "_itemRarityBg", typeof(Image), "_itemCount", typeof(TextMeshProUGUI), "_itemTitle", typeof(TextMeshProUGUI));
+        Set(prefab.GetComponent<QuestRewardPopupScreen>(), "_rewards", new[] { Child("MoneyReward", prefab.transform), Child("CardReward", prefab.transform) });
         return prefab;
     }
 

@@ -6,6 +6,11 @@ using UnityEngine.EventSystems;
 
 public partial class AdsManager : MonoBehaviour
 {
+    [Inject] private LordaraLib.ClientConfig.Config _config;
+    [Inject] private LordaraLib.SharedLogic.Modules.LocalizationData _localizationData;
+
+    private Action successCallback;
+
     void Start()
     {
         ContainerHolder.Container.BuildUp(this);

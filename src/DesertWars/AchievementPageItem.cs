@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using LordaraLib.Localization;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
@@ -14,6 +12,42 @@ namespace DesertWars
 {
     public partial class AchievementPageItem : MonoBehaviour
     {
+        [SerializeField] private Button _getRevenueButton;
+        [SerializeField] private TextMeshProUGUI _completedLabel;
+        [SerializeField] private TextMeshProUGUI _overallPointsValue;
+        [SerializeField] private TextMeshProUGUI _levelText;
+        [SerializeField] private TextMeshProUGUI _revenueButtonText;
+        [SerializeField] private TextMeshProUGUI _description;
+        [SerializeField] private TextMeshProUGUI _progress;
+        [SerializeField] private Image _slider;
+        [SerializeField] private Image _mainIcon;
+        [SerializeField] private Image _mainIconBackground;
+        [SerializeField] private TextMeshProUGUI _rewardTitle;
+        [SerializeField] private TextMeshProUGUI _rewardAmount;
+        [SerializeField] private Image _rewardIcon;
+        [SerializeField] private Image _rewardRarity;
+        [SerializeField] private Image _rewardFrameRarity;
+        [SerializeField] private GameObject _completedContainer;
+        [SerializeField] private GameObject _inProgressContainer;
+        [SerializeField] private Color _bronze;
+        [SerializeField] private Color _bronzeBack;
+        [SerializeField] private Color _silver;
+        [SerializeField] private Color _silverBack;
+        [SerializeField] private Color _gold;
+        [SerializeField] private Color _goldBack;
+        [SerializeField] private Color _rewardTextColorRegular;
+        [SerializeField] private Color _rewardTextolorCompleted;
+        [SerializeField] private Color _transparent;
+
+        [Inject] private AchievementModule _achievementModule;
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private Gui _gui;
+        [Inject] private Definitions _definitions;
+        [Inject] private SpritesDatabase _spritesDatabase;
+        [Inject] private Rarity _rarity;
+
+        private ChestsRewardDef _reward;
+
         /// <summary>
         /// Injects the serialized dependencies before Start subscribes to the module and
         /// localization.

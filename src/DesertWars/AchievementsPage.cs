@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using LordaraLib.Localization;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -11,6 +9,16 @@ namespace DesertWars
 {
     public partial class AchievementsPage : MonoBehaviour, ITabPage
     {
+        [SerializeField] private AchievementPageItem achievementPrefab;
+        [SerializeField] private Transform groupParent;
+        [SerializeField] private TextMeshProUGUI _title;
+        [SerializeField] private UnityEngine.UI.Scrollbar _scrollbar;
+
+        [Inject] private AchievementModule _achievementModule;
+        [Inject] private LocalizationData _localizationData;
+
+        private readonly List<AchievementPageItem> _items = new List<AchievementPageItem>();
+
         private void Awake()
         {
             // Injects dependencies before Start uses the module and localization data.

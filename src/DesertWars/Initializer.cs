@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using LordaraLib.ClientConfig;
 using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
 using Newtonsoft.Json;
 using UnityDI;
@@ -14,9 +16,11 @@ namespace DesertWars
         [SerializeField] private Rarity _rarity;
         [SerializeField] private SwitchCamerasWithAnim _switchCamerasWithAnim;
         [SerializeField] private DefinitionsContainer _definitionsContainer;
+        [SerializeField] private AdsManager _adsManager;
 
         private SharedTime _sharedTime;
         private UpgradesModule _upgradesModule;
+        private DesertWarsQuestsModule _questsModule;
 
         public static Initializer Instance { get; private set; }
 
@@ -28,6 +32,8 @@ namespace DesertWars
             container.RegisterInstance(_rarity);
             container.RegisterInstance(_switchCamerasWithAnim);
             container.RegisterInstance(_definitionsContainer);
+            container.RegisterInstance(_adsManager);
+            container.RegisterInstance(Load<Config>("Config"));
             var defs = _definitionsContainer.Defs;
             container.RegisterInstance(defs);
             container.RegisterInstance(new LocalizationData(_definitionsContainer.LocalizationDefContainer));
@@ -47,12 +53,17 @@ namespace DesertWars
             container.RegisterInstance(_upgradesModule);
             container.RegisterInstance(new GameStatisticsModule(defs, profile.Statistics));
             container.RegisterInstance(new ChipModule(defs, profile.Chips));
+            var achievements = new AchievementModule(defs, profile.Achievements, _sharedTime, money);
+            _questsModule = new DesertWarsQuestsModule(defs, profile.Quests, _sharedTime, money, achievements);
+            container.RegisterInstance(achievements);
+            container.RegisterInstance(_questsModule);
+            container.RegisterInstance(new TutorialModule(defs, profile.Tutorial));
 
             var purchaser = new Purchaser();
             container.RegisterInstance(purchaser);
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over
-            // until it is finished.
+            // until it is finished, and the quests' views redraw their timers.
             InvokeRepeating(nameof(UpdateSharedLogic), 1f, 1f);
             Debug.Log("Initializer: services registered");
         }
@@ -60,6 +71,7 @@ namespace DesertWars
         private void UpdateSharedLogic()
         {
             _upgradesModule.Update(_sharedTime.Now);
+            _questsModule.Update();
         }
 
         private static T Load<T>(string resource)

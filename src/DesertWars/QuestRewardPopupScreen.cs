@@ -1,18 +1,43 @@
 using System;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
-using PestelLib.SharedLogicClient;
-using PestelLib.UI;
+using LordaraLib.SharedLogicClient;
+using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
-using PestelLib.SharedLogic.Modules;
-using PestelLib.SharedLogic;
+using LordaraLib.SharedLogic.Modules;
 
 namespace DesertWars
 {
     public partial class QuestRewardPopupScreen : MonoBehaviour
     {
+        [SerializeField] private Button _closeOnTapAnywhere;
+        [SerializeField] private Button _closeButton;
+        [SerializeField] private Button _button;
+        [SerializeField] private Button _doubleButton;
+        // [0] a money reward, [1] a car's or weapon's tokens.
+        [SerializeField] private GameObject[] _rewards;
+        [SerializeField] private TMPro.TextMeshProUGUI _singleText;
+        [SerializeField] private TMPro.TextMeshProUGUI _doubleText;
+        [SerializeField] private TMPro.TextMeshProUGUI _amount;
+        [SerializeField] private Image _itemIcon;
+        [SerializeField] private Image _itemRarity;
+        [SerializeField] private Image _itemRarityBg;
+        [SerializeField] private TMPro.TextMeshProUGUI _itemCount;
+        [SerializeField] private TMPro.TextMeshProUGUI _itemTitle;
+
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private DefinitionsContainer _definitions;
+        [Inject] private SpritesDatabase _spritesDatabase;
+        [Inject] private Rarity _rarity;
+        [Inject] private Gui _gui;
+        [Inject] private DesertWarsQuestsModule _questModule;
+        [Inject] private AdsManager _ads;
+
+        private readonly System.Text.StringBuilder _stringBuilder = new System.Text.StringBuilder();
+        private Action _onCompleteAction;
+
         QuestDef QuestDef { get; set; }
 
         private void Awake()

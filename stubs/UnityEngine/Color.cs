@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Color and UnityEngine.Color32: Unity's float and byte RGBA colours.
+// Stand-in for UnityEngine.Color and UnityEngine.Color32: Unity's float and byte RGBA colours; ColorUtility's hex strings.
 using System;
 using System.Globalization;
 
@@ -137,6 +137,15 @@ namespace UnityEngine
         {
             if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
             return "RGBA(" + r.ToString(format, formatProvider) + ", " + g.ToString(format, formatProvider) + ", " + b.ToString(format, formatProvider) + ", " + a.ToString(format, formatProvider) + ")";
+        }
+    }
+
+    public static class ColorUtility
+    {
+        public static string ToHtmlStringRGB(Color color)
+        {
+            Color32 c = color;
+            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
         }
     }
 }

@@ -20,6 +20,9 @@ namespace LordaraLib.SharedLogic
         public List<BankCardsDef> BankCardsDefs = new List<BankCardsDef>();
         public List<SoftMoneyShopItemDef> SoftMoneyShopItemDefs = new List<SoftMoneyShopItemDef>();
         public List<ChipDef> ChipDefs = new List<ChipDef>();
+        public List<QuestDef> QuestDefs = new List<QuestDef>();
+        public List<CareerStepDef> CareerStepDefs = new List<CareerStepDef>();
+        public List<AchievementDef> AchievementDefs = new List<AchievementDef>();
 
         [NonSerialized] public Dictionary<string, CarDef> CarDefDict;
         [NonSerialized] public Dictionary<string, WeaponDef> WeaponDefDict;
@@ -28,6 +31,8 @@ namespace LordaraLib.SharedLogic
         [NonSerialized] public Dictionary<string, SkillDef> SkillDefDict;
         [NonSerialized] public Dictionary<string, ChestsRewardDef> ChestsRewardDefDict;
         [NonSerialized] public Dictionary<string, ChipDef> ChipDefDict;
+        [NonSerialized] public Dictionary<string, QuestDef> QuestDefDict;
+        [NonSerialized] public Dictionary<string, CareerStepDef> CareerStepDefDict;
 
         public void OnAfterDeserialize()
         {
@@ -38,6 +43,8 @@ namespace LordaraLib.SharedLogic
             SkillDefDict = SkillDefs.ToDictionary(def => def.Id);
             ChestsRewardDefDict = ChestsRewardDefs.ToDictionary(def => def.Id);
             ChipDefDict = ChipDefs.ToDictionary(def => def.Id);
+            QuestDefDict = QuestDefs.ToDictionary(def => def.Id);
+            CareerStepDefDict = CareerStepDefs.ToDictionary(def => def.Id);
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using LordaraLib.SharedLogic.Modules;
 using UnityDI;
 
 namespace LordaraLib.SharedLogicClient
@@ -37,6 +39,25 @@ namespace LordaraLib.SharedLogicClient
         public static class GameStatisticsModule
         {
             public static void AddStartedGames() => Module<SharedLogic.Modules.GameStatisticsModule>().AddStartedGames();
+        }
+
+        public static class DesertWarsQuestsModule
+        {
+            public static List<ChestsRewardDef> ClaimStepReward(string stepId) => Module<SharedLogicClient.DesertWarsQuestsModule>().ClaimStepReward(stepId);
+            public static List<ChestsRewardDef> ClaimQuestReward(string questId, bool doubled = false) => Module<SharedLogicClient.DesertWarsQuestsModule>().ClaimQuestReward(questId, doubled);
+            public static void DebugIncrementQuestById(string questId, int amount) => Module<SharedLogicClient.DesertWarsQuestsModule>().DebugIncrementQuestById(questId, amount);
+            public static void RerollQuest(string questId) => Module<SharedLogicClient.DesertWarsQuestsModule>().RerollQuest(questId);
+            public static void IncrementQuestByType(string questType, int amount) => Module<SharedLogicClient.DesertWarsQuestsModule>().IncrementQuestByType(questType, amount);
+        }
+
+        public static class TutorialModule
+        {
+            public static void SetTutorialMissionFinished() => Module<SharedLogicClient.TutorialModule>().SetTutorialMissionFinished();
+        }
+
+        public static class AchievementModule
+        {
+            public static List<ChestsRewardDef> ClaimReward(string type) => Module<SharedLogic.Modules.AchievementModule>().ClaimReward(type);
         }
     }
 }

@@ -39,6 +39,14 @@ namespace LordaraLib.SharedLogic.Modules
         }
     }
 
+    public class ModuleEvent<T1, T2> : ModuleEventBase<Action<T1, T2>>
+    {
+        internal void Invoke(T1 arg1, T2 arg2)
+        {
+            foreach (var handler in Handlers) handler(arg1, arg2);
+        }
+    }
+
     public class ModuleEvent<T1, T2, T3> : ModuleEventBase<Action<T1, T2, T3>>
     {
         internal void Invoke(T1 arg1, T2 arg2, T3 arg3)

@@ -65,6 +65,31 @@ namespace LordaraLib.SharedLogic.Modules
             }
         }
 
+        // Gives a reward, its amount times factor.
+        internal void GiveReward(ChestsRewardDef reward, int factor = 1)
+        {
+            var amount = reward.Amount * factor;
+            switch (reward.ItemType)
+            {
+                case "real":
+                    AddReal(amount);
+                    break;
+                case "ingame":
+                    AddIngame(amount);
+                    break;
+                case "chestMoney":
+                    State.ChestCoins += amount;
+                    OnChestCoinsChanged.Invoke();
+                    break;
+                case "tokens":
+                    AddTokens(reward.ItemId, amount);
+                    break;
+                default:
+                    Debug.LogError("Unknown reward type " + reward.ItemType + " of " + reward.Id);
+                    break;
+            }
+        }
+
         internal bool SpendTokens(string itemId, int amount)
         {
             if (Tokens(itemId) < amount)

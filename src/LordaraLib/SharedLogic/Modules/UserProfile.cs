@@ -1,4 +1,5 @@
 using System;
+using LordaraLib.SharedLogicClient;
 
 namespace LordaraLib.SharedLogic.Modules
 {
@@ -12,5 +13,8 @@ namespace LordaraLib.SharedLogic.Modules
         public UpgradesModule.ModuleState Upgrades = new UpgradesModule.ModuleState();
         public GameStatisticsModule.ModuleState Statistics = new GameStatisticsModule.ModuleState();
         public ChipModule.ModuleState Chips = new ChipModule.ModuleState();
+        public DesertWarsQuestsModule.ModuleState Quests = new DesertWarsQuestsModule.ModuleState();
+        public TutorialModule.ModuleState Tutorial = new TutorialModule.ModuleState();
+        public AchievementModule.ModuleState Achievements = new AchievementModule.ModuleState();
     }
 }

@@ -1,0 +1,11 @@
+namespace DesertWars
+{
+    public enum TutorialStep
+    {
+        Question,
+        CarUpgrade,
+        StartBattle,
+        ExtraGunAbilityScreen,
+        WeaponSelection
+    }
+}
