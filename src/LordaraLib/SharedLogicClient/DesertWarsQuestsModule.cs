@@ -48,9 +48,9 @@ namespace LordaraLib.SharedLogicClient
         // A quest's id and its count of events.
         public ModuleEvent<string, float> OnQuestCompletedIncrement { get; } = new ModuleEvent<string, float>();
 
-        public bool AnyCompletedQuests => State.Quests.Any(quest => Def(quest).QuestClass == Regular && CanClaimQuestReward(quest.Id));
+        public bool AnyCompletedQuests => State.Quests.Any(quest => Def(quest).QuestClass == Regular && CanClaim(quest));
 
-        public bool AnyCompletedCareerQuests => State.Quests.Any(quest => Def(quest).QuestClass == Career && CanClaimQuestReward(quest.Id));
+        public bool AnyCompletedCareerQuests => State.Quests.Any(quest => Def(quest).QuestClass == Career && CanClaim(quest));
 
         public bool AnyCompleteSteps => CanClaimStepReward(GetCurrentCareerStepId());
 
@@ -68,18 +68,18 @@ namespace LordaraLib.SharedLogicClient
         public bool IsQuestInCooldown(DateTime now, string id)
         {
             var quest = Find(id);
-            return quest != null && now.Ticks - quest.Timestamp < TimeSpan.FromSeconds(Def(quest).CooldownTime).Ticks;
+            return quest != null && InCooldown(quest, now);
         }
 
         public bool HasQuestsToReroll(DateTime now, string questClass)
         {
-            return now - State.LastReroll >= RerollPeriod && State.Quests.Any(quest => Def(quest).QuestClass == questClass && !IsQuestInCooldown(now, quest.Id));
+            return now - State.LastReroll >= RerollPeriod && State.Quests.Any(quest => Def(quest).QuestClass == questClass && !InCooldown(quest, now));
         }
 
         public bool CanClaimQuestReward(string id)
         {
             var quest = Find(id);
-            return quest != null && !quest.RevenueUsed && quest.Completed >= Def(quest).Amount;
+            return quest != null && CanClaim(quest);
         }
 
         // The first step not claimed, or the last step when all are.
@@ -104,7 +104,7 @@ namespace LordaraLib.SharedLogicClient
         public bool CanClaimStepReward(string id)
         {
             return !IsCareerStepClaimed(id) && id == GetCurrentCareerStepId()
-                && StepQuests(Defs.CareerStepDefDict[id]).All(questId => Find(questId) != null && Find(questId).RevenueUsed);
+                && StepQuests(Defs.CareerStepDefDict[id]).All(questId => Find(questId)?.RevenueUsed == true);
         }
 
         public void Update()
@@ -116,12 +116,9 @@ namespace LordaraLib.SharedLogicClient
         public void IncrementQuestByType(string questType, int amount)
         {
             var now = _time.Now;
-            foreach (var quest in State.Quests.Where(quest => Def(quest).QuestType == questType && !IsQuestInCooldown(now, quest.Id)).ToList())
+            foreach (var quest in State.Quests.Where(quest => Def(quest).QuestType == questType && !InCooldown(quest, now) && quest.Completed < Def(quest).Amount).ToList())
             {
-                if (quest.Completed < Def(quest).Amount)
-                {
-                    Increment(quest, amount);
-                }
+                Increment(quest, amount);
             }
             _achievements.AddProgress(questType, amount);
         }
@@ -239,6 +236,16 @@ namespace LordaraLib.SharedLogicClient
         private List<ChestsRewardDef> Rewards(params string[] ids)
         {
             return ids.Where(id => !string.IsNullOrEmpty(id)).Select(id => Defs.ChestsRewardDefDict[id]).ToList();
+        }
+
+        private bool InCooldown(QuestState quest, DateTime now)
+        {
+            return now.Ticks - quest.Timestamp < TimeSpan.FromSeconds(Def(quest).CooldownTime).Ticks;
+        }
+
+        private bool CanClaim(QuestState quest)
+        {
+            return !quest.RevenueUsed && quest.Completed >= Def(quest).Amount;
         }
 
         private QuestState Find(string id)
