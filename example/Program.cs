@@ -31,7 +31,8 @@ public static class BootScene
             TokenPacksScreenPrefab(),
             TooltipPopupPrefab(),
             ChipPickerPrefab(),
-            QuestRewardPopupPrefab()
+            QuestRewardPopupPrefab(),
+            PremiumScreenPrefab()
         });
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
         {
@@ -146,6 +147,19 @@ public static class BootScene
             "_singleText", typeof(TextMeshProUGUI), "_doubleText", typeof(TextMeshProUGUI), "_amount", typeof(TextMeshProUGUI), "_itemIcon", typeof(Image), "_itemRarity", typeof(Image),
             "_itemRarityBg", typeof(Image), "_itemCount", typeof(TextMeshProUGUI), "_itemTitle", typeof(TextMeshProUGUI));
         Set(prefab.GetComponent<QuestRewardPopupScreen>(), "_rewards", new[] { Child("MoneyReward", prefab.transform), Child("CardReward", prefab.transform) });
+        return prefab;
+    }
+
+    // The premium screen: the remaining time with its fill, the perks, and the pack card copied into the container for each pack.
+    static GameObject PremiumScreenPrefab()
+    {
+        var prefab = ScreenPrefab<PremiumScreen>("_remainTime", typeof(TextMeshProUGUI), "_blocker", typeof(GameObject), "_image", typeof(Image), "_noAdsTxt", typeof(GameObject),
+            "_perksBackground", typeof(RectTransform), "_container", typeof(RectTransform));
+        var card = Parts(Child("Pack", prefab.transform).AddComponent<PremiumShopItem>(), "Price", typeof(TextMeshProUGUI), "Name", typeof(TextMeshProUGUI), "Icon", typeof(Image),
+            "_freeLabel", typeof(TextMeshProUGUI), "_border", typeof(Image), "_blocker", typeof(GameObject), "_bestOffer", typeof(GameObject), "_freeStuffFrame", typeof(GameObject));
+        card.transform.Find("bestOffer").gameObject.SetActive(false);
+        Set(card, "_particles", new[] { Child("Sparks", card.transform).AddComponent<ParticleSystem>(), Child("Glow", card.transform).AddComponent<ParticleSystem>() });
+        Set(prefab.GetComponent<PremiumScreen>(), "_premiumScreenItemPrefab", card);
         return prefab;
     }
 

@@ -36,7 +36,8 @@ namespace DesertWars
             container.RegisterInstance(Load<Config>("Config"));
             var defs = _definitionsContainer.Defs;
             container.RegisterInstance(defs);
-            container.RegisterInstance(new LocalizationData(_definitionsContainer.LocalizationDefContainer));
+            var localization = new LocalizationData(_definitionsContainer.LocalizationDefContainer);
+            container.RegisterInstance(localization);
             container.RegisterInstance(new SpritesDatabase());
             _sharedTime = new SharedTime();
             container.RegisterInstance(_sharedTime);
@@ -58,9 +59,16 @@ namespace DesertWars
             container.RegisterInstance(achievements);
             container.RegisterInstance(_questsModule);
             container.RegisterInstance(new TutorialModule(defs, profile.Tutorial));
+            container.RegisterInstance(new FreeStuffModule(defs, profile.FreeStuff, _sharedTime, money));
+            container.RegisterInstance(new OffersModule(defs, profile.Offers, _sharedTime, money));
 
             var purchaser = new Purchaser();
             container.RegisterInstance(purchaser);
+            container.RegisterInstance(new PremiumModule(defs, purchaser));
+            container.RegisterInstance(new PlayerIdentity(profile.Identity, _sharedTime, purchaser));
+            container.RegisterInstance(new DialogUtils(localization));
+            container.RegisterInstance(gameObject.AddComponent<UpdateProvider>());
+            container.RegisterInstance(new LineData());
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over
             // until it is finished, and the quests' views redraw their timers.

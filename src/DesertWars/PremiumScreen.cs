@@ -1,17 +1,8 @@
 using System;
 using System.Collections;
-using LordaraLib;
-using LordaraLib.Audio;
-using LordaraLib.LordaraConsts;
-using LordaraLib.Serialization;
-using LordaraLib.SharedLogic.Commands;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogicClient;
-using LordaraLib.ThirdpartyAdapters;
 using LordaraLib.UI;
-using LordaraLib.Utils;
 using TMPro;
-using UI;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,12 +12,14 @@ namespace DesertWars
 
     public partial class PremiumScreen : MonoBehaviour
     {
+        [Dependency] private Gui _gui;
+
         [Dependency] private PremiumModule          _premiumModule;
         [Dependency] private SharedTime             _sharedTime;
         [Dependency] private LocalizationData       _localizationData;
-        [Dependency] private IAP_Purchaser          _purchaser;
+        [Dependency] private Purchaser          _purchaser;
         [Dependency] private LineData               _lineData;
-        [Dependency] private PremiumDefs            _definitions;
+        [Dependency] private LordaraLib.SharedLogic.Definitions            _definitions;
         
         [SerializeField] PremiumShopItem _premiumScreenItemPrefab;
         [SerializeField] TMP_Text _remainTime;
@@ -141,6 +134,14 @@ namespace DesertWars
     }
     public partial class PremiumScreenItem : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
     {
+        [Dependency] private Purchaser _purchaser;
+        [Dependency] private SpritesDatabase _spritesDatabase;
+        [SerializeField] private TMP_Text Price;
+        [SerializeField] private LocalizeTextmeshProUGUI Name;
+        [SerializeField] private Image Icon;
+        [SerializeField] private bool _clickable = true;
+        private PremiumPackDef _def;
+
         public void Awake()
         {
             ContainerHolder.Container.BuildUp(this);

@@ -1,14 +1,6 @@
-using System;
-using ElroZo.Achievements;
-using DarkTonic.MasterAudio;
-using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
-using LordaraLib.Utils;
 using UnityDI;
-using UnityEngine;
-using UnityEngine.Purchasing;
-using UnityEngine.UI;
 
 namespace DesertWars
 {

@@ -1,6 +1,8 @@
-using ElroZo.Achievements;
+using System;
 using DarkTonic.MasterAudio;
-using LordaraLib.SharedLogic;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.UI;
+using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,6 +11,38 @@ namespace DesertWars
 {
     public partial class PremiumShopItemBase : MonoBehaviour
     {
+        [Dependency] protected Purchaser _purchaser;
+        [Dependency] protected Rarity _rarity;
+        [Dependency] protected SpritesDatabase _spritesDatabase;
+        [Dependency] protected FreeStuffModule _freeStuffModule;
+        [Dependency] protected SharedTime _sharedTime;
+        [Dependency] protected UpdateProvider _updateProvider;
+        [Dependency] protected Gui _gui;
+        [Dependency] protected AdsManager _ads;
+        [Dependency] protected PlayerIdentity _playerIdentity;
+        [Dependency] protected GameStatisticsModule _gameStatisticsModule;
+        [Dependency] public LocalizationData Localization;
+        protected DialogUtils _dialogUtils;
+
+        [SerializeField] protected TMP_Text Price;
+        [SerializeField] protected TMP_Text Name;
+        [SerializeField] protected Image Icon;
+        [SerializeField] protected TMP_Text _freeLabel;
+        [SerializeField] protected Image _border;
+        [SerializeField] protected GameObject _blocker;
+        [SerializeField] protected bool _clickable = true;
+        [SerializeField] private GameObject _bestOffer;
+        [SerializeField] private GameObject _popular;
+        [SerializeField] private GameObject _freeStuffFrame;
+        [SerializeField] private ParticleSystem[] _particles;
+
+        protected ShopItemDef _def;
+        protected Button _btn;
+        protected FreeStuffModule.CooldownTypes _moneyType;
+        protected TimeSpan _timeLeft;
+
+        public bool IsFree { get; protected set; }
+
         /// <summary>
         /// Base for shop entries; redraws prices when store products load and free labels when the
         /// locale changes.

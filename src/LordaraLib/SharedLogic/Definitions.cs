@@ -23,6 +23,9 @@ namespace LordaraLib.SharedLogic
         public List<QuestDef> QuestDefs = new List<QuestDef>();
         public List<CareerStepDef> CareerStepDefs = new List<CareerStepDef>();
         public List<AchievementDef> AchievementDefs = new List<AchievementDef>();
+        public List<PremiumPackDef> PremiumPackDefs = new List<PremiumPackDef>();
+        public List<FreeStuffDef> FreeStuffDefs = new List<FreeStuffDef>();
+        public List<OfferDef> OfferDefs = new List<OfferDef>();
 
         [NonSerialized] public Dictionary<string, CarDef> CarDefDict;
         [NonSerialized] public Dictionary<string, WeaponDef> WeaponDefDict;
@@ -33,6 +36,7 @@ namespace LordaraLib.SharedLogic
         [NonSerialized] public Dictionary<string, ChipDef> ChipDefDict;
         [NonSerialized] public Dictionary<string, QuestDef> QuestDefDict;
         [NonSerialized] public Dictionary<string, CareerStepDef> CareerStepDefDict;
+        [NonSerialized] public Dictionary<string, OfferDef> OfferDefDict;
 
         public void OnAfterDeserialize()
         {
@@ -45,6 +49,7 @@ namespace LordaraLib.SharedLogic
             ChipDefDict = ChipDefs.ToDictionary(def => def.Id);
             QuestDefDict = QuestDefs.ToDictionary(def => def.Id);
             CareerStepDefDict = CareerStepDefs.ToDictionary(def => def.Id);
+            OfferDefDict = OfferDefs.ToDictionary(def => def.Id);
         }
     }
 }

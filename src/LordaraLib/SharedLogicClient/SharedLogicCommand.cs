@@ -59,5 +59,24 @@ namespace LordaraLib.SharedLogicClient
         {
             public static List<ChestsRewardDef> ClaimReward(string type) => Module<SharedLogic.Modules.AchievementModule>().ClaimReward(type);
         }
+
+        public static class FreeStuffModule
+        {
+            public static List<ChestsRewardDef> GiveAdsChestToPlayer(string chestTag) => Module<SharedLogic.Modules.FreeStuffModule>().GiveAdsChestToPlayer(chestTag);
+            public static List<ChestsRewardDef> GiveDailyChestToPlayer(string chestTag) => Module<SharedLogic.Modules.FreeStuffModule>().GiveDailyChestToPlayer(chestTag);
+            public static void GiveDailyHardToPlayer(string bankId) => Module<SharedLogic.Modules.FreeStuffModule>().GiveDailyHardToPlayer(bankId);
+            public static void GiveDailySoftToPlayer(string packId) => Module<SharedLogic.Modules.FreeStuffModule>().GiveDailySoftToPlayer(packId);
+            public static void GiveAdsHardToPlayer(string bankId) => Module<SharedLogic.Modules.FreeStuffModule>().GiveAdsHardToPlayer(bankId);
+            public static void GiveAdsSoftToPlayer(string packId) => Module<SharedLogic.Modules.FreeStuffModule>().GiveAdsSoftToPlayer(packId);
+        }
+
+        public static class DesertWarsOffersModule
+        {
+            public static void UpdateOffers() => Module<OffersModule>().UpdateOffers();
+            public static void UpdateFakeTimers() => Module<OffersModule>().UpdateFakeTimers();
+            public static void CloseExpiredOffer(string offerId) => Module<OffersModule>().CloseExpiredOffer(offerId);
+            public static void AddOfferToShoppingCart(string offerId) => Module<OffersModule>().AddOfferToShoppingCart(offerId);
+            public static void ClaimFreeOffer(string offerId) => Module<OffersModule>().ClaimFreeOffer(offerId);
+        }
     }
 }

@@ -90,6 +90,27 @@ namespace LordaraLib.SharedLogic.Modules
             }
         }
 
+        // Gives one reward of the chest's drop table, picked by its chance.
+        internal List<ChestsRewardDef> GiveChestRewards(string chestTag)
+        {
+            var drops = Defs.ChestDropDefs.Where(drop => drop.ChestTag == chestTag).ToList();
+            var roll = UnityEngine.Random.Range(0f, drops.Sum(drop => drop.Chance));
+            ChestDropDef picked = null;
+            foreach (var drop in drops)
+            {
+                picked = drop;
+                if ((roll -= drop.Chance) <= 0f) break;
+            }
+            if (picked == null)
+            {
+                Debug.LogError("The chest " + chestTag + " has no drops");
+                return new List<ChestsRewardDef>();
+            }
+            var reward = Defs.ChestsRewardDefDict[picked.RewardId];
+            GiveReward(reward);
+            return new List<ChestsRewardDef> { reward };
+        }
+
         internal bool SpendTokens(string itemId, int amount)
         {
             if (Tokens(itemId) < amount)

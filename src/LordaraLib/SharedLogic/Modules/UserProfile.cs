@@ -16,5 +16,8 @@ namespace LordaraLib.SharedLogic.Modules
         public DesertWarsQuestsModule.ModuleState Quests = new DesertWarsQuestsModule.ModuleState();
         public TutorialModule.ModuleState Tutorial = new TutorialModule.ModuleState();
         public AchievementModule.ModuleState Achievements = new AchievementModule.ModuleState();
+        public FreeStuffModule.ModuleState FreeStuff = new FreeStuffModule.ModuleState();
+        public OffersModule.ModuleState Offers = new OffersModule.ModuleState();
+        public PlayerIdentity.ModuleState Identity = new PlayerIdentity.ModuleState();
     }
 }

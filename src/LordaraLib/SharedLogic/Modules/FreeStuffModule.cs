@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace LordaraLib.SharedLogic.Modules
+{
+    // The shop's free chest, premium and soft money: each type once a day, and once more after an ad whenever its
+    // ad cooldown is over.
+    public class FreeStuffModule : SharedLogicModule<FreeStuffModule.ModuleState>
+    {
+        public enum CooldownTypes
+        {
+            Chest,
+            Premium,
+            Soft
+        }
+
+        [Serializable]
+        public class ModuleState
+        {
+            // When each type was last claimed, daily and after an ad.
+            public Dictionary<CooldownTypes, DateTime> DailyClaims = new Dictionary<CooldownTypes, DateTime>();
+            public Dictionary<CooldownTypes, DateTime> AdsClaims = new Dictionary<CooldownTypes, DateTime>();
+        }
+
+        private readonly SharedTime _time;
+        private readonly MoneyModule _money;
+
+        public FreeStuffModule(Definitions defs, ModuleState state, SharedTime time, MoneyModule money) : base(defs, state)
+        {
+            _time = time;
+            _money = money;
+        }
+
+        public ModuleEvent<CooldownTypes> OnAdsStuffClaimed { get; } = new ModuleEvent<CooldownTypes>();
+
+        // The daily one of the type is claimed on the day of now.
+        public bool IsOnDailyCooldown(CooldownTypes type, DateTime now)
+        {
+            DateTime claimed;
+            return State.DailyClaims.TryGetValue(type, out claimed) && claimed.Date == now.Date;
+        }
+
+        public bool IsOnAdsCooldown(CooldownTypes type, DateTime now)
+        {
+            return RemainingToOpenTime(type, now) > TimeSpan.Zero;
+        }
+
+        // The time until the next ad reward of the type opens.
+        public TimeSpan RemainingToOpenTime(CooldownTypes type, DateTime now)
+        {
+            DateTime claimed;
+            if (!State.AdsClaims.TryGetValue(type, out claimed))
+            {
+                return TimeSpan.Zero;
+            }
+            var left = claimed.AddSeconds(GetCooldownInSeconds(type)) - now;
+            return left > TimeSpan.Zero ? left : TimeSpan.Zero;
+        }
+
+        public float GetCooldownInSeconds(CooldownTypes type)
+        {
+            return Defs.FreeStuffDefs.First(def => def.CooldownType == type).AdsCooldownSeconds;
+        }
+
+        public bool HasAnyFreeStuff(DateTime now)
+        {
+            return HasFreeCrate(now) || HasFreeMoney(now) || HasFreeSoftMoney(now);
+        }
+
+        public bool HasFreeCrate(DateTime now) => HasFree(CooldownTypes.Chest, now);
+
+        public bool HasFreeMoney(DateTime now) => HasFree(CooldownTypes.Premium, now);
+
+        public bool HasFreeSoftMoney(DateTime now) => HasFree(CooldownTypes.Soft, now);
+
+        private bool HasFree(CooldownTypes type, DateTime now)
+        {
+            return !IsOnDailyCooldown(type, now) || !IsOnAdsCooldown(type, now);
+        }
+
+        // The chest's rewards, or null when the daily chest is claimed today.
+        public List<ChestsRewardDef> GiveDailyChestToPlayer(string chestTag)
+        {
+            return Claim(State.DailyClaims, CooldownTypes.Chest) ? _money.GiveChestRewards(chestTag) : null;
+        }
+
+        // The chest's rewards, or null while the ad chest cools down.
+        public List<ChestsRewardDef> GiveAdsChestToPlayer(string chestTag)
+        {
+            if (!Claim(State.AdsClaims, CooldownTypes.Chest))
+            {
+                return null;
+            }
+            var rewards = _money.GiveChestRewards(chestTag);
+            OnAdsStuffClaimed.Invoke(CooldownTypes.Chest);
+            return rewards;
+        }
+
+        public void GiveDailyHardToPlayer(string bankId)
+        {
+            if (Claim(State.DailyClaims, CooldownTypes.Premium))
+            {
+                _money.AddReal(BankPack(bankId));
+            }
+        }
+
+        public void GiveDailySoftToPlayer(string packId)
+        {
+            if (Claim(State.DailyClaims, CooldownTypes.Soft))
+            {
+                _money.AddIngame(SoftPack(packId));
+            }
+        }
+
+        public void GiveAdsHardToPlayer(string bankId)
+        {
+            if (Claim(State.AdsClaims, CooldownTypes.Premium))
+            {
+                _money.AddReal(BankPack(bankId));
+                OnAdsStuffClaimed.Invoke(CooldownTypes.Premium);
+            }
+        }
+
+        public void GiveAdsSoftToPlayer(string packId)
+        {
+            if (Claim(State.AdsClaims, CooldownTypes.Soft))
+            {
+                _money.AddIngame(SoftPack(packId));
+                OnAdsStuffClaimed.Invoke(CooldownTypes.Soft);
+            }
+        }
+
+        // The amount of a free premium money card, with its bonus.
+        private int BankPack(string bankId)
+        {
+            var pack = Defs.BankCardsDefs.First(def => def.Id == bankId);
+            return pack.Amount + pack.FreeAmount;
+        }
+
+        private int SoftPack(string packId)
+        {
+            var pack = Defs.SoftMoneyShopItemDefs.First(def => def.Id == packId);
+            return pack.Amount + pack.FreeAmount;
+        }
+
+        // Records the claim of the type, unless the daily one is claimed today or the ad one cools down.
+        private bool Claim(Dictionary<CooldownTypes, DateTime> claims, CooldownTypes type)
+        {
+            var now = _time.Now;
+            var daily = claims == State.DailyClaims;
+            if (daily ? IsOnDailyCooldown(type, now) : IsOnAdsCooldown(type, now))
+            {
+                Debug.LogError("The " + (daily ? "daily " : "ad ") + type + " reward is not open yet");
+                return false;
+            }
+            claims[type] = now;
+            return true;
+        }
+    }
+}
