@@ -22,7 +22,7 @@ namespace DesertWars
         [Dependency] protected PlayerIdentity _playerIdentity;
         [Dependency] protected GameStatisticsModule _gameStatisticsModule;
         [Dependency] public LocalizationData Localization;
-        protected DialogUtils _dialogUtils;
+        [Dependency] protected DialogUtils _dialogUtils;
 
         [SerializeField] protected TMP_Text Price;
         [SerializeField] protected TMP_Text Name;

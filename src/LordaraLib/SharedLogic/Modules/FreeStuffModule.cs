@@ -83,13 +83,13 @@ namespace LordaraLib.SharedLogic.Modules
         // The chest's rewards, or null when the daily chest is claimed today.
         public List<ChestsRewardDef> GiveDailyChestToPlayer(string chestTag)
         {
-            return Claim(State.DailyClaims, CooldownTypes.Chest) ? _money.GiveChestRewards(chestTag) : null;
+            return Claim(true, CooldownTypes.Chest) ? _money.GiveChestRewards(chestTag) : null;
         }
 
         // The chest's rewards, or null while the ad chest cools down.
         public List<ChestsRewardDef> GiveAdsChestToPlayer(string chestTag)
         {
-            if (!Claim(State.AdsClaims, CooldownTypes.Chest))
+            if (!Claim(false, CooldownTypes.Chest))
             {
                 return null;
             }
@@ -100,7 +100,7 @@ namespace LordaraLib.SharedLogic.Modules
 
         public void GiveDailyHardToPlayer(string bankId)
         {
-            if (Claim(State.DailyClaims, CooldownTypes.Premium))
+            if (Claim(true, CooldownTypes.Premium))
             {
                 _money.AddReal(BankPack(bankId));
             }
@@ -108,7 +108,7 @@ namespace LordaraLib.SharedLogic.Modules
 
         public void GiveDailySoftToPlayer(string packId)
         {
-            if (Claim(State.DailyClaims, CooldownTypes.Soft))
+            if (Claim(true, CooldownTypes.Soft))
             {
                 _money.AddIngame(SoftPack(packId));
             }
@@ -116,7 +116,7 @@ namespace LordaraLib.SharedLogic.Modules
 
         public void GiveAdsHardToPlayer(string bankId)
         {
-            if (Claim(State.AdsClaims, CooldownTypes.Premium))
+            if (Claim(false, CooldownTypes.Premium))
             {
                 _money.AddReal(BankPack(bankId));
                 OnAdsStuffClaimed.Invoke(CooldownTypes.Premium);
@@ -125,7 +125,7 @@ namespace LordaraLib.SharedLogic.Modules
 
         public void GiveAdsSoftToPlayer(string packId)
         {
-            if (Claim(State.AdsClaims, CooldownTypes.Soft))
+            if (Claim(false, CooldownTypes.Soft))
             {
                 _money.AddIngame(SoftPack(packId));
                 OnAdsStuffClaimed.Invoke(CooldownTypes.Soft);
@@ -146,16 +146,15 @@ namespace LordaraLib.SharedLogic.Modules
         }
 
         // Records the claim of the type, unless the daily one is claimed today or the ad one cools down.
-        private bool Claim(Dictionary<CooldownTypes, DateTime> claims, CooldownTypes type)
+        private bool Claim(bool daily, CooldownTypes type)
         {
             var now = _time.Now;
-            var daily = claims == State.DailyClaims;
             if (daily ? IsOnDailyCooldown(type, now) : IsOnAdsCooldown(type, now))
             {
                 Debug.LogError("The " + (daily ? "daily " : "ad ") + type + " reward is not open yet");
                 return false;
             }
-            claims[type] = now;
+            (daily ? State.DailyClaims : State.AdsClaims)[type] = now;
             return true;
         }
     }
