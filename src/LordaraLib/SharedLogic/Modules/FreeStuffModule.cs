@@ -102,7 +102,7 @@ namespace LordaraLib.SharedLogic.Modules
         {
             if (Claim(true, CooldownTypes.Premium))
             {
-                _money.AddReal(BankPack(bankId));
+                _money.AddReal(PackAmount(Defs.BankCardsDefs, bankId));
             }
         }
 
@@ -110,7 +110,7 @@ namespace LordaraLib.SharedLogic.Modules
         {
             if (Claim(true, CooldownTypes.Soft))
             {
-                _money.AddIngame(SoftPack(packId));
+                _money.AddIngame(PackAmount(Defs.SoftMoneyShopItemDefs, packId));
             }
         }
 
@@ -118,7 +118,7 @@ namespace LordaraLib.SharedLogic.Modules
         {
             if (Claim(false, CooldownTypes.Premium))
             {
-                _money.AddReal(BankPack(bankId));
+                _money.AddReal(PackAmount(Defs.BankCardsDefs, bankId));
                 OnAdsStuffClaimed.Invoke(CooldownTypes.Premium);
             }
         }
@@ -127,21 +127,15 @@ namespace LordaraLib.SharedLogic.Modules
         {
             if (Claim(false, CooldownTypes.Soft))
             {
-                _money.AddIngame(SoftPack(packId));
+                _money.AddIngame(PackAmount(Defs.SoftMoneyShopItemDefs, packId));
                 OnAdsStuffClaimed.Invoke(CooldownTypes.Soft);
             }
         }
 
-        // The amount of a free premium money card, with its bonus.
-        private int BankPack(string bankId)
+        // The amount of a free money card, with its bonus.
+        private static int PackAmount(IEnumerable<ShopItemDef> packs, string id)
         {
-            var pack = Defs.BankCardsDefs.First(def => def.Id == bankId);
-            return pack.Amount + pack.FreeAmount;
-        }
-
-        private int SoftPack(string packId)
-        {
-            var pack = Defs.SoftMoneyShopItemDefs.First(def => def.Id == packId);
+            var pack = packs.First(def => def.Id == id);
             return pack.Amount + pack.FreeAmount;
         }
 
