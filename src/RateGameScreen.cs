@@ -1,15 +1,23 @@
 using System.Collections;
 
-using PestelLib;
-using PestelLib.RateGame;
-using PestelLib.SharedLogicClient;
-using PestelLib.UI;
+using LordaraLib.SharedLogicClient;
+using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
 
 public partial class RateGameScreen : MonoBehaviour
 {
+    // Seconds between the rating and the store or the feedback screen.
+    private const float REDIRECT_DELAY = 1f;
+
+    [Inject] private Gui _gui;
+    [SerializeField] private Button[] _stars;
+    [SerializeField] private int _specialButtonIndex;
+    [SerializeField] private Color _specialColor;
+    [SerializeField] private Color _ratedColor;
+    private Color[] _originalColors;
+
     private void Awake()
     {
         ContainerHolder.Container.BuildUp<RateGameScreen>(this);

@@ -1,8 +1,7 @@
-using PestelLib.Localization;
-using PestelLib.Logging;
-using PestelLib.ServerClientUtils;
-using PestelLib.SharedLogicClient.SharedLogicCommand;
-using PestelLib.UI;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.ServerClientUtils;
+using static LordaraLib.SharedLogicClient.SharedLogicCommand;
+using LordaraLib.UI;
 using S;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,6 +9,13 @@ using UnityDI;
 
 public partial class SendFeedbackScreen : MonoBehaviour
 {
+    [Inject] private Gui _gui;
+    [Inject] private RequestQueue _requestQueue;
+    [Inject] private LocalizationData _localization;
+    [SerializeField] private InputField _feedback;
+    [SerializeField] private InputField _email;
+    [SerializeField] private Button _sendButton;
+
     private void Awake()
     {
         ContainerHolder.Container.BuildUp(this);

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using LordaraLib.ClientConfig;
+using LordaraLib.ServerClientUtils;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
@@ -69,6 +71,12 @@ namespace DesertWars
             container.RegisterInstance(new DialogUtils(localization));
             container.RegisterInstance(gameObject.AddComponent<UpdateProvider>());
             container.RegisterInstance(new LineData());
+            // The device's services and the game server's request queue, for a player new on this machine.
+            container.RegisterInstance(new RequestQueue(Guid.NewGuid()));
+            container.RegisterInstance(new GooglePlayLoginIntegration());
+            container.RegisterInstance(new AndroidNotifications());
+            container.RegisterInstance(new NotificationsTracker());
+            container.RegisterInstance(new QualitySettingsManager());
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over
             // until it is finished, and the quests' views redraw their timers.

@@ -1,6 +1,6 @@
 using System;
-using DesertWars.Quests;
 using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
 using UnityDI;
 using UnityEngine;
 
@@ -8,6 +8,14 @@ namespace DesertWars
 {
     public partial class PushNotificationsDispatcher : MonoBehaviour
     {
+        [Inject] private NotificationsTracker _notificationsTracker;
+        [Inject] private UpgradesModule _upgradesModule;
+        [Inject] private ChestSlotsModule _chestSlotsModule;
+        [Inject] private FreeStuffModule _freeStuffModule;
+        [Inject] private DesertWarsQuestsModule _questModule;
+        [Inject] private KingChestModule _kingChestModule;
+        [Inject] private SharedTime _sharedTime;
+
         private void Start()
         {
             ContainerHolder.Container.BuildUp(this);
@@ -137,16 +145,16 @@ namespace DesertWars
         {
             switch (cooldownType)
             {
-                case FreeStuffModule.CooldownTypes.ReficulChest:
+                case FreeStuffModule.CooldownTypes.Chest:
                     float refCooldown = _freeStuffModule.GetCooldownInSeconds(cooldownType);
                     // The float cooldown plus 5 is truncated to whole seconds, e.g. 59.7 gives 64.
                     _notificationsTracker.ScheduleNotification("pn_ads_chest_available", (int) (refCooldown + 5));
                     break;
-                case FreeStuffModule.CooldownTypes.Hc:
+                case FreeStuffModule.CooldownTypes.Premium:
                     float hcCooldown = _freeStuffModule.GetCooldownInSeconds(cooldownType);
                     _notificationsTracker.ScheduleNotification("pn_ads_hc_available", (int) (hcCooldown + 5));
                     break;
-                case FreeStuffModule.CooldownTypes.Sc:
+                case FreeStuffModule.CooldownTypes.Soft:
                     float scCooldown = _freeStuffModule.GetCooldownInSeconds(cooldownType);
                     _notificationsTracker.ScheduleNotification("pn_ads_sc_available", (int) (scCooldown + 5));
                     break;

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
-using PestelLib.Localization;
-using PestelLib.ServerClientUtils;
-using PestelLib.SharedLogicClient.SharedLogicCommand;
-using PestelLib.UI;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.ServerClientUtils;
+using LordaraLib.UI;
 using S;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
-using UnityEngine.Networking;
 using MessagePack;
 using TMPro;
 using UnityDI;
@@ -18,6 +16,41 @@ namespace DesertWars
 {
     public partial class SettingsScreen : TabPanel
     {
+        private const string SoundsKey = "Sounds";
+        private const string MusicKey = "Music";
+        private const string SoundsKeyNormalized = "SoundsNormalized";
+        private const string InputKey = "Input";
+
+        [Inject] private LocalizationData _localization;
+        [Inject] private RequestQueue _requestQueue;
+        [Inject] private PlayerIdentity _playerIdentity;
+        [Inject] private GooglePlayLoginIntegration _googlePlayLoginIntegration;
+        [Inject] private QualitySettingsManager _qualitySettingsManager;
+        [Inject] private AndroidNotifications _androidNotifications;
+        // LevelInitializer, once the battle levels are in the game.
+        [Inject(true)] private LocalE2CLevelController _levelInitializer;
+
+        [SerializeField] private AudioMixer _audioMixer;
+        [SerializeField] private Slider _soundVolume;
+        [SerializeField] private Slider _musicVolume;
+        [SerializeField] private TextMeshProUGUI _playerId;
+        [SerializeField] private TextMeshProUGUI _buildVersion;
+        [SerializeField] private LanguageItem _languageItem;
+        [SerializeField] private Transform _languageContainer;
+        [SerializeField] private GameObject _socialNetworkButton;
+        [SerializeField] private TextMeshProUGUI _googlePlayStatus;
+        [SerializeField] private TextMeshProUGUI _googlePlayButtonLabel;
+        [SerializeField] private Image _googlePlayIcon;
+        [SerializeField] private Toggle[] _qualityToggles;
+        [SerializeField] private GameObject _promoCodesBtn;
+        [SerializeField] private InputField _promoCode;
+
+        // Mixer levels in decibels; the loudest is the mixer's own level.
+        private readonly float minVolume;
+        private readonly float muteVolume;
+        private readonly float maxVolume = 0f;
+        private List<LanguageItem> _languageItems;
+
         public SettingsScreen()
         {
             // Slider floor in mixer decibels; reaching it maps to muteVolume instead, since -40 is
@@ -252,7 +285,7 @@ namespace DesertWars
 
         public void DeleteData()
         {
-            var config = ContainerHolder.Container.Resolve<PestelLib.ClientConfig.Config>();
+            var config = ContainerHolder.Container.Resolve<LordaraLib.ClientConfig.Config>();
             // Account deletion is refused while the client runs on local state.
             if (config.UseLocalState)
             {
@@ -368,7 +401,7 @@ namespace DesertWars
                 case PromoCodeResponseCode.PromocodeAccepted:
                     // Only an accepted code applies its reward locally, using the function and
                     // parameter returned by the server.
-                    PestelLib.SharedLogicClient.SharedLogicCommand.PromoModule.UsePromo(respose.PromoCode, respose.Function,
+                    LordaraLib.SharedLogicClient.SharedLogicCommand.PromoModule.UsePromo(respose.PromoCode, respose.Function,
                         respose.Parameter);
                     ShowPromoCodeResult("promocode_activated");
                     break;

@@ -1,17 +1,20 @@
-using DesertWars.Protection;
-using LordaraLib.ServerShared;
 using LordaraLib.SharedLogic.Modules;
+using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
-using LordaraLib.SharedLogicClient.SharedLogicCommand;
 
 namespace DesertWars
 {
     public partial class SuperChestPopupScreen : MonoBehaviour
     {
+        [Inject] private KingChestModule _kingChestModule;
+        [Inject] private Gui _gui;
+        [SerializeField] private Button _closeOnTapAnywhere;
+        [SerializeField] private Button _closeButton;
+        [SerializeField] private TextMeshProUGUI _progressText;
+
         private void Awake()
         {
             ContainerHolder.Container.BuildUp(this);

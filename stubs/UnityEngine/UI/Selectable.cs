@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's Selectable, Button, InputField and Scrollbar: the values and events the scripts use;
+// Stand-in for UnityEngine.UI's Selectable, Button, InputField, Scrollbar, Slider and Toggle: the values and events the scripts use;
 // a press is the handler call that Unity's input module makes (or onClick.Invoke()).
 using System;
 using UnityEngine.Events;
@@ -9,8 +9,10 @@ namespace UnityEngine.UI
     public class Selectable : MonoBehaviour
     {
         [SerializeField] bool m_Interactable = true;
+        [SerializeField] Graphic m_TargetGraphic;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
         public virtual bool IsInteractable() => m_Interactable;
 
         /// <summary>Automatic navigation: the active selectable below that lies nearest to this one's bottom edge.</summary>
@@ -83,6 +85,54 @@ namespace UnityEngine.UI
                 float old = m_Value;
                 m_Value = Mathf.Clamp01(value);
                 if (old != m_Value) m_OnValueChanged.Invoke(m_Value);
+            }
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+
+        [SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
+        [NonSerialized] SliderEvent m_OnValueChanged = new SliderEvent();
+
+        public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public float minValue { get => m_MinValue; set => m_MinValue = value; }
+        public float maxValue { get => m_MaxValue; set => m_MaxValue = value; }
+
+        /// <summary>Kept within the range; a new value tells the listeners, as dragging the handle does.</summary>
+        public float value
+        {
+            get => m_Value;
+            set
+            {
+                float old = m_Value;
+                m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+                if (old != m_Value) m_OnValueChanged.Invoke(m_Value);
+            }
+        }
+
+        public float normalizedValue => Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value);
+    }
+
+    public class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+
+        [SerializeField] bool m_IsOn;
+        [NonSerialized] ToggleEvent m_OnValueChanged = new ToggleEvent();
+
+        public ToggleEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+        /// <summary>A new state tells the listeners, as a click does.</summary>
+        public bool isOn
+        {
+            get => m_IsOn;
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                m_OnValueChanged.Invoke(value);
             }
         }
     }

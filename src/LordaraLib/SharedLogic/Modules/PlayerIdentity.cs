@@ -30,6 +30,12 @@ namespace LordaraLib.SharedLogic.Modules
 
         public int ExperimentGroup => _state.ExperimentGroup;
 
+        public void SetPlayerName(string playerName)
+        {
+            _state.PlayerName = playerName;
+            OnPlayerNameChanged.Invoke(playerName);
+        }
+
         public bool ShouldShowAds => !_purchaser.IsAnySubscriptionActive();
 
         // The ticks until the shared time's day ends, when the daily rewards open again.

@@ -1,0 +1,10 @@
+namespace S
+{
+    public enum PromoCodeResponseCode
+    {
+        PromocodeAccepted,
+        PromocodeNotFound,
+        PromocodeAlreadyActivated,
+        PromocodeTypeLimitReached
+    }
+}
