@@ -61,6 +61,11 @@ namespace DesertWars
             container.RegisterInstance(new TutorialModule(defs, profile.Tutorial));
             container.RegisterInstance(new FreeStuffModule(defs, profile.FreeStuff, _sharedTime, money));
             container.RegisterInstance(new OffersModule(defs, profile.Offers, _sharedTime, money));
+            var chests = new DesertWarsChestModule(defs, money);
+            container.RegisterInstance(chests);
+            container.RegisterInstance(new ChestSlotsModule(defs, profile.ChestSlots, _sharedTime, money, chests, _questsModule));
+            container.RegisterInstance(new DesertWarsDailyRewardModule(defs, profile.DailyRewards, _sharedTime, money, chests));
+            container.RegisterInstance(new TokenShopModule(defs, profile.TokenShop, _sharedTime, money, _questsModule));
 
             var purchaser = new Purchaser();
             container.RegisterInstance(purchaser);

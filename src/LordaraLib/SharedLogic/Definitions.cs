@@ -26,6 +26,9 @@ namespace LordaraLib.SharedLogic
         public List<PremiumPackDef> PremiumPackDefs = new List<PremiumPackDef>();
         public List<FreeStuffDef> FreeStuffDefs = new List<FreeStuffDef>();
         public List<OfferDef> OfferDefs = new List<OfferDef>();
+        public List<BattleChestDef> BattleChestDefs = new List<BattleChestDef>();
+        public List<DailyRewardsDef> DailyRewardsDefs = new List<DailyRewardsDef>();
+        public List<TokenShopItemDef> TokenShopItemDefs = new List<TokenShopItemDef>();
 
         [NonSerialized] public Dictionary<string, CarDef> CarDefDict;
         [NonSerialized] public Dictionary<string, WeaponDef> WeaponDefDict;
@@ -37,6 +40,7 @@ namespace LordaraLib.SharedLogic
         [NonSerialized] public Dictionary<string, QuestDef> QuestDefDict;
         [NonSerialized] public Dictionary<string, CareerStepDef> CareerStepDefDict;
         [NonSerialized] public Dictionary<string, OfferDef> OfferDefDict;
+        [NonSerialized] public Dictionary<string, TokenShopItemDef> TokenShopItemDefDict;
 
         public void OnAfterDeserialize()
         {
@@ -50,6 +54,7 @@ namespace LordaraLib.SharedLogic
             QuestDefDict = QuestDefs.ToDictionary(def => def.Id);
             CareerStepDefDict = CareerStepDefs.ToDictionary(def => def.Id);
             OfferDefDict = OfferDefs.ToDictionary(def => def.Id);
+            TokenShopItemDefDict = TokenShopItemDefs.ToDictionary(def => def.Id);
         }
     }
 }

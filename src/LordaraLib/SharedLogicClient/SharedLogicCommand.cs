@@ -78,5 +78,33 @@ namespace LordaraLib.SharedLogicClient
             public static void AddOfferToShoppingCart(string offerId) => Module<OffersModule>().AddOfferToShoppingCart(offerId);
             public static void ClaimFreeOffer(string offerId) => Module<OffersModule>().ClaimFreeOffer(offerId);
         }
+
+        public static class ChestSlotsModule
+        {
+            public static List<ChestsRewardDef> TryOpenChest(int slot, bool isPremium) => Module<SharedLogic.Modules.ChestSlotsModule>().TryOpenChest(slot, isPremium);
+            public static void StartOpeningChest(int slot) => Module<SharedLogic.Modules.ChestSlotsModule>().StartOpeningChest(slot);
+            public static void ReduceTimeByAd(int slot) => Module<SharedLogic.Modules.ChestSlotsModule>().ReduceTimeByAd(slot);
+            public static List<ChestsRewardDef> TryInstantOpenAndGiveRewardsFromChest(int slot, bool isPremium) => Module<SharedLogic.Modules.ChestSlotsModule>().TryInstantOpenAndGiveRewardsFromChest(slot, isPremium);
+            public static void ResetPrice() => Module<SharedLogic.Modules.ChestSlotsModule>().ResetPrice();
+            public static List<ChestsRewardDef> RollForChest() => Module<SharedLogic.Modules.ChestSlotsModule>().RollForChest();
+        }
+
+        public static class DesertWarsChestModule
+        {
+            public static List<ChestsRewardDef> BuyChestByTag(string tag) => Module<SharedLogic.Modules.DesertWarsChestModule>().BuyChestByTag(tag);
+        }
+
+        public static class DesertWarsDailyRewardModule
+        {
+            public static ChestsRewardDef ClaimRewards() => Module<SharedLogic.Modules.DesertWarsDailyRewardModule>().ClaimRewards();
+            public static void ShowDailyRewards() => Module<SharedLogic.Modules.DesertWarsDailyRewardModule>().ShowDailyRewards();
+        }
+
+        public static class TokenShopModule
+        {
+            public static void RefreshShop() => Module<SharedLogic.Modules.TokenShopModule>().RefreshShop();
+            public static void SetSeen() => Module<SharedLogic.Modules.TokenShopModule>().SetSeen();
+            public static void BuyCardInSlot(int slot) => Module<SharedLogic.Modules.TokenShopModule>().BuyCardInSlot(slot);
+        }
     }
 }

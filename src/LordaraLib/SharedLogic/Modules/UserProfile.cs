@@ -19,5 +19,8 @@ namespace LordaraLib.SharedLogic.Modules
         public FreeStuffModule.ModuleState FreeStuff = new FreeStuffModule.ModuleState();
         public OffersModule.ModuleState Offers = new OffersModule.ModuleState();
         public PlayerIdentity.ModuleState Identity = new PlayerIdentity.ModuleState();
+        public ChestSlotsModule.ModuleState ChestSlots = new ChestSlotsModule.ModuleState();
+        public DesertWarsDailyRewardModule.ModuleState DailyRewards = new DesertWarsDailyRewardModule.ModuleState();
+        public TokenShopModule.ModuleState TokenShop = new TokenShopModule.ModuleState();
     }
 }
