@@ -61,6 +61,15 @@ namespace DesertWars
             container.RegisterInstance(new TutorialModule(defs, profile.Tutorial));
             container.RegisterInstance(new FreeStuffModule(defs, profile.FreeStuff, _sharedTime, money));
             container.RegisterInstance(new OffersModule(defs, profile.Offers, _sharedTime, money));
+            var notifications = new NotificationModule(defs, profile.Notifications);
+            var leaderboard = new DesertWarsLeaderboardModule(defs, profile.Leaderboard, notifications);
+            var kingChest = new KingChestModule(defs, profile.KingChest, _sharedTime, money);
+            container.RegisterInstance(notifications);
+            container.RegisterInstance(leaderboard);
+            container.RegisterInstance(kingChest);
+            container.RegisterInstance(new BattleResultsModule(defs, profile.BattleResults, money, kingChest, leaderboard));
+            container.RegisterInstance(new RateGameModule(defs, profile.RateGame, container.Resolve<GameStatisticsModule>()));
+            container.RegisterInstance(new PromoModule(defs, money));
 
             var purchaser = new Purchaser();
             container.RegisterInstance(purchaser);

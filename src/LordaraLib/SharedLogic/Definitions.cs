@@ -26,6 +26,8 @@ namespace LordaraLib.SharedLogic
         public List<PremiumPackDef> PremiumPackDefs = new List<PremiumPackDef>();
         public List<FreeStuffDef> FreeStuffDefs = new List<FreeStuffDef>();
         public List<OfferDef> OfferDefs = new List<OfferDef>();
+        public List<BattleRevenueDef> BattleRevenueDefs = new List<BattleRevenueDef>();
+        public List<LeaderboardLeagueDef> LeaderboardLeagueDefs = new List<LeaderboardLeagueDef>();
 
         [NonSerialized] public Dictionary<string, CarDef> CarDefDict;
         [NonSerialized] public Dictionary<string, WeaponDef> WeaponDefDict;
@@ -37,6 +39,7 @@ namespace LordaraLib.SharedLogic
         [NonSerialized] public Dictionary<string, QuestDef> QuestDefDict;
         [NonSerialized] public Dictionary<string, CareerStepDef> CareerStepDefDict;
         [NonSerialized] public Dictionary<string, OfferDef> OfferDefDict;
+        [NonSerialized] public Dictionary<string, BattleRevenueDef> BattleRevenueDefDict;
 
         public void OnAfterDeserialize()
         {
@@ -50,6 +53,7 @@ namespace LordaraLib.SharedLogic
             QuestDefDict = QuestDefs.ToDictionary(def => def.Id);
             CareerStepDefDict = CareerStepDefs.ToDictionary(def => def.Id);
             OfferDefDict = OfferDefs.ToDictionary(def => def.Id);
+            BattleRevenueDefDict = BattleRevenueDefs.ToDictionary(def => def.Id);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using LordaraLib.SharedLogic.Modules;
+using S;
 using UnityDI;
 
 namespace LordaraLib.SharedLogicClient
@@ -77,6 +78,36 @@ namespace LordaraLib.SharedLogicClient
             public static void CloseExpiredOffer(string offerId) => Module<OffersModule>().CloseExpiredOffer(offerId);
             public static void AddOfferToShoppingCart(string offerId) => Module<OffersModule>().AddOfferToShoppingCart(offerId);
             public static void ClaimFreeOffer(string offerId) => Module<OffersModule>().ClaimFreeOffer(offerId);
+        }
+
+        public static class KingChestModule
+        {
+            public static List<ChestsRewardDef> TryOpenChest() => Module<SharedLogic.Modules.KingChestModule>().TryOpenChest();
+        }
+
+        public static class BattleResultsModule
+        {
+            public static void RegisterResult(BattleResult result, bool isPremium) => Module<SharedLogic.Modules.BattleResultsModule>().RegisterResult(result, isPremium);
+            public static void RegisterUnfinishedBattleResult(BattleResult result) => Module<SharedLogic.Modules.BattleResultsModule>().RegisterUnfinishedBattleResult(result);
+            public static void CleanResult() => Module<SharedLogic.Modules.BattleResultsModule>().CleanResult();
+            public static void GivePremiumAccountBonus(bool isPremium) => Module<SharedLogic.Modules.BattleResultsModule>().GivePremiumAccountBonus(isPremium);
+        }
+
+        public static class NotificationModule
+        {
+            public static void AddNotification(NotificationContainer notification) => Module<SharedLogic.Modules.NotificationModule>().AddNotification(notification);
+            public static void RemoveNotification() => Module<SharedLogic.Modules.NotificationModule>().RemoveNotification();
+        }
+
+        public static class RateGameModule
+        {
+            public static void RateGameLater() => Module<SharedLogicClient.RateGameModule>().RateGameLater();
+            public static void NeverRateGame() => Module<SharedLogicClient.RateGameModule>().NeverRateGame();
+        }
+
+        public static class PromoModule
+        {
+            public static void UsePromo(string code, string function, string parameter) => Module<SharedLogic.Modules.PromoModule>().UsePromo(code, function, parameter);
         }
     }
 }

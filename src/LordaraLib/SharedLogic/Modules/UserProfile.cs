@@ -19,5 +19,10 @@ namespace LordaraLib.SharedLogic.Modules
         public FreeStuffModule.ModuleState FreeStuff = new FreeStuffModule.ModuleState();
         public OffersModule.ModuleState Offers = new OffersModule.ModuleState();
         public PlayerIdentity.ModuleState Identity = new PlayerIdentity.ModuleState();
+        public NotificationModule.ModuleState Notifications = new NotificationModule.ModuleState();
+        public DesertWarsLeaderboardModule.ModuleState Leaderboard = new DesertWarsLeaderboardModule.ModuleState();
+        public KingChestModule.ModuleState KingChest = new KingChestModule.ModuleState();
+        public BattleResultsModule.ModuleState BattleResults = new BattleResultsModule.ModuleState();
+        public RateGameModule.ModuleState RateGame = new RateGameModule.ModuleState();
     }
 }
