@@ -68,6 +68,15 @@ namespace DesertWars
             container.RegisterInstance(new ChestSlotsModule(defs, profile.ChestSlots, _sharedTime, money, chests, _questsModule));
             container.RegisterInstance(new DesertWarsDailyRewardModule(defs, profile.DailyRewards, _sharedTime, money, chests));
             container.RegisterInstance(new TokenShopModule(defs, profile.TokenShop, _sharedTime, money, _questsModule));
+            var notifications = new NotificationModule(defs, profile.Notifications);
+            var leaderboard = new DesertWarsLeaderboardModule(defs, profile.Leaderboard, notifications);
+            var kingChest = new KingChestModule(defs, profile.KingChest, _sharedTime, money);
+            container.RegisterInstance(notifications);
+            container.RegisterInstance(leaderboard);
+            container.RegisterInstance(kingChest);
+            container.RegisterInstance(new BattleResultsModule(defs, profile.BattleResults, money, kingChest, leaderboard));
+            container.RegisterInstance(new RateGameModule(defs, profile.RateGame, container.Resolve<GameStatisticsModule>()));
+            container.RegisterInstance(new PromoModule(defs, money));
 
             var purchaser = new Purchaser();
             container.RegisterInstance(purchaser);

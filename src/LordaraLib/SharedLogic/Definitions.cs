@@ -29,6 +29,8 @@ namespace LordaraLib.SharedLogic
         public List<BattleChestDef> BattleChestDefs = new List<BattleChestDef>();
         public List<DailyRewardsDef> DailyRewardsDefs = new List<DailyRewardsDef>();
         public List<TokenShopItemDef> TokenShopItemDefs = new List<TokenShopItemDef>();
+        public List<BattleRevenueDef> BattleRevenueDefs = new List<BattleRevenueDef>();
+        public List<LeaderboardLeagueDef> LeaderboardLeagueDefs = new List<LeaderboardLeagueDef>();
 
         [NonSerialized] public Dictionary<string, CarDef> CarDefDict;
         [NonSerialized] public Dictionary<string, WeaponDef> WeaponDefDict;
@@ -41,6 +43,7 @@ namespace LordaraLib.SharedLogic
         [NonSerialized] public Dictionary<string, CareerStepDef> CareerStepDefDict;
         [NonSerialized] public Dictionary<string, OfferDef> OfferDefDict;
         [NonSerialized] public Dictionary<string, TokenShopItemDef> TokenShopItemDefDict;
+        [NonSerialized] public Dictionary<string, BattleRevenueDef> BattleRevenueDefDict;
 
         public void OnAfterDeserialize()
         {
@@ -55,6 +58,7 @@ namespace LordaraLib.SharedLogic
             CareerStepDefDict = CareerStepDefs.ToDictionary(def => def.Id);
             OfferDefDict = OfferDefs.ToDictionary(def => def.Id);
             TokenShopItemDefDict = TokenShopItemDefs.ToDictionary(def => def.Id);
+            BattleRevenueDefDict = BattleRevenueDefs.ToDictionary(def => def.Id);
         }
     }
 }

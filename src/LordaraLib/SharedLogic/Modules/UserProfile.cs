@@ -22,5 +22,10 @@ namespace LordaraLib.SharedLogic.Modules
         public ChestSlotsModule.ModuleState ChestSlots = new ChestSlotsModule.ModuleState();
         public DesertWarsDailyRewardModule.ModuleState DailyRewards = new DesertWarsDailyRewardModule.ModuleState();
         public TokenShopModule.ModuleState TokenShop = new TokenShopModule.ModuleState();
+        public NotificationModule.ModuleState Notifications = new NotificationModule.ModuleState();
+        public DesertWarsLeaderboardModule.ModuleState Leaderboard = new DesertWarsLeaderboardModule.ModuleState();
+        public KingChestModule.ModuleState KingChest = new KingChestModule.ModuleState();
+        public BattleResultsModule.ModuleState BattleResults = new BattleResultsModule.ModuleState();
+        public RateGameModule.ModuleState RateGame = new RateGameModule.ModuleState();
     }
 }
