@@ -1,6 +1,7 @@
 // The start: plays Unity's part for the boot scene. It creates the scene's objects as the scene file holds them,
 // loads it as build scene 0, steps frames and prints the log; Escape quits, as on the device.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using DesertWars;
 using LordaraLib.SharedLogic;
@@ -22,6 +23,7 @@ public static class BootScene
 
     public static void Build()
     {
+        var mixer = new AudioMixer();
         var ui = Add<Gui>("UI", "_canvas", Add<Canvas>("Canvas"), "_popUpCanvas", Add<Canvas>("PopUpCanvas"), "_uiCamera", Add<Camera>("UICamera"), "_screens", new List<GameObject>
         {
             ScreenPrefab<ProfileScreen>(),
@@ -32,7 +34,13 @@ public static class BootScene
             TooltipPopupPrefab(),
             ChipPickerPrefab(),
             QuestRewardPopupPrefab(),
-            PremiumScreenPrefab()
+            PremiumScreenPrefab(),
+            SettingsScreenPrefab(mixer),
+            RateGameScreenPrefab(),
+            ScreenPrefab<SendFeedbackScreen>("_feedback", typeof(InputField), "_email", typeof(InputField), "_sendButton", typeof(Button)),
+            ScreenPrefab<SuperChestPopupScreen>("_closeOnTapAnywhere", typeof(Button), "_closeButton", typeof(Button), "_progressText", typeof(TextMeshProUGUI)),
+            ScreenPrefab<ChangeNameScreen>("_name", typeof(InputField)),
+            ScreenPrefab<DeleteDataConfirmationScreen>()
         });
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
         {
@@ -50,7 +58,8 @@ public static class BootScene
             "_adsManager", ads);
         new GameObject("Main Camera", typeof(Camera), typeof(CameraStack), typeof(BlurOptimized), typeof(MainCameraBlurController)).tag = "MainCamera";
         Add<MusicController>("MusicController", "_menuMusic", Music("MenuMusic"), "_battleMusic", new[] { Music("BattleMusic1"), Music("BattleMusic2") });
-        Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", new AudioMixer());
+        Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", mixer);
+        new GameObject("PushNotificationsDispatcher", typeof(PushNotificationsDispatcher));
         new GameObject("ScatterRoot", typeof(ScatterRoot));
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
         new GameObject("EventSystem", typeof(EventSystem));
@@ -161,6 +170,52 @@ public static class BootScene
         Set(card, "_particles", new[] { Child("Sparks", card.transform).AddComponent<ParticleSystem>(), Child("Glow", card.transform).AddComponent<ParticleSystem>() });
         Set(prefab.GetComponent<PremiumScreen>(), "_premiumScreenItemPrefab", card);
         return prefab;
+    }
+
+    // The settings: a tab and its menu button for settings, language and promo codes; the volumes on the boot's mixer, the player's id and
+    // build, the language item copied for each language, the sign-in, the three quality toggles and the promo code.
+    static GameObject SettingsScreenPrefab(AudioMixer mixer)
+    {
+        var prefab = ScreenPrefab<SettingsScreen>("_controlsPanel", typeof(GameObject), "_soundVolume", typeof(Slider), "_musicVolume", typeof(Slider), "_playerId", typeof(TextMeshProUGUI),
+            "_buildVersion", typeof(TextMeshProUGUI), "_languageContainer", typeof(RectTransform), "_socialNetworkButton", typeof(GameObject), "_googlePlayStatus", typeof(TextMeshProUGUI),
+            "_googlePlayButtonLabel", typeof(TextMeshProUGUI), "_googlePlayIcon", typeof(Image), "_promoCodesBtn", typeof(GameObject), "_promoCode", typeof(InputField));
+        var screen = prefab.GetComponent<SettingsScreen>();
+        var button = Parts(Engine.CreatePrefab("MenuButton").AddComponent<MenuButton>(), "_name", typeof(TextMeshProUGUI), "_normal", typeof(GameObject), "_active", typeof(GameObject),
+            "_pressed", typeof(GameObject), "_disabled", typeof(GameObject), "_content", typeof(RectTransform), "_notification", typeof(GameObject), "_freeIndicator", typeof(GameObject),
+            "_upgradeIndicator", typeof(GameObject));
+        Set(button, "_button", button.GetComponent<Button>());
+        var language = Parts(Child("Language", prefab.transform.Find("languageContainer")).AddComponent<LanguageItem>(), "_selected", typeof(Image), "Name", typeof(TextMeshProUGUI));
+        Set(language, "Button", language.gameObject.AddComponent<Button>());
+        Set(language, "_colors", new[] { Color.white, Color.yellow });
+        Set(screen, "_audioMixer", mixer);
+        Set(screen, "_menuButton", button);
+        Set(screen, "_languageItem", language);
+        Set(screen, "tabs", new List<TabElement> { Tab("Settings", prefab), Tab("Languages", prefab), Tab("PromoCodes", prefab) });
+        Set(screen, "_qualityToggles", new[] { "Low", "Medium", "High" }.Select(name => Child(name, prefab.transform).AddComponent<Toggle>()).ToArray());
+        return prefab;
+    }
+
+    static TabElement Tab(string name, GameObject screen)
+    {
+        return Parts(Child(name, screen.transform).AddComponent<TabElement>(), "_canvasGroup", typeof(CanvasGroup), "_isActive", typeof(GameObject));
+    }
+
+    // The rating: five stars, the last one special.
+    static GameObject RateGameScreenPrefab()
+    {
+        var prefab = ScreenPrefab<RateGameScreen>();
+        Set(prefab.GetComponent<RateGameScreen>(), "_stars", Enumerable.Range(1, 5).Select(star => Star(prefab.transform, star)).ToArray());
+        Set(prefab.GetComponent<RateGameScreen>(), "_specialButtonIndex", 4);
+        Set(prefab.GetComponent<RateGameScreen>(), "_specialColor", Color.yellow);
+        Set(prefab.GetComponent<RateGameScreen>(), "_ratedColor", new Color(1f, 0.8f, 0f));
+        return prefab;
+    }
+
+    static Button Star(Transform screen, int star)
+    {
+        var button = Child("Star" + star, screen).AddComponent<Button>();
+        button.targetGraphic = button.gameObject.AddComponent<Image>();
+        return button;
     }
 
     static T Json<T>(string resource) => JsonConvert.DeserializeObject<T>(Resources.Load<TextAsset>(resource).text);

@@ -159,4 +159,58 @@ public class ChestTests : SceneTest
         Command.TokenShopModule.RefreshShop();
         Assert.Equal((false, false), (shop.GetItemInSlot(0).IsBought, shop.IsSeenAfterRefresh()));
     }
+
+    static string Reminders => string.Join(", ", Resolve<NotificationsTracker>().Scheduled.Select(reminder => reminder.Key + " " + reminder.Value));
+
+    [Fact]
+    public void RemindersFollowUpgradesChestsQuestsAndTheKingChest()
+    {
+        Boot();
+        Assert.Equal("pn_plr_not_active 86400", Reminders);
+        _money.AddTokens("Buggy", 15);
+        Command.UpgradesModule.BuyUpgrade("Buggy_1");
+        Command.ChestSlotsModule.StartOpeningChest(0);
+        Command.ChestSlotsModule.ResetPrice();
+        _money.AddChestCoins(30);
+        Command.ChestSlotsModule.RollForChest();
+        var quests = Resolve<LordaraLib.SharedLogicClient.DesertWarsQuestsModule>();
+        quests.QuestCooldownStarted.Invoke(120);
+        quests.QuestCooldownStarted.Invoke(30);
+        Resolve<KingChestModule>().AddStars(25);
+        Command.KingChestModule.TryOpenChest();
+        Assert.Equal("pn_plr_not_active 86400, pn_car_upgrade_finished 65, pn_container_opened 3605, pn_chest_price_reset " + (int)(Now.Date.AddDays(1) - Now).TotalSeconds +
+            ", pn_new_quest_available 125, pn_king_chest_star_collection_available 86400", Reminders);
+
+        // The upgrade is done and the chest opened: their reminders go.
+        Engine.Step(3600f);
+        Command.ChestSlotsModule.TryOpenChest(0, false);
+        Assert.DoesNotContain("pn_car_upgrade_finished", Reminders);
+        Assert.DoesNotContain("pn_container_opened", Reminders);
+    }
+
+    [Fact]
+    public void AdRewardsRemindWhenTheirCooldownIsOver()
+    {
+        Boot();
+        Command.FreeStuffModule.GiveAdsChestToPlayer("chest_golden");
+        Command.FreeStuffModule.GiveAdsHardToPlayer("hard_free");
+        Command.FreeStuffModule.GiveAdsSoftToPlayer("soft_free");
+        Resolve<FreeStuffModule>().OnAdsStuffClaimed.Invoke((FreeStuffModule.CooldownTypes)3);
+        Assert.Equal("pn_plr_not_active 86400, pn_ads_chest_available 14405, pn_ads_hc_available 7205, pn_ads_sc_available 3605", Reminders);
+    }
+
+    [Fact]
+    public void SuperChestPopupShowsTheStarsAndClosesByEitherButton()
+    {
+        Boot();
+        Command.BattleResultsModule.RegisterResult(new S.BattleResult { Victory = true, MVP = true }, false);
+        var gui = Resolve<LordaraLib.UI.Gui>();
+        var popup = gui.Show<DesertWars.SuperChestPopupScreen>();
+        Assert.Equal("<color=#74E3E8FF>2</color>/25", popup.transform.Find("progressText").GetComponent<TMPro.TMP_Text>().text);
+        popup.transform.Find("closeButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.False(popup.gameObject.activeSelf);
+        gui.Show<DesertWars.SuperChestPopupScreen>();
+        popup.transform.Find("closeOnTapAnywhere").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.False(popup.gameObject.activeSelf);
+    }
 }

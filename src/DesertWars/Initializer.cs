@@ -67,7 +67,7 @@ namespace DesertWars
             container.RegisterInstance(chests);
             container.RegisterInstance(new ChestSlotsModule(defs, profile.ChestSlots, _sharedTime, money, chests, _questsModule));
             container.RegisterInstance(new DesertWarsDailyRewardModule(defs, profile.DailyRewards, _sharedTime, money, chests));
-            container.RegisterInstance(new TokenShopModule(defs, profile.TokenShop, _sharedTime, money, _questsModule));
+            container.RegisterInstance(new TokenShopModule(defs, profile.TokenShop, _sharedTime, money));
             var notifications = new NotificationModule(defs, profile.Notifications);
             var leaderboard = new DesertWarsLeaderboardModule(defs, profile.Leaderboard, notifications);
             var kingChest = new KingChestModule(defs, profile.KingChest, _sharedTime, money);

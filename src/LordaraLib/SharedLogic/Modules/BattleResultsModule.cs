@@ -101,7 +101,7 @@ namespace LordaraLib.SharedLogic.Modules
         // Gives the soft money and chest coins times factor, and with premium the premium money and chest.
         private void Give(BattleResult result, BattleRevenueDef revenue, int factor, bool premium)
         {
-            _money.GiveReward(new ChestsRewardDef { ItemType = "chestMoney", Amount = revenue.ChestMoney }, factor);
+            _money.AddChestCoins(revenue.ChestMoney * factor);
             if (!result.Victory)
             {
                 return;

@@ -144,7 +144,7 @@ namespace LordaraLib.SharedLogic.Modules
                 return null;
             }
             var step = Step();
-            _money.GiveReward(new ChestsRewardDef { ItemType = "chestMoney", Amount = -step.Price });
+            _money.AddChestCoins(-step.Price);
             State.Rolls++;
             var rewards = Give(step.ChestTag);
             OnChestOpened.Invoke();

@@ -78,8 +78,7 @@ namespace LordaraLib.SharedLogic.Modules
                     AddIngame(amount);
                     break;
                 case "chestMoney":
-                    State.ChestCoins += amount;
-                    OnChestCoinsChanged.Invoke();
+                    AddChestCoins(amount);
                     break;
                 case "tokens":
                     AddTokens(reward.ItemId, amount);
@@ -126,6 +125,12 @@ namespace LordaraLib.SharedLogic.Modules
         {
             State.Tokens[itemId] = Tokens(itemId) + amount;
             OnTokenChanged.Invoke();
+        }
+
+        internal void AddChestCoins(int amount)
+        {
+            State.ChestCoins += amount;
+            OnChestCoinsChanged.Invoke();
         }
 
         internal void AddIngame(int amount)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LordaraLib.SharedLogicClient;
 
 namespace LordaraLib.SharedLogic.Modules
 {
@@ -20,13 +19,11 @@ namespace LordaraLib.SharedLogic.Modules
 
         private readonly SharedTime _time;
         private readonly MoneyModule _money;
-        private readonly DesertWarsQuestsModule _quests;
 
-        public TokenShopModule(Definitions defs, ModuleState state, SharedTime time, MoneyModule money, DesertWarsQuestsModule quests) : base(defs, state)
+        public TokenShopModule(Definitions defs, ModuleState state, SharedTime time, MoneyModule money) : base(defs, state)
         {
             _time = time;
             _money = money;
-            _quests = quests;
         }
 
         // The cards were picked anew, or one was bought.
@@ -75,7 +72,6 @@ namespace LordaraLib.SharedLogic.Modules
             }
             _money.AddTokens(def.ItemId, def.Amount);
             item.IsBought = true;
-            _quests.IncrementQuestByType("BuyInCardsShop", 1);
             OnTokenShopRefreshed.Invoke();
         }
     }
