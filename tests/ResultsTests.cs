@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogicClient;
 using MessagePack;
 using S;
 using UnityDI;
@@ -144,27 +143,6 @@ public class ResultsTests : SceneTest
         Assert.Equal((2, "Jeep"), (notifications.GetNotificationCount(), notifications.GetNotification().ContentId));
         Command.NotificationModule.RemoveNotification();
         Assert.Equal((1, NotificationType.Levelup), (notifications.GetNotificationCount(), notifications.GetNotification().Type));
-    }
-
-    [Fact]
-    public void RateGameIsOfferedEveryFiveMatchesUntilNever()
-    {
-        Boot();
-        var rateGame = Resolve<RateGameModule>();
-        var offers = new List<bool>();
-        void Play(int matches)
-        {
-            for (var i = 0; i < matches; i++) Command.GameStatisticsModule.AddStartedGames();
-            offers.Add(rateGame.IsOfferToRateGame());
-        }
-        Play(4);
-        Play(1);
-        Command.RateGameModule.RateGameLater();
-        Play(4);
-        Play(1);
-        Command.RateGameModule.NeverRateGame();
-        Play(10);
-        Assert.Equal(new[] { false, true, false, true, false }, offers);
     }
 
     [Fact]

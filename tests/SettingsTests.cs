@@ -205,7 +205,9 @@ public class SettingsTests : SceneTest
     public void RateLaterAsksAgainFiveMatchesOnAndNeverStopsAsking()
     {
         Boot();
-        PlayMatches(5);
+        PlayMatches(4);
+        Assert.False(Offered);
+        PlayMatches(1);
         var screen = _gui.Show<RateGameScreen>();
         screen.RateLater();
         Engine.Step(0f);
