@@ -203,12 +203,12 @@ public static class BootScene
     // The rating: five stars, the last one special.
     static GameObject RateGameScreenPrefab()
     {
-        var prefab = ScreenPrefab<RateGameScreen>();
-        Set(prefab.GetComponent<RateGameScreen>(), "_stars", Enumerable.Range(1, 5).Select(star => Star(prefab.transform, star)).ToArray());
-        Set(prefab.GetComponent<RateGameScreen>(), "_specialButtonIndex", 4);
-        Set(prefab.GetComponent<RateGameScreen>(), "_specialColor", Color.yellow);
-        Set(prefab.GetComponent<RateGameScreen>(), "_ratedColor", new Color(1f, 0.8f, 0f));
-        return prefab;
+        var screen = ScreenPrefab<RateGameScreen>().GetComponent<RateGameScreen>();
+        Set(screen, "_stars", Enumerable.Range(1, 5).Select(star => Star(screen.transform, star)).ToArray());
+        Set(screen, "_specialButtonIndex", 4);
+        Set(screen, "_specialColor", Color.yellow);
+        Set(screen, "_ratedColor", new Color(1f, 0.8f, 0f));
+        return screen.gameObject;
     }
 
     static Button Star(Transform screen, int star)

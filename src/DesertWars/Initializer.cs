@@ -54,7 +54,8 @@ namespace DesertWars
             container.RegisterInstance(weapons);
             container.RegisterInstance(cars);
             container.RegisterInstance(_upgradesModule);
-            container.RegisterInstance(new GameStatisticsModule(defs, profile.Statistics));
+            var statistics = new GameStatisticsModule(defs, profile.Statistics);
+            container.RegisterInstance(statistics);
             container.RegisterInstance(new ChipModule(defs, profile.Chips));
             var achievements = new AchievementModule(defs, profile.Achievements, _sharedTime, money);
             _questsModule = new DesertWarsQuestsModule(defs, profile.Quests, _sharedTime, money, achievements);
@@ -75,7 +76,7 @@ namespace DesertWars
             container.RegisterInstance(leaderboard);
             container.RegisterInstance(kingChest);
             container.RegisterInstance(new BattleResultsModule(defs, profile.BattleResults, money, kingChest, leaderboard));
-            container.RegisterInstance(new RateGameModule(defs, profile.RateGame, container.Resolve<GameStatisticsModule>()));
+            container.RegisterInstance(new RateGameModule(defs, profile.RateGame, statistics));
             container.RegisterInstance(new PromoModule(defs, money));
 
             var purchaser = new Purchaser();

@@ -50,8 +50,7 @@ namespace LordaraLib.SharedLogic.Modules
         {
             var info = State.Slots[slot];
             var openTime = TimeSpan.FromSeconds(_chests.GetChestByTag(info.ChestTag).OpenTimeSeconds);
-            var left = (info.IsOpening ? new DateTime(info.OpenEndTimeStamp) - now : openTime) - (isPremium ? openTime * (1 - PremiumModule.ChestOpenTimeFactor) : TimeSpan.Zero);
-            return left > TimeSpan.Zero ? left : TimeSpan.Zero;
+            return SharedTime.Left((info.IsOpening ? new DateTime(info.OpenEndTimeStamp) - now : openTime) - (isPremium ? openTime * (1 - PremiumModule.ChestOpenTimeFactor) : TimeSpan.Zero));
         }
 
         public bool IsAnyOpeningChests(DateTime now)
@@ -74,8 +73,7 @@ namespace LordaraLib.SharedLogic.Modules
 
         public TimeSpan RemainTime(DateTime now)
         {
-            var left = State.PriceResetTime - now;
-            return left > TimeSpan.Zero ? left : TimeSpan.Zero;
+            return SharedTime.Left(State.PriceResetTime - now);
         }
 
         public int GetCurrentChestPrice() => Step().Price;

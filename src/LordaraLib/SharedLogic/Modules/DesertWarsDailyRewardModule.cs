@@ -44,14 +44,7 @@ namespace LordaraLib.SharedLogic.Modules
         public bool IsInCooldown(DateTime now) => now < State.NextClaimTime;
 
         // The time until the next reward opens.
-        public TimeSpan cooldown
-        {
-            get
-            {
-                var left = State.NextClaimTime - _time.Now;
-                return left > TimeSpan.Zero ? left : TimeSpan.Zero;
-            }
-        }
+        public TimeSpan cooldown => SharedTime.Left(State.NextClaimTime - _time.Now);
 
         // The page opens by itself once a day while a reward is open.
         public bool IsShowDailyRewardsPage(DateTime now) => !IsInCooldown(now) && State.ShownDate != now.Date;

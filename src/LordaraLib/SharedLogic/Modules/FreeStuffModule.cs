@@ -55,8 +55,7 @@ namespace LordaraLib.SharedLogic.Modules
             {
                 return TimeSpan.Zero;
             }
-            var left = claimed.AddSeconds(GetCooldownInSeconds(type)) - now;
-            return left > TimeSpan.Zero ? left : TimeSpan.Zero;
+            return SharedTime.Left(claimed.AddSeconds(GetCooldownInSeconds(type)) - now);
         }
 
         public float GetCooldownInSeconds(CooldownTypes type)

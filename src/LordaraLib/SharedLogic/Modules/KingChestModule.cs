@@ -38,8 +38,7 @@ namespace LordaraLib.SharedLogic.Modules
 
         public TimeSpan RemainedTimeToAllowStarCollection(DateTime now)
         {
-            var left = State.CooldownEnd - now;
-            return left > TimeSpan.Zero ? left : TimeSpan.Zero;
+            return SharedTime.Left(State.CooldownEnd - now);
         }
 
         public bool IsInCooldown(DateTime now)

@@ -25,8 +25,7 @@ namespace LordaraLib.SharedLogic.Modules
         public TimeSpan TimeToFinish(DateTime now)
         {
             var subscription = _purchaser.GetActiveSubscriptionInfo();
-            var left = subscription == null ? TimeSpan.Zero : subscription.getExpireDate() - now;
-            return left > TimeSpan.Zero ? left : TimeSpan.Zero;
+            return subscription == null ? TimeSpan.Zero : SharedTime.Left(subscription.getExpireDate() - now);
         }
 
         // The part of the subscription's days gone by; 1 without one.

@@ -10,5 +10,8 @@ namespace LordaraLib.SharedLogic.Modules
         private readonly float _startRealtime = Time.realtimeSinceStartup;
 
         public DateTime Now => _startTime.AddSeconds(Time.realtimeSinceStartup - _startRealtime);
+
+        // The time left of a countdown: none once it is over.
+        public static TimeSpan Left(TimeSpan left) => left > TimeSpan.Zero ? left : TimeSpan.Zero;
     }
 }

@@ -35,8 +35,7 @@ namespace LordaraLib.SharedLogic.Modules
 
         public TimeSpan RemainingTime(DateTime now)
         {
-            var left = State.RefreshTime - now;
-            return left > TimeSpan.Zero ? left : TimeSpan.Zero;
+            return SharedTime.Left(State.RefreshTime - now);
         }
 
         public TokenShopSlot GetItemInSlot(int slot) => State.Slots[slot];
