@@ -40,7 +40,8 @@ public static class BootScene
             ScreenPrefab<SendFeedbackScreen>("_feedback", typeof(InputField), "_email", typeof(InputField), "_sendButton", typeof(Button)),
             ScreenPrefab<SuperChestPopupScreen>("_closeOnTapAnywhere", typeof(Button), "_closeButton", typeof(Button), "_progressText", typeof(TextMeshProUGUI)),
             ScreenPrefab<ChangeNameScreen>("_name", typeof(InputField)),
-            ScreenPrefab<DeleteDataConfirmationScreen>()
+            ScreenPrefab<DeleteDataConfirmationScreen>(),
+            LobbyScreenPrefab()
         });
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
         {
@@ -54,8 +55,10 @@ public static class BootScene
         new GameObject("FixUIDisappear", typeof(FixUIDisappear));
         var definitions = Add<DefinitionsContainer>("Definitions", "_definitions", Json<Definitions>("Definitions"), "_localizationDefContainer", Json<LocalizationDefContainer>("Localization"));
         var ads = new GameObject("AdsManager", typeof(AdsManager)).GetComponent<AdsManager>();
+        var photon = new GameObject("PhotonServerInterface", typeof(PhotonServerInterface)).GetComponent<PhotonServerInterface>();
+        var scoreboard = Add<ScoreboardStateHolder>("ScoreboardStateHolder", "_photonServerInterface", photon);
         Add<Initializer>("Initializer", "_gui", ui, "_rarity", rarity, "_switchCamerasWithAnim", garage.GetComponent<SwitchCamerasWithAnim>(), "_definitionsContainer", definitions,
-            "_adsManager", ads);
+            "_adsManager", ads, "_photonServerInterface", photon, "_scoreboardStateHolder", scoreboard);
         new GameObject("Main Camera", typeof(Camera), typeof(CameraStack), typeof(BlurOptimized), typeof(MainCameraBlurController)).tag = "MainCamera";
         Add<MusicController>("MusicController", "_menuMusic", Music("MenuMusic"), "_battleMusic", new[] { Music("BattleMusic1"), Music("BattleMusic2") });
         Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", mixer);
@@ -218,6 +221,16 @@ public static class BootScene
         return button;
     }
 
+    // The lobby: the server list with its template button, the current server, the mode highlights and Grab Points' lock.
+    static GameObject LobbyScreenPrefab()
+    {
+        var prefab = ScreenPrefab<LobbyScreen>("_serverButton", typeof(Button), "_serversContainer", typeof(GameObject), "_currentServer", typeof(TextMeshProUGUI),
+            "_chooseServerButton", typeof(Button), "_highlight_Tdm", typeof(GameObject), "_highlight_Gp", typeof(GameObject), "_highlight_Surv", typeof(GameObject),
+            "_locker", typeof(GameObject), "_lockerText", typeof(TextMeshProUGUI), "_grabPointsButton", typeof(Button));
+        Child("Label", prefab.transform.Find("serverButton")).AddComponent<TextMeshProUGUI>();
+        return prefab;
+    }
+
     static T Json<T>(string resource) => JsonConvert.DeserializeObject<T>(Resources.Load<TextAsset>(resource).text);
 
     public static AudioSource Music(string name)
@@ -231,8 +244,33 @@ public static class BootScene
     public static void Load()
     {
         Engine.RegisterScene(Name, Build);
+        Engine.RegisterScene(BattleScene.Name, BattleScene.Build);
         SceneManager.LoadScene(0);
         Engine.Step(0f);
+    }
+}
+
+// A battle level as its scene file holds it: the network clock on the object tagged PhotonScripts, and the game mode picker with
+// one object for each mode, off until it is picked. The tutorial's object stands in for TutorialGameMode until that comes.
+public static class BattleScene
+{
+    public const string Name = "Desert_Cosmodrome";
+
+    public static void Build()
+    {
+        new GameObject("PhotonScripts", typeof(NetworkTimer)).tag = "PhotonScripts";
+        var modes = new[] { Mode<TeamDeathmatchGameMode>(GameMode.TeamDeathmatch, false), Mode<GameModeBase>(GameMode.GrabPoints, true), Mode<GameModeBase>(GameMode.Survival, false) };
+        BootScene.Add<GameModePicker>("GameModePicker", "gameModes", modes, "tutorialGameMode", Mode<GameModeBase>(GameMode.TutorialMission, false));
+    }
+
+    static GameModeBase Mode<T>(GameMode mode, bool dropItems) where T : GameModeBase
+    {
+        var go = new GameObject(mode.ToString());
+        go.SetActive(false);
+        var component = go.AddComponent<T>();
+        BootScene.Set(component, "_mode", mode);
+        BootScene.Set(component, "_isDropItemsAllowed", dropItems);
+        return component;
     }
 }
 

@@ -3,11 +3,13 @@ using TestPlugins.DesertWars.Protobuff;
 
 public partial class CubeSpawnPoint : MonoBehaviour
 {
+    public PickableType type;
+
     public void OnDrawGizmos()
     {
         // Kinds not matched below stay white.
         Color col = Color.white;
-        if (type == PickableType.Health)
+        if (type == PickableType.PickableHealth)
         {
             col = Color.green;
         }

@@ -4,6 +4,8 @@ using UnityEngine;
 
 partial class GameModeDependent : MonoBehaviour
 {
+	[SerializeField] private DesertWars.GameMode[] EnabledInGameModes;
+
 	public bool Initialized { get; private set; }
 	private IEnumerator Start()
 	{

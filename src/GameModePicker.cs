@@ -4,6 +4,16 @@ using UnityEngine;
 
 public partial class GameModePicker : MonoBehaviour
 {
+	public static GameModePicker instance;
+	public static GameMode GameMode { get; set; }
+	private static readonly GameMode[] _dumbModes;
+
+	[SerializeField] private GameModeBase[] gameModes;
+	// The tutorial's own object, which is no GameModeBase.
+	[SerializeField] private MonoBehaviour tutorialGameMode;
+
+	private GameMode currentGameMode;
+
 	/// <summary>
 	/// Tutorial and debug modes count as switched at once, because they need no picker instance.
 	/// </summary>

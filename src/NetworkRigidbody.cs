@@ -2,6 +2,27 @@ using UnityEngine;
 
 public partial class NetworkRigidbody : Photon.MonoBehaviour
 {
+    // A received snapshot of the remote body.
+    private struct State
+    {
+        public double timestamp;
+        public Vector3 pos;
+        public Vector3 velocity;
+        public Quaternion rot;
+        public Vector3 angularVelocity;
+        public float steerAngle;
+    }
+
+    private NetworkTimer _networkTime;
+    private double m_InterpolationBackTime;
+    private float m_ExtrapolationLimit;
+    private float interpolationConstant;
+    private State[] m_BufferedState;
+    private int m_TimestampCount;
+
+    private PhotonView _photonView => photonView;
+    private Rigidbody rigidbody => GetComponent<Rigidbody>();
+
     /// <summary>
     /// Looks up the shared clock once; if no object carries the PhotonScripts tag, _networkTime
     /// stays null and reading NetworkTime will throw.

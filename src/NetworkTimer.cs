@@ -1,9 +1,12 @@
 using System;
-using Photon;
 using UnityEngine;
 
 public partial class NetworkTimer : MonoBehaviour
 {
+    private bool syncDone;
+    private double syncTimestampServer;
+    private float syncTimestampFixedTime;
+
     /// <summary>
     /// Uses Time.time here, while SyncTimer stores Time.fixedTime.
     /// </summary>

@@ -2,6 +2,10 @@ using UnityEngine;
 
 public partial class PickupItemSimple : Photon.MonoBehaviour
 {
+    public float SecondsBeforeRespawn;
+    public bool PickupOnCollide;
+    public bool SentPickup;
+
     public PickupItemSimple()
     {
         SecondsBeforeRespawn = 2f;

@@ -2,6 +2,8 @@ using UnityEngine;
 
 public partial class SpawnPoint : MonoBehaviour
 {
+    public TestPlugins.DesertWars.Protobuff.Team Team;
+
     private void OnDrawGizmos()
     {
         // Alpha points are yellow and every other team is blue; the line shows which way the spawn

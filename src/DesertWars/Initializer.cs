@@ -19,6 +19,8 @@ namespace DesertWars
         [SerializeField] private SwitchCamerasWithAnim _switchCamerasWithAnim;
         [SerializeField] private DefinitionsContainer _definitionsContainer;
         [SerializeField] private AdsManager _adsManager;
+        [SerializeField] private PhotonServerInterface _photonServerInterface;
+        [SerializeField] private ScoreboardStateHolder _scoreboardStateHolder;
 
         private SharedTime _sharedTime;
         private UpgradesModule _upgradesModule;
@@ -35,7 +37,8 @@ namespace DesertWars
             container.RegisterInstance(_switchCamerasWithAnim);
             container.RegisterInstance(_definitionsContainer);
             container.RegisterInstance(_adsManager);
-            container.RegisterInstance(Load<Config>("Config"));
+            var config = Load<Config>("Config");
+            container.RegisterInstance(config);
             var defs = _definitionsContainer.Defs;
             container.RegisterInstance(defs);
             var localization = new LocalizationData(_definitionsContainer.LocalizationDefContainer);
@@ -54,6 +57,8 @@ namespace DesertWars
             container.RegisterInstance(weapons);
             container.RegisterInstance(cars);
             container.RegisterInstance(_upgradesModule);
+            var experience = new ExperienceModule(defs, profile.Experience, cars, _upgradesModule);
+            container.RegisterInstance(experience);
             var statistics = new GameStatisticsModule(defs, profile.Statistics);
             container.RegisterInstance(statistics);
             container.RegisterInstance(new ChipModule(defs, profile.Chips));
@@ -75,7 +80,7 @@ namespace DesertWars
             container.RegisterInstance(notifications);
             container.RegisterInstance(leaderboard);
             container.RegisterInstance(kingChest);
-            container.RegisterInstance(new BattleResultsModule(defs, profile.BattleResults, money, kingChest, leaderboard));
+            container.RegisterInstance(new BattleResultsModule(defs, profile.BattleResults, money, kingChest, leaderboard, experience));
             container.RegisterInstance(new RateGameModule(defs, profile.RateGame, statistics));
             container.RegisterInstance(new PromoModule(defs, money));
 
@@ -88,6 +93,10 @@ namespace DesertWars
             container.RegisterInstance(new LineData());
             // The device's services and the game server's request queue, for a player new on this machine.
             container.RegisterInstance(new RequestQueue(Guid.NewGuid()));
+            // The game servers: their pings, the messages to and from the one picked, and its scoreboard.
+            container.RegisterInstance(new PingServers(config.PhotonServers));
+            container.RegisterInstance(_photonServerInterface);
+            container.RegisterInstance(_scoreboardStateHolder);
             container.RegisterInstance(new GooglePlayLoginIntegration());
             container.RegisterInstance(new AndroidNotifications());
             container.RegisterInstance(new NotificationsTracker());

@@ -1,7 +1,9 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using LordaraLib.ClientConfig;
 using LordaraLib.SharedLogic.Modules;
+using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -11,6 +13,27 @@ namespace DesertWars
 {
     public partial class LobbyScreen : MonoBehaviour
     {
+        [Inject] private Config _config;
+        [Inject] private PingServers _pingServers;
+        [Inject] private ExperienceModule _experienceModule;
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private Gui _gui;
+        // LevelInitializer, once the battle levels are in the game.
+        [Inject(true)] private LocalE2CLevelController _levelInitializer;
+
+        [SerializeField] private Button _serverButton;
+        [SerializeField] private GameObject _serversContainer;
+        [SerializeField] private TextMeshProUGUI _currentServer;
+        [SerializeField] private Button _chooseServerButton;
+        [SerializeField] private GameObject _highlight_Tdm;
+        [SerializeField] private GameObject _highlight_Gp;
+        [SerializeField] private GameObject _highlight_Surv;
+        [SerializeField] private GameObject _locker;
+        [SerializeField] private TextMeshProUGUI _lockerText;
+        [SerializeField] private Button _grabPointsButton;
+
+        private readonly Dictionary<string, Button> _serverButtons = new Dictionary<string, Button>();
+
         private void Awake()
         {
             // Injects the serialized dependencies before Start runs, so _config and _pingServers

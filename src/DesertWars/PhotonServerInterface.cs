@@ -8,6 +8,10 @@ namespace DesertWars
 {
     public partial class PhotonServerInterface : MonoBehaviour
     {
+        // The event codes of the messages to the game server and from it.
+        public const byte PhotonClientMessageID = 1;
+        public const byte PhotonServerMessageID = 2;
+
         /// <summary>
         /// The empty delegate lets the event be raised without a null check.
         /// </summary>

@@ -1,5 +1,4 @@
 using System;
-using ExitGames.Client.Photon;
 using UnityEngine;
 using TestPlugins.DesertWars.Protobuff;
 
@@ -7,6 +6,14 @@ namespace DesertWars
 {
     public partial class ScoreboardStateHolder : MonoBehaviour
     {
+        [SerializeField] private PhotonServerInterface _photonServerInterface;
+
+        private ScoreboardState _scoreboardState;
+
+        // The local player's team and the other, each in the order of the scoreboard.
+        public ScoreboardPlayerState[] PlayerTeamStates { get; } = new ScoreboardPlayerState[TeamDeathmatchGameMode.MaxPlayers / 2];
+        public ScoreboardPlayerState[] EnemyTeamStates { get; } = new ScoreboardPlayerState[TeamDeathmatchGameMode.MaxPlayers / 2];
+
         public ScoreboardState State => _scoreboardState;
         public event Action OnUpdateState = delegate { };
 

@@ -1,11 +1,22 @@
 using UnityEngine;
 using System.Collections;
+using TestPlugins.DesertWars.Protobuff;
 
 namespace DesertWars
 {
 
 	public partial class SwitchForceFieldMaterial : MonoBehaviour
 	{
+		[SerializeField] private Material _allyMaterial;
+		[SerializeField] private Material _enemyMaterial;
+		[SerializeField] private Renderer _renderer;
+		[SerializeField] private ForceFieldMobile _forcefieldMobile;
+		[SerializeField] private Team _team;
+		[SerializeField] private float bubleRadius;
+
+		private int opacity;
+		private int multiplyer;
+
 		private IEnumerator Start()
 		{
 			opacity = Shader.PropertyToID("_Opacity");

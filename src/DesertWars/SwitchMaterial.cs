@@ -1,10 +1,16 @@
 using UnityEngine;
 using System.Collections;
+using TestPlugins.DesertWars.Protobuff;
 
 namespace DesertWars
 {
 	public partial class SwitchMaterial : MonoBehaviour
 	{
+		[SerializeField] private Material _allyMaterial;
+		[SerializeField] private Material _enemyMaterial;
+		[SerializeField] private Renderer _renderer;
+		[SerializeField] private Team _team;
+
 		private IEnumerator Start()
 		{
 			// Instances keep material changes on this object from leaking into the shared assets.

@@ -42,7 +42,7 @@ namespace UnityEngine
         /// <summary>Puts an asset (a prefab, a sprite, a text) where Resources.Load finds it.</summary>
         public static void RegisterResource(string path, Object asset) => Assets[path] = asset;
 
-        /// <summary>Runs one frame: fixed steps, Start, Update, Invoke, coroutines, LateUpdate, rendering, end of frame.</summary>
+        /// <summary>Runs one frame: fixed steps, Start, Update, Invoke, coroutines, LateUpdate, rendering, OnGUI, end of frame.</summary>
         public static void Step(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
@@ -62,6 +62,8 @@ namespace UnityEngine
             Updated?.Invoke();
             foreach (var b in Live()) if (b.isActiveAndEnabled) Call(b, "LateUpdate");
             Rendering?.Invoke();
+            GUI.Labels.Clear();
+            foreach (var b in Live()) if (b.isActiveAndEnabled) Call(b, "OnGUI");
             ResumeCoroutines(Coroutine.Phase.EndOfFrame);
             foreach (var due in TimedDestroys.Where(d => d.time <= Time.time).ToArray())
             {

@@ -31,6 +31,7 @@ namespace LordaraLib.SharedLogic
         public List<TokenShopItemDef> TokenShopItemDefs = new List<TokenShopItemDef>();
         public List<BattleRevenueDef> BattleRevenueDefs = new List<BattleRevenueDef>();
         public List<LeaderboardLeagueDef> LeaderboardLeagueDefs = new List<LeaderboardLeagueDef>();
+        public List<ExperienceDef> ExperienceDefs = new List<ExperienceDef>();
 
         [NonSerialized] public Dictionary<string, CarDef> CarDefDict;
         [NonSerialized] public Dictionary<string, WeaponDef> WeaponDefDict;
@@ -44,6 +45,7 @@ namespace LordaraLib.SharedLogic
         [NonSerialized] public Dictionary<string, OfferDef> OfferDefDict;
         [NonSerialized] public Dictionary<string, TokenShopItemDef> TokenShopItemDefDict;
         [NonSerialized] public Dictionary<string, BattleRevenueDef> BattleRevenueDefDict;
+        [NonSerialized] public Dictionary<string, ExperienceDef> ExperienceDefDict;
 
         public void OnAfterDeserialize()
         {
@@ -59,6 +61,7 @@ namespace LordaraLib.SharedLogic
             OfferDefDict = OfferDefs.ToDictionary(def => def.Id);
             TokenShopItemDefDict = TokenShopItemDefs.ToDictionary(def => def.Id);
             BattleRevenueDefDict = BattleRevenueDefs.ToDictionary(def => def.Id);
+            ExperienceDefDict = ExperienceDefs.ToDictionary(def => def.Id);
         }
     }
 }

@@ -5,8 +5,8 @@ using S;
 namespace LordaraLib.SharedLogic.Modules
 {
     // Registers battle results: the revenue of the player's league (premium doubles the soft money and chest coins
-    // and adds the premium money), king chest stars, honor points, and a premium chest at every third victory of a
-    // premium player. The result registered last is kept for the results screen until cleaned.
+    // and adds the premium money), its experience, king chest stars, honor points, and a premium chest at every third
+    // victory of a premium player. The result registered last is kept for the results screen until cleaned.
     public class BattleResultsModule : SharedLogicModule<BattleResultsModule.ModuleState>
     {
         private const int PremiumFactor = 2;
@@ -26,12 +26,15 @@ namespace LordaraLib.SharedLogic.Modules
         private readonly MoneyModule _money;
         private readonly KingChestModule _kingChest;
         private readonly DesertWarsLeaderboardModule _leaderboard;
+        private readonly ExperienceModule _experience;
 
-        public BattleResultsModule(Definitions defs, ModuleState state, MoneyModule money, KingChestModule kingChest, DesertWarsLeaderboardModule leaderboard) : base(defs, state)
+        public BattleResultsModule(Definitions defs, ModuleState state, MoneyModule money, KingChestModule kingChest, DesertWarsLeaderboardModule leaderboard,
+            ExperienceModule experience) : base(defs, state)
         {
             _money = money;
             _kingChest = kingChest;
             _leaderboard = leaderboard;
+            _experience = experience;
         }
 
         public BattleResult Results => State.Results;
@@ -91,6 +94,7 @@ namespace LordaraLib.SharedLogic.Modules
             var revenue = Defs.BattleRevenueDefDict[_leaderboard.League.RevenueId];
             State.PremiumChestStars = result.Victory ? State.PremiumChestStars % 3 + 1 : State.PremiumChestStars % 3;
             Give(result, revenue, isPremium ? PremiumFactor : 1, isPremium);
+            _experience.AddBattleExp(result.Victory, result.Victory ? revenue.VictoryExp : revenue.DefeatExp);
             _kingChest.AddStars(new[] { result.Victory, result.MostKills, result.MostPickups, result.MVP }.Count(star => star));
             if (result.Victory)
             {

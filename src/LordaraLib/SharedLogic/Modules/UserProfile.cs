@@ -27,5 +27,6 @@ namespace LordaraLib.SharedLogic.Modules
         public KingChestModule.ModuleState KingChest = new KingChestModule.ModuleState();
         public BattleResultsModule.ModuleState BattleResults = new BattleResultsModule.ModuleState();
         public RateGameModule.ModuleState RateGame = new RateGameModule.ModuleState();
+        public ExperienceModule.ModuleState Experience = new ExperienceModule.ModuleState();
     }
 }

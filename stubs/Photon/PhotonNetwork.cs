@@ -1,0 +1,157 @@
+// Stand-in for PUN's PhotonNetwork, offline: connecting succeeds at once, this client is the only player and the master of a local room,
+// Instantiate and RPCs run here, and events raised for the game server are kept where the server side would take them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public delegate void EventCallback(byte eventCode, object content, int senderId);
+
+public enum ClientState { PeerCreated, ConnectedToMaster, Joined, Disconnected }
+
+public class RaiseEventOptions
+{
+    public static readonly RaiseEventOptions Default = new RaiseEventOptions();
+}
+
+public class RoomOptions
+{
+    public byte MaxPlayers;
+}
+
+public class TypedLobby { }
+
+public class Room
+{
+    internal Room(string name, RoomOptions options)
+    {
+        Name = name;
+        MaxPlayers = options == null ? 0 : options.MaxPlayers;
+    }
+
+    public string Name { get; }
+    public int MaxPlayers { get; }
+}
+
+public static class PhotonNetwork
+{
+    public const int MAX_VIEW_IDS = 1000;
+
+    public static EventCallback OnEventCall;
+
+    // The events raised for the game server, in order, and the calls waiting for the server's next dispatch.
+    internal static readonly List<(byte eventCode, object content, bool sendReliable)> Raised = new List<(byte, object, bool)>();
+    static readonly List<Action> Pending = new List<Action>();
+    static int _lastViewId;
+
+    static PhotonNetwork()
+    {
+        Engine.Updated += () =>
+        {
+            var due = Pending.ToArray();
+            Pending.Clear();
+            foreach (var call in due) call();
+        };
+        Engine.Resetting += () =>
+        {
+            connectionStateDetailed = ClientState.PeerCreated;
+            room = null;
+            player = new PhotonPlayer(1);
+            OnEventCall = null;
+            ServerTimeOffset = 0;
+            Raised.Clear();
+            Pending.Clear();
+            _lastViewId = 0;
+        };
+    }
+
+    // The server's clock runs with real time, from where the host sets it.
+    internal static double ServerTimeOffset;
+
+    public static double time => Time.unscaledTime + ServerTimeOffset;
+    public static ClientState connectionStateDetailed { get; private set; } = ClientState.PeerCreated;
+    public static bool connected => connectionStateDetailed == ClientState.ConnectedToMaster || connectionStateDetailed == ClientState.Joined;
+    public static bool inRoom => room != null;
+    public static Room room { get; private set; }
+    public static PhotonPlayer player { get; private set; } = new PhotonPlayer(1);
+    public static bool isMasterClient => true;
+
+    public static bool ConnectToMaster(string masterServerAddress, int port, string appID, string gameVersion)
+    {
+        connectionStateDetailed = ClientState.ConnectedToMaster;
+        SendMonoMessage("OnConnectedToMaster");
+        return true;
+    }
+
+    public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
+    {
+        if (!connected || inRoom) return false;
+        room = new Room(roomName ?? Guid.NewGuid().ToString(), roomOptions);
+        connectionStateDetailed = ClientState.Joined;
+        SendMonoMessage("OnCreatedRoom");
+        SendMonoMessage("OnJoinedRoom");
+        return true;
+    }
+
+    public static void Disconnect()
+    {
+        if (inRoom)
+        {
+            room = null;
+            SendMonoMessage("OnLeftRoom");
+        }
+        connectionStateDetailed = ClientState.Disconnected;
+        SendMonoMessage("OnDisconnectedFromPhoton");
+    }
+
+    public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
+    {
+        if (!inRoom)
+        {
+            Debug.LogWarning("RaiseEvent() failed. Your event is not being sent! Check if your are in a Room");
+            return false;
+        }
+        Raised.Add((eventCode, eventContent, sendReliable));
+        return true;
+    }
+
+    // The game server's side: an event it sends reaches the clients as a table holding the message under key 0.
+    internal static void ServerSend(byte eventCode, byte[] message)
+    {
+        OnEventCall?.Invoke(eventCode, new Dictionary<byte, object> { { 0, message } }, 0);
+    }
+
+    public static int AllocateViewID() => player.ID * MAX_VIEW_IDS + ++_lastViewId;
+
+    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data = null)
+    {
+        var prefab = Resources.Load<GameObject>(prefabName);
+        if (prefab == null)
+        {
+            Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Verify the Prefab is in a Resources folder (and not in a subfolder)");
+            return null;
+        }
+        var go = Object.Instantiate(prefab, position, rotation);
+        foreach (var view in go.GetComponentsInChildren<PhotonView>(true))
+        {
+            view.viewID = AllocateViewID();
+            view.ownerId = player.ID;
+            view.instantiationData = data;
+        }
+        var info = new PhotonMessageInfo(player, time, go.GetPhotonView());
+        go.SendMessage("OnPhotonInstantiate", info, SendMessageOptions.DontRequireReceiver);
+        return go;
+    }
+
+    public static void Destroy(PhotonView targetView) => Object.Destroy(targetView.gameObject);
+
+    internal static void Dispatch(Action call) => Pending.Add(call);
+
+    // PUN's callbacks reach every active script that has a method of the name.
+    static void SendMonoMessage(string methodName)
+    {
+        foreach (var script in Object.FindObjectsOfType<MonoBehaviour>().ToArray())
+            Engine.Call(script, methodName);
+    }
+}

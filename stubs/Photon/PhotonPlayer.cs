@@ -1,0 +1,11 @@
+// Stand-in for PUN's PhotonPlayer: a player of the room, with its actor number, nickname and custom properties.
+using ExitGames.Client.Photon;
+
+public class PhotonPlayer
+{
+    public PhotonPlayer(int id) => ID = id;
+
+    public int ID { get; }
+    public string NickName { get; set; } = string.Empty;
+    public Hashtable CustomProperties { get; } = new Hashtable();
+}
