@@ -228,6 +228,7 @@ public static class BootScene
             "_chooseServerButton", typeof(Button), "_highlight_Tdm", typeof(GameObject), "_highlight_Gp", typeof(GameObject), "_highlight_Surv", typeof(GameObject),
             "_locker", typeof(GameObject), "_lockerText", typeof(TextMeshProUGUI), "_grabPointsButton", typeof(Button));
         Child("Label", prefab.transform.Find("serverButton")).AddComponent<TextMeshProUGUI>();
+        foreach (var highlight in new[] { "highlight_Tdm", "highlight_Gp", "highlight_Surv" }) prefab.transform.Find(highlight).gameObject.SetActive(false);
         return prefab;
     }
 

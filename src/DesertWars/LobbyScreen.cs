@@ -54,7 +54,7 @@ namespace DesertWars
                 var i1 = i;
                 button.onClick.AddListener(() => {OnClickServer(_config.PhotonServers[i1].Name);});
                 _serverButtons.Add(_config.PhotonServers[i].Name, button);
-                var textMeshProUGUI = button.GetComponentInChildren<TextMeshProUGUI>();
+                var textMeshProUGUI = button.GetComponentInChildren<TextMeshProUGUI>(true);
                 var serverResponseTime = _pingServers.GetServerResponseTime(_config.PhotonServers[i]);
                 // Ping buckets: below 100 gives pings_0, 100 to 199 gives pings_1, 200 and above
                 // gives pings_2. For example, 150 shows pings_1.
@@ -78,7 +78,7 @@ namespace DesertWars
             OnClickServer(_pingServers.GetFastestServer.Name);
             // The fastest server is always shown with the pings_0 icon, whatever its measured
             // time.
-            _serverButtons[_pingServers.GetFastestServer.Name].GetComponentInChildren<TextMeshProUGUI>().text = _pingServers.GetFastestServer.Name + " <sprite name=pings_0> " + _pingServers.GetServerResponseTime(_pingServers.GetFastestServer);
+            _serverButtons[_pingServers.GetFastestServer.Name].GetComponentInChildren<TextMeshProUGUI>(true).text = _pingServers.GetFastestServer.Name + " <sprite name=pings_0> " + _pingServers.GetServerResponseTime(_pingServers.GetFastestServer);
         }
 
         public void HighLight(GameMode gamemode, bool show)

@@ -1,7 +1,6 @@
 // Stand-in for PUN's PhotonView: a networked object's view id and owner, and its RPCs, run on this client as the only one in the room.
 using System.Linq;
 using System.Reflection;
-using UnityEngine;
 
 public class PhotonView : Photon.MonoBehaviour
 {

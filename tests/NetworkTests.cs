@@ -1,0 +1,264 @@
+using System.Linq;
+using DesertWars;
+using MessagePack;
+using TestPlugins.DesertWars.Protobuff;
+using UnityDI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The game server's messages, the scoreboard, the network clock and bodies, pickups, the spawned car, the debug overlays and
+// the team materials, on the offline Photon stand-in.
+public class NetworkTests : SceneTest
+{
+    static void Boot()
+    {
+        BootScene.Load();
+        Engine.Step(0f);
+    }
+
+    static void LoadBattle()
+    {
+        Engine.RegisterScene(BattleScene.Name, BattleScene.Build);
+        SceneManager.LoadScene(BattleScene.Name);
+        Engine.Step(0f);
+    }
+
+    static void JoinRoom()
+    {
+        PhotonNetwork.ConnectToMaster("localhost", 5055, "YOUR_PHOTON_APP_ID", "1.0");
+        PhotonNetwork.CreateRoom(null, new RoomOptions(), null);
+    }
+
+    static PhotonView View(string name, int viewId, int ownerId, params System.Type[] scripts)
+    {
+        var view = new GameObject(name, scripts.Prepend(typeof(PhotonView)).ToArray()).GetComponent<PhotonView>();
+        view.viewID = viewId;
+        view.ownerId = ownerId;
+        return view;
+    }
+
+    // The game server's scoreboard: units 1 and 3 of Alpha, 2 of Beta.
+    static ScoreboardStateHolder Scoreboard(int alphaScore, int betaScore)
+    {
+        Boot();
+        JoinRoom();
+        PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
+        var holder = ContainerHolder.Container.Resolve<ScoreboardStateHolder>();
+        var state = new ScoreboardState
+        {
+            AlphaScore = alphaScore, BetaScore = betaScore, Players =
+            {
+                new ScoreboardPlayerState { UnitId = 1, Team = Team.Alpha, Kills = 3, Deaths = 2, Items = { 11, 12, 13, 14 } },
+                new ScoreboardPlayerState { UnitId = 2, Team = Team.Beta, Kills = 1 },
+                new ScoreboardPlayerState { UnitId = 3, Team = Team.Alpha, Kills = 5, Items = { 15 } }
+            }
+        };
+        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(new DesertWarsServerMessage { ScoreboardState = state }));
+        return holder;
+    }
+
+    [Fact]
+    public void ServerInterfaceRaisesClientMessagesAndDeliversServerMessages()
+    {
+        Boot();
+        JoinRoom();
+        var message = new DesertWarsClientMessage { RegisterDeath = new RegisterDeath { KillerId = 1001, VictimId = 2001 } };
+        PhotonServerInterface.SendMessageToServer(message);
+        var raised = Assert.Single(PhotonNetwork.Raised);
+        Assert.Equal((PhotonServerInterface.PhotonClientMessageID, true), (raised.eventCode, raised.sendReliable));
+        Assert.Equal(MessagePackSerializer.Serialize(message), raised.content);
+
+        DesertWarsServerMessage received = null;
+        ContainerHolder.Container.Resolve<PhotonServerInterface>().OnServerMessage += m => received = m;
+        var reply = MessagePackSerializer.Serialize(new DesertWarsServerMessage { ScoreboardState = new ScoreboardState { AlphaScore = 4 } });
+        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonClientMessageID, reply);
+        Assert.Null(received);
+        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, reply);
+        Assert.Equal(4, received.ScoreboardState.AlphaScore);
+    }
+
+    [Fact]
+    public void ScoreboardKeepsTheLatestStateWithUnitAndTeamFigures()
+    {
+        Boot();
+        var holder = ContainerHolder.Container.Resolve<ScoreboardStateHolder>();
+        Assert.Equal((0, 0, Team.None, 0), (holder.PlayersCount, holder.GetFrags(1), holder.GetTeam(1), holder.GetTeamFrags(Team.Alpha)));
+
+        holder = Scoreboard(10, 7);
+        Assert.Equal(new[] { 1, 3 }, holder.PlayerTeamStates.TakeWhile(s => s != null).Select(s => s.UnitId));
+        Assert.Equal(new[] { 2 }, holder.EnemyTeamStates.TakeWhile(s => s != null).Select(s => s.UnitId));
+        Assert.Equal((3, 3, 2, 4, Team.Alpha, 0), (holder.PlayersCount, holder.GetFrags(1), holder.GetDeaths(1), holder.GetScore(1), holder.GetTeam(1), holder.GetFrags(99)));
+        GameModePicker.GameMode = GameMode.TeamDeathmatch;
+        Assert.Equal((8, 8, 5), (holder.GetTeamFrags(Team.Alpha), holder.GetTeamScore(Team.Alpha), holder.GetTeamItemsCount(Team.Alpha)));
+        GameModePicker.GameMode = GameMode.GrabPoints;
+        Assert.Equal(5, holder.GetTeamScore(Team.Alpha));
+
+        var updates = 0;
+        holder.OnUpdateState += () => updates++;
+        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(new DesertWarsServerMessage()));
+        Assert.Equal((0, 3), (updates, holder.PlayersCount));
+    }
+
+    [Fact]
+    public void ScoreboardFlagsTheBestInTeamAndTheWinner()
+    {
+        var holder = Scoreboard(10, 7);
+        Assert.Equal((true, false, true), (holder.IsMostFrags(3), holder.IsMostFrags(1), holder.IsMostFrags(2)));
+        Assert.Equal((true, false, false), (holder.IsMostPickups(1), holder.IsMostPickups(3), holder.IsMostPickups(2)));
+        Assert.True(holder.IsPlayerTeamWon());
+        Assert.False(Scoreboard(7, 7).IsPlayerTeamWon());
+    }
+
+    [Fact]
+    public void NetworkTimerFollowsTheServerClockAndResyncs()
+    {
+        LoadBattle();
+        PhotonNetwork.ServerTimeOffset = 100;
+        JoinRoom();
+        var timer = GameObject.FindGameObjectWithTag("PhotonScripts").GetComponent<NetworkTimer>();
+        Engine.Step(0.5f);
+        Assert.Equal(100.5, timer.time, 3);
+
+        PhotonNetwork.ServerTimeOffset = 102;
+        Assert.Equal(100.5, timer.time, 3);
+        Engine.Step(Time.fixedDeltaTime);
+        Assert.Equal(PhotonNetwork.time, timer.time, 3);
+    }
+
+    [Fact]
+    public void NetworkRigidbodySendsItsStateAndRendersRemoteStates022SecondsBehind()
+    {
+        LoadBattle();
+        Time.fixedDeltaTime = 1f;
+        PhotonNetwork.ServerTimeOffset = 100;
+        JoinRoom();
+        var mine = View("Car", 1001, 1, typeof(Rigidbody), typeof(NetworkRigidbody)).GetComponent<NetworkRigidbody>();
+        var remote = View("Remote", 2001, 2, typeof(Rigidbody), typeof(NetworkRigidbody)).GetComponent<NetworkRigidbody>();
+        var sent = new[] { new PhotonStream(true, null), new PhotonStream(true, null) };
+        mine.OnPhotonSerializeView(sent[0], default);
+        Engine.Step(0.1f);
+        mine.transform.position = new Vector3(1, 0, 0);
+        mine.OnPhotonSerializeView(sent[1], default);
+        var values = sent[1].ToArray();
+        Assert.Equal(new object[] { new Vector3(1, 0, 0), Vector3.zero, Quaternion.identity, Vector3.zero }, values.Take(4));
+        Assert.Equal(100.1, (double)values[4], 4);
+        Assert.Equal(0f, values[5]);
+
+        foreach (var stream in sent) remote.OnPhotonSerializeView(new PhotonStream(false, stream.ToArray()), default);
+        Time.fixedDeltaTime = 0.27f;
+        Engine.Step(0.17f);
+        Assert.Equal(0.05f, remote.transform.position.x, 4);
+    }
+
+    [Fact]
+    public void PickupIsRequestedOnceThenHiddenAndRespawnedOnTime()
+    {
+        JoinRoom();
+        var item = View("Pickup", 5, 0, typeof(PickupItemSimple)).GetComponent<PickupItemSimple>();
+        item.PickupOnCollide = true;
+        var car = View("Car", 1001, 1, typeof(Collider));
+        item.SendMessage("OnTriggerEnter", car.GetComponent<Collider>());
+        item.Pickup();
+        Assert.True(item.SentPickup);
+
+        Engine.Step(0.3f);
+        Assert.Equal((false, false), (item.gameObject.activeSelf, item.SentPickup));
+        Engine.Step(1.65f);
+        Assert.False(item.gameObject.activeSelf);
+        Engine.Step(0.1f);
+        Assert.True(item.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void PlayerSpawnsItsNetworkedCar()
+    {
+        var prefab = Engine.CreatePrefab("Car");
+        prefab.AddComponent<PhotonView>();
+        Engine.RegisterResource("Car", prefab);
+        JoinRoom();
+        new GameObject("Player", typeof(Player));
+        Engine.Step(0f);
+        var car = Object.FindObjectsOfType<PhotonView>().Single();
+        Assert.Equal((Vector3.zero, 1001, true), (car.transform.position, car.viewID, car.isMine));
+    }
+
+    [Fact]
+    public void PointedAtObjectShowsItsViewIdAtTheCursor()
+    {
+        new GameObject("Info", typeof(PointedAtGameObjectInfo));
+        Input.SetMousePosition(new Vector3(100, 200));
+        InputToEvent.goPointedAt = View("Car", 2001, 2).gameObject;
+        Engine.Step(0f);
+        Assert.Equal((new Rect(105, 865, 300, 30), "ViewID 2001 owner: 2"), Assert.Single(GUI.Labels));
+        InputToEvent.goPointedAt = View("Crate", 5, 0).gameObject;
+        Engine.Step(0f);
+        Assert.Equal("ViewID 5 scene mine", Assert.Single(GUI.Labels).text);
+    }
+
+    [Fact]
+    public void ConnectingOverlayShowsTheStatusUntilInRoom()
+    {
+        var status = new GameObject("Status").AddComponent<ShowStatusWhenConnecting>();
+        status.Skin = new GUISkin { customStyles = new[] { new GUIStyle() } };
+        Engine.Step(1f);
+        Assert.Equal(new[] { (new Rect(760, 490, 400, 100), "Connecting . . ."), (new Rect(760, 490, 400, 100), "Status: PeerCreated") }, GUI.Labels);
+
+        JoinRoom();
+        Engine.Step(0.4f);
+        Assert.Equal(new[] { "Connecting", "Status: Joined" }, GUI.Labels.Select(label => label.text));
+        Assert.False(status.enabled);
+    }
+
+    [Fact]
+    public void SpawnPointGizmosAreColouredByTeamAndType()
+    {
+        var spawn = new GameObject("Spawn").AddComponent<SpawnPoint>();
+        spawn.Team = Team.Alpha;
+        spawn.SendMessage("OnDrawGizmos");
+        Assert.Equal(Color.yellow, Gizmos.color);
+        spawn.Team = Team.Beta;
+        spawn.SendMessage("OnDrawGizmos");
+        Assert.Equal(Color.blue, Gizmos.color);
+
+        var cube = new GameObject("Cube").AddComponent<CubeSpawnPoint>();
+        cube.SendMessage("OnDrawGizmos");
+        Assert.Equal(new Color(0, 1, 0, 0.65f), Gizmos.color);
+        cube.type = PickableType.RedBox;
+        cube.SendMessage("OnDrawGizmos");
+        Assert.Equal(new Color(0, 0, 1, 0.65f), Gizmos.color);
+    }
+
+    static object[] TeamMaterials(Renderer renderer) => new object[] { "_allyMaterial", new Material((Shader)null) { name = "Ally" },
+        "_enemyMaterial", new Material((Shader)null) { name = "Enemy" }, "_renderer", renderer, "_team", Team.Alpha };
+
+    [Fact]
+    public void TeamMaterialSwitchesBetweenAllyAndEnemy()
+    {
+        PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
+        var renderer = new GameObject("Wall").AddComponent<MeshRenderer>();
+        BootScene.Add<SwitchMaterial>("WallTint", TeamMaterials(renderer));
+        Engine.Step(0f);
+        Engine.Step(1f);
+        Assert.Equal("Ally(Clone)", renderer.sharedMaterial.name);
+        PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Beta;
+        Engine.Step(1f);
+        Assert.Equal("Enemy(Clone)", renderer.sharedMaterial.name);
+    }
+
+    [Fact]
+    public void ForceFieldTakesTheTeamMaterialAndFadesWithCameraDistance()
+    {
+        PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Beta;
+        new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" }.transform.position = new Vector3(0, 0, 15);
+        var renderer = new GameObject("Bubble").AddComponent<MeshRenderer>();
+        renderer.sharedMaterial = new Material((Shader)null) { name = "Bubble" };
+        var mobile = renderer.gameObject.AddComponent<ForceFieldMobile>();
+        BootScene.Add<SwitchForceFieldMaterial>("ForceField", TeamMaterials(renderer).Concat(new object[] { "_forcefieldMobile", mobile, "bubleRadius", 10f }).ToArray());
+        Engine.Step(0f);
+        Engine.Step(1f);
+        Engine.Step(0f);
+        Assert.Equal(("Enemy(Clone)", "Enemy(Clone)"), (renderer.sharedMaterial.name, mobile.mat.name));
+        Assert.Equal((0.2625f, 3.25f), (renderer.sharedMaterial.GetFloat("_Opacity"), renderer.sharedMaterial.GetFloat("_VertexColorMultiplier")));
+    }
+}
