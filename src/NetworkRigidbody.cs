@@ -162,9 +162,9 @@ public partial class NetworkRigidbody : Photon.MonoBehaviour
             var targetPosition = m_BufferedState[0].pos + m_BufferedState[0].velocity * extrapolationLength;
 
             var angularSpeed = m_BufferedState[0].angularVelocity.magnitude;
-            // A zero angular velocity divides by zero and gives a NaN axis.
+            // A zero angular velocity divides by zero and gives a NaN axis, which AngleAxis turns into no rotation.
             var axis = m_BufferedState[0].angularVelocity / angularSpeed;
-            var angleInDegress = angularSpeed * extrapolationLength;
+            var angleInDegress = angularSpeed * extrapolationLength * Mathf.Rad2Deg;
 
             var targetRotation = m_BufferedState[0].rot * Quaternion.AngleAxis(angleInDegress, axis);
 

@@ -152,6 +152,27 @@ public class NetworkTests : SceneTest
     }
 
     [Fact]
+    public void NetworkRigidbodyExtrapolatesFromTheNewestStateInDegrees()
+    {
+        LoadBattle();
+        Time.fixedDeltaTime = 1f;
+        PhotonNetwork.ServerTimeOffset = 100;
+        JoinRoom();
+        var turning = View("Turning", 2001, 2, typeof(Rigidbody), typeof(NetworkRigidbody)).GetComponent<NetworkRigidbody>();
+        var straight = View("Straight", 2002, 2, typeof(Rigidbody), typeof(NetworkRigidbody)).GetComponent<NetworkRigidbody>();
+        foreach (var (body, spin) in new[] { (turning, Mathf.PI), (straight, 0f) })
+        {
+            body.GetComponent<Rigidbody>().isKinematic = true;
+            body.OnPhotonSerializeView(new PhotonStream(false, new object[] { Vector3.zero, new Vector3(10, 0, 0), Quaternion.identity, new Vector3(0, spin, 0), 100.0, 0f }), default);
+        }
+        Time.fixedDeltaTime = 0.5f;
+        Engine.Step(0.5f);
+        Assert.Equal(0.5f, turning.transform.position.x, 3);
+        Assert.Equal(9f, turning.transform.eulerAngles.y, 2);
+        Assert.Equal(Quaternion.identity, straight.transform.rotation);
+    }
+
+    [Fact]
     public void PickupIsRequestedOnceThenHiddenAndRespawnedOnTime()
     {
         JoinRoom();

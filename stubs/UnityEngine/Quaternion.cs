@@ -71,7 +71,8 @@ namespace UnityEngine
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             float m = axis.magnitude;
-            if (m < Vector3.kEpsilon) return identity;
+            // A zero or NaN axis gives no rotation, as in Unity.
+            if (!(m >= Vector3.kEpsilon)) return identity;
             return AngleAxisUnit(angle, axis.x / m, axis.y / m, axis.z / m);
         }
 
