@@ -126,15 +126,23 @@ public class NetworkTests : SceneTest
         Assert.Equal(PhotonNetwork.time, timer.time, 3);
     }
 
-    [Fact]
-    public void NetworkRigidbodySendsItsStateAndRendersRemoteStates022SecondsBehind()
+    // The battle level and a room, the server's clock at 100 s, and no fixed step until the test sets one.
+    static void RoomWithServerClockAt100()
     {
         LoadBattle();
         Time.fixedDeltaTime = 1f;
         PhotonNetwork.ServerTimeOffset = 100;
         JoinRoom();
-        var mine = View("Car", 1001, 1, typeof(Rigidbody), typeof(NetworkRigidbody)).GetComponent<NetworkRigidbody>();
-        var remote = View("Remote", 2001, 2, typeof(Rigidbody), typeof(NetworkRigidbody)).GetComponent<NetworkRigidbody>();
+    }
+
+    static NetworkRigidbody Body(string name, int viewId, int ownerId) => View(name, viewId, ownerId, typeof(Rigidbody), typeof(NetworkRigidbody)).GetComponent<NetworkRigidbody>();
+
+    [Fact]
+    public void NetworkRigidbodySendsItsStateAndRendersRemoteStates022SecondsBehind()
+    {
+        RoomWithServerClockAt100();
+        var mine = Body("Car", 1001, 1);
+        var remote = Body("Remote", 2001, 2);
         var sent = new[] { new PhotonStream(true, null), new PhotonStream(true, null) };
         mine.OnPhotonSerializeView(sent[0], default);
         Engine.Step(0.1f);
@@ -154,12 +162,9 @@ public class NetworkTests : SceneTest
     [Fact]
     public void NetworkRigidbodyExtrapolatesFromTheNewestStateInDegrees()
     {
-        LoadBattle();
-        Time.fixedDeltaTime = 1f;
-        PhotonNetwork.ServerTimeOffset = 100;
-        JoinRoom();
-        var turning = View("Turning", 2001, 2, typeof(Rigidbody), typeof(NetworkRigidbody)).GetComponent<NetworkRigidbody>();
-        var straight = View("Straight", 2002, 2, typeof(Rigidbody), typeof(NetworkRigidbody)).GetComponent<NetworkRigidbody>();
+        RoomWithServerClockAt100();
+        var turning = Body("Turning", 2001, 2);
+        var straight = Body("Straight", 2002, 2);
         foreach (var (body, spin) in new[] { (turning, Mathf.PI), (straight, 0f) })
         {
             body.GetComponent<Rigidbody>().isKinematic = true;

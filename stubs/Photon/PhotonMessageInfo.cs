@@ -1,21 +1,19 @@
-// Stand-in for PUN's PhotonMessageInfo, PhotonTargets, PunRPC and IPunObservable: who sent a message, when, and through which view.
+// Stand-in for PUN's PhotonMessageInfo, PhotonTargets, PunRPC and IPunObservable: who sent a message and when.
 using System;
 
 public struct PhotonMessageInfo
 {
-    public PhotonMessageInfo(PhotonPlayer sender, double timestamp, PhotonView view)
+    public PhotonMessageInfo(PhotonPlayer sender, double timestamp)
     {
         this.sender = sender;
         this.timestamp = timestamp;
-        photonView = view;
     }
 
     public PhotonPlayer sender { get; }
     public double timestamp { get; }
-    public PhotonView photonView { get; }
 }
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
+public enum PhotonTargets { All, AllViaServer }
 
 [AttributeUsage(AttributeTargets.Method)]
 public class PunRPC : Attribute { }

@@ -15,23 +15,15 @@ public class RaiseEventOptions
     public static readonly RaiseEventOptions Default = new RaiseEventOptions();
 }
 
-public class RoomOptions
-{
-    public byte MaxPlayers;
-}
+public class RoomOptions { }
 
 public class TypedLobby { }
 
 public class Room
 {
-    internal Room(string name, RoomOptions options)
-    {
-        Name = name;
-        MaxPlayers = options == null ? 0 : options.MaxPlayers;
-    }
+    internal Room(string name) => Name = name;
 
     public string Name { get; }
-    public int MaxPlayers { get; }
 }
 
 public static class PhotonNetwork
@@ -87,7 +79,7 @@ public static class PhotonNetwork
     public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
     {
         if (!connected || inRoom) return false;
-        room = new Room(roomName ?? Guid.NewGuid().ToString(), roomOptions);
+        room = new Room(roomName ?? Guid.NewGuid().ToString());
         connectionStateDetailed = ClientState.Joined;
         SendMonoMessage("OnCreatedRoom");
         SendMonoMessage("OnJoinedRoom");
@@ -124,7 +116,7 @@ public static class PhotonNetwork
 
     public static int AllocateViewID() => player.ID * MAX_VIEW_IDS + ++_lastViewId;
 
-    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data = null)
+    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
     {
         var prefab = Resources.Load<GameObject>(prefabName);
         if (prefab == null)
@@ -137,9 +129,8 @@ public static class PhotonNetwork
         {
             view.viewID = AllocateViewID();
             view.ownerId = player.ID;
-            view.instantiationData = data;
         }
-        var info = new PhotonMessageInfo(player, time, go.GetPhotonView());
+        var info = new PhotonMessageInfo(player, time);
         go.SendMessage("OnPhotonInstantiate", info, SendMessageOptions.DontRequireReceiver);
         return go;
     }

@@ -1,4 +1,4 @@
-// Stand-in for PUN's PhotonPlayer: a player of the room, with its actor number, nickname and custom properties.
+// Stand-in for PUN's PhotonPlayer: a player of the room, with its actor number and custom properties.
 using ExitGames.Client.Photon;
 
 public class PhotonPlayer
@@ -6,6 +6,5 @@ public class PhotonPlayer
     public PhotonPlayer(int id) => ID = id;
 
     public int ID { get; }
-    public string NickName { get; set; } = string.Empty;
     public Hashtable CustomProperties { get; } = new Hashtable();
 }

@@ -13,8 +13,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get; }
-    public bool isReading => !isWriting;
-    public int Count => _data.Count;
 
     public void SendNext(object obj) => _data.Add(obj);
     public object ReceiveNext() => _data[_read++];

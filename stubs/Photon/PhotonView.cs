@@ -6,7 +6,6 @@ public class PhotonView : Photon.MonoBehaviour
 {
     public int viewID;
     public int ownerId;
-    public object[] instantiationData;
 
     // A view of the scene (an id under 1000, made by no player) belongs to the room, so to its master client.
     public bool isSceneView => viewID / PhotonNetwork.MAX_VIEW_IDS == 0;
@@ -14,11 +13,9 @@ public class PhotonView : Photon.MonoBehaviour
 
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
-        if (target == PhotonTargets.Others || target == PhotonTargets.OthersBuffered)
-            return;
-        var info = new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, this);
+        var info = new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time);
         // A call through the server comes back with the server's next dispatch; the others run at once.
-        if (target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer)
+        if (target == PhotonTargets.AllViaServer)
             PhotonNetwork.Dispatch(() => ExecuteRpc(methodName, parameters, info));
         else
             ExecuteRpc(methodName, parameters, info);
