@@ -38,13 +38,18 @@ public class NetworkTests : SceneTest
         return view;
     }
 
-    // The game server's scoreboard: units 1 and 3 of Alpha, 2 of Beta.
-    static ScoreboardStateHolder Scoreboard(int alphaScore, int betaScore)
+    // The boot's scoreboard, in a room where the local player is on Alpha.
+    static ScoreboardStateHolder Scoreboard()
     {
         Boot();
         JoinRoom();
         PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
-        var holder = ContainerHolder.Container.Resolve<ScoreboardStateHolder>();
+        return ContainerHolder.Container.Resolve<ScoreboardStateHolder>();
+    }
+
+    // The game server's scoreboard: units 1 and 3 of Alpha, 2 of Beta.
+    static void SendScoreboard(int alphaScore, int betaScore)
+    {
         var state = new ScoreboardState
         {
             AlphaScore = alphaScore, BetaScore = betaScore, Players =
@@ -55,7 +60,6 @@ public class NetworkTests : SceneTest
             }
         };
         PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(new DesertWarsServerMessage { ScoreboardState = state }));
-        return holder;
     }
 
     [Fact]
@@ -81,11 +85,10 @@ public class NetworkTests : SceneTest
     [Fact]
     public void ScoreboardKeepsTheLatestStateWithUnitAndTeamFigures()
     {
-        Boot();
-        var holder = ContainerHolder.Container.Resolve<ScoreboardStateHolder>();
+        var holder = Scoreboard();
         Assert.Equal((0, 0, Team.None, 0), (holder.PlayersCount, holder.GetFrags(1), holder.GetTeam(1), holder.GetTeamFrags(Team.Alpha)));
 
-        holder = Scoreboard(10, 7);
+        SendScoreboard(10, 7);
         Assert.Equal(new[] { 1, 3 }, holder.PlayerTeamStates.TakeWhile(s => s != null).Select(s => s.UnitId));
         Assert.Equal(new[] { 2 }, holder.EnemyTeamStates.TakeWhile(s => s != null).Select(s => s.UnitId));
         Assert.Equal((3, 3, 2, 4, Team.Alpha, 0), (holder.PlayersCount, holder.GetFrags(1), holder.GetDeaths(1), holder.GetScore(1), holder.GetTeam(1), holder.GetFrags(99)));
@@ -103,11 +106,13 @@ public class NetworkTests : SceneTest
     [Fact]
     public void ScoreboardFlagsTheBestInTeamAndTheWinner()
     {
-        var holder = Scoreboard(10, 7);
+        var holder = Scoreboard();
+        SendScoreboard(10, 7);
         Assert.Equal((true, false, true), (holder.IsMostFrags(3), holder.IsMostFrags(1), holder.IsMostFrags(2)));
         Assert.Equal((true, false, false), (holder.IsMostPickups(1), holder.IsMostPickups(3), holder.IsMostPickups(2)));
         Assert.True(holder.IsPlayerTeamWon());
-        Assert.False(Scoreboard(7, 7).IsPlayerTeamWon());
+        SendScoreboard(7, 7);
+        Assert.False(holder.IsPlayerTeamWon());
     }
 
     [Fact]

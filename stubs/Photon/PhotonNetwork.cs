@@ -2,7 +2,6 @@
 // Instantiate and RPCs run here, and events raised for the game server are kept where the server side would take them.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -142,7 +141,7 @@ public static class PhotonNetwork
     // PUN's callbacks reach every active script that has a method of the name.
     static void SendMonoMessage(string methodName)
     {
-        foreach (var script in Object.FindObjectsOfType<MonoBehaviour>().ToArray())
+        foreach (var script in Object.FindObjectsOfType<MonoBehaviour>())
             Engine.Call(script, methodName);
     }
 }
