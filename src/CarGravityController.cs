@@ -1,14 +1,12 @@
 using Photon;
-using UI.Controls;
-using UnityDI;
 using UnityEngine;
-using UnityEngine.UI;
-using EasyMobile;
-using EVP;
-using Vectrosity;
 
 public partial class CarGravityController : PunBehaviour
 {
+	[SerializeField] private Rigidbody _rigidbody;
+	[SerializeField] private PhotonView _photonView;
+	private bool _gravity;
+
 	#region Awake & Start
 
 	private void Awake()

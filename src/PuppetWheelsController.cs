@@ -4,6 +4,9 @@ using UnityDI;
 
 public partial class PuppetWheelsController : MonoBehaviour
 {
+    [SerializeField] private VehicleController _vehicleController;
+    [Inject] private QualitySettingsManager _qualitySettingsManager;
+
     private void Awake()
     {
         UnityDI.ContainerHolder.Container.BuildUp(this);

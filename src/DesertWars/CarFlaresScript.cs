@@ -1,9 +1,14 @@
+using EVP;
 using UnityEngine;
 
 namespace DesertWars
 {
 	public partial class CarFlaresScript : MonoBehaviour
 	{
+		[SerializeField] private GameObject[] _brakeLights;
+		[SerializeField] private GameObject[] _rearDriveLights;
+		[SerializeField] private VehicleController _vehicleController;
+
 		void Update()
 		{
 			for (int i = 0; i < _brakeLights.Length; i++)

@@ -5,6 +5,10 @@ namespace DesertWars
 	[ExecuteInEditMode]
 	public partial class CollisionChecker : MonoBehaviour
 	{
+		public TriggerChecker Front, Back, Left, Right, Bottom, Top;
+		[SerializeField] private float TriggerCollSizeKoeff = 0.9f;
+		[SerializeField] private float TriggerCollSize = 0.1f;
+
 		/// <summary>
 		/// Gives each face trigger the body box as parent.
 		/// </summary>

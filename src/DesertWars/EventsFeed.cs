@@ -1,9 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
-using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
+using LordaraLib.SharedLogic.Modules;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -13,6 +12,20 @@ namespace DesertWars
 {
     public partial class EventsFeed : MonoBehaviour
     {
+        public static readonly List<F3DFXType> RANGEKILL_WEAPONS;
+        private const string EVENT_BG_PREFIX = "event_bg_";
+        private const string EVENT_ICON_PREFIX = "event_icon_";
+
+        [SerializeField] private TextMeshProUGUI _eventText;
+        [SerializeField] private Color _red, _orange, _blue;
+        [SerializeField] private Image _eventBg, _eventIcon;
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private SpritesDatabase _spritesDatabase;
+        private Sequence _bigTextTween;
+        private CanvasGroup canvasGroup;
+        private float lastChangeTime;
+        private Coroutine _clearBigTextRoutine;
+
         /// <summary>
         /// Resolves injected members before the feed is first shown, since OnEnable calls SetEvent,
         /// which reads the localization data, sprites database and canvas group.

@@ -5,6 +5,9 @@ namespace DesertWars
 {
     public partial class HubScript : MonoBehaviour
     {
+        private VehicleController _vehicleController;
+        private Transform _wheelTransform;
+
         private void Start()
         {
             _vehicleController = transform.GetComponentInParent<VehicleController>();

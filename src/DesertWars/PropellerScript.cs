@@ -5,6 +5,18 @@ namespace DesertWars
 {
     public partial class PropellerScript : MonoBehaviour
     {
+        [SerializeField] private float wheelsRpmChangeRateLimit = 1000f;
+        [SerializeField] private float speedCoeff = 10f;
+        [SerializeField] private float minSpeed = 0f;
+        [SerializeField] private float maxSpeed = 1200f;
+        [SerializeField] private float _minAlpha = 0f;
+        [SerializeField] private float _maxAlpha = 1f;
+        private VehicleController m_vehicle;
+        private Material _normal, _blur;
+        private Color _normalColor, _blurColor;
+        private float m_wheelsRpm;
+        private float transition;
+
         private void Start()
         {
             m_vehicle = transform.root.GetComponent<VehicleController>();

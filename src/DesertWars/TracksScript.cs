@@ -5,6 +5,12 @@ namespace DesertWars
 {
 	public partial class TracksScript : MonoBehaviour
     {
+		public Renderer Renderer;
+		public int MaterialIndex;
+		[SerializeField] private float speedCoeff = 0.01f;
+		private VehicleController m_vehicle;
+		private Vector2 _uvOffset;
+
 		private void Start()
 		{
 			m_vehicle = GetComponentInParent<VehicleController>();

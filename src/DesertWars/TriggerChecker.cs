@@ -5,6 +5,11 @@ namespace DesertWars
 {
     public partial class TriggerChecker : MonoBehaviour
     {
+        public Collider parent;
+        public bool IsTriggered, IsOtherCar;
+        public float TrigerrTime;
+        private int carLayer;
+
         private void Awake()
         {   
             carLayer = LayerMask.NameToLayer("Car");

@@ -5,6 +5,13 @@ namespace EVP
     [RequireComponent(typeof(Rigidbody))]
     public partial class RigidbodyPause : MonoBehaviour
     {
+        public bool pause;
+        [SerializeField] private KeyCode key = KeyCode.P;
+        private Rigidbody m_rigidbody;
+        private VehicleController m_vehicle;
+        private bool m_pausedState;
+        private Vector3 m_velocity, m_angularVelocity;
+
         private void OnEnable()
         {
             m_rigidbody = GetComponent<Rigidbody>();

@@ -4,6 +4,30 @@ namespace EVP
 {
 	public partial class TireMarksRenderer : MonoBehaviour
 	{
+		public enum Mode { PressureAndSkid, PressureOnly }
+
+		public Mode mode = Mode.PressureAndSkid;
+		public float pressureBoost = 0.0f;
+		public int maxMarks = 1024;
+		public float minDistance = 0.1f;
+		public float groundOffset = 0.02f;
+		public float textureOffsetY = 0.05f;
+		public float fadeOutRange = 0.5f;
+		public Material material;
+		[SerializeField] private float widthFactor = 1f;
+
+		private MarkPoint[] m_markPoints;
+		private int m_markCount, m_markArraySize, m_segmentCount, m_segmentArraySize;
+		private bool m_segmentsUpdated;
+		private readonly CommonTools.BiasLerpContext m_biasCtx = new CommonTools.BiasLerpContext();
+		private Mesh m_mesh;
+		private Vector3[] m_vertices, m_normals;
+		private Vector4[] m_tangents;
+		private Color[] m_colors;
+		private Vector2[] m_uvs;
+		private int[] m_triangles;
+		private Vector2[] m_values;
+
 		private void OnEnable()
 		{
 			// Need to clear transform because of big map origin shifting.

@@ -5,6 +5,22 @@ namespace EVP
 	[RequireComponent(typeof(ParticleSystem))]
 	public partial class TireParticleEmitter : MonoBehaviour
 	{
+		public enum Mode { PressureAndSkid, PressureAndVelocity }
+
+		public Mode mode = Mode.PressureAndSkid;
+		public float emissionRate = 10f;
+		public float emissionShuffle = 0f;
+		public float maxLifetime = 7f;
+		public float minVelocity = 1f;
+		public float maxVelocity = 15f;
+		public float tireVelocityRatio = 0.5f;
+		public Color Color1 = Color.white;
+		public Color Color2 = Color.gray;
+		public bool randomColor;
+
+		private ParticleSystem m_particles;
+		private ParticleSystem.EmitParams m_emitParams;
+
 		private void OnEnable()
 		{
 			m_particles = GetComponent<ParticleSystem>();

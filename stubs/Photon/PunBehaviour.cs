@@ -12,6 +12,7 @@ namespace Photon
         public virtual void OnCreatedRoom() { }
         public virtual void OnJoinedRoom() { }
         public virtual void OnLeftRoom() { }
+        public virtual void OnMasterClientSwitched(PhotonPlayer newMasterClient) { }
         public virtual void OnPhotonInstantiate(PhotonMessageInfo info) { }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: a keyboard and mouse that the host feeds with SetKey and SetMousePosition.
+// Stand-in for UnityEngine.Input: a keyboard, mouse and axes that the host feeds with SetKey, SetMousePosition and SetAxis.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -7,6 +7,7 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>(), Before = new HashSet<KeyCode>();
+        static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; private set; }
         public static int touchCount => 0;
@@ -16,6 +17,7 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Held.Contains(key) && !Before.Contains(key);
         public static bool GetKeyUp(KeyCode key) => !Held.Contains(key) && Before.Contains(key);
+        public static float GetAxis(string axisName) => Axes.TryGetValue(axisName, out var value) ? value : 0f;
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
@@ -28,6 +30,7 @@ namespace UnityEngine
         }
 
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
+        public static void SetAxis(string axisName, float value) => Axes[axisName] = value;
 
         internal static void EndFrame()
         {
@@ -39,6 +42,7 @@ namespace UnityEngine
         {
             Held.Clear();
             Before.Clear();
+            Axes.Clear();
             mousePosition = Vector3.zero;
         }
     }

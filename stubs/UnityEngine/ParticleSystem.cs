@@ -90,10 +90,13 @@ namespace UnityEngine
         public struct EmitParams
         {
             public Vector3 position { get; set; }
+            public float rotation { get; set; }
             public Vector3 velocity { get; set; }
+            public float angularVelocity { get; set; }
             public float startLifetime { get; set; }
             public float startSize { get; set; }
             public Color32 startColor { get; set; }
+            public uint randomSeed { get; set; }
         }
     }
 

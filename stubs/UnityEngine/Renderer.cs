@@ -14,6 +14,7 @@ namespace UnityEngine
         public bool enabled { get => _enabled; set => _enabled = value; }
         public bool isVisible => _enabled && gameObject.activeInHierarchy;
         public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
+        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
         public Material sharedMaterial
         {

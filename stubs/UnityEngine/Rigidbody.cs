@@ -6,6 +6,7 @@ namespace UnityEngine
 {
     public class Rigidbody : Component
     {
+        bool _isKinematic;
         readonly List<(Vector3 value, ForceMode mode, bool torque)> _pending = new List<(Vector3, ForceMode, bool)>();
 
         static Rigidbody() => Engine.FixedStepped += () =>
@@ -19,7 +20,16 @@ namespace UnityEngine
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
+        // A body made kinematic loses its motion, as in Unity.
+        public bool isKinematic
+        {
+            get => _isKinematic;
+            set
+            {
+                _isKinematic = value;
+                if (value) velocity = angularVelocity = Vector3.zero;
+            }
+        }
         public Vector3 centerOfMass { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
