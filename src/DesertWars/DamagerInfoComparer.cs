@@ -1,0 +1,7 @@
+namespace DesertWars
+{
+    // A comparer of DamagerInfos that Damageable keeps and does not use.
+    public class DamagerInfoComparer
+    {
+    }
+}
