@@ -60,7 +60,10 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
+        public SkinQuality quality { get; set; }
     }
+
+    public enum SkinQuality { Auto, Bone1, Bone2, Bone4 }
 
     public sealed class LineRenderer : Renderer
     {
