@@ -101,6 +101,10 @@ namespace DesertWars
             container.RegisterInstance(new AndroidNotifications());
             container.RegisterInstance(new NotificationsTracker());
             container.RegisterInstance(new QualitySettingsManager());
+            // The battle's unit names, spawn points and abilities' tuning.
+            container.RegisterInstance(new NamesHolderRegistry());
+            container.RegisterInstance(new SpawnPointsRegistry());
+            container.RegisterInstance(new AbilitiesSettings());
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over
             // until it is finished, and the quests' views redraw their timers.
