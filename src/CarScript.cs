@@ -7,7 +7,6 @@ using EVP;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogic.Protobuff;
 using LordaraLib.UI;
 using Photon;
 using TestPlugins.DesertWars.Protobuff;
@@ -16,6 +15,33 @@ using Debug = UnityEngine.Debug;
 
 public partial class CarScript : Photon.PunBehaviour
 {
+    public static CarScript Player;
+    public static Team PlayerTeam;
+    public static event System.Action PlayerCarLoaded;
+    public static event System.Action<int, CarScript> CarDeath;
+    public static event System.Action<CarScript> CarReset;
+    // The seconds a dead car waits before it respawns.
+    public const int ResetAfterDeathTime = 10;
+
+    public AlteDex.F3DFXController WeaponController;
+    public Damageable damageable;
+    public Renderer shieldEffect;
+    [SerializeField] internal VehicleController _vehicleController;
+
+    public Team Team;
+    public int UnitId;
+    public int CurrScore;
+    public float Health;
+    public float Barrier;
+    public float FlightTimer;
+    public float RamDamageBoost;
+    public bool IsInvincible;
+    public bool DealtDamageInAir;
+    public bool LeavedFromForceField;
+    public SkillType CarSkillType;
+
+    public PhotonView PhotonView => photonView;
+
     public Effect AddBarrierPointsEffect;
 
     public static event System.Action<CarScript> OnCarScriptDestroyed = car => { };
@@ -68,7 +94,7 @@ public partial class CarScript : Photon.PunBehaviour
     /// </summary>
     public bool IsCarFlyingForLong => FlightTimer > 0.75f;
 
-    private CarUpgradeDef _upgradeDef = new CarUpgradeDef();
+    public CarUpgradeDef _upgradeDef = new CarUpgradeDef();
 
     void Awake()
     {
@@ -660,7 +686,7 @@ public partial class CarScript : Photon.PunBehaviour
                 damageable.RemoteAddBarrier(ViewId,
                     Mathf.RoundToInt(damageable.maxHitpoints * DesertWars.TeamDeathmatchGameMode.PickableHeal));
             }
-            else if (type == TestPlugins.DesertWars.Protobuff.PickableType.SimpleHeal)
+            else if (type == TestPlugins.DesertWars.Protobuff.PickableType.PickableHealth)
             {
                 damageable.RemoteHeal(ViewId, ViewId,
                     Mathf.RoundToInt(damageable.maxHitpoints * DesertWars.TeamDeathmatchGameMode.PickableHeal));
@@ -728,7 +754,7 @@ public partial class CarScript : Photon.PunBehaviour
 
     private IEnumerator Invincibility()
     {
-        var effect = AddEffect(EffectType.Invinsibility);
+        var effect = AddEffect(EffectType.Invincibility);
         IsInvincible = true;
 
         var invincibilityTime = _abilitiesSettings.SwordfishInvulTime;

@@ -8,7 +8,6 @@ using TestPlugins.DesertWars.Protobuff;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Serialization;
 using DesertWars;
 
 public partial class PickupItem : Photon.MonoBehaviour, IPunObservable

@@ -1,4 +1,5 @@
 using DesertWars;
+using LordaraLib.SharedLogic.Modules;
 using UnityDI;
 using UnityEngine;
 
@@ -13,6 +14,11 @@ namespace AlteDex
     /// </summary>
     public partial class OBRELINPlayerTurretController2 : MonoBehaviour
     {
+        public TargetSelector TargetSelector { get; set; }
+        public WeaponUpgradeDef weapon;
+        // Seconds since the turret last had a target.
+        public float TimeWithouTarget;
+
         public Transform TargetAim
         {
             get

@@ -126,14 +126,14 @@ namespace DesertWars
 			{
 				case protobuff.PickableType.MINE:
 					break;
-				case protobuff.PickableType.DMG:
+				case protobuff.PickableType.ExtraDamage:
 					_damagePickedUpCount++;
 					// Only the first two damage pickups of a battle raise a feed event; later ones
 					// are counted silently.
 					if (_damagePickedUpCount <= 2)
 						Hud.EventsFeed.SetEvent(EventType.PICKUP_DAMAGE, _damagePickedUpCount);
 					break;
-				case protobuff.PickableType.HP:
+				case protobuff.PickableType.PickableHealth:
 					break;
 				default:
 					break;
@@ -271,7 +271,7 @@ namespace DesertWars
 		{
 			var team = PhotonNetwork.player.GetTeam();
 			// Assumes exactly two teams; any team other than BLUE is treated as facing BLUE.
-			var enemyTeam = team == protobuff.Team.BLUE ? protobuff.Team.RED : protobuff.Team.BLUE;
+			var enemyTeam = team == protobuff.Team.Alpha ? protobuff.Team.Beta : protobuff.Team.Alpha;
 
 			_result.Victory = win;
 			_result.PlayerTeamKills = _scoreboardStateHolder.GetTeamFrags(team);

@@ -5,13 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using DesertWars;
 using EVP;
-using Assets.Scripts;
-using DWRnD;
-using ModestTree;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Serialization;
 
 namespace DesertWars
 {

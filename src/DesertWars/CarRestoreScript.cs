@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using EVP;
 using LordaraLib.Utils;
-using UI.Screens;
 using UnityDI;
 using UnityEngine;
 using Tuple = LordaraLib.Utils.Tuple<UnityEngine.Vector3, UnityEngine.Quaternion>;

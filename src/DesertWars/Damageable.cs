@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Pathfinding;
 using Photon;
 using LordaraLib.SharedLogic.Modules;
 using TestPlugins.DesertWars.Protobuff;
@@ -13,6 +12,9 @@ namespace DesertWars
 {
 	public partial class Damageable : PunBehaviour
 	{
+		public BoxCollider hitBox;
+		[SerializeField] internal Rigidbody _rigidbody;
+
 		public static Action OnSomebodyDied = () => { };
 		public Action<int> OnDeath = (int i) => { };
 		public Action OnBirth = () => { };
@@ -39,7 +41,7 @@ namespace DesertWars
 		private Rigidbody _rb;
 		private CarScript _owner;
 		[SerializeField]
-		private List<DamagerInfo> damagerInfos = new List<DamagerInfo>(3);
+		public List<DamagerInfo> damagerInfos = new List<DamagerInfo>(3);
 
 		public GameObject barrier;
 		public GameObject carBarrier;
@@ -211,18 +213,18 @@ namespace DesertWars
 					{
 						damageAmount /= 2.0f;
 						{
-							var otherScore = _scoreboardStateHolder.GetTeamScore(Team.Orange);
+							var otherScore = _scoreboardStateHolder.GetTeamScore(Team.Beta);
 							var myScore = _scoreboardStateHolder.GetTeamScore(CarScript.PlayerTeam);
-							if (Health < .2f && _owner.Team == Team.Brown && myScore - otherScore < 2)
+							if (Health < .2f && _owner.Team == Team.Alpha && myScore - otherScore < 2)
 							{
 								damageAmount = 0.0f;
 							}
-							if (Health < .2f && _owner.Team == Team.Orange && myScore - otherScore >= 2)
+							if (Health < .2f && _owner.Team == Team.Beta && myScore - otherScore >= 2)
 							{
 								damageAmount = 0.0f;
 							}
 
-							if (_owner.Team == Team.Brown && myScore - otherScore >= 2)
+							if (_owner.Team == Team.Alpha && myScore - otherScore >= 2)
 							{
 								damageAmount *= 2;
 							}

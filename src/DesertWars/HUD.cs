@@ -3,28 +3,27 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using DoozyUI;
-using DoozyUI.CanvasScaler;
-using LordaraLib.Serialization;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using LordaraLib.Utils;
-using LordaraLibNew.UI;
-using PolyAndCode.UI;
 using TestPlugins.DesertWars.Protobuff;
 using TMPro;
-using UI;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Debug = UnityEngine.Debug;
 
 namespace DesertWars
 {
 	public partial class HUD : MonoBehaviour
 	{
+		public EventsFeed EventsFeed;
+		public TargetArea targetArea;
+		// The parents of the cars' health bars and of their floating damage numbers.
+		public Transform healthbars;
+		public Transform damageNumbers;
+
 		public void ClearHud(bool clearEffects = true)
 		{
 			for (int i = 0; i < _playerTeamIcons.Length &&

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using DesertWars;
+using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using TMPro;
 using UnityDI;
@@ -11,6 +12,9 @@ namespace DesertWars
 {
     public partial class HealthBar : MonoBehaviour
     {
+        public CanvasGroup ContentCanvasGroup;
+        public CanvasGroup DisconnectCanvasGroup;
+
         private void Awake()
         {
             _namesHolderRegistry = ContainerHolder.Container.Resolve<NamesHolderRegistry>();
@@ -76,7 +80,7 @@ namespace DesertWars
             {
                 _owner = value;
                 // In PVE no name is set, so the target label keeps the empty text from Awake.
-                if (GameModePicker.GameMode == GameModePicker.GAME_MODES.PVE)
+                if (GameModePicker.GameMode == GameMode.Survival)
                 {
                     return;
                 }

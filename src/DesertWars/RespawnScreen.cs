@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
-using CarScript;
-using DesertWars.LogicAdapter;
 using DG.Tweening;
 using LordaraLib.SharedLogicClient;
+using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
-using PrefsData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,6 +16,8 @@ namespace DesertWars
     /// </summary>
     public partial class RespawnScreen : MonoBehaviour
     {
+        private static CarScript Player => CarScript.Player;
+
         /// <summary>
         /// Shortens the wait shown by WaitForOpponents; the running loop picks up the new value on
         /// its next tick.
@@ -113,7 +113,7 @@ namespace DesertWars
         /// The paid button is only offered on the plain respawn path; with the statistics screen it
         /// is hidden, and the skirmish button appears only when the wait is at least 10 seconds.
         /// </summary>
-        public void Setup(string processMessage, string lastSecondMessage, float duration, Action onComplete, bool showStatisticsScreen = false, bool showPogressBar = true)
+        public void Setup(string processMessage, string lastSecondMessage, float duration, Action onComplete, bool showStatisticsScreen = false, bool showPogressBar = true, bool preJoin = false)
         {
             _showStatisticsScreen = showStatisticsScreen;
             Setup(processMessage, lastSecondMessage, duration, onComplete);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using AlteDex;
 using UnityDI;
@@ -7,6 +8,11 @@ namespace DesertWars
 {
     public partial class TargetSelector : MonoBehaviour
     {
+        public CarScript targetCar;
+        public float lockValue;
+        // The distance the last sight check measured to each car; -1 while it is hidden.
+        public Dictionary<CarScript, float> DistanceToCar = new Dictionary<CarScript, float>();
+
         public CarScript Owner
         {
             get => _owner;

@@ -67,6 +67,7 @@ public static class PhotonNetwork
     public static Room room { get; private set; }
     public static PhotonPlayer player { get; private set; } = new PhotonPlayer(1);
     public static bool isMasterClient => true;
+    public static int sendRateOnSerialize { get; set; } = 10;
 
     public static bool ConnectToMaster(string masterServerAddress, int port, string appID, string gameVersion)
     {
@@ -115,7 +116,7 @@ public static class PhotonNetwork
 
     public static int AllocateViewID() => player.ID * MAX_VIEW_IDS + ++_lastViewId;
 
-    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
+    public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data = null)
     {
         var prefab = Resources.Load<GameObject>(prefabName);
         if (prefab == null)
@@ -128,6 +129,7 @@ public static class PhotonNetwork
         {
             view.viewID = AllocateViewID();
             view.ownerId = player.ID;
+            view.instantiationData = data;
         }
         var info = new PhotonMessageInfo(player, time);
         go.SendMessage("OnPhotonInstantiate", info, SendMessageOptions.DontRequireReceiver);

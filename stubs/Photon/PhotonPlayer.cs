@@ -6,5 +6,6 @@ public class PhotonPlayer
     public PhotonPlayer(int id) => ID = id;
 
     public int ID { get; }
+    public bool IsLocal => ID == PhotonNetwork.player.ID;
     public Hashtable CustomProperties { get; } = new Hashtable();
 }

@@ -13,6 +13,7 @@ public class PhotonStream
     }
 
     public bool isWriting { get; }
+    public bool isReading => !isWriting;
 
     public void SendNext(object obj) => _data.Add(obj);
     public object ReceiveNext() => _data[_read++];

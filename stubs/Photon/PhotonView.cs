@@ -6,6 +6,10 @@ public class PhotonView : Photon.MonoBehaviour
 {
     public int viewID;
     public int ownerId;
+    // The data its creator passed to PhotonNetwork.Instantiate.
+    public object[] instantiationData;
+
+    public int OwnerActorNr => ownerId;
 
     // A view of the scene (an id under 1000, made by no player) belongs to the room, so to its master client.
     public bool isSceneView => viewID / PhotonNetwork.MAX_VIEW_IDS == 0;

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Physics and LayerMask: the world's gravity, the collider pairs told to ignore each other, and
-// layer masks. The project's layer table is not here: the built-in layers keep their numbers and each other name takes
+// Stand-in for UnityEngine.Physics and LayerMask: the world's gravity, the collider pairs told to ignore each other, rays
+// cast against the box colliders, and layer masks. The project's layer table is not here: the built-in layers keep their numbers and each other name takes
 // the next user layer when first asked for.
 using System.Collections.Generic;
 
@@ -32,7 +32,50 @@ namespace UnityEngine
                 Ignored.Remove((collider2, collider1));
             }
         }
+
+        // The ray's hits on the enabled box colliders of active objects in the mask, nearest first up to the array's length.
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask,
+            QueryTriggerInteraction queryTriggerInteraction)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (var box in Object.FindObjectsOfType<BoxCollider>())
+            {
+                if (!box.enabled || (layerMask & (1 << box.gameObject.layer)) == 0 || box.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore)
+                    continue;
+                var t = box.transform;
+                var scale = t.lossyScale;
+                var extents = Vector3.Scale(box.size, scale) * 0.5f;
+                var localOrigin = Quaternion.Inverse(t.rotation) * (origin - t.TransformPoint(box.center));
+                var localDirection = Quaternion.Inverse(t.rotation) * direction.normalized;
+                float near = 0f, far = maxDistance;
+                for (int axis = 0; axis < 3 && near <= far; axis++)
+                {
+                    if (Mathf.Abs(localDirection[axis]) < 1e-6f)
+                    {
+                        if (Mathf.Abs(localOrigin[axis]) > extents[axis]) near = far + 1f;
+                        continue;
+                    }
+                    float t1 = (-extents[axis] - localOrigin[axis]) / localDirection[axis], t2 = (extents[axis] - localOrigin[axis]) / localDirection[axis];
+                    near = Mathf.Max(near, Mathf.Min(t1, t2));
+                    far = Mathf.Min(far, Mathf.Max(t1, t2));
+                }
+                if (near <= far) hits.Add(new RaycastHit { collider = box, distance = near, point = origin + direction.normalized * near });
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            int count = Mathf.Min(hits.Count, results.Length);
+            hits.CopyTo(0, results, 0, count);
+            return count;
+        }
     }
+
+    public struct RaycastHit
+    {
+        public Collider collider { get; set; }
+        public float distance { get; set; }
+        public Vector3 point { get; set; }
+    }
+
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     public struct LayerMask
     {
@@ -47,6 +90,13 @@ namespace UnityEngine
         {
             if (!Layers.Contains(layerName)) Layers.Add(layerName);
             return Layers.IndexOf(layerName);
+        }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (var name in layerNames) mask |= 1 << NameToLayer(name);
+            return mask;
         }
     }
 }

@@ -94,6 +94,21 @@ namespace UnityEngine
         public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child) =>
             RelativeBounds(root, child.GetComponentsInChildren<RectTransform>(false));
 
+        // Whether the point falls in the rect as the camera shows it (no camera: a screen-space overlay, where world is screen).
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            var corners = new Vector3[4];
+            rect.GetWorldCorners(corners);
+            Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = -min;
+            foreach (var corner in corners)
+            {
+                Vector2 point = cam == null ? corner : cam.WorldToScreenPoint(corner);
+                min = Vector2.Min(min, point);
+                max = Vector2.Max(max, point);
+            }
+            return screenPoint.x >= min.x && screenPoint.x <= max.x && screenPoint.y >= min.y && screenPoint.y <= max.y;
+        }
+
         internal static Bounds RelativeBounds(Transform root, params RectTransform[] rects)
         {
             if (rects.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);

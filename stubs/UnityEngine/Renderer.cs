@@ -15,6 +15,23 @@ namespace UnityEngine
         public bool isVisible => _enabled && gameObject.activeInHierarchy;
         public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+        public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
+        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; } = MotionVectorGenerationMode.Object;
+        public bool receiveShadows { get; set; } = true;
+
+        // The world box around the mesh it draws (its own for a skinned one, else its MeshFilter's); a point where it has none.
+        public Bounds bounds
+        {
+            get
+            {
+                var mesh = (this as SkinnedMeshRenderer)?.sharedMesh ?? GetComponent<MeshFilter>()?.sharedMesh;
+                var world = new Bounds(transform.TransformPoint(mesh == null ? Vector3.zero : mesh.bounds.min), Vector3.zero);
+                if (mesh != null)
+                    for (int corner = 1; corner < 8; corner++)
+                        world.Encapsulate(transform.TransformPoint(Vector3.Scale(mesh.bounds.extents, new Vector3(corner & 1, (corner >> 1) & 1, corner >> 2) * 2f) + mesh.bounds.min));
+                return world;
+            }
+        }
 
         public Material sharedMaterial
         {
@@ -63,6 +80,10 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
         public SkinQuality quality { get; set; }
     }
+
+    public sealed class ParticleSystemRenderer : Renderer { }
+
+    public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
 
     public enum SkinQuality { Auto, Bone1, Bone2, Bone4 }
 

@@ -31,11 +31,29 @@ namespace UnityEngine
             }
         }
         public Vector3 centerOfMass { get; set; }
+        public RigidbodyInterpolation interpolation { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => _pending.Add((force, mode, false));
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
+        // A force off the centre of mass also turns the body.
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
+        {
+            AddForce(force, mode);
+            AddTorque(Vector3.Cross(position - transform.TransformPoint(centerOfMass), force), mode);
+        }
+
+        // A push away from the explosion, fading to nothing at its radius; the upwards modifier lifts the point it pushes from.
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
+        {
+            var from = explosionPosition - Vector3.up * upwardsModifier;
+            var away = position - from;
+            var distance = Vector3.Distance(position, explosionPosition);
+            if (distance >= explosionRadius) return;
+            AddForce(away.normalized * explosionForce * (1f - distance / explosionRadius), mode);
+        }
+
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => _pending.Add((torque, mode, true));
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(torque), mode);
         public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddRelativeTorque(new Vector3(x, y, z), mode);
@@ -65,6 +83,8 @@ namespace UnityEngine
                 transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity.normalized) * transform.rotation;
         }
     }
+
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
 
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 }
