@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.SceneManagement: loading a scene empties the old one and creates the objects the host registered for the new one.
+// Stand-in for UnityEngine.SceneManagement: loading a scene empties the old one (unless it is loaded additively) and creates the
+// objects the host registered for the new one.
 using System.Linq;
 using UnityEngine.Events;
 
@@ -19,6 +20,7 @@ namespace UnityEngine.SceneManagement
     {
         static Scene _active;
         static Scene? _pending;
+        static LoadSceneMode _pendingMode;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
@@ -28,7 +30,22 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>Loads the scene at the end of the frame, as Unity does.</summary>
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => _pending = new Scene { name = sceneName, buildIndex = Engine.SceneNames.IndexOf(sceneName) };
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            _pending = GetSceneByName(sceneName);
+            _pendingMode = mode;
+        }
+
+        public static Scene GetSceneByName(string name) => new Scene { name = name, buildIndex = Engine.SceneNames.IndexOf(name) };
+
+        // An additively loaded scene becomes the active one only when told.
+        public static bool SetActiveScene(Scene scene)
+        {
+            var old = _active;
+            _active = scene;
+            activeSceneChanged?.Invoke(old, _active);
+            return true;
+        }
         public static void LoadScene(int sceneBuildIndex)
         {
             if (sceneBuildIndex < 0 || sceneBuildIndex >= Engine.SceneNames.Count)
@@ -39,15 +56,18 @@ namespace UnityEngine.SceneManagement
         internal static void LoadPending()
         {
             if (!_pending.HasValue) return;
-            var old = _active;
-            _active = _pending.Value;
+            var scene = _pending.Value;
+            var mode = _pendingMode;
             _pending = null;
-            foreach (var go in Engine.Objects.Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToArray())
-                Engine.DestroyNow(go);
-            Time.timeSinceLevelLoad = 0f;
-            if (Engine.SceneBuilders.TryGetValue(_active.name, out var build)) build?.Invoke();
-            activeSceneChanged?.Invoke(old, _active);
-            sceneLoaded?.Invoke(_active, LoadSceneMode.Single);
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (var go in Engine.Objects.Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToArray())
+                    Engine.DestroyNow(go);
+                Time.timeSinceLevelLoad = 0f;
+            }
+            if (Engine.SceneBuilders.TryGetValue(scene.name, out var build)) build?.Invoke();
+            if (mode == LoadSceneMode.Single) SetActiveScene(scene);
+            sceneLoaded?.Invoke(scene, mode);
         }
 
         internal static void Reset()
