@@ -42,6 +42,77 @@ public partial class CarScript : Photon.PunBehaviour
 
     public PhotonView PhotonView => photonView;
 
+    [SerializeField] private Rigidbody _rigidbody;
+    [SerializeField] private WheelCollider[] _wheelColliders;
+    [SerializeField] private ParticleSystem healEffect;
+    [SerializeField] private ParticleSystem fireEffect;
+    [SerializeField] private Renderer speedEffect;
+    [SerializeField] private OwnerNicknameHolder _nicknameHolder;
+    [SerializeField] private GameObject _vehicleAudio;
+    [SerializeField] private VehicleAudio _vehicleAudioScript;
+    [SerializeField] private VehicleDamage _vehicleDamage;
+    [SerializeField] private WidgetSpawner _healthbarSpawner;
+    [SerializeField] private WidgetSpawner _targetMarkerSpawner;
+    [SerializeField] private WidgetSpawner _targetOffscreenIndicatorSpawner;
+    [SerializeField] private Behaviour[] _disableOnPuppet;
+    [SerializeField] private CarGravityController _carGravityController;
+    [SerializeField] private Projector ShadowProjector;
+    [SerializeField] private PuppetWheelsController _puppetWheels;
+    [SerializeField] private CarRestoreScript _carRestoreScript;
+
+    [Inject] private ExperienceModule _experienceModule;
+    [Inject] private SpawnPointsRegistry _spawnPoints;
+    [Inject] private AbilitiesSettings _abilitiesSettings;
+    [Inject] private HUD _hud;
+    [Inject] private BattleResultsCollector _battleResultsCollector;
+    [Inject] private ScoreboardStateHolder _scoreboardStateHolder;
+    [Inject] private Gui _gui;
+    [Inject] private LocalizationData _localizationData;
+
+    private LordaraLib.SharedLogic.Definitions _definitions;
+    private BodyChanger _bodyChanger;
+    private RigidbodyView _rigidbodyView;
+    private CollisionChecker _collisionChecker;
+    private VehicleCameraController camController;
+    private AuraEffect aura;
+    private BotBrain _botBrain;
+    private CarFlaresScript _carFlares;
+    private HealthBar _healthbar;
+    private OffscreenIndicator _offscreenIndicator;
+
+    private int _spawnPointIndex;
+    private CarType _carType;
+    private bool _isBot;
+    private bool isOnFire;
+    private bool isHealed;
+    private bool _isAbilityInitialized;
+    private bool _isInvulReady = true;
+    private bool _isInvisible;
+    private bool wasShadowCasterEnabled;
+    private bool _isNearBoomBoxSound;
+
+    private float _lastSerializeTime;
+    private float damageBoostCharge;
+    private float damageBoostChargeTarget;
+    private float extraDamageTime;
+    private float _lastRelativeHealthValue;
+    private float _lastBarrierValue;
+    private int _lastMaxHealth;
+    private float _timeUntilRespawn;
+
+    private Coroutine _carAbilityCoroutine;
+    private Coroutine _barrierCoroutine;
+    private Coroutine shieldAnimation;
+    private Coroutine _resetAfterDeath;
+    private Coroutine _slowdownCoroutine;
+
+    private Effect chargedExtraDmgEffect;
+    private Effect chargedExtraRamDmgEffect;
+    private Effect extraDmgEffect;
+    private Effect IncreaseSpeedEffect;
+
+    private List<Renderer> _disabledRenderers = new List<Renderer>();
+
     public Effect AddBarrierPointsEffect;
 
     public static event System.Action<CarScript> OnCarScriptDestroyed = car => { };
