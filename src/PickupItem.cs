@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Serialization;
 using DarkTonic.MasterAudio;
 using AlteDex;
 using TestPlugins.DesertWars.Protobuff;
@@ -12,6 +11,33 @@ using DesertWars;
 
 public partial class PickupItem : Photon.MonoBehaviour, IPunObservable
 {
+    [Inject] private ScoreboardStateHolder _scoreboardStateHolder;
+    [Inject] private QualitySettingsManager _qualitySettingsManager;
+    [Inject] private LordaraLib.SharedLogic.Modules.ExperienceModule _expModule;
+    [Inject] private BattleResultsCollector _battleResultsCollector;
+
+    [SerializeField] private PickableType _pickableType;
+    [SerializeField] private int spawnPointId;
+    [SerializeField] private float _impulse;
+    [SerializeField] private float _sideImpulseCoeff;
+    [SerializeField] private float maxLightAlpha;
+    [SerializeField] private ParticleSystem _light;
+    [SerializeField] private Transform _lightLowQuality;
+    [SerializeField] private LightRay _lightLowQualityRay;
+    [SerializeField] private Gradient _baseGrad;
+    [SerializeField] private Gradient _blueGrad;
+    [SerializeField] private Gradient _redGrad;
+    [SerializeField] private GameObject _trigger;
+    [SerializeField] private GameObject _model;
+    [SerializeField] private Transform _pickupEffectPrefab;
+
+    public UnityAction OnDrop;
+    public bool SentPickup;
+    private Rigidbody _rigidbody;
+    private bool isPickedUp;
+    private bool wasGrounded;
+    private Coroutine _waitAndDisable;
+
     public PickupItem()
     {
         maxLightAlpha = 100;

@@ -10,6 +10,29 @@ namespace DesertWars
 	public partial class BattleResultsCollector : MonoBehaviour
 	{
 		[Inject(isOptional: true)] public ScoreboardStateHolder _scoreboardStateHolder;
+		[Inject] private LordaraLib.SharedLogic.Modules.CarsModule _carsModule;
+		[Inject] private Storage _storage;
+		[Inject] private LordaraLib.SharedLogic.Modules.Purchaser _purchaser;
+
+		private const string BATTLE_RESULT_SAVE = "Battle_Result_Save";
+
+		private BattleResult _result;
+		private System.Collections.Generic.Dictionary<int, int> _damageAccumulator = new System.Collections.Generic.Dictionary<int, int>();
+		private bool firstEncounter;
+		private float timeSinceLastEncounter;
+		private float firstEncounterTime;
+		private int encounterCounter;
+		private int frameCounter;
+		private float frameTimeCounter;
+		private int criticalFpsCount;
+		private float highestFps;
+		private float lowestFps;
+		private float averageFps;
+		private float _lastKillTimeStamp;
+		private float _damageReceivedAccumulator;
+		private int _damagePickedUpCount;
+		private int ramDamage;
+		private int weaponDamage;
 		private HUD _hud;
 		private HUD Hud
 		{

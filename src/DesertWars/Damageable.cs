@@ -15,6 +15,23 @@ namespace DesertWars
 		public BoxCollider hitBox;
 		[SerializeField] internal Rigidbody _rigidbody;
 
+		[Inject] private ExperienceModule _expModule;
+		[Inject] private ScoreboardStateHolder _scoreboardStateHolder;
+		[Inject] private BattleResultsCollector _battleResultsCollector;
+		[Inject] private CarsModule _carsModule;
+		[Inject] private GameStatisticsModule _gameStatisticsModule;
+
+		[SerializeField] private PhotonView _photonView;
+		[SerializeField] private ParticleSystem _deathEffect;
+		private const float DestoryEffectTime = 2f;
+
+		private CarUpgradeDef _upgradeDef;
+		public float HealthRegenAmount;
+		private float _accumulatedDamage;
+		private int _lastDamagerViewId;
+		private bool _isRam;
+		private float _damageAgrigatorTimer;
+
 		public static Action OnSomebodyDied = () => { };
 		public Action<int> OnDeath = (int i) => { };
 		public Action OnBirth = () => { };

@@ -9,6 +9,8 @@ namespace UnityEngine
         MinMaxCurve m_RateOverTime = new MinMaxCurve(10f);
         Burst[] m_Bursts = new Burst[0];
         Vector3 m_ShapeScale = Vector3.one;
+        bool m_ColorOverLifetimeEnabled;
+        Gradient m_ColorOverLifetime = new Gradient();
         bool _playing;
 
         public bool isPlaying => _playing;
@@ -18,6 +20,8 @@ namespace UnityEngine
         public CollisionModule collision => new CollisionModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
+        public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
+        public Color startColor { get; set; } = Color.white;
 
         public void Play() => Play(true);
         public void Play(bool withChildren) => ForEach(withChildren, ps => ps._playing = true);
@@ -65,6 +69,14 @@ namespace UnityEngine
             readonly ParticleSystem _system;
             internal ShapeModule(ParticleSystem system) => _system = system;
             public Vector3 scale { get => _system.m_ShapeScale; set => _system.m_ShapeScale = value; }
+        }
+
+        public struct ColorOverLifetimeModule
+        {
+            readonly ParticleSystem _system;
+            internal ColorOverLifetimeModule(ParticleSystem system) => _system = system;
+            public bool enabled { get => _system.m_ColorOverLifetimeEnabled; set => _system.m_ColorOverLifetimeEnabled = value; }
+            public Gradient color { get => _system.m_ColorOverLifetime; set => _system.m_ColorOverLifetime = value; }
         }
 
         [Serializable]
