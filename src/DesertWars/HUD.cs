@@ -2,15 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using DG.Tweening;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
-using LordaraLib.Utils;
 using TestPlugins.DesertWars.Protobuff;
 using TMPro;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 
@@ -23,6 +22,71 @@ namespace DesertWars
 		// The parents of the cars' health bars and of their floating damage numbers.
 		public Transform healthbars;
 		public Transform damageNumbers;
+
+		public GameObject statsButton;
+		public GameObject scoresGroup;
+		[SerializeField] internal GameObject _healthBarGroup;
+		[SerializeField] internal GameObject _barrelCounter;
+		[SerializeField] internal GameObject _movementButtons;
+
+		[Inject] private Gui _gui;
+		[Inject] private LocalizationData _localizationData;
+		[Inject] private SpritesDatabase _spritesDatabase;
+		[Inject] private DefinitionsContainer _definitionsContainer;
+		[Inject] private ScoreboardStateHolder _scoreboardStateHolder;
+		[Inject] private UpdateProvider _updateProvider;
+
+		[SerializeField] private Image[] _playerTeamIcons, _enemyTeamIcons;
+		[SerializeField] private GameObject[] _playerTeamOnRespawn, _enemyTeamOnRespawn;
+		[SerializeField] private TextMeshProUGUI[] _playerTeamCubes, _enemyTeamCubes;
+		[SerializeField] private TeamScore _playerTeam, _enemyTeam;
+		[SerializeField] private Image _playerScoreBackground, _enemyScoreBackground;
+		[SerializeField] private GameObject _skirmishPanel, _grabPointsPanel;
+		[SerializeField] private TextMeshProUGUI _skirmishDescription;
+		[SerializeField] private TextMeshProUGUI _barrelCounterText;
+		[SerializeField] private KillFeed _killFeed;
+		[SerializeField] private RadialHealthBar _radialHealthBar;
+		[SerializeField] private Image _healthBar, _barrier;
+		[SerializeField] private TextMeshProUGUI _maxHealth, _currentHealth;
+		[SerializeField] private int _healthPerBar;
+		[SerializeField] private HorizontalLayoutGroup _barsLayout;
+		[SerializeField] private GameObject[] _bars;
+		[SerializeField] private Image _ammo, _reload;
+		[SerializeField] private GameObject[] _ammoBars;
+		[SerializeField] private TextMeshProUGUI _timer, _statusLine, _bigText, _countdownText;
+		[SerializeField] private Image _bigTextBG;
+		[SerializeField] private Material _myTeamMaterial, _enemyTeamMaterial;
+		[SerializeField] private GameObject _inactivityLine;
+		[SerializeField] private TextMeshProUGUI _inactivityText;
+		[SerializeField] private EffectIcon _effectIconPrefab;
+		[SerializeField] private Image mainEffectIcon, statusProgressBar;
+		[SerializeField] private CanvasGroup statusProgressBarBG;
+		[SerializeField] private TextMeshProUGUI progressText, carStatusText;
+		[SerializeField] private CanvasGroup progressTextShadow, carStatusTextShadow;
+		[SerializeField] private Color yellow = Color.yellow, red = Color.red;
+		[SerializeField] private Image[] damageDirs;
+		[SerializeField] private GameObject _movementJoystick;
+		[SerializeField] private CanvasGroup _controlsGroup;
+
+		private readonly List<int> _playerTeamIds = new List<int>();
+		private readonly List<int> _enemyTeamIds = new List<int>();
+		private readonly List<EffectIcon> effectsPool = new List<EffectIcon>();
+		private readonly List<EffectIcon> effectIcons = new List<EffectIcon>();
+		private readonly StringBuilder _stringBuilder = new StringBuilder();
+		private Sequence _bigTextTween, _statusLineTween, _countdownTextTween;
+		private GraphicRaycaster _graphicRaycaster, _graphicRaycasterPopups;
+		private Coroutine setPanelsRoutine, WarmingTimerCoroutine, _hideRoutine;
+		private MatchStatisticScreen _matchStatisticScreen;
+		private int _playerScore, _enemyScore;
+		private float _healthValue, _barrierValue;
+		private int _maxHealthPoints, _lastHealthValue;
+		private Color _baseBarrirerBarColor;
+		private bool _blinkBarrierBar;
+		private Effect mainEffect;
+		private bool wasMainEffectDone, wasMainEffectUsed;
+		private int _lastEffectProgress;
+		private Color statusTextColor;
+		private bool blinkStatusText;
 
 		public void ClearHud(bool clearEffects = true)
 		{

@@ -1,8 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using DesertWars;
+using System.Text;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -14,6 +13,27 @@ namespace DesertWars
     {
         public CanvasGroup ContentCanvasGroup;
         public CanvasGroup DisconnectCanvasGroup;
+
+        [SerializeField] private TextMeshProUGUI _distanceLabel, _targetName, _scores;
+        [SerializeField] private string ownerName;
+        [SerializeField] private Image _health, _barrier;
+        [SerializeField] private Color _allyColor, _enemyColor;
+        [SerializeField] private int healthPerBar;
+        [SerializeField] private HorizontalLayoutGroup _barsLayout;
+        [SerializeField] private GameObject[] _bars;
+        [SerializeField] private TextMeshProUGUI _floatingCombatTextPrefab;
+        [SerializeField] private AnimationCurve _highDamageCurve;
+        [SerializeField] private float _tweenSpeed;
+
+        private static List<TextMeshProUGUI> numbersPool;
+        private readonly List<TextMeshProUGUI> activeNumbers = new List<TextMeshProUGUI>();
+        private readonly WaitForSeconds waitForSecond = new WaitForSeconds(1f);
+        private readonly StringBuilder _stringBuilder = new StringBuilder();
+        private NamesHolderRegistry _namesHolderRegistry;
+        private AlignToWorldObject _allign;
+        private Transform storage;
+        private CarScript _owner;
+        private int _scoresAmount;
 
         private void Awake()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Text;
 using DG.Tweening;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.SharedLogic.Modules;
@@ -17,6 +18,33 @@ namespace DesertWars
     public partial class RespawnScreen : MonoBehaviour
     {
         private static CarScript Player => CarScript.Player;
+
+        [Inject] private Gui _gui;
+        [Inject] private LocalizationData _loc;
+        [Inject] private MoneyModule _moneyModule;
+        [Inject] private UpdateProvider _updateProvider;
+
+        [SerializeField] private RectTransform _respawnStatusContainer;
+        [SerializeField] private Vector3 _respPos;
+        [SerializeField] private TextMeshProUGUI _text, _bigText;
+        [SerializeField] private Image _progressbar;
+        [SerializeField] private GameObject _progressBar;
+        [SerializeField] private GameObject _statistics;
+        [SerializeField] private GameObject _paidRespawnButton;
+        [SerializeField] private TextMeshProUGUI _respawnButtonText;
+        [SerializeField] private Button _skirmishButton;
+
+        private readonly StringBuilder _stringBuilder = new StringBuilder();
+        private Sequence _bigTextTween;
+        private HUD _hud;
+        private IEnumerator _countdownCoroutine;
+        private Coroutine _waitForOpponents;
+        private float _startTimestamp;
+        private float _duration;
+        private string _lastSecondMessage;
+        private Action _onComplete;
+        private bool _showStatisticsScreen;
+        private int waitingForOpponentsTimer;
 
         /// <summary>
         /// Shortens the wait shown by WaitForOpponents; the running loop picks up the new value on

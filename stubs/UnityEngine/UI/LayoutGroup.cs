@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.UI's LayoutGroup and GridLayoutGroup, and UnityEngine.RectOffset: each frame, before
-// LateUpdate, a grid places its active children in cells from the upper left, row by row (Unity's defaults for
-// start corner, start axis and alignment), as Unity's layout rebuild does.
+// Stand-in for UnityEngine.UI's LayoutGroup, GridLayoutGroup and HorizontalLayoutGroup, and UnityEngine.RectOffset:
+// each frame, before LateUpdate, a grid places its active children in cells from the upper left, row by row (Unity's
+// defaults for start corner, start axis and alignment), and a horizontal group places them left to right at their
+// own sizes with its spacing between them, as Unity's layout rebuild does.
 using System.Linq;
 
 namespace UnityEngine.UI
@@ -50,6 +51,26 @@ namespace UnityEngine.UI
                 child.anchoredPosition = new Vector2(
                     m_Padding.left + (i % columns) * (m_CellSize.x + m_Spacing.x) + m_CellSize.x * child.pivot.x,
                     -(m_Padding.top + (i / columns) * (m_CellSize.y + m_Spacing.y) + m_CellSize.y * (1f - child.pivot.y)));
+            }
+        }
+    }
+
+    public class HorizontalLayoutGroup : LayoutGroup
+    {
+        [SerializeField] float m_Spacing;
+
+        public float spacing { get => m_Spacing; set => m_Spacing = value; }
+
+        protected override void SetLayout()
+        {
+            float x = m_Padding.left;
+            foreach (var child in rectChildren)
+            {
+                var size = child.rect.size;
+                child.anchorMin = child.anchorMax = Vector2.up;
+                child.sizeDelta = size;
+                child.anchoredPosition = new Vector2(x + size.x * child.pivot.x, -(m_Padding.top + size.y * (1f - child.pivot.y)));
+                x += size.x + m_Spacing;
             }
         }
     }

@@ -12,7 +12,7 @@ namespace LordaraLib.SharedLogic.Modules
         private static readonly StringBuilder _timeBuilder = new StringBuilder(32);
         private static readonly Dictionary<int, string> _numbers = new Dictionary<int, string>();
 
-        public static string ToStringFast(this int value)
+        public static string ToStringFast(int value)
         {
             string text;
             if (!_numbers.TryGetValue(value, out text))
