@@ -1,11 +1,20 @@
 using System.Collections;
 using DesertWars;
 using UnityEngine;
-using UnityDI;
 
 [RequireComponent(typeof(Rigidbody))]
 public partial class RigidbodyView : Photon.MonoBehaviour
 {
+    private Rigidbody _rigidbody;
+    private CarScript _owner;
+    private bool teleport;
+    private bool _forceTeleport;
+    private bool springing;
+    private Vector3 networkPosition;
+    private Quaternion networkRotation;
+    private float lastSync;
+    private float lag;
+
     private void Awake()
     {
         UnityDI.ContainerHolder.Container.BuildUp(this);

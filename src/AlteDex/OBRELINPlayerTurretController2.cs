@@ -19,6 +19,19 @@ namespace AlteDex
         // Seconds since the turret last had a target.
         public float TimeWithouTarget;
 
+        [SerializeField] private Transform _target;
+        [SerializeField] private PhotonView _photonView;
+        [SerializeField] private F3DFXController fxController;
+        [SerializeField] private OBRELINTurret turret;
+        [SerializeField] private CarScript _carScript;
+
+        private static RaycastHit[] raycastHits = new RaycastHit[10];
+        private int _layerMask;
+        private bool _isShooting;
+        private int _newTargetId;
+        private int _targetViewId;
+        private Transform _targetObject;
+
         public Transform TargetAim
         {
             get

@@ -1,8 +1,6 @@
 using LordaraLib.SharedLogic.Modules;
-using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using DesertWars;
 using EVP;
 using UnityDI;
@@ -13,6 +11,30 @@ namespace DesertWars
 {
     public partial class BodyChanger : Photon.PunBehaviour, ISerializationCallbackReceiver
     {
+        [Inject] private LordaraLib.SharedLogic.Definitions _definitions;
+
+        [SerializeField] private Transform _container;
+        [SerializeField] private VehicleController _vehicleController;
+        [SerializeField] private VehicleViewConfig _vehicleViewConfig;
+        [SerializeField] private Transform _smoke;
+        [SerializeField] private Transform _weaponLeft;
+        public Transform _weaponRight;
+        [SerializeField] private Transform _taillight_right;
+        [SerializeField] private Transform _taillight_left;
+        [SerializeField] private Transform _reverse_right;
+        [SerializeField] private Transform _reverse_left;
+        [SerializeField] private Transform _headlight_right_1;
+        [SerializeField] private Transform _headlight_left_1;
+        [SerializeField] private Transform _brakelight_right;
+        [SerializeField] private Transform _brakelight_left;
+
+        public bool Visible { get; private set; } = true;
+
+        private GameObject _carModel;
+        private Damageable _damageable;
+        private GameObject _reflection;
+        private bool _needResetPlanar;
+
         public Renderer GetCarBodyRenderer () {
             return _carModel.GetComponent<Renderer>();
         }

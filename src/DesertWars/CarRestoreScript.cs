@@ -1,8 +1,6 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using EVP;
-using LordaraLib.Utils;
 using UnityDI;
 using UnityEngine;
 using Tuple = LordaraLib.Utils.Tuple<UnityEngine.Vector3, UnityEngine.Quaternion>;
@@ -11,6 +9,21 @@ namespace DesertWars
 {
     public partial class CarRestoreScript : MonoBehaviour
     {
+        // Distance driven, summed over the other cars and over the main player's car.
+        public static float TotalDistance;
+        public static float TotalDistancePlayer;
+
+        [SerializeField] private Rigidbody _rigidbody;
+        [SerializeField] private float _minDistanceToStorePosition;
+        [SerializeField] private float _dontStoreAfterResetDelay;
+
+        private VehicleController _vehicleController;
+        private CollisionChecker _colisionChecker;
+        private CarScript _owner;
+        private bool _isOwnerPlayer;
+        private readonly List<Tuple> _positionsHistory = new List<Tuple>();
+        private float _resetTimestamp;
+
         private void Start()
         {
             _vehicleController = GetComponent<VehicleController>();

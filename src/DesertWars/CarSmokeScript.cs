@@ -1,10 +1,30 @@
 using UnityEngine;
-using LordaraLib.Utils;
 
 namespace DesertWars
 {
 	public partial class CarSmokeScript : MonoBehaviour
 	{
+		public float Gas;
+		public float Acc;
+
+		[SerializeField] private PhotonView _photonView;
+		[SerializeField] private Rigidbody _rigidbody;
+		[SerializeField] private EVP.VehicleController _vehicleController;
+		[SerializeField] private ParticleSystem _particleSystem;
+		[SerializeField] private Color _idleColor;
+		[SerializeField] private Color _loadedColor;
+		[SerializeField] private float _accelerationCoeff;
+		[SerializeField] private float SpeedMin;
+		[SerializeField] private float SpeedMax;
+		[SerializeField] private float SizeMin;
+		[SerializeField] private float SizeMax;
+		[SerializeField] private float EmitMin;
+		[SerializeField] private float EmitMax;
+
+		private Damageable _owner;
+		private float _acceleration;
+		private float _currentSpeed;
+
 		void Start()
 		{
 			// Smoke exists only on the owning client's car; other copies remove themselves.

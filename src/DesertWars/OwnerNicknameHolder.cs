@@ -1,10 +1,12 @@
 using UnityEngine;
-using UnityDI;
 
 namespace DesertWars
 {
     public partial class OwnerNicknameHolder : MonoBehaviour
     {
+        private CarScript _owner;
+        private NamesHolderRegistry _namesHolderRegistry;
+
         public void Init(CarScript car)
         {
             _owner = car;

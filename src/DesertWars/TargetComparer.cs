@@ -5,6 +5,8 @@ namespace DesertWars
 {
     public partial class TargetComparer:Comparer<CarScript>
     {
+        private readonly CarScript _owner;
+
         public TargetComparer(CarScript owner)
         {
             _owner = owner;

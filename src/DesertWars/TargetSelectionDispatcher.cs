@@ -5,6 +5,13 @@ namespace DesertWars
 {
     public partial class TargetSelectionDispatcher:MonoBehaviour
     {
+        [SerializeField] private float TimePeriodToCheckAll = 1f;
+
+        private readonly List<TargetSelector> _selectors = new List<TargetSelector>();
+        private float _timeToStep;
+        private float _timeAccumulator;
+        private int _index;
+
         /// <summary>
         /// Spreads selector updates over time, so each of N selectors runs once per
         /// TimePeriodToCheckAll.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
-using System.Linq;
 using AlteDex;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
 
@@ -12,6 +13,23 @@ namespace DesertWars
         public float lockValue;
         // The distance the last sight check measured to each car; -1 while it is hidden.
         public Dictionary<CarScript, float> DistanceToCar = new Dictionary<CarScript, float>();
+
+        // Bots spare a new player's car below this health share.
+        private float LowPlayerHealth = 0.2f;
+        // Seconds a full lock takes to fade while the target is out of frame.
+        private float lockLossTime = 1f;
+
+        [Inject] private TargetSelectionDispatcher _dispatcher;
+        [Inject] private ExperienceModule _expModule;
+        [Inject] private CameraStack _cameraStack;
+        [Inject] private Gui _gui;
+
+        private static RaycastHit[] raycastHits;
+        private CarScript _owner;
+        private TargetComparer _comp;
+        private Vector2 viewAngles;
+        private readonly List<CarScript> targetableCars = new List<CarScript>();
+        private readonly Dictionary<CarScript, bool> EnemiesInFramesCache = new Dictionary<CarScript, bool>();
 
         public CarScript Owner
         {

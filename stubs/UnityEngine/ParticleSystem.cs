@@ -7,6 +7,8 @@ namespace UnityEngine
     {
         bool m_CollisionEnabled, m_EmissionEnabled = true;
         MinMaxCurve m_RateOverTime = new MinMaxCurve(10f);
+        MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
+        MinMaxCurve m_StartSpeed = new MinMaxCurve(5f), m_StartSize = new MinMaxCurve(1f);
         Burst[] m_Bursts = new Burst[0];
         Vector3 m_ShapeScale = Vector3.one;
         bool _playing;
@@ -15,6 +17,7 @@ namespace UnityEngine
         public bool isStopped => !_playing;
         public int particleCount { get; private set; }
 
+        public MainModule main => new MainModule(this);
         public CollisionModule collision => new CollisionModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
@@ -36,6 +39,15 @@ namespace UnityEngine
         {
             if (!withChildren) action(this);
             else foreach (var ps in GetComponentsInChildren<ParticleSystem>(true)) action(ps);
+        }
+
+        public struct MainModule
+        {
+            readonly ParticleSystem _system;
+            internal MainModule(ParticleSystem system) => _system = system;
+            public MinMaxGradient startColor { get => _system.m_StartColor; set => _system.m_StartColor = value; }
+            public MinMaxCurve startSpeed { get => _system.m_StartSpeed; set => _system.m_StartSpeed = value; }
+            public MinMaxCurve startSize { get => _system.m_StartSize; set => _system.m_StartSize = value; }
         }
 
         public struct CollisionModule
@@ -76,6 +88,14 @@ namespace UnityEngine
             public float constantMin { get; set; }
             public float constantMax { get; set; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+        }
+
+        [Serializable]
+        public struct MinMaxGradient
+        {
+            public MinMaxGradient(Color color) { this.color = color; }
+            public Color color { get; set; }
+            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 
         [Serializable]

@@ -79,6 +79,8 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public SkinQuality quality { get; set; }
+        // The box around its mesh in its own space.
+        public Bounds localBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds();
     }
 
     public sealed class ParticleSystemRenderer : Renderer { }
