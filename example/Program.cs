@@ -3,13 +3,16 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using AlteDex;
 using DesertWars;
+using EVP;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Defs;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using Newtonsoft.Json;
 using TMPro;
+using TestPlugins.DesertWars.Protobuff;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
@@ -24,7 +27,8 @@ public static class BootScene
     public static void Build()
     {
         var mixer = new AudioMixer();
-        var ui = Add<Gui>("UI", "_canvas", Add<Canvas>("Canvas"), "_popUpCanvas", Add<Canvas>("PopUpCanvas"), "_uiCamera", Add<Camera>("UICamera"), "_screens", new List<GameObject>
+        var canvas = UiCanvas("Canvas");
+        var ui = Add<Gui>("UI", "_canvas", canvas, "_popUpCanvas", UiCanvas("PopUpCanvas"), "_uiCamera", UiCamera(), "_screens", new List<GameObject>
         {
             ScreenPrefab<ProfileScreen>(),
             ScreenPrefab<MessageBoxScreen>("_caption", typeof(TextMeshProUGUI), "_description", typeof(TextMeshProUGUI), "_buttonA", typeof(Button), "_buttonALabel", typeof(TextMeshProUGUI)),
@@ -41,8 +45,10 @@ public static class BootScene
             ScreenPrefab<SuperChestPopupScreen>("_closeOnTapAnywhere", typeof(Button), "_closeButton", typeof(Button), "_progressText", typeof(TextMeshProUGUI)),
             ScreenPrefab<ChangeNameScreen>("_name", typeof(InputField)),
             ScreenPrefab<DeleteDataConfirmationScreen>(),
-            LobbyScreenPrefab()
+            LobbyScreenPrefab(),
+            BattlePrefabs.RespawnScreenPrefab()
         });
+        var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
         {
             new LootboxContentDescription { Color = new Color(0.8f, 0.8f, 0.8f), ColorWithAlpha = new Color(0.8f, 0.8f, 0.8f, 0.5f) },
@@ -57,15 +63,36 @@ public static class BootScene
         var ads = new GameObject("AdsManager", typeof(AdsManager)).GetComponent<AdsManager>();
         var photon = new GameObject("PhotonServerInterface", typeof(PhotonServerInterface)).GetComponent<PhotonServerInterface>();
         var scoreboard = Add<ScoreboardStateHolder>("ScoreboardStateHolder", "_photonServerInterface", photon);
+        var mainCamera = new GameObject("Main Camera");
+        mainCamera.SetActive(false);
+        foreach (var script in new[] { typeof(Camera), typeof(CameraStack), typeof(BlurOptimized), typeof(MainCameraBlurController) }) mainCamera.AddComponent(script);
+        mainCamera.tag = "MainCamera";
         Add<Initializer>("Initializer", "_gui", ui, "_rarity", rarity, "_switchCamerasWithAnim", garage.GetComponent<SwitchCamerasWithAnim>(), "_definitionsContainer", definitions,
-            "_adsManager", ads, "_photonServerInterface", photon, "_scoreboardStateHolder", scoreboard);
-        new GameObject("Main Camera", typeof(Camera), typeof(CameraStack), typeof(BlurOptimized), typeof(MainCameraBlurController)).tag = "MainCamera";
+            "_adsManager", ads, "_photonServerInterface", photon, "_scoreboardStateHolder", scoreboard, "_hud", hud, "_cameraStack", mainCamera.GetComponent<CameraStack>());
+        mainCamera.SetActive(true);
         Add<MusicController>("MusicController", "_menuMusic", Music("MenuMusic"), "_battleMusic", new[] { Music("BattleMusic1"), Music("BattleMusic2") });
         Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", mixer);
         new GameObject("PushNotificationsDispatcher", typeof(PushNotificationsDispatcher));
         new GameObject("ScatterRoot", typeof(ScatterRoot));
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
         new GameObject("EventSystem", typeof(EventSystem));
+    }
+
+    static Canvas UiCanvas(string name)
+    {
+        var canvas = Add<Canvas>(name);
+        canvas.gameObject.AddComponent<GraphicRaycaster>();
+        return canvas;
+    }
+
+    // The canvas's camera: the canvas stands before it, a world unit to a pixel, as a screen-space canvas does.
+    static Camera UiCamera()
+    {
+        var camera = Add<Camera>("UICamera");
+        camera.orthographic = true;
+        camera.orthographicSize = Screen.height / 2f;
+        camera.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -100f);
+        return camera;
     }
 
     // As the scene loader does: the object is made, its serialized fields set by name, then it wakes.
@@ -246,6 +273,8 @@ public static class BootScene
     {
         Engine.RegisterScene(Name, Build);
         Engine.RegisterScene(BattleScene.Name, BattleScene.Build);
+        Engine.RegisterResource("Car", BattlePrefabs.Car());
+        foreach (var car in new[] { "Buggy", "Jeep" }) Engine.RegisterResource("Cars/Prefabs/" + car, BattlePrefabs.CarModel(car));
         SceneManager.LoadScene(0);
         Engine.Step(0f);
     }
@@ -262,6 +291,30 @@ public static class BattleScene
         new GameObject("PhotonScripts", typeof(NetworkTimer)).tag = "PhotonScripts";
         var modes = new[] { Mode<TeamDeathmatchGameMode>(GameMode.TeamDeathmatch, false), Mode<GameModeBase>(GameMode.GrabPoints, true), Mode<GameModeBase>(GameMode.Survival, false) };
         BootScene.Add<GameModePicker>("GameModePicker", "gameModes", modes, "tutorialGameMode", Mode<GameModeBase>(GameMode.TutorialMission, false));
+        new GameObject("GeneratedPool", typeof(OBRELINPoolManager));
+        for (int i = 0; i < 3; i++)
+        {
+            SpawnPoint(Team.Alpha, new Vector3(i * 5f, 0f, -40f), Quaternion.identity);
+            SpawnPoint(Team.Beta, new Vector3(i * 5f, 0f, 40f), Quaternion.Euler(0f, 180f, 0f));
+        }
+        var rig = new GameObject("CameraController", typeof(VehicleCameraController), typeof(CameraShakeRandom)) { tag = "CameraController" };
+        BootScene.Child("Camera", rig.transform).AddComponent<Camera>().gameObject.AddComponent<CameraSpeedEffects>();
+    }
+
+    // The level loads over the boot scene and becomes the active one, as the game's level loading has it.
+    public static void Load()
+    {
+        SceneManager.LoadScene(Name, LoadSceneMode.Additive);
+        Engine.Step(0f);
+        SceneManager.SetActiveScene(SceneManager.GetSceneByName(Name));
+    }
+
+    static void SpawnPoint(Team team, Vector3 position, Quaternion rotation)
+    {
+        var point = new GameObject(team + "Spawn").AddComponent<SpawnPoint>();
+        point.Team = team;
+        point.transform.position = position;
+        point.transform.rotation = rotation;
     }
 
     static GameModeBase Mode<T>(GameMode mode, bool dropItems) where T : GameModeBase
@@ -271,6 +324,10 @@ public static class BattleScene
         var component = go.AddComponent<T>();
         BootScene.Set(component, "_mode", mode);
         BootScene.Set(component, "_isDropItemsAllowed", dropItems);
+        var overview = BootScene.Child("Overview", go.transform).transform;
+        overview.position = new Vector3(0f, 30f, -60f);
+        overview.rotation = Quaternion.Euler(25f, 0f, 0f);
+        BootScene.Set(component, "_overviewCameraPosition", overview);
         return component;
     }
 }

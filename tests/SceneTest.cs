@@ -1,3 +1,6 @@
+using LordaraLib.SharedLogic.Modules;
+using MessagePack;
+using TestPlugins.DesertWars.Protobuff;
 using UnityDI;
 using UnityEngine;
 using Xunit;
@@ -18,4 +21,23 @@ public abstract class SceneTest
     protected static T Make<T>(string name, params object[] fields) where T : Component => BootScene.Add<T>(name, fields);
 
     protected static void Set(object target, string field, object value) => BootScene.Set(target, field, value);
+
+    // The boot scene, then the battle level over it, in a room of the offline Photon stand-in.
+    protected static void EnterBattle()
+    {
+        BootScene.Load();
+        Engine.Step(0f);
+        BattleScene.Load();
+        PhotonNetwork.ConnectToMaster("localhost", 5055, "YOUR_PHOTON_APP_ID", "1.0");
+        PhotonNetwork.CreateRoom(null, new RoomOptions(), null);
+    }
+
+    // A car the network spawns from the "Car" prefab with its instantiation data: the car state, team, spawn point, bot flag
+    // and owner's nickname. It wakes at once and starts on the next frame.
+    protected static CarScript SpawnCar(string carId, Team team, int spawnPoint = 0, bool isBot = false, string weaponId = "Vulcan")
+    {
+        var state = new CarState { CarId = carId, UpgradeId = carId + "_0", MainWeaponId = weaponId, MainWeaponUpgradeId = weaponId + "_0" };
+        var data = new object[] { MessagePackSerializer.Serialize(state), team, spawnPoint, isBot, isBot ? "BOT" : "Player" };
+        return PhotonNetwork.Instantiate("Car", Vector3.zero, Quaternion.identity, 0, data).GetComponent<CarScript>();
+    }
 }

@@ -21,6 +21,8 @@ namespace DesertWars
         [SerializeField] private AdsManager _adsManager;
         [SerializeField] private PhotonServerInterface _photonServerInterface;
         [SerializeField] private ScoreboardStateHolder _scoreboardStateHolder;
+        [SerializeField] private HUD _hud;
+        [SerializeField] private CameraStack _cameraStack;
 
         private SharedTime _sharedTime;
         private UpgradesModule _upgradesModule;
@@ -105,6 +107,14 @@ namespace DesertWars
             container.RegisterInstance(new NamesHolderRegistry());
             container.RegisterInstance(new SpawnPointsRegistry());
             container.RegisterInstance(new AbilitiesSettings());
+            // The battle's HUD with its target frame, the main camera, the device's storage, the results a battle collects, and
+            // the cars' target choice spread over frames.
+            container.RegisterInstance(_hud);
+            container.RegisterInstance("TargetArea", (RectTransform)_hud.targetArea.transform);
+            container.RegisterInstance(_cameraStack);
+            container.RegisterInstance(new Storage());
+            container.RegisterInstance(gameObject.AddComponent<BattleResultsCollector>());
+            container.RegisterInstance(gameObject.AddComponent<TargetSelectionDispatcher>());
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over
             // until it is finished, and the quests' views redraw their timers.

@@ -24,7 +24,7 @@ namespace UnityEngine
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
-        public Color startColor { get; set; } = Color.white;
+        public Color startColor { get => m_StartColor.color; set => m_StartColor = value; }
 
         public void Play() => Play(true);
         public void Play(bool withChildren) => ForEach(withChildren, ps => ps._playing = true);

@@ -1,0 +1,253 @@
+// The battle's objects as the scene files and prefabs hold them: the HUD on the boot's canvas and the respawn screen's prefab,
+// the car prefab with its parts and widgets, and the car and weapon models (blank placeholders with the dummies the code finds).
+using System.Linq;
+using AlteDex;
+using DesertWars;
+using EVP;
+using TestPlugins.DesertWars.Protobuff;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static BootScene;
+
+public static class BattlePrefabs
+{
+    public const int HealthPerBar = 100;
+
+    // The HUD under the canvas, off until it is shown. Its target frame is 800 x 600 in the middle of the screen.
+    public static HUD Hud(Transform canvas)
+    {
+        var go = Child("HUD", canvas);
+        go.SetActive(false);
+        var hud = Parts(go.AddComponent<HUD>(), "healthbars", typeof(RectTransform), "damageNumbers", typeof(RectTransform), "statsButton", typeof(GameObject),
+            "scoresGroup", typeof(GameObject), "_healthBarGroup", typeof(GameObject), "_barrelCounter", typeof(GameObject), "_movementButtons", typeof(GameObject),
+            "_playerScoreBackground", typeof(Image), "_enemyScoreBackground", typeof(Image), "_skirmishPanel", typeof(GameObject), "_grabPointsPanel", typeof(GameObject),
+            "_skirmishDescription", typeof(TextMeshProUGUI), "_barrelCounterText", typeof(TextMeshProUGUI), "_healthBar", typeof(Image), "_barrier", typeof(Image),
+            "_maxHealth", typeof(TextMeshProUGUI), "_currentHealth", typeof(TextMeshProUGUI), "_ammo", typeof(Image), "_reload", typeof(Image),
+            "_timer", typeof(TextMeshProUGUI), "_statusLine", typeof(TextMeshProUGUI), "_bigText", typeof(TextMeshProUGUI), "_countdownText", typeof(TextMeshProUGUI),
+            "_bigTextBG", typeof(Image), "_inactivityLine", typeof(GameObject), "_inactivityText", typeof(TextMeshProUGUI), "mainEffectIcon", typeof(Image),
+            "statusProgressBar", typeof(Image), "statusProgressBarBG", typeof(CanvasGroup), "progressText", typeof(TextMeshProUGUI), "carStatusText", typeof(TextMeshProUGUI),
+            "progressTextShadow", typeof(CanvasGroup), "carStatusTextShadow", typeof(CanvasGroup), "_movementJoystick", typeof(GameObject), "_controlsGroup", typeof(CanvasGroup));
+        var feed = Child("EventsFeed", go.transform);
+        feed.AddComponent<CanvasGroup>();
+        hud.EventsFeed = Parts(feed.AddComponent<EventsFeed>(), "_eventText", typeof(TextMeshProUGUI), "_eventBg", typeof(Image), "_eventIcon", typeof(Image));
+        var area = Child("TargetArea", go.transform).AddComponent<RectTransform>();
+        area.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        area.sizeDelta = new Vector2(800, 600);
+        hud.targetArea = Parts(area.gameObject.AddComponent<TargetArea>(), "_ammoBlock", typeof(GameObject), "_ammo", typeof(Image), "_reload", typeof(Image), "_frame", typeof(Image));
+        Set(hud.targetArea, "_ammoBars", Many<Transform>(area, "AmmoBar", 10).Select(t => t.gameObject).ToArray());
+        foreach (var side in new[] { "player", "enemy" })
+        {
+            var panel = Child(side + "Team", go.transform).transform;
+            Set(hud, "_" + side + "TeamIcons", Many<Image>(panel, "Icon", 3));
+            Set(hud, "_" + side + "TeamOnRespawn", Many<Transform>(panel, "OnRespawn", 3).Select(t => t.gameObject).ToArray());
+            Set(hud, "_" + side + "TeamCubes", Many<TextMeshProUGUI>(panel, "Cubes", 3));
+            Set(hud, "_" + side + "Team", Parts(panel.gameObject.AddComponent<TeamScore>(), "_points", typeof(TextMeshProUGUI)));
+        }
+        var killFeed = Child("KillFeed", go.transform).AddComponent<KillFeed>();
+        Set(killFeed, "_lines", Enumerable.Range(0, 3).Select(i => Child("Line" + i, killFeed.transform)).Select(line => new KillFeed.Line
+        {
+            Root = line, Background = line.AddComponent<Image>(), Killer = Child("Killer", line.transform).AddComponent<Image>(), Victim = Child("Victim", line.transform).AddComponent<Image>()
+        }).ToArray());
+        Set(hud, "_killFeed", killFeed);
+        Set(hud, "_radialHealthBar", Parts(Child("RadialHealthBar", go.transform).AddComponent<RadialHealthBar>(), "_bar", typeof(Image)));
+        Set(hud, "_healthPerBar", HealthPerBar);
+        Set(hud, "_barsLayout", Bars(go.transform, out var bars));
+        Set(hud, "_bars", bars);
+        Set(hud, "_ammoBars", Many<Transform>(go.transform, "AmmoBar", 10).Select(t => t.gameObject).ToArray());
+        Set(hud, "_myTeamMaterial", new Material((Shader)null));
+        Set(hud, "_enemyTeamMaterial", new Material((Shader)null));
+        hud.transform.Find("inactivityText").GetComponent<TextMeshProUGUI>().fontSharedMaterial = new Material((Shader)null);
+        var effects = Child("Effects", go.transform).transform;
+        Set(hud, "_effectIconPrefab", Parts(Child("EffectIcon", effects).AddComponent<EffectIcon>(), "_icon", typeof(Image), "_progress", typeof(Image)));
+        Set(hud, "damageDirs", Many<Image>(go.transform, "DamageDir", 4));
+        return hud;
+    }
+
+    public static GameObject RespawnScreenPrefab()
+    {
+        var prefab = ScreenPrefab<RespawnScreen>("_respawnStatusContainer", typeof(RectTransform), "_text", typeof(TextMeshProUGUI), "_bigText", typeof(TextMeshProUGUI),
+            "_progressbar", typeof(Image), "_progressBar", typeof(GameObject), "_statistics", typeof(GameObject), "_paidRespawnButton", typeof(GameObject),
+            "_respawnButtonText", typeof(TextMeshProUGUI), "_skirmishButton", typeof(Button));
+        var screen = prefab.GetComponent<RespawnScreen>();
+        prefab.transform.Find("paidRespawnButton").gameObject.AddComponent<Button>();
+        Set(screen, "_respPos", new Vector3(0, -300, 0));
+        return prefab;
+    }
+
+    // The car: its body and hit box with the face triggers, four wheels, the weapon's turret, the effects and the widgets it
+    // spawns; the model comes from its car state.
+    public static GameObject Car()
+    {
+        var car = Engine.CreatePrefab("Car");
+        var body = car.AddComponent<Rigidbody>();
+        var view = car.AddComponent<PhotonView>();
+        var hitBox = Child("HitBox", car.transform).AddComponent<BoxCollider>();
+        var checker = hitBox.gameObject.AddComponent<CollisionChecker>();
+        foreach (var face in new[] { "Front", "Back", "Left", "Right", "Bottom", "Top" })
+        {
+            var trigger = Child(face, hitBox.transform);
+            trigger.AddComponent<BoxCollider>().isTrigger = true;
+            Set(checker, face, trigger.AddComponent<TriggerChecker>());
+        }
+        var vehicle = car.AddComponent<VehicleController>();
+        vehicle.wheels = new[] { "fl", "fr", "rl", "rr" }.Select(name => new Wheel { wheelCollider = Child("WheelCollider_" + name, car.transform).AddComponent<WheelCollider>(), drive = name[0] == 'r' }).ToArray();
+        var viewConfig = car.AddComponent<VehicleViewConfig>();
+        var damageable = car.AddComponent<Damageable>();
+        damageable.hitBox = hitBox;
+        Set(damageable, "_rigidbody", body);
+        Set(damageable, "_photonView", view);
+        Set(damageable, "_deathEffect", Child("DeathEffect", car.transform).AddComponent<ParticleSystem>());
+        var bodyChanger = Parts(car.AddComponent<BodyChanger>(), "_container", typeof(Transform), "_smoke", typeof(Transform), "_weaponLeft", typeof(Transform),
+            "_taillight_right", typeof(Transform), "_taillight_left", typeof(Transform), "_reverse_right", typeof(Transform), "_reverse_left", typeof(Transform),
+            "_headlight_right_1", typeof(Transform), "_headlight_left_1", typeof(Transform), "_brakelight_right", typeof(Transform), "_brakelight_left", typeof(Transform));
+        bodyChanger._weaponRight = Child("weaponRight", car.transform).transform;
+        Set(bodyChanger, "_vehicleController", vehicle);
+        Set(bodyChanger, "_vehicleViewConfig", viewConfig);
+        bodyChanger.OnAfterDeserialize();
+        car.AddComponent<RigidbodyView>();
+        var restore = car.AddComponent<CarRestoreScript>();
+        Set(restore, "_rigidbody", body);
+        Set(restore, "_minDistanceToStorePosition", 5f);
+        Set(restore, "_dontStoreAfterResetDelay", 3f);
+        var gravity = car.AddComponent<CarGravityController>();
+        Set(gravity, "_rigidbody", body);
+        Set(gravity, "_photonView", view);
+        var puppetWheels = car.AddComponent<PuppetWheelsController>();
+        Set(puppetWheels, "_vehicleController", vehicle);
+        var flares = Child("Flares", car.transform).AddComponent<CarFlaresScript>();
+        Set(flares, "_brakeLights", new[] { Child("BrakeLight", flares.transform) });
+        Set(flares, "_rearDriveLights", new[] { Child("ReverseLight", flares.transform) });
+        Set(flares, "_vehicleController", vehicle);
+        var smoke = Child("Smoke", car.transform).AddComponent<CarSmokeScript>();
+        foreach (var (field, value) in new (string, object)[] { ("_photonView", view), ("_rigidbody", body), ("_vehicleController", vehicle),
+            ("_particleSystem", smoke.gameObject.AddComponent<ParticleSystem>()), ("_idleColor", Color.gray), ("_loadedColor", Color.black), ("_accelerationCoeff", 0.1f),
+            ("SpeedMin", 1f), ("SpeedMax", 5f), ("SizeMin", 0.5f), ("SizeMax", 2f), ("EmitMin", 5f), ("EmitMax", 30f) })
+            Set(smoke, field, value);
+        var audio = Child("Audio", car.transform);
+        var nickname = car.AddComponent<OwnerNicknameHolder>();
+        var turret = Turret(car.transform, view);
+        var carScript = car.AddComponent<CarScript>();
+        Set(turret.GetComponent<OBRELINPlayerTurretController2>(), "_carScript", carScript);
+        carScript.WeaponController = turret;
+        carScript.damageable = damageable;
+        carScript.shieldEffect = Effect(car.transform, "Shield");
+        carScript.shieldEffect.enabled = false;
+        Set(carScript, "_vehicleController", vehicle);
+        foreach (var (field, value) in new (string, object)[] { ("_rigidbody", body), ("_wheelColliders", vehicle.wheels.Select(w => w.wheelCollider).ToArray()),
+            ("healEffect", Child("HealEffect", car.transform).AddComponent<ParticleSystem>()), ("fireEffect", Child("FireEffect", car.transform).AddComponent<ParticleSystem>()),
+            ("speedEffect", Effect(car.transform, "SpeedEffect")), ("_nicknameHolder", nickname), ("_vehicleAudio", audio),
+            ("_vehicleAudioScript", audio.AddComponent<VehicleAudio>()), ("_vehicleDamage", car.AddComponent<VehicleDamage>()),
+            ("_healthbarSpawner", Spawner(car.transform, HealthBarPrefab())), ("_targetMarkerSpawner", Spawner(car.transform, TargetMarkerPrefab())),
+            ("_targetOffscreenIndicatorSpawner", Spawner(car.transform, OffscreenIndicatorPrefab())), ("_disableOnPuppet", new Behaviour[] { vehicle }),
+            ("_carGravityController", gravity), ("ShadowProjector", Child("ShadowProjector", car.transform).AddComponent<Projector>()), ("_puppetWheels", puppetWheels),
+            ("_carRestoreScript", restore) })
+            Set(carScript, field, value);
+        return car;
+    }
+
+    static Renderer Effect(Transform car, string name)
+    {
+        var renderer = Child(name, car).AddComponent<MeshRenderer>();
+        renderer.sharedMaterial = new Material((Shader)null);
+        return renderer;
+    }
+
+    // The weapon's turret with a model for each weapon: the turret controller aims it and the weapon controller fires from it.
+    static F3DFXController Turret(Transform car, PhotonView view)
+    {
+        var go = Child("Turret", car);
+        var weaponView = go.AddComponent<OBRELINWeaponView>();
+        weaponView.Presets = new[] { F3DFXType.Vulcan, F3DFXType.RailGun }.Select(type => new OBRELINWeaponPreset { Type = type, Prefab = WeaponModel(type) }).ToList();
+        var turret = go.AddComponent<OBRELINTurret>();
+        Set(turret, "_view", weaponView);
+        var weapon = go.AddComponent<F3DFXController>();
+        weapon._view = weaponView;
+        var controller = go.AddComponent<OBRELINPlayerTurretController2>();
+        weapon.TurretController = controller;
+        Set(controller, "_target", Child("Target", go.transform).transform);
+        Set(controller, "_photonView", view);
+        Set(controller, "fxController", weapon);
+        Set(controller, "turret", turret);
+        return weapon;
+    }
+
+    static GameObject WeaponModel(F3DFXType type)
+    {
+        var model = Engine.CreatePrefab(type.ToString());
+        model.AddComponent<HitChance>();
+        var pitch = Child("pitch", Child("yaw", model.transform).transform);
+        Child("shootslot1", pitch.transform).transform.localPosition = new Vector3(0, 0, 1);
+        return model;
+    }
+
+    // A car model: the body with its mesh's box, the wheel, camera and accessory dummies, and the box that sizes the hit box.
+    public static GameObject CarModel(string name)
+    {
+        var model = Engine.CreatePrefab(name);
+        var renderer = model.AddComponent<SkinnedMeshRenderer>();
+        renderer.sharedMesh = new Mesh { bounds = new Bounds(new Vector3(0, 0.8f, 0), new Vector3(2, 1.6f, 4)) };
+        var material = new Material((Shader)null) { color = Color.white };
+        material.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.One);
+        renderer.sharedMaterial = material;
+        foreach (var (dummy, position) in new[] { ("fl", new Vector3(-0.9f, 0.4f, 1.3f)), ("fr", new Vector3(0.9f, 0.4f, 1.3f)), ("rl", new Vector3(-0.9f, 0.4f, -1.3f)),
+            ("rr", new Vector3(0.9f, 0.4f, -1.3f)), ("camera", new Vector3(0, 2, -6)), ("smoke", new Vector3(0.5f, 0.5f, -2)), ("gun_right", new Vector3(0, 1.6f, 0)) })
+            Child(dummy, model.transform).transform.localPosition = position;
+        var box = Child("Box", model.transform).AddComponent<BoxCollider>();
+        box.transform.localPosition = new Vector3(0, 0.8f, 0);
+        box.size = new Vector3(2, 1.6f, 4);
+        return model;
+    }
+
+    static WidgetSpawner Spawner(Transform car, GameObject widget)
+    {
+        var spawner = Child(widget.name + "Spawner", car).AddComponent<WidgetSpawner>();
+        Set(spawner, "_widgetPrefab", widget);
+        return spawner;
+    }
+
+    static GameObject HealthBarPrefab()
+    {
+        var prefab = Engine.CreatePrefab("HealthBar");
+        prefab.AddComponent<AlignToWorldObject>();
+        var bar = Parts(prefab.AddComponent<HealthBar>(), "ContentCanvasGroup", typeof(CanvasGroup), "DisconnectCanvasGroup", typeof(CanvasGroup), "_distanceLabel", typeof(TextMeshProUGUI),
+            "_targetName", typeof(TextMeshProUGUI), "_scores", typeof(TextMeshProUGUI), "_health", typeof(Image), "_barrier", typeof(Image), "_floatingCombatTextPrefab", typeof(TextMeshProUGUI));
+        Set(bar, "_barsLayout", Bars(prefab.transform, out var bars));
+        Set(bar, "_bars", bars);
+        Set(bar, "healthPerBar", HealthPerBar);
+        Set(bar, "_allyColor", Color.green);
+        Set(bar, "_enemyColor", Color.red);
+        Set(bar, "_highDamageCurve", AnimationCurve.Linear(0, 0, 1, 1));
+        Set(bar, "_tweenSpeed", 2f);
+        return prefab;
+    }
+
+    static GameObject TargetMarkerPrefab()
+    {
+        var prefab = Engine.CreatePrefab("TargetMarker");
+        prefab.AddComponent<AlignToWorldObject>();
+        Parts(prefab.AddComponent<TargetMarker>(), "_locked", typeof(GameObject), "_lockAmount", typeof(Image));
+        return prefab;
+    }
+
+    static GameObject OffscreenIndicatorPrefab()
+    {
+        var prefab = Engine.CreatePrefab("OffscreenIndicator");
+        Parts(prefab.AddComponent<OffscreenIndicator>(), "_content", typeof(GameObject), "_arrow", typeof(RectTransform), "_score", typeof(TextMeshProUGUI));
+        return prefab;
+    }
+
+    // A row of health segments, 20 of them, 400 wide.
+    static HorizontalLayoutGroup Bars(Transform parent, out GameObject[] bars)
+    {
+        var layout = Child("Bars", parent).AddComponent<RectTransform>();
+        layout.sizeDelta = new Vector2(400, 20);
+        bars = Many<Image>(layout, "Bar", 20).Select(bar => bar.gameObject).ToArray();
+        return layout.gameObject.AddComponent<HorizontalLayoutGroup>();
+    }
+
+    static T[] Many<T>(Transform parent, string name, int count) where T : Component
+    {
+        return Enumerable.Range(0, count).Select(i => Child(name + i, parent)).Select(go => go.GetComponent<T>() ?? go.AddComponent<T>()).ToArray();
+    }
+}
