@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
-using Photon;
 using TestPlugins.DesertWars.Protobuff;
 using UnityDI;
 using Debug = UnityEngine.Debug;

@@ -1,7 +1,6 @@
 using LordaraLib.SharedLogic.Modules;
 using System.Collections;
 using System.Collections.Generic;
-using DesertWars;
 using EVP;
 using UnityDI;
 using UnityEngine;

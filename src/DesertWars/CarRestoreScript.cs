@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using EVP;
-using UnityDI;
 using UnityEngine;
 using Tuple = LordaraLib.Utils.Tuple<UnityEngine.Vector3, UnityEngine.Quaternion>;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AlteDex;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using UnityDI;
