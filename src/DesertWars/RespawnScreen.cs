@@ -124,9 +124,8 @@ namespace DesertWars
             _lastSecondMessage = lastSecondMessage;
             _onComplete = onComplete;
             _progressbar.fillAmount = 0;
-            // The countdown runs on _updateProvider rather than this component, so it keeps
-            // running even when this object is inactive; KillCountdown's StopCoroutine on this
-            // component does not stop it, only Close does.
+            // The countdown runs on _updateProvider rather than this component, so it is stopped
+            // there too.
             _countdownCoroutine = Countdown();
             _updateProvider.StartCoroutine(_countdownCoroutine);
             _onComplete = onComplete;
@@ -333,7 +332,7 @@ namespace DesertWars
             _bigText.text = string.Empty;
             if (_countdownCoroutine != null)
             {
-                StopCoroutine(_countdownCoroutine);
+                _updateProvider.StopCoroutine(_countdownCoroutine);
             }
         }
     }

@@ -1,3 +1,4 @@
+using UnityDI;
 using UnityEngine;
 
 namespace DesertWars
@@ -10,9 +11,10 @@ namespace DesertWars
 
         public GameObject Widget { get; private set; }
 
+        // Without a parent given, the widget goes with the health bars on the HUD.
         public void ForceSpawn()
         {
-            ForceSpawn(null);
+            ForceSpawn(ContainerHolder.Container.Resolve<HUD>().healthbars);
         }
 
         public void ForceSpawn(Transform parent)
