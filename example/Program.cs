@@ -297,8 +297,9 @@ public static class BattleScene
             SpawnPoint(Team.Alpha, new Vector3(i * 5f, 0f, -40f), Quaternion.identity);
             SpawnPoint(Team.Beta, new Vector3(i * 5f, 0f, 40f), Quaternion.Euler(0f, 180f, 0f));
         }
-        var rig = new GameObject("CameraController", typeof(VehicleCameraController), typeof(CameraShakeRandom)) { tag = "CameraController" };
-        BootScene.Child("Camera", rig.transform).AddComponent<Camera>().gameObject.AddComponent<CameraSpeedEffects>();
+        var rig = new GameObject("CameraController", typeof(VehicleCameraController)) { tag = "CameraController" };
+        var camera = BootScene.Child("Camera", rig.transform);
+        foreach (var script in new[] { typeof(Camera), typeof(CameraSpeedEffects), typeof(CameraShakeRandom) }) camera.AddComponent(script);
     }
 
     // The level loads over the boot scene and becomes the active one, as the game's level loading has it.

@@ -1449,7 +1449,7 @@ public partial class CarScript : Photon.PunBehaviour
             }
         }
 
-        SetOnFire(true);
+        isOnFire = true;
         _bodyChanger.FadeOut(2);
         _carFlares.gameObject.SetActive(false);
         if (_resetAfterDeath != null)

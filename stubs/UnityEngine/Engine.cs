@@ -245,11 +245,12 @@ namespace UnityEngine
         static void DestroyTree(GameObject go)
         {
             foreach (Transform child in go.transform) DestroyTree(child.gameObject);
+            // Each OnDestroy still finds the object's other components, as in Unity.
             foreach (var c in go.components.ToArray())
             {
                 if (c.awoken && !(c is Transform)) Call(c, "OnDestroy");
-                c.destroyed = true;
             }
+            foreach (var c in go.components) c.destroyed = true;
             go.destroyed = true;
             Objects.Remove(go);
         }
