@@ -28,6 +28,9 @@ public static class BattlePrefabs
             "_bigTextBG", typeof(Image), "_inactivityLine", typeof(GameObject), "_inactivityText", typeof(TextMeshProUGUI), "mainEffectIcon", typeof(Image),
             "statusProgressBar", typeof(Image), "statusProgressBarBG", typeof(CanvasGroup), "progressText", typeof(TextMeshProUGUI), "carStatusText", typeof(TextMeshProUGUI),
             "progressTextShadow", typeof(CanvasGroup), "carStatusTextShadow", typeof(CanvasGroup), "_movementJoystick", typeof(GameObject), "_controlsGroup", typeof(CanvasGroup));
+        var frame = Child("HealthFrame", go.transform).AddComponent<RectTransform>();
+        frame.sizeDelta = new Vector2(200, 20);
+        foreach (var bar in new[] { "healthBar", "barrier" }) go.transform.Find(bar).SetParent(frame, false);
         var feed = Child("EventsFeed", go.transform);
         feed.AddComponent<CanvasGroup>();
         hud.EventsFeed = Parts(feed.AddComponent<EventsFeed>(), "_eventText", typeof(TextMeshProUGUI), "_eventBg", typeof(Image), "_eventIcon", typeof(Image));
@@ -59,7 +62,9 @@ public static class BattlePrefabs
         Set(hud, "_enemyTeamMaterial", new Material((Shader)null));
         hud.transform.Find("inactivityText").GetComponent<TextMeshProUGUI>().fontSharedMaterial = new Material((Shader)null);
         var effects = Child("Effects", go.transform).transform;
-        Set(hud, "_effectIconPrefab", Parts(Child("EffectIcon", effects).AddComponent<EffectIcon>(), "_icon", typeof(Image), "_progress", typeof(Image)));
+        var effectIcon = Parts(Child("EffectIcon", effects).AddComponent<EffectIcon>(), "_icon", typeof(Image), "_progress", typeof(Image));
+        effectIcon.gameObject.SetActive(false);
+        Set(hud, "_effectIconPrefab", effectIcon);
         Set(hud, "damageDirs", Many<Image>(go.transform, "DamageDir", 4));
         return hud;
     }

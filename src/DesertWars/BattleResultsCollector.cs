@@ -93,6 +93,7 @@ namespace DesertWars
 			_result = new BattleResult { BattleStarted = true };
 			_damageAccumulator.Clear();
 			_damageReceivedAccumulator = 0;
+			_damagePickedUpCount = 0;
 			_result.GameMode = GameModePicker.GameMode.ToString("G");
 			timeSinceLastEncounter = 0f;
 			firstEncounterTime = 0f;

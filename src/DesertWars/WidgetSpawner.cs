@@ -1,3 +1,4 @@
+using UnityDI;
 using UnityEngine;
 
 namespace DesertWars
@@ -10,9 +11,10 @@ namespace DesertWars
 
         public GameObject Widget { get; private set; }
 
+        // Without a parent the widget goes to the HUD's layer of world-aligned widgets, whose rect it is laid out in.
         public void ForceSpawn()
         {
-            ForceSpawn(null);
+            ForceSpawn(ContainerHolder.Container.Resolve<HUD>().healthbars);
         }
 
         public void ForceSpawn(Transform parent)

@@ -245,11 +245,10 @@ namespace UnityEngine
         static void DestroyTree(GameObject go)
         {
             foreach (Transform child in go.transform) DestroyTree(child.gameObject);
+            // The object's scripts all get OnDestroy before any of its components is gone, so each still finds the others.
             foreach (var c in go.components.ToArray())
-            {
                 if (c.awoken && !(c is Transform)) Call(c, "OnDestroy");
-                c.destroyed = true;
-            }
+            foreach (var c in go.components) c.destroyed = true;
             go.destroyed = true;
             Objects.Remove(go);
         }
