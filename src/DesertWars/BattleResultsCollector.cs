@@ -294,7 +294,7 @@ namespace DesertWars
 		public void OnBattleEnd(bool win)
 		{
 			var team = PhotonNetwork.player.GetTeam();
-			// Assumes exactly two teams; any team other than BLUE is treated as facing BLUE.
+			// Assumes exactly two teams; any team other than Alpha is treated as facing Alpha.
 			var enemyTeam = team == protobuff.Team.Alpha ? protobuff.Team.Beta : protobuff.Team.Alpha;
 
 			_result.Victory = win;
