@@ -18,6 +18,7 @@ public static class BattlePrefabs
     public static HUD Hud(Transform canvas)
     {
         var go = Child("HUD", canvas);
+        go.AddComponent<RectTransform>();
         go.SetActive(false);
         var hud = Parts(go.AddComponent<HUD>(), "healthbars", typeof(RectTransform), "damageNumbers", typeof(RectTransform), "statsButton", typeof(GameObject),
             "scoresGroup", typeof(GameObject), "_healthBarGroup", typeof(GameObject), "_barrelCounter", typeof(GameObject), "_movementButtons", typeof(GameObject),
@@ -59,7 +60,9 @@ public static class BattlePrefabs
         Set(hud, "_enemyTeamMaterial", new Material((Shader)null));
         hud.transform.Find("inactivityText").GetComponent<TextMeshProUGUI>().fontSharedMaterial = new Material((Shader)null);
         var effects = Child("Effects", go.transform).transform;
-        Set(hud, "_effectIconPrefab", Parts(Child("EffectIcon", effects).AddComponent<EffectIcon>(), "_icon", typeof(Image), "_progress", typeof(Image)));
+        var icon = Child("EffectIcon", effects);
+        icon.SetActive(false);
+        Set(hud, "_effectIconPrefab", Parts(icon.AddComponent<EffectIcon>(), "_icon", typeof(Image), "_progress", typeof(Image)));
         Set(hud, "damageDirs", Many<Image>(go.transform, "DamageDir", 4));
         return hud;
     }

@@ -10,9 +10,10 @@ namespace DesertWars
 
         public GameObject Widget { get; private set; }
 
+        // With no parent given, the widget joins the HUD's layer of widgets over the cars.
         public void ForceSpawn()
         {
-            ForceSpawn(null);
+            ForceSpawn(UnityDI.ContainerHolder.Container.Resolve<HUD>().healthbars);
         }
 
         public void ForceSpawn(Transform parent)

@@ -245,11 +245,11 @@ namespace UnityEngine
         static void DestroyTree(GameObject go)
         {
             foreach (Transform child in go.transform) DestroyTree(child.gameObject);
-            foreach (var c in go.components.ToArray())
-            {
+            // Each script's OnDestroy still finds the object's other components, as in Unity.
+            var components = go.components.ToArray();
+            foreach (var c in components)
                 if (c.awoken && !(c is Transform)) Call(c, "OnDestroy");
-                c.destroyed = true;
-            }
+            foreach (var c in components) c.destroyed = true;
             go.destroyed = true;
             Objects.Remove(go);
         }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.ISerializationCallbackReceiver: the scene loader calls OnAfterDeserialize once it has set
-// an object's serialized fields.
+// Stand-in for UnityEngine.ISerializationCallbackReceiver: the scene loader, and Instantiate for a copy, calls OnAfterDeserialize
+// once it has set an object's serialized fields.
 namespace UnityEngine
 {
     public interface ISerializationCallbackReceiver

@@ -61,6 +61,8 @@ namespace UnityEngine
             foreach (var pair in map)
                 if (pair.Key is Component from && !(from is Transform))
                     CopyFields(from, pair.Value, map, from.GetType());
+            // A copy is deserialized as its original was, so it hears once its fields are set.
+            foreach (var copy in map.Values) (copy as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             root.transform.SetParent(parent, false);
             if (worldStays && !position.HasValue)
             {
