@@ -18,6 +18,7 @@ public static class BattlePrefabs
     public static HUD Hud(Transform canvas)
     {
         var go = Child("HUD", canvas);
+        go.AddComponent<RectTransform>();
         go.SetActive(false);
         var hud = Parts(go.AddComponent<HUD>(), "healthbars", typeof(RectTransform), "damageNumbers", typeof(RectTransform), "statsButton", typeof(GameObject),
             "scoresGroup", typeof(GameObject), "_healthBarGroup", typeof(GameObject), "_barrelCounter", typeof(GameObject), "_movementButtons", typeof(GameObject),
