@@ -4,7 +4,6 @@ using System.Linq;
 using AlteDex;
 using DesertWars;
 using EVP;
-using TestPlugins.DesertWars.Protobuff;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using AlteDex;
 using DesertWars;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
