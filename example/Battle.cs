@@ -109,7 +109,6 @@ public static class BattlePrefabs
         bodyChanger._weaponRight = Child("weaponRight", car.transform).transform;
         Set(bodyChanger, "_vehicleController", vehicle);
         Set(bodyChanger, "_vehicleViewConfig", viewConfig);
-        bodyChanger.OnAfterDeserialize();
         car.AddComponent<RigidbodyView>();
         var restore = car.AddComponent<CarRestoreScript>();
         Set(restore, "_rigidbody", body);
