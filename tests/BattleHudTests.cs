@@ -18,7 +18,6 @@ public class BattleHudTests : SceneTest
     {
         GameModePicker.GameMode = mode;
         EnterBattle();
-        PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
         var hud = Gui.Show<HUD>();
         player = SpawnCar("Buggy", Team.Alpha);
         Engine.Step(0.1f);

@@ -24,7 +24,6 @@ public class CarTests : SceneTest
     {
         GameModePicker.GameMode = mode;
         EnterBattle();
-        PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
         Resolve<HUD>().gameObject.SetActive(true);
     }
 

@@ -29,7 +29,6 @@ public class DamageTests : SceneTest
         CarScript.RecentlyDamagedPlayers.Clear();
         EnterBattle();
         Physics.gravity = Vector3.zero;
-        PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
         for (int i = 0; i < victories; i++) Results.RegisterBattleResult(new BattleResult { Victory = true });
         var player = SpawnCar("Buggy", Team.Alpha);
         Engine.Step(0f);

@@ -22,7 +22,7 @@ public abstract class SceneTest
 
     protected static void Set(object target, string field, object value) => BootScene.Set(target, field, value);
 
-    // The boot scene, then the battle level over it, in a room of the offline Photon stand-in.
+    // The boot scene, then the battle level over it, in a room of the offline Photon stand-in, the local player on Alpha.
     protected static void EnterBattle()
     {
         BootScene.Load();
@@ -30,6 +30,7 @@ public abstract class SceneTest
         BattleScene.Load();
         PhotonNetwork.ConnectToMaster("localhost", 5055, "YOUR_PHOTON_APP_ID", "1.0");
         PhotonNetwork.CreateRoom(null, new RoomOptions(), null);
+        PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
     }
 
     // A car the network spawns from the "Car" prefab with its instantiation data: the car state, team, spawn point, bot flag
