@@ -1,4 +1,4 @@
-// The battle's objects as the scene files and prefabs hold them: the HUD on the boot's canvas and the respawn screen's prefab,
+// The battle's objects as the scene files and prefabs hold them: the HUD on the boot's canvas, the respawn and match statistics screens' prefabs,
 // the car prefab with its parts and widgets, and the car and weapon models (blank placeholders with the dummies the code finds).
 using System.Linq;
 using AlteDex;
@@ -77,6 +77,23 @@ public static class BattlePrefabs
         var screen = prefab.GetComponent<RespawnScreen>();
         prefab.transform.Find("paidRespawnButton").gameObject.AddComponent<Button>();
         Set(screen, "_respPos", new Vector3(0, -300, 0));
+        return prefab;
+    }
+
+    // The match statistics: the row template, copied three times into each team's list, and the continue and menu buttons.
+    public static GameObject MatchStatisticScreenPrefab()
+    {
+        var prefab = ScreenPrefab<MatchStatisticScreen>("_menuButton", typeof(Button), "_continueButton", typeof(Button));
+        var screen = prefab.GetComponent<MatchStatisticScreen>();
+        var row = Parts(Child("Row", prefab.transform).AddComponent<MatchPlayerStatistic>(), "_isCubeMode", typeof(GameObject), "_waiting", typeof(GameObject),
+            "_stats", typeof(GameObject), "_selected", typeof(GameObject), "_teamBand", typeof(Image), "_icon", typeof(Image), "_nicknameText", typeof(TextMeshProUGUI),
+            "_fragsText", typeof(TextMeshProUGUI), "_deathsText", typeof(TextMeshProUGUI), "_barrelsText", typeof(TextMeshProUGUI), "_carName", typeof(TextMeshProUGUI),
+            "_carUpgrade", typeof(TextMeshProUGUI), "_weaponName", typeof(TextMeshProUGUI), "_weaponUpgrade", typeof(TextMeshProUGUI));
+        Set(row, "_playerColor", Color.green);
+        Set(row, "_enemyColor", Color.red);
+        Set(screen, "_playerStatsPrefab", row);
+        Set(screen, "_greenTeam", new MatchStatisticTeam { Container = Child("GreenTeam", prefab.transform).transform });
+        Set(screen, "_redTeam", new MatchStatisticTeam { Container = Child("RedTeam", prefab.transform).transform });
         return prefab;
     }
 

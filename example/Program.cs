@@ -46,7 +46,8 @@ public static class BootScene
             ScreenPrefab<ChangeNameScreen>("_name", typeof(InputField)),
             ScreenPrefab<DeleteDataConfirmationScreen>(),
             LobbyScreenPrefab(),
-            BattlePrefabs.RespawnScreenPrefab()
+            BattlePrefabs.RespawnScreenPrefab(),
+            BattlePrefabs.MatchStatisticScreenPrefab()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]

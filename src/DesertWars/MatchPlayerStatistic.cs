@@ -1,9 +1,7 @@
 using System.Collections;
-using DesertWars;
-using LordaraLib.SharedLogic.ClientDefinitions;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogicClient.Modules;
 using TestPlugins.DesertWars.Protobuff;
+using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,6 +10,27 @@ namespace DesertWars
 {
     public partial class MatchPlayerStatistic : MonoBehaviour
     {
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private SpritesDatabase _spritesDatabase;
+        [Inject] private Rarity _rarity;
+        [Inject] private NamesHolderRegistry _namesHolderRegistry;
+        [Inject] private DefinitionsContainer _definitionsContainer;
+        [Inject] private CarsModule _carsModule;
+
+        [SerializeField] private GameObject _isCubeMode;
+        [SerializeField] private GameObject _waiting;
+        [SerializeField] private GameObject _stats;
+        [SerializeField] private GameObject _selected;
+        [SerializeField] private Image _teamBand;
+        [SerializeField] private Color _playerColor;
+        [SerializeField] private Color _enemyColor;
+        [SerializeField] private Image _icon;
+        [SerializeField] private TextMeshProUGUI _nicknameText;
+        [SerializeField] private TextMeshProUGUI _fragsText, _deathsText, _barrelsText;
+        [SerializeField] private TextMeshProUGUI _carName, _carUpgrade, _weaponName, _weaponUpgrade;
+
+        private bool _initedFromOutside;
+
         /// <summary>
         /// Injects dependencies before the first frame; if SetUpPlayerInfo already ran (fields
         /// still null at that time), the row is treated as set up from outside and the mode check
@@ -106,6 +125,7 @@ namespace DesertWars
             _nicknameText.text = PhotonNetwork.playerName;
             _selected.SetActiveFast(true);
             _waiting.SetActiveFast(false);
+            _stats.SetActive(true);
             global::LordaraLib.SharedLogic.Modules.CarState activeCarClone = _carsModule.ActiveCarClone;
             SetUpPlayerInfo(_definitionsContainer.Defs.CarDefDict[activeCarClone.CarId], _definitionsContainer.Defs.CarUpgradeDefDict[activeCarClone.UpgradeId], _definitionsContainer.Defs.WeaponDefDict[activeCarClone.MainWeaponId], _definitionsContainer.Defs.WeaponUpgradeDefDict[activeCarClone.MainWeaponUpgradeId]);
             _icon.gameObject.SetActiveFast(true);

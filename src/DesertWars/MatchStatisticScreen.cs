@@ -1,6 +1,6 @@
-using DesertWars;
 using Photon;
-using LordaraLib.SharedLogicClient.Modules;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
 using TestPlugins.DesertWars.Protobuff;
 using UnityDI;
@@ -11,6 +11,20 @@ namespace DesertWars
 {
     public partial class MatchStatisticScreen : PunBehaviour
     {
+        [Inject] private ScoreboardStateHolder _scoreboardStateHolder;
+        [Inject] private TutorialModule _tutorialModule;
+        [Inject] private Gui _gui;
+
+        [SerializeField] private MatchPlayerStatistic _playerStatsPrefab;
+        [SerializeField] private MatchStatisticTeam _greenTeam;
+        [SerializeField] private MatchStatisticTeam _redTeam;
+        [SerializeField] private Button _menuButton;
+        [SerializeField] private Button _continueButton;
+        [SerializeField] private GameObject _screenContainer;
+
+        // The game mode has ended the match (GameModeBase.GameEnded): it started, then the battle was left.
+        private bool _matchFinished => GameModePicker.GameModeController != null && !GameModePicker.GameModeController.PreparingToStart && !GameModePicker.GameModeController.MatchStarted;
+
         /// <summary>
         /// The prefab is hidden so only the clones made in InitTeam appear; subscribing here keeps
         /// the view in step with scoreboard updates while the screen lives.

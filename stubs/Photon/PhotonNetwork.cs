@@ -49,6 +49,7 @@ public static class PhotonNetwork
             connectionStateDetailed = ClientState.PeerCreated;
             room = null;
             player = new PhotonPlayer(1);
+            playerName = string.Empty;
             OnEventCall = null;
             ServerTimeOffset = 0;
             Raised.Clear();
@@ -66,6 +67,7 @@ public static class PhotonNetwork
     public static bool inRoom => room != null;
     public static Room room { get; private set; }
     public static PhotonPlayer player { get; private set; } = new PhotonPlayer(1);
+    public static string playerName { get; set; } = string.Empty;
     public static bool isMasterClient => true;
     public static int sendRateOnSerialize { get; set; } = 10;
 
