@@ -4,6 +4,7 @@ using System.Linq;
 using AlteDex;
 using DesertWars;
 using EVP;
+using Pathfinding;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -147,7 +148,16 @@ public static class BattlePrefabs
             ("_carGravityController", gravity), ("ShadowProjector", Child("ShadowProjector", car.transform).AddComponent<Projector>()), ("_puppetWheels", puppetWheels),
             ("_carRestoreScript", restore) })
             Set(carScript, field, value);
+        BotParts(car);
         return car;
+    }
+
+    // The bot's driver and path follower, authored off: the same car serves the player, and a bot's mind turns them on.
+    static void BotParts(GameObject car)
+    {
+        car.AddComponent<VehicleBotInput>().enabled = false;
+        car.AddComponent<Seeker>();
+        car.AddComponent<VehiclePath>().enabled = false;
     }
 
     static Renderer Effect(Transform car, string name)

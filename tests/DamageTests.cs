@@ -133,6 +133,7 @@ public class DamageTests : SceneTest
     {
         var player = Battle();
         var bot = Bot();
+        bot.GetComponent<VehicleBotInput>().enabled = false; // a still target, as the debug mode holds it
         var killers = new List<int>();
         bot.damageable.OnDeath += killers.Add;
         var cleared = 0;

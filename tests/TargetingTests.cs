@@ -375,6 +375,7 @@ public class TargetingTests : SceneTest
     {
         Battle();
         var bot = Car(Team.Beta, new Vector3(0, 0, 10), bot: true);
+        bot.GetComponent<VehicleBotInput>().enabled = false; // a still target, as the debug mode holds it
         var restore = bot.GetComponent<CarRestoreScript>();
         var wheels = bot.GetComponent<EVP.VehicleController>().wheels;
         foreach (var wheel in wheels) wheel.wheelCollider.isGrounded = true;

@@ -3,7 +3,8 @@ using UnityEngine;
 
 namespace DesertWars
 {
-    // A bot's mind: while on, it picks the car the bot drives at, the nearest living enemy it can see.
+    // A bot's mind: while on, it picks the car the bot drives at, the nearest living enemy it can see, and the car's path
+    // follower chases it.
     public class BotBrain : MonoBehaviour
     {
         public enum TargetType
@@ -13,6 +14,7 @@ namespace DesertWars
         }
 
         private CarScript _car;
+        private VehiclePath _path;
 
         public CarScript TargetCar { get; private set; }
         public TargetType CurrenTargetType { get; private set; }
@@ -20,6 +22,14 @@ namespace DesertWars
         private void Awake()
         {
             _car = GetComponent<CarScript>();
+            _path = GetComponent<VehiclePath>();
+        }
+
+        // The car's driver and path follower are off until a mind drives it.
+        private void OnEnable()
+        {
+            GetComponent<VehicleBotInput>().enabled = true;
+            _path.enabled = true;
         }
 
         private void Update()
@@ -28,6 +38,7 @@ namespace DesertWars
                 .OrderBy(e => (e.transform.position - transform.position).sqrMagnitude)
                 .FirstOrDefault();
             CurrenTargetType = TargetCar != null ? TargetType.Car : TargetType.None;
+            _path.target = TargetCar != null ? TargetCar.transform : null;
         }
     }
 }

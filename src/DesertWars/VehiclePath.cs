@@ -7,6 +7,26 @@ namespace DesertWars
 {
     public partial class VehiclePath : MonoBehaviour
     {
+        public Transform target;
+
+        [SerializeField] private float repathRate = 0.5f;
+        [SerializeField] private bool canSearch = true;
+        [SerializeField] private bool canMove = true;
+
+        private Seeker seeker;
+        private BotBrain _botBrain;
+        private VehicleBotInput _vehicleBotInput;
+        private bool startHasRun;
+        private float lastRepath;
+        private bool canSearchAgain = true;
+        private Path path;
+        private PathInterpolator interpolator = new PathInterpolator();
+        private IMovementPlane movementPlane;
+        private Vector3 targetPoint;
+
+        // The car's target selector, which CarScript adds at run time.
+        private TargetSelector TargetSelector => GetComponent<CarScript>().TargetSelector;
+
         /// <summary>
         /// Set false whenever a new path is accepted; nothing in this part sets it true.
         /// </summary>
