@@ -147,7 +147,30 @@ public static class BattlePrefabs
             ("_carGravityController", gravity), ("ShadowProjector", Child("ShadowProjector", car.transform).AddComponent<Projector>()), ("_puppetWheels", puppetWheels),
             ("_carRestoreScript", restore) })
             Set(carScript, field, value);
+        CombatParts(car, carScript);
         return car;
+    }
+
+    // The ramming script with a debris burst per car type and the impact sparks, the in-air stabiliser, and the dropping of carried boxes.
+    static void CombatParts(GameObject car, CarScript carScript)
+    {
+        var collisions = car.AddComponent<CarCollisionScript>();
+        collisions.Effects = System.Enum.GetValues(typeof(CarType)).Cast<CarType>().Select(type => new CarCollisionEffect { CarType = type, Effect = Debris(type + "Debris") }).ToArray();
+        collisions.MinRelativeSpeed = 3f;
+        collisions.Cooldown = 0.5f;
+        Set(collisions, "_carScript", carScript);
+        Set(collisions, "_collisionEffect2", Engine.CreatePrefab("Sparks").AddComponent<ParticleSystem>().transform);
+        var stabilizer = car.AddComponent<FlightStabilizer>();
+        foreach (var (field, value) in new (string, object)[] { ("_damageable", carScript.damageable), ("_springConstant", 2f), ("_dampingCoeff", 0.5f), ("_gravityMultiplier", 0.6f) })
+            Set(stabilizer, field, value);
+        Set(car.AddComponent<PickupDropOnDestroy>(), "_carScript", carScript);
+    }
+
+    static Transform Debris(string name)
+    {
+        var debris = Engine.CreatePrefab(name).AddComponent<ParticleSystem>();
+        debris.emission.SetBurst(0, new ParticleSystem.Burst(0f, 10, 20));
+        return debris.transform;
     }
 
     static Renderer Effect(Transform car, string name)

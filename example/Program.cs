@@ -74,6 +74,7 @@ public static class BootScene
         Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", mixer);
         new GameObject("PushNotificationsDispatcher", typeof(PushNotificationsDispatcher));
         new GameObject("ScatterRoot", typeof(ScatterRoot));
+        new GameObject("GeneratedPool", typeof(OBRELINPoolManager));
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
         new GameObject("EventSystem", typeof(EventSystem));
     }
@@ -298,8 +299,31 @@ public static class BattleScene
             SpawnPoint(Team.Beta, new Vector3(i * 5f, 0f, 40f), Quaternion.Euler(0f, 180f, 0f));
         }
         var rig = new GameObject("CameraController", typeof(VehicleCameraController)) { tag = "CameraController" };
-        var camera = BootScene.Child("Camera", rig.transform);
-        foreach (var script in new[] { typeof(Camera), typeof(CameraSpeedEffects), typeof(CameraShakeRandom) }) camera.AddComponent(script);
+        var pivot = BootScene.Child("Camera", rig.transform);
+        pivot.AddComponent<CameraShakeRandom>();
+        var camera = BootScene.Child("CollisionShake", pivot.transform);
+        foreach (var script in new[] { typeof(Camera), typeof(CameraSpeedEffects), typeof(CameraShake) }) camera.AddComponent(script);
+        ForceField(new Vector3(5f, 0f, -40f));
+        ForceField(new Vector3(5f, 0f, 40f));
+        var falloff = new GameObject("Falloff", typeof(FalloffScript)).AddComponent<BoxCollider>();
+        falloff.isTrigger = true;
+        falloff.transform.position = new Vector3(0f, -60f, 0f);
+        falloff.size = new Vector3(1000f, 10f, 1000f);
+        new GameObject("BotStatistics", typeof(BotStatistics));
+    }
+
+    // A spawn area's force field: a wall on its side that a car in the area passes, closing again behind a car that leaves the area.
+    static void ForceField(Vector3 area)
+    {
+        var field = new GameObject("ForceField").AddComponent<BoxCollider>();
+        field.transform.position = area + new Vector3(-15f, 0f, 0f);
+        field.size = new Vector3(1f, 10f, 20f);
+        var trigger = new GameObject("SpawnArea").AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.transform.position = area;
+        trigger.size = new Vector3(32f, 10f, 20f);
+        BootScene.Set(trigger.gameObject.AddComponent<UnblockForcefieldOnEnter>(), "forceFieldCollider", field);
+        BootScene.Set(trigger.gameObject.AddComponent<BlockForcefieldOnLeave>(), "forceFieldCollider", field);
     }
 
     // The level loads over the boot scene and becomes the active one, as the game's level loading has it.

@@ -4,6 +4,8 @@ using UnityEngine;
 
 public partial class BotStatistics : MonoBehaviour
 {
+    private readonly System.Collections.Generic.Dictionary<string, float> _playerIsBotTargetTime = new System.Collections.Generic.Dictionary<string, float>();
+
     private void OnDestroy()
     {
         Debug.Log("BotStatistics: " + JsonConvert.SerializeObject(_playerIsBotTargetTime));
@@ -27,7 +29,7 @@ public partial class BotStatistics : MonoBehaviour
             
             if (botBrain == null)
             {
-                return;
+                continue;
             }
 
             if (botBrain.CurrenTargetType == BotBrain.TargetType.Car)

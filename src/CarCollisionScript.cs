@@ -1,19 +1,25 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DesertWars;
-using DesertWars.Sound;
-using EVP;
 using AlteDex;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.Experimental.AI;
-using Object = UnityEngine.Object;
-using Random = UnityEngine.Random;
 
 public partial class CarCollisionScript : MonoBehaviour
 {
+	public CarCollisionEffect[] Effects;
+	public float MinRelativeSpeed;
+	public float Cooldown;
+	[SerializeField] private CarScript _carScript;
+	[SerializeField] private Transform _collisionEffect2;
+	[SerializeField] private bool _debugCollisions;
+	[Inject] private QualitySettingsManager _qualitySettingsManager;
+
+	private Rigidbody _rigidbody;
+	private Transform _collisionEffect;
+	private Vector3[] _carSpeedBeforeCollision = new Vector3[2];
+	private float _cooldownEndTimestamp;
 
 	private class CollisionHistory
 	{
@@ -140,7 +146,7 @@ public partial class CarCollisionScript : MonoBehaviour
 				
 				// On low quality the cooldown is still set, but debris, effects and camera shake
 				// are skipped.
-				if (_qualitySettingsManager.CurrentQuality == QualitySettingsEnum.Low)
+				if (_qualitySettingsManager.CurrentQuality == QualityLevel.Low)
 					return;
 				
 				var collisionPos = point.point + Vector3.up * 0.2f;

@@ -1,6 +1,5 @@
 using DesertWars;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class FalloffScript : MonoBehaviour {
 	private void OnTriggerEnter (Collider other) {

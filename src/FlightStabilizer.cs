@@ -2,6 +2,16 @@ using UnityEngine;
 
 public partial class FlightStabilizer : MonoBehaviour
 {
+    [SerializeField] private DesertWars.Damageable _damageable;
+    [SerializeField] private float _springConstant;
+    [SerializeField] private float _dampingCoeff;
+    [SerializeField] private float _gravityMultiplier;
+    [SerializeField] private bool _overrideGravityFromDef;
+
+    private Rigidbody _rigidbody;
+    private CarScript _owner;
+    private DesertWars.CollisionChecker _collisionChecker;
+
     private void Start()
     {
         _rigidbody = GetComponent<Rigidbody>();

@@ -5,6 +5,10 @@ using UnityDI;
 
 public partial class PickupDropOnDestroy : Photon.PunBehaviour
 {
+    public float DropOffset;
+    [SerializeField] private CarScript _carScript;
+    private BattleResultsCollector _battleResultsCollector;
+
     public PickupDropOnDestroy()
     {
         DropOffset = 0.5f;

@@ -4,6 +4,7 @@ namespace DesertWars
 {
     public partial class BlockForcefieldOnLeave : MonoBehaviour
     {
+        [SerializeField] private Collider forceFieldCollider;
 
         public void OnTriggerExit(Collider collider)
         {

@@ -4,6 +4,8 @@ namespace DesertWars
 {
 	public partial class UnblockForcefieldOnEnter : MonoBehaviour 
 	{		
+		[SerializeField] private Collider forceFieldCollider;
+
 		/// <summary>
 		/// Lets a car pass through the force field by ignoring collisions between all of the car's
 		/// colliders and the field collider.
