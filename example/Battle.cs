@@ -66,6 +66,10 @@ public static class BattlePrefabs
         effectIcon.gameObject.SetActive(false);
         Set(hud, "_effectIconPrefab", effectIcon);
         Set(hud, "damageDirs", Many<Image>(go.transform, "DamageDir", 4));
+        var crosshair = Child("Crosshair", go.transform);
+        crosshair.AddComponent<RectTransform>();
+        Parts(crosshair.AddComponent<Crosshair>(), "cantShoot", typeof(GameObject), "cross", typeof(GameObject), "box", typeof(GameObject), "melee", typeof(GameObject),
+            "sniper", typeof(GameObject), "sniperCross", typeof(GameObject), "beam", typeof(GameObject), "beamLock", typeof(Image));
         return hud;
     }
 
@@ -147,7 +151,33 @@ public static class BattlePrefabs
             ("_carGravityController", gravity), ("ShadowProjector", Child("ShadowProjector", car.transform).AddComponent<Projector>()), ("_puppetWheels", puppetWheels),
             ("_carRestoreScript", restore) })
             Set(carScript, field, value);
+        WeaponParts(carScript);
         return car;
+    }
+
+    // The weapon's shots (the Vulcan's flash, the rail gun's one-shot beam) and impacts, its recoil, and the aiming presets the
+    // player switches between: the target area on (Default) or off (Sniper), the turret controller aiming in both.
+    static void WeaponParts(CarScript car)
+    {
+        var weapon = car.WeaponController;
+        var beam = Engine.CreatePrefab("RailGunBeam").AddComponent<OBRELINBeam>();
+        beam.GetComponent<LineRenderer>().sharedMaterial = new Material((Shader)null);
+        (beam.fxType, beam.OneShot, beam.beamScale, beam.fxOffset) = (F3DFXType.RailGun, true, 1f, 0.1f);
+        Set(beam, "_useLineAlpha", true);
+        Set(weapon, "_shots", new[] { (F3DFXType.Vulcan, Engine.CreatePrefab("VulcanFlash")), (F3DFXType.RailGun, beam.gameObject) }
+            .Select(shot => new OBRELINWeaponPreset { Type = shot.Item1, Prefab = shot.Item2 }).ToList());
+        Set(weapon, "_sniperImpact", Engine.CreatePrefab("SniperImpact").transform);
+        Set(weapon, "_railgunImpact", Engine.CreatePrefab("RailGunImpact").transform);
+        var recoil = weapon.gameObject.AddComponent<ShotRecoil>();
+        foreach (var (field, value) in new[] { ("_gunRecoilHorizontal", 0.1f), ("_gunRecoilVertical", 0.01f), ("_carRecoilHorizontal", 1f), ("_carRecoilVertical", 0.01f) })
+            Set(recoil, field, value);
+        var controller = weapon.TurretController;
+        var switcher = car.gameObject.AddComponent<OBRELINTurretPresetSwitcher>();
+        Set(switcher, "_carScript", car);
+        Set(switcher, "_turret", weapon.GetComponent<OBRELINTurret>());
+        Set(switcher, "_presets", new[] { ("Default", true), ("Sniper", false) }
+            .Select(preset => new OBRELINTurretPreset { Name = preset.Item1, TargetAreaActive = preset.Item2, TurretController = controller }).ToArray());
+        Set(switcher, "_turretControllers", new Behaviour[] { controller });
     }
 
     static Renderer Effect(Transform car, string name)

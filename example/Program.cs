@@ -78,9 +78,11 @@ public static class BootScene
         new GameObject("EventSystem", typeof(EventSystem));
     }
 
+    // A screen-space canvas: its rect is the screen's size.
     static Canvas UiCanvas(string name)
     {
         var canvas = Add<Canvas>(name);
+        ((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
         canvas.gameObject.AddComponent<GraphicRaycaster>();
         return canvas;
     }

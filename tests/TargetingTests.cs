@@ -477,6 +477,8 @@ public class TargetingTests : SceneTest
     {
         var player = Battle();
         var enemy = Car(Team.Beta, new Vector3(0, 0, 10), owner: 2);
+        // As heavy as a car, so the shots' push does not throw it out of sight.
+        enemy.GetComponent<Rigidbody>().mass = 1500;
         var weapon = player.WeaponController;
         for (int i = 0; i < 7; i++) Engine.Step(0.1f);
         // The mode prepares again, as when it is turned on.

@@ -1,11 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
 using UnityEngine;
 
 namespace AlteDex
 {
-    // A car's weapon: its definition and upgrade, ammo and reload, and what it aims at.
+    // A car's weapon: its definition and upgrade, ammo and reload, what it aims at, and its fire: the shots it spawns and the hits they make.
     public class F3DFXController : MonoBehaviour
     {
         public OBRELINWeaponView _view;
@@ -14,6 +15,26 @@ namespace AlteDex
         [SerializeField] private List<OBRELINWeaponPreset> _shots = new List<OBRELINWeaponPreset>();
         // A bot sees targets within these horizontal and vertical angles off its car's forward.
         [SerializeField] private Vector2 _weaponAngles = new Vector2(30f, 20f);
+        [SerializeField] private Transform _sniperImpact;
+        [SerializeField] private Transform _railgunImpact;
+        // Seconds a one-shot effect or an impact shows before it goes back to the pool.
+        [SerializeField] private float _effectLifetime = 1f;
+
+        // A plasma beam's damage factor grows from min to max over this many seconds on one target, and its tint with it.
+        public float PlasmaBeamTimeToMaxDamage = 3f;
+        public float PlasmaBeamMinDamageKoeff = 1f;
+        public float PlasmaBeamMaxDamageKoeff = 3f;
+        public Color PlasmaBeamColorOfMinDamage = Color.white;
+        public Color PlasmaBeamColorOfMaxDamage = Color.red;
+        // A flame reaches FireRange ahead, FireRadius wide, and sets each car it touches burning: this share of the damage a second, for FireDmgTime seconds.
+        public float FireRange = 10f;
+        public float FireRadius = 1.5f;
+        public float FireDmgPercentPerSec = 0.25f;
+        public float FireDmgTime = 3f;
+        // A laser tazer holds on to its car this long after the turret loses it.
+        public float MaxTimeWithoutTarget = 1f;
+
+        public event System.Action WeaponShot;
 
         public CarScript OwnerCar;
         public CarScript targetCar;
@@ -26,6 +47,11 @@ namespace AlteDex
 
         private WeaponDef _weaponDef;
         private int _currentSocket;
+        private float _nextShotTime;
+        // A beam or flame that stays on the socket while the weapon fires, and its beam if it is one.
+        private Transform _continuousShot;
+        private OBRELINBeam _beam;
+        private WeaponDefDependent[] _shotParts;
 
         // A new definition puts its weapon model on the view.
         public WeaponDef WeaponDef
@@ -57,10 +83,116 @@ namespace AlteDex
             return _weaponAngles;
         }
 
-        // Only a LaserTazer beam continues a shot on its last target, and beams come with the fire loop (P14).
+        private static OBRELINPoolManager Pool => OBRELINPoolManager.Pools["GeneratedPool"];
+
+        private bool ClipEmpty => WeaponUpgradeDef.Ammo > 0 && ammo <= 0;
+
+        // An empty clip refills after the reload time; a full one fires a shot each shooting period while the weapon shoots.
+        private void Update()
+        {
+            if (ClipEmpty)
+            {
+                reloadTimer += Time.deltaTime;
+                if (reloadTimer >= WeaponUpgradeDef.ReloadTime)
+                {
+                    ammo = WeaponUpgradeDef.Ammo;
+                    reloadTimer = 0f;
+                }
+            }
+
+            if (!IsShooting || ClipEmpty)
+            {
+                StopContinuousShot();
+                return;
+            }
+
+            if (Time.time >= _nextShotTime)
+            {
+                Shoot();
+                _nextShotTime = Time.time + WeaponUpgradeDef.ShootingPeriod;
+            }
+        }
+
+        private void Shoot()
+        {
+            if (_continuousShot == null)
+                SpawnShot();
+            foreach (var part in _shotParts)
+                part.OnShoot();
+            // A firearm's shot is only its flash: the bullet hits the target car by the weapon's chance at its distance.
+            if (_shotParts.Length == 0 && OwnerCar.photonView.isMine && targetCar != null)
+            {
+                var hitBox = targetCar.damageable.hitBox.transform.position;
+                if (Random.value < GetHitChance(Vector3.Distance(CurrentSocket.position, hitBox)))
+                    OBRELINProjectile.TryToApplyDamage(OwnerCar.photonView.viewID, CurrentSocket, targetCar.gameObject, WeaponUpgradeDef.PhysImpulse, hitBox, WeaponUpgradeDef.Damage * DamageKoeff);
+            }
+
+            if (WeaponUpgradeDef.Ammo > 0)
+                ammo--;
+            WeaponShot?.Invoke();
+            _currentSocket = (_currentSocket + 1) % _view.TurretSocket.Length;
+        }
+
+        private void SpawnShot()
+        {
+            var socket = CurrentSocket;
+            var prefab = _shots.First(shot => shot.Type == WeaponDef.WeaponType).Prefab.transform;
+            var shot = Pool.Spawn(prefab, socket.position, socket.rotation);
+            _shotParts = shot.GetComponentsInChildren<WeaponDefDependent>();
+            foreach (var part in _shotParts)
+            {
+                part.DamagerViewId = OwnerCar.photonView;
+                part.SetTurret(TurretController);
+                part.SetOBRELINFxController(this);
+                part.ApplyWeaponDef(WeaponUpgradeDef);
+            }
+
+            var beam = shot.GetComponentInChildren<OBRELINBeam>();
+            if (beam != null && !beam.OneShot || shot.GetComponentInChildren<OBRELINFlameThrower>() != null)
+            {
+                shot.SetParent(socket);
+                _continuousShot = shot;
+                _beam = beam;
+            }
+            else
+            {
+                DespawnLater(shot);
+            }
+        }
+
+        private void StopContinuousShot()
+        {
+            if (_continuousShot == null)
+                return;
+            // A flame lets its fire die down before it goes back to the pool.
+            var flame = _continuousShot.GetComponentInChildren<OBRELINFlameThrower>();
+            if (flame != null)
+                flame.Despawn();
+            else
+                Pool.Despawn(_continuousShot);
+            _continuousShot = null;
+            _beam = null;
+        }
+
+        private void DespawnLater(Transform effect)
+        {
+            OBRELINTime.time.AddTimer(_effectLifetime, 1, () => Pool.Despawn(effect));
+        }
+
+        public void SniperImpact(Vector3 position)
+        {
+            DespawnLater(Pool.Spawn(_sniperImpact, position, Quaternion.identity));
+        }
+
+        public void RailgunImpact(Vector3 position)
+        {
+            DespawnLater(Pool.Spawn(_railgunImpact, position, Quaternion.identity));
+        }
+
+        // Only a laser tazer's beam continues its shot on the last target.
         public bool IsShootingContiniuing()
         {
-            return false;
+            return _beam != null && _beam.IsShootContiniuing();
         }
 
         public void IncrementPooledObjects(F3DFXType type)

@@ -7,6 +7,37 @@ namespace AlteDex
 	[RequireComponent(typeof(LineRenderer))]
     public partial class OBRELINBeam : MonoBehaviour, WeaponDefDependent
     {
+        public F3DFXType fxType;
+        // A one-shot beam hits once when fired; the others hit on every physics step while they last.
+        public bool OneShot;
+        public Texture[] BeamFrames = new Texture[0];
+        public float FrameStep;
+        public float beamScale;
+        public float MaxBeamLength;
+        public bool AnimateUV;
+        public float UVTime;
+        public Transform rayImpact;
+        public Transform rayMuzzle;
+        public float fxOffset;
+        // Alpha mode: the line fades out after each shot instead of stepping through the frames.
+        [SerializeField] private bool _useLineAlpha;
+
+        LineRenderer lineRenderer;
+        float initialBeamOffset;
+        Gradient _gradient;
+        GradientAlphaKey[] _defaultAplhaKeys;
+        GradientColorKey[] _defaultColorKeys;
+        GradientAlphaKey[] _aplhaKeys;
+        OBRELINPlayerTurretController2 _turret;
+        F3DFXController _fxController;
+        int frameNo;
+        int FrameTimerID = -1;
+        RaycastHit hitPoint;
+        RaycastHit? lasHit;
+        float _timeOneTargetfire;
+        float beamLength;
+        float animateUVTime;
+
         public PhotonView DamagerViewId { get; set; }
 
         //Cache the component
@@ -169,7 +200,7 @@ namespace AlteDex
                                     _weaponDef.Damage * _fxController.DamageKoeff);
                             break;
                         }
-					case F3DFXType.Railgun:
+					case F3DFXType.RailGun:
 						{
                             _fxController.RailgunImpact(hitPoint.point + (hitPoint.normal * fxOffset));
                             if (DamagerViewId.isMine)

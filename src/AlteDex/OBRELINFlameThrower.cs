@@ -1,12 +1,20 @@
-using DesertWars;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using LordaraLib.SharedLogic.Modules;
 
 namespace AlteDex
 {
     public partial class OBRELINFlameThrower : MonoBehaviour, WeaponDefDependent
     {
+        public ParticleSystem heat;
+        [SerializeField] private LayerMask _carsLayerMask;
+
+        ParticleSystem ps;
+        bool despawn;
+        F3DFXController _fxController;
+        WeaponUpgradeDef _def;
+        CarScript[] _targets = new CarScript[3];
+        Collider[] _hits = new Collider[20];
+
         void Start()
         {
             ps = GetComponent<ParticleSystem>();

@@ -7,6 +7,17 @@ namespace AlteDex
 {
     public partial class OBRELINTurretPresetSwitcher : MonoBehaviour
     {
+        [SerializeField] private CarScript _carScript;
+        [SerializeField] private OBRELINTurret _turret;
+        [SerializeField] private OBRELINTurretPreset[] _presets = new OBRELINTurretPreset[0];
+        [SerializeField] private Behaviour[] _turretControllers = new Behaviour[0];
+
+        private string _currentPreset;
+        private RectTransform _targetArea;
+
+        // The level's camera rig, which follows the main player's car.
+        private EVP.VehicleCameraController _vehicleCameraController => _carScript.CameraController;
+
         private void Start()
         {
             // Dependencies must be injected first, because _carScript is read on the next line.

@@ -1,10 +1,28 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 
 namespace DesertWars
 {
     public partial class Crosshair : MonoBehaviour
     {
+        public CrosshairType CurrentCrosshairType;
+        [SerializeField] private GameObject cantShoot;
+        [SerializeField] private GameObject cross;
+        [SerializeField] private GameObject box;
+        [SerializeField] private GameObject melee;
+        [SerializeField] private GameObject sniper;
+        [SerializeField] private GameObject sniperCross;
+        [SerializeField] private GameObject beam;
+        [SerializeField] private Image beamLock;
+
+        public bool TargetLocked { get; private set; }
+
+        private RectTransform rectTransform;
+        private RectTransform canvasTransform;
+        private CrosshairType currentCrosshair;
+        private float currentLockValue;
+
         void Awake()
         {
             SetCurrentCrosshair(CurrentCrosshairType);

@@ -5,6 +5,17 @@ namespace DesertWars
 {
     public partial class ShotRecoil : MonoBehaviour
     {
+        // The gun's kick back along its barrel and up, and the car's push back and jolt down, on each shot.
+        [SerializeField] private float _gunRecoilHorizontal;
+        [SerializeField] private float _gunRecoilVertical;
+        [SerializeField] private float _carRecoilHorizontal;
+        [SerializeField] private float _carRecoilVertical;
+
+        private F3DFXController _weaponController;
+        private Rigidbody _rigidbody;
+        private Vector3 _defaultPosition;
+        private bool _isInitialized;
+
         /// <summary>
         /// Stays uninitialized when there is no F3DFXController above or its owner car has no
         /// Rigidbody, so Update does nothing and no shot handler is added.

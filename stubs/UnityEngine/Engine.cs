@@ -83,12 +83,14 @@ namespace UnityEngine
         /// <summary>Empties the scene, the clock, the device's state and the registries, for a new run.</summary>
         public static void Reset()
         {
-            // The scene unloads as on quitting: every object gets its OnDisable and OnDestroy, so statics they keep are emptied.
-            foreach (var go in Objects.Where(g => g.transform.parent == null).ToArray())
-            {
-                try { DestroyNow(go); }
-                catch (Exception e) { Debug.LogException(e); }
-            }
+            // The scene unloads as on quitting: every object gets its OnDisable and OnDestroy, so statics they keep are emptied;
+            // objects those make or detach go in the next round.
+            for (GameObject[] roots; (roots = Objects.Where(g => g.transform.parent == null).ToArray()).Length > 0;)
+                foreach (var go in roots)
+                {
+                    try { DestroyNow(go); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
             Objects.Clear();
             Coroutines.Clear();
             Invocations.Clear();

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Input: a keyboard, mouse and axes that the host feeds with SetKey, SetMousePosition and SetAxis.
+// Stand-in for UnityEngine.Input: a keyboard, mouse and axes that the host feeds with SetKey, SetMousePosition and SetAxis,
+// and the input manager's buttons on their keys.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,6 +9,8 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>(), Before = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
+        // The project's input manager, as Unity's default has it.
+        static readonly Dictionary<string, KeyCode[]> Buttons = new Dictionary<string, KeyCode[]> { ["Fire2"] = new[] { KeyCode.LeftAlt, KeyCode.Mouse1 } };
 
         public static Vector3 mousePosition { get; private set; }
         public static int touchCount => 0;
@@ -17,6 +20,7 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Held.Contains(key) && !Before.Contains(key);
         public static bool GetKeyUp(KeyCode key) => !Held.Contains(key) && Before.Contains(key);
+        public static bool GetButtonDown(string buttonName) => Buttons[buttonName].Any(GetKeyDown);
         public static float GetAxis(string axisName) => Axes.TryGetValue(axisName, out var value) ? value : 0f;
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);

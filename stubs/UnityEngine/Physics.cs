@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Physics and LayerMask: the world's gravity, the collider pairs told to ignore each other, rays
-// cast against the box colliders, and layer masks. The project's layer table is not here: the built-in layers keep their numbers and each other name takes
+// cast against the box colliders and capsules overlapping them, and layer masks. The project's layer table is not here: the built-in layers keep their numbers and each other name takes
 // the next user layer when first asked for.
 using System.Collections.Generic;
 
@@ -48,6 +48,7 @@ namespace UnityEngine
                 var localOrigin = Quaternion.Inverse(t.rotation) * (origin - t.TransformPoint(box.center));
                 var localDirection = Quaternion.Inverse(t.rotation) * direction.normalized;
                 float near = 0f, far = maxDistance;
+                var normal = Vector3.zero;
                 for (int axis = 0; axis < 3 && near <= far; axis++)
                 {
                     if (Mathf.Abs(localDirection[axis]) < 1e-6f)
@@ -56,16 +57,66 @@ namespace UnityEngine
                         continue;
                     }
                     float t1 = (-extents[axis] - localOrigin[axis]) / localDirection[axis], t2 = (extents[axis] - localOrigin[axis]) / localDirection[axis];
-                    near = Mathf.Max(near, Mathf.Min(t1, t2));
+                    if (Mathf.Min(t1, t2) > near)
+                    {
+                        near = Mathf.Min(t1, t2);
+                        normal = Vector3.zero;
+                        normal[axis] = -Mathf.Sign(localDirection[axis]);
+                    }
                     far = Mathf.Min(far, Mathf.Max(t1, t2));
                 }
-                if (near <= far) hits.Add(new RaycastHit { collider = box, distance = near, point = origin + direction.normalized * near });
+                if (near <= far) hits.Add(new RaycastHit { collider = box, distance = near, point = origin + direction.normalized * near, normal = t.rotation * normal });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             int count = Mathf.Min(hits.Count, results.Length);
             hits.CopyTo(0, results, 0, count);
             return count;
         }
+
+        // The enabled box colliders of active objects in the mask within radius of the segment point0-point1, triggers too,
+        // up to the array's length.
+        public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask)
+        {
+            int count = 0;
+            foreach (var box in Object.FindObjectsOfType<BoxCollider>())
+            {
+                if (count == results.Length) break;
+                if (!box.enabled || (layerMask & (1 << box.gameObject.layer)) == 0)
+                    continue;
+                var t = box.transform;
+                var extents = Vector3.Scale(box.size, t.lossyScale) * 0.5f;
+                var toLocal = Quaternion.Inverse(t.rotation);
+                Vector3 a = toLocal * (point0 - t.TransformPoint(box.center)), b = toLocal * (point1 - t.TransformPoint(box.center));
+                // The distance from the box grows both ways from the segment's nearest point, so a ternary search finds it.
+                float Distance(float s)
+                {
+                    var p = Vector3.Lerp(a, b, s);
+                    return (p - Vector3.Max(-extents, Vector3.Min(extents, p))).magnitude;
+                }
+                float lo = 0f, hi = 1f;
+                for (int i = 0; i < 40; i++)
+                {
+                    float m1 = lo + (hi - lo) / 3f, m2 = hi - (hi - lo) / 3f;
+                    if (Distance(m1) < Distance(m2)) hi = m2;
+                    else lo = m1;
+                }
+                if (Distance((lo + hi) / 2f) <= radius) results[count++] = box;
+            }
+            return count;
+        }
+    }
+
+    public struct Ray
+    {
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            this.origin = origin;
+            this.direction = direction.normalized;
+        }
+
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
+        public Vector3 GetPoint(float distance) => origin + direction * distance;
     }
 
     public struct RaycastHit
@@ -73,6 +124,8 @@ namespace UnityEngine
         public Collider collider { get; set; }
         public float distance { get; set; }
         public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }

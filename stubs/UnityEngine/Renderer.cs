@@ -91,11 +91,27 @@ namespace UnityEngine
 
     public sealed class LineRenderer : Renderer
     {
-        Vector3[] m_Positions = new Vector3[0];
+        // A new line runs from its origin one unit ahead, as Unity's.
+        Vector3[] m_Positions = { Vector3.zero, Vector3.forward };
+        Gradient m_ColorGradient = new Gradient();
 
         public bool useWorldSpace { get; set; } = true;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
+
+        // A copy each way, as Unity's.
+        public Gradient colorGradient
+        {
+            get => Copy(m_ColorGradient);
+            set => m_ColorGradient = Copy(value);
+        }
+
+        static Gradient Copy(Gradient source)
+        {
+            var copy = new Gradient();
+            copy.SetKeys(source.colorKeys, source.alphaKeys);
+            return copy;
+        }
 
         public int positionCount
         {

@@ -1,0 +1,14 @@
+using LordaraLib.SharedLogic.Modules;
+
+namespace AlteDex
+{
+    // A shot effect that the firing weapon sets up: whose damage it deals, the turret and weapon it comes from, and the upgrade's numbers.
+    public interface WeaponDefDependent
+    {
+        PhotonView DamagerViewId { get; set; }
+        void OnShoot();
+        void SetTurret(OBRELINPlayerTurretController2 turret);
+        void SetOBRELINFxController(F3DFXController fxController);
+        void ApplyWeaponDef(WeaponUpgradeDef weaponDef);
+    }
+}
