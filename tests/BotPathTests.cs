@@ -25,6 +25,7 @@ public class BotPathTests : SceneTest
         GameModePicker.instance.GameModeObject.OnPlayerRespawn();
         Engine.Step(0.02f);
         player.transform.position = new Vector3(40, 0, 40);
+        player.WeaponController.enabled = bot.WeaponController.enabled = false; // no shot pushes the cars
         bot.GetComponent<Seeker>().pathCallback += p => paths.Add((Time.time, p));
         return (player, bot);
     }

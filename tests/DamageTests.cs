@@ -42,6 +42,7 @@ public class DamageTests : SceneTest
     {
         var bot = SpawnCar("Buggy", team, spawnPoint, true);
         Engine.Step(0f);
+        bot.GetComponent<VehicleBotInput>().enabled = false; // a still target, as the debug mode holds it
         return bot;
     }
 
@@ -133,7 +134,6 @@ public class DamageTests : SceneTest
     {
         var player = Battle();
         var bot = Bot();
-        bot.GetComponent<VehicleBotInput>().enabled = false; // a still target, as the debug mode holds it
         var killers = new List<int>();
         bot.damageable.OnDeath += killers.Add;
         var cleared = 0;
