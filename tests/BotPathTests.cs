@@ -46,7 +46,7 @@ public class BotPathTests : SceneTest
     public void SteeringTargetAndCleanup()
     {
         var paths = new List<(float time, Path path)>();
-        var (_, bot) = Battle(paths);
+        var (player, bot) = Battle(paths);
         var ally = SpawnCar("Jeep", Team.Alpha, 1, true);
         Engine.Step(0.1f);
         ally.transform.position = new Vector3(-40, 0, 40);
@@ -54,12 +54,16 @@ public class BotPathTests : SceneTest
         Engine.Step(0.1f);
         var vehicle = bot.GetComponent<VehicleController>();
         var alongPath = vehicle.steerInput;
-        // A target the car's selector has locked is steered at directly, here to the right.
+        // Past 30, a target the car's selector has locked is steered at directly, here to the right.
         var selector = bot.TargetSelector;
         selector.enabled = false;
         (selector.targetCar, selector.lockValue, selector.DistanceToCar[ally]) = (ally, 1, 40);
         Engine.Step(0.1f);
         Assert.Equal((-1f, 1f), (alongPath, vehicle.steerInput));
+        // The car the bot's mind chases comes before it within 30, here to the left.
+        player.transform.position = new Vector3(20, 0, 40);
+        Engine.Step(0.1f);
+        Assert.Equal(-1f, vehicle.steerInput);
         // Switched off with a request in flight: the request is dropped, the path released and the handler removed.
         var follower = bot.GetComponent<VehiclePath>();
         follower.SearchPath();

@@ -25,10 +25,11 @@ namespace DesertWars
             _path = GetComponent<VehiclePath>();
         }
 
-        // The car's driver and path follower are off until a mind drives it.
+        // The car's driver and path follower are off until a mind drives it; the follower woke before the mind was added.
         private void OnEnable()
         {
             GetComponent<VehicleBotInput>().enabled = true;
+            _path._botBrain = this;
             _path.enabled = true;
         }
 

@@ -14,7 +14,7 @@ namespace DesertWars
         [SerializeField] private bool canMove = true;
 
         private Seeker seeker;
-        private BotBrain _botBrain;
+        internal BotBrain _botBrain;
         private VehicleBotInput _vehicleBotInput;
         private bool startHasRun;
         private float lastRepath;
