@@ -201,7 +201,7 @@ namespace AlteDex
             {
                 if (shot.Type == type)
                 {
-                    OBRELINPoolManager.Pools["GeneratedPool"].IncrementItemsCount(shot.Prefab.transform);
+                    Pool.IncrementItemsCount(shot.Prefab.transform);
                 }
             }
         }

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Physics and LayerMask: the world's gravity, the collider pairs told to ignore each other, rays
-// cast against the box colliders and capsules overlapping them, and layer masks. The project's layer table is not here: the built-in layers keep their numbers and each other name takes
-// the next user layer when first asked for.
+// cast against the box colliders and capsules overlapping them, and layer masks. The project's layer table is not here: the
+// built-in layers keep their numbers and each other name takes the next user layer when first asked for.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -33,20 +33,28 @@ namespace UnityEngine
             }
         }
 
+        // The enabled box colliders of active objects in the mask, triggers only when asked: each with its centre in the world,
+        // the rotation into its frame and its half size.
+        static IEnumerable<(BoxCollider box, Vector3 center, Quaternion toLocal, Vector3 extents)> Boxes(int layerMask, bool triggers)
+        {
+            foreach (var box in Object.FindObjectsOfType<BoxCollider>())
+            {
+                if (!box.enabled || (layerMask & (1 << box.gameObject.layer)) == 0 || box.isTrigger && !triggers)
+                    continue;
+                var t = box.transform;
+                yield return (box, t.TransformPoint(box.center), Quaternion.Inverse(t.rotation), Vector3.Scale(box.size, t.lossyScale) * 0.5f);
+            }
+        }
+
         // The ray's hits on the enabled box colliders of active objects in the mask, nearest first up to the array's length.
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask,
             QueryTriggerInteraction queryTriggerInteraction)
         {
             var hits = new List<RaycastHit>();
-            foreach (var box in Object.FindObjectsOfType<BoxCollider>())
+            foreach (var (box, center, toLocal, extents) in Boxes(layerMask, queryTriggerInteraction != QueryTriggerInteraction.Ignore))
             {
-                if (!box.enabled || (layerMask & (1 << box.gameObject.layer)) == 0 || box.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore)
-                    continue;
-                var t = box.transform;
-                var scale = t.lossyScale;
-                var extents = Vector3.Scale(box.size, scale) * 0.5f;
-                var localOrigin = Quaternion.Inverse(t.rotation) * (origin - t.TransformPoint(box.center));
-                var localDirection = Quaternion.Inverse(t.rotation) * direction.normalized;
+                var localOrigin = toLocal * (origin - center);
+                var localDirection = toLocal * direction.normalized;
                 float near = 0f, far = maxDistance;
                 var normal = Vector3.zero;
                 for (int axis = 0; axis < 3 && near <= far; axis++)
@@ -65,7 +73,7 @@ namespace UnityEngine
                     }
                     far = Mathf.Min(far, Mathf.Max(t1, t2));
                 }
-                if (near <= far) hits.Add(new RaycastHit { collider = box, distance = near, point = origin + direction.normalized * near, normal = t.rotation * normal });
+                if (near <= far) hits.Add(new RaycastHit { collider = box, distance = near, point = origin + direction.normalized * near, normal = box.transform.rotation * normal });
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             int count = Mathf.Min(hits.Count, results.Length);
@@ -78,15 +86,10 @@ namespace UnityEngine
         public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask)
         {
             int count = 0;
-            foreach (var box in Object.FindObjectsOfType<BoxCollider>())
+            foreach (var (box, center, toLocal, extents) in Boxes(layerMask, true))
             {
                 if (count == results.Length) break;
-                if (!box.enabled || (layerMask & (1 << box.gameObject.layer)) == 0)
-                    continue;
-                var t = box.transform;
-                var extents = Vector3.Scale(box.size, t.lossyScale) * 0.5f;
-                var toLocal = Quaternion.Inverse(t.rotation);
-                Vector3 a = toLocal * (point0 - t.TransformPoint(box.center)), b = toLocal * (point1 - t.TransformPoint(box.center));
+                Vector3 a = toLocal * (point0 - center), b = toLocal * (point1 - center);
                 // The distance from the box grows both ways from the segment's nearest point, so a ternary search finds it.
                 float Distance(float s)
                 {
