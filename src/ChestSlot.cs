@@ -1,12 +1,8 @@
 using System;
-using LordaraLib.Localization;
-using LordaraLib.ServerShared;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogicClient.SharedLogicCommand;
-using LordaraLib.SharedLogicClient.SharedLogicController;
+using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
-using LordaraLib.UserScoreServerShared;
 using TMPro;
 using UnityDI;
 using UnityEngine;

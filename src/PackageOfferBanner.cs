@@ -1,6 +1,4 @@
 using DesertWars;
-using LordaraLib.Common;
-using LordaraLib.Localization;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using UnityDI;

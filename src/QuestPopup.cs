@@ -1,7 +1,7 @@
 using System.Collections;
 using DG.Tweening;
 using DesertWars;
-using PestelLib.SharedLogic.Modules;
+using LordaraLib.SharedLogic.Modules;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -13,9 +13,9 @@ public partial class QuestPopup : MonoBehaviour
     [Inject]
     private LocalizationData _localizationData;
     [Inject]
-    private IQuestModule _questModule;
+    private LordaraLib.SharedLogicClient.DesertWarsQuestsModule _questModule;
     [Inject]
-    private GUI _gui;
+    private LordaraLib.UI.Gui _gui;
     #endregion
 
     private void Awake()

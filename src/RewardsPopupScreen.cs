@@ -2,15 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DesertWars;
-using DesertWars.Protection;
-using LordaraLib.Localization;
-using LordaraLib.ServerShared;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogicClient.SharedLogicCommand;
 using TMPro;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 public partial class RewardsPopupScreen : MonoBehaviour

@@ -1,9 +1,9 @@
 using System;
 using Common.Logging;
 using DesertWars;
-using PestelLib.SharedLogic.Modules;
-using PestelLib.SharedLogicClient;
-using PestelLib.Utils;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
+using LordaraLib.Utils;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -13,15 +13,15 @@ public class TokenShopItem : MonoBehaviour
 {
     #region Injections
     [Inject]
-    private ITokenShopModule _tokenShopModule;
+    private TokenShopModule _tokenShopModule;
     [Inject]
-    private ICarsModule _carsModule;
+    private CarsModule _carsModule;
     [Inject]
-    private IWeaponsModule _weaponsModule;
+    private WeaponsModule _weaponsModule;
     [Inject]
-    private IMoneyModule _moneyModule;
+    private MoneyModule _moneyModule;
     [Inject]
-    private AppDefinitions _defs;
+    private LordaraLib.SharedLogic.Definitions _defs;
     [Inject]
     private SpritesDatabase _spritesDatabase;
     [Inject]
@@ -29,13 +29,13 @@ public class TokenShopItem : MonoBehaviour
     [Inject]
     private DialogUtils _dialogUtils;
     [Inject]
-    private RarityTitles _rarity;
+    private Rarity _rarity;
     [Inject]
     private ILog _log;
     
-    [Inject] private IGameStatisticsModule _gameStatisticsModule;
+    [Inject] private GameStatisticsModule _gameStatisticsModule;
     
-    [Inject] private IQuestModule _questModule;
+    [Inject] private DesertWarsQuestsModule _questModule;
     #endregion
 
     #region Fields

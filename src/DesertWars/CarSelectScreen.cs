@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LordaraLib;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
@@ -226,7 +225,7 @@ namespace DesertWars
 			// Remembered here because OnScreenChanged needs it once the shop popup closes.
 			_selectedBeforeBuyTokens = _selectedItemView;
 
-			var screen = _gui.Show<TokenPacksScreen>(GuiScreenType.PopUp, false);
+			var screen = _gui.Show<TokenPacksScreen>(GuiScreenType.Popup, false);
 			screen.ShowPacksForItemId(_selectedItemView.ItemId);
 		}
 
@@ -507,7 +506,7 @@ namespace DesertWars
 				// already upgrading, any other car gets the conflict or shop path.
 				if (_definitions.CarDefDict[_upgradesModule.CurrentUpgrade.Value.Def.ItemId].Id == _currUpgradeDef.ItemId)
 				{
-					UpgradeScreen upgradeScreen = _gui.Show<UpgradeScreen>(GuiScreenType.PopUp, false);
+					UpgradeScreen upgradeScreen = _gui.Show<UpgradeScreen>(GuiScreenType.Popup, false);
 					upgradeScreen.ShowUpgrade(new UpgradeInfo(nextUpgrade), _definitions.CarUpgradeDefs);
 				}
 				else
@@ -526,7 +525,7 @@ namespace DesertWars
 			}
 			else
 			{
-				UpgradeScreen upgradeScreen = _gui.Show<UpgradeScreen>(GuiScreenType.PopUp, false);
+				UpgradeScreen upgradeScreen = _gui.Show<UpgradeScreen>(GuiScreenType.Popup, false);
 				upgradeScreen.ShowUpgrade(new UpgradeInfo(nextUpgrade), _definitions.CarUpgradeDefs);
 			}
 		}

@@ -35,13 +35,13 @@ namespace DesertWars
         [SerializeField] private Image _partsIcon;
 
         [DI(Strategy.Singleton)]
-        protected RarityDescription _rarity = null;
+        protected Rarity _rarity = null;
 
         [DI(Strategy.Singleton)] 
-        protected Localization _localizationData = null;
+        protected LocalizationData _localizationData = null;
         
         [DI(Strategy.Singleton)]
-        private IGUIManager _gui = null;
+        private Gui _gui = null;
         
         [DI(Strategy.Singleton)]
         protected CarsModule _carsModule = null;
@@ -77,7 +77,7 @@ namespace DesertWars
             IsInitialized = true;
         }
 
-        public void UpdateReward(ChestsRewardDef def, bool upgradeble)
+        public void UpdateReward(ChestsRewardDef def, bool upgradeble = false)
         {
             // _def is kept so ShowUpgradeScreen can act on the last reward shown; the shared
             // builder is cleared because each case appends to it.

@@ -1,14 +1,9 @@
-using LordaraLib;
-using LordaraLib.Serialization;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using LordaraLib.Audio;
-using LordaraLib.Log;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
-using LordaraLib.ThirdpartyAdapters;
 using UnityDI;
 using UnityEngine;
 

@@ -4,7 +4,7 @@ using System.Text;
 using DarkTonic.MasterAudio;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogicClient.SharedLogicCommand;
+using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
@@ -48,7 +48,7 @@ namespace DesertWars
             base.Awake();
             // Set after base.Awake, so the currency type already holds when a product-loaded
             // callback redraws the price.
-            _moneyType = FreeStuffModule.CooldownTypes.realMoney;
+            _moneyType = FreeStuffModule.CooldownTypes.Premium;
             ContainerHolder.Container.BuildUp(this);
         }
 
@@ -161,7 +161,7 @@ namespace DesertWars
 
             // Reward popup type follows the cooldown type; anything but realMoney counts as
             // in-game currency.
-            var moneyType = _moneyType != FreeStuffModule.CooldownTypes.realMoney ? "ingame" : "real";
+            var moneyType = _moneyType != FreeStuffModule.CooldownTypes.Premium ? "ingame" : "real";
 
             message.SetRewards(moneyType, _def.Amount + _def.FreeAmount);
         }
@@ -177,7 +177,7 @@ namespace DesertWars
             // SetText.
             StringCache.builder.Length = 0;
 
-            var typeString = _moneyType != FreeStuffModule.CooldownTypes.realMoney ? "money_soft" : "money_hard";
+            var typeString = _moneyType != FreeStuffModule.CooldownTypes.Premium ? "money_soft" : "money_hard";
             if (_def.FreeAmount > 0)
             {
                 // Bonus amount goes on a second, indented line, e.g. 100 with FreeAmount 20 shows
@@ -228,7 +228,7 @@ namespace DesertWars
                 return false;
             }
 
-            if (_moneyType == FreeStuffModule.CooldownTypes.realMoney)
+            if (_moneyType == FreeStuffModule.CooldownTypes.Premium)
             {
                 SharedLogicCommand.FreeStuffModule.GiveDailyHardToPlayer(_def.Id);
             }
@@ -255,7 +255,7 @@ namespace DesertWars
             // returns true as soon as the ad is requested.
             _ads.ShowAd(()=>
             {
-                if (_moneyType == FreeStuffModule.CooldownTypes.realMoney)
+                if (_moneyType == FreeStuffModule.CooldownTypes.Premium)
                 {
                     SharedLogicCommand.FreeStuffModule.GiveAdsHardToPlayer(_def.Id);
                 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
-using LordaraLib.SharedLogicClient.Modules;
 using TMPro;
 using UnityDI;
 using UnityEngine;

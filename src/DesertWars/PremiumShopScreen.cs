@@ -5,10 +5,9 @@ using System.Text;
 using Common.Logging;
 using DarkTonic.MasterAudio;
 using DesertWars;
-using DesertWars.Network;
 using DG.Tweening;
-using PestelLib.SharedLogic.Modules;
-using PestelLib.SharedLogicClient;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -21,18 +20,18 @@ namespace DesertWars
     {
         #region Injections
 
-        [Inject] private GUI _gui;
+        [Inject] private LordaraLib.UI.Gui _gui;
 
-        [Inject] private IMoneyModule _moneyModule;
-        [Inject] private ITokenShopModule _tokenShopModule;
-        [Inject] private ICarsModule _carsModule;
-        [Inject] private IWeaponsModule _weaponsModule;
+        [Inject] private MoneyModule _moneyModule;
+        [Inject] private TokenShopModule _tokenShopModule;
+        [Inject] private CarsModule _carsModule;
+        [Inject] private WeaponsModule _weaponsModule;
 
-        [Inject] private ILootboxModule _lootboxModule;
+        [Inject] private DesertWarsChestModule _lootboxModule;
 
-        [Inject] private IFreeStuffModule _freeStuffModule;
+        [Inject] private FreeStuffModule _freeStuffModule;
 
-        [Inject] private AppDefinitions _definitions;
+        [Inject] private LordaraLib.SharedLogic.Definitions _definitions;
         [Inject] private LocalizationData _localizationData;
 
         [Inject] private SpritesDatabase _spritesDatabase;
@@ -40,9 +39,9 @@ namespace DesertWars
 
         [Inject] private Purchaser _purchaser;
 
-        [Inject] private IGameStatisticsModule _gameStatisticsModule;
+        [Inject] private GameStatisticsModule _gameStatisticsModule;
 
-        [Inject] private IQuestModule _questModule;
+        [Inject] private DesertWarsQuestsModule _questModule;
 
         private static readonly string[] premiumChests =
         {
@@ -150,7 +149,7 @@ namespace DesertWars
 
             // Before the first Update has built the items this returns straight away, since
             // _isInitialized is still false.
-            UpdateFreeStuff(FreeStuffModule.CooldownTypes.Free);
+            UpdateFreeStuff(FreeStuffModule.CooldownTypes.Chest);
         }
 
         /// <summary>
@@ -165,9 +164,9 @@ namespace DesertWars
             }
 
             // An item counts as free when either the daily or the ads cooldown has run out.
-            bool freeCrate = _freeStuffModule.IsOnDailyCooldown(FreeStuffModule.CooldownTypes.Free,
+            bool freeCrate = _freeStuffModule.IsOnDailyCooldown(FreeStuffModule.CooldownTypes.Chest,
                                  _sharedTime.Now) == false
-                             || _freeStuffModule.IsOnAdsCooldown(FreeStuffModule.CooldownTypes.Free,
+                             || _freeStuffModule.IsOnAdsCooldown(FreeStuffModule.CooldownTypes.Chest,
                                  _sharedTime.Now) == false;
 
             bool freeSoftMoney =
@@ -351,7 +350,7 @@ namespace DesertWars
                 ShowTab(_currentTab);
 
                 _isInitialized = true;
-                UpdateFreeStuff(FreeStuffModule.CooldownTypes.Free);
+                UpdateFreeStuff(FreeStuffModule.CooldownTypes.Chest);
             }
 
             if (_purchaser != null && _purchaser.IsInitialized())
@@ -434,7 +433,7 @@ namespace DesertWars
         {
             ShowTab(tabs[1]);
             _currentTab = (int) ShopTabNumbers.Lootboxes;
-            UpdateFreeStuff(FreeStuffModule.CooldownTypes.Free);
+            UpdateFreeStuff(FreeStuffModule.CooldownTypes.Chest);
         }
 
         public void ShowSoftScreen()

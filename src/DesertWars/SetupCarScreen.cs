@@ -14,6 +14,8 @@ namespace DesertWars
 {
     public class SetupCarScreen : MenuScreenBase, IScreen
     {
+        public static BodyChanger GarageCar, CurrentCar;
+
         [InjectModule]
         protected CarsModule _carsModule;
 
@@ -36,11 +38,11 @@ namespace DesertWars
 
         [Inject]
         [SerializeField]
-        private GameDefinitions _definitions;
+        private DefinitionsContainer _definitions;
 
         [Inject]
         [SerializeField]
-        private UpgradeButton[] _buttons;
+        private MenuButton[] _buttons;
 
         [Inject]
         [SerializeField]
@@ -48,7 +50,7 @@ namespace DesertWars
 
         [Inject]
         [SerializeField]
-        private SpriteDatabase _spriteDatabase;
+        private SpritesDatabase _spriteDatabase;
 
         [SerializeField]
         private TextMeshProUGUI _carName;
@@ -111,18 +113,18 @@ namespace DesertWars
         private string _parameterFormat = "<size=18>{0}</size>\n<size=24><b>{1}</b></size>{2}";
 
         [Inject]
-        private Localization _localizationData;
+        private LocalizationData _localizationData;
 
         [Inject]
         [SerializeField]
-        private GameObject[] _tooltips;
+        private Tooltip[] _tooltips;
 
         [Inject]
         [SerializeField]
-        private RarityImages _rarity;
+        private Rarity _rarity;
 
         [SerializeField]
-        private OfferBanner _offerBanner;
+        private PackageOfferBanner _offerBanner;
 
         [SerializeField]
         private GameObject _carUpgradeSign;

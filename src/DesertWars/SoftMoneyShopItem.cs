@@ -1,14 +1,12 @@
 using DesertWars;
-using PestelLib.SharedLogic.Modules;
-using PestelLib.SharedLogicClient;
-using PestelLib.Utils;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
+using LordaraLib.Utils;
 using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using PestelLib.ServerCommon;
-using UnityEngine.Analytics;
 
 namespace DesertWars
 {

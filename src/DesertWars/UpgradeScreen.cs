@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using DarkTonic.MasterAudio;
 using JetBrains.Annotations;
-using PestelLib.SharedLogic.Modules;
-using PestelLib.SharedLogicClient;
-using PestelLib.UI;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
+using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -457,7 +457,7 @@ namespace DesertWars
                 // than GoToSoftShop or GoToPremiumShop returns. Other money types are ignored.
                 PremiumShopScreen.CameFrom = "NotEnoughCredits";
             }
-            else if (moneyType == MoneyType.Hard)
+            else if (moneyType == MoneyType.Premium)
             {
                 _dialogUtils.GoToPremiumShop();
                 PremiumShopScreen.CameFrom = "NotEnoughCrystals";

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using AlteDex;
-using Main;
-using CalteBex;
-using LordaraLib;
-using LordaraLib.Localization;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
@@ -171,7 +167,7 @@ namespace DesertWars
         this._notificationsManager.AddNotification(new NotificationContainer()
         {
           ContentId = weaponId,
-          Type = NotificationType.Offer
+          Type = NotificationType.OfferScreen
         });
       this.FullRedraw();
     }

@@ -42,7 +42,7 @@ namespace UnityDI
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     var inject = field.GetCustomAttribute<InjectAttribute>();
-                    if (inject == null && !field.IsDefined(typeof(DependencyAttribute)) && !field.IsDefined(typeof(InjectModuleAttribute))) continue;
+                    if (inject == null && !field.IsDefined(typeof(DependencyAttribute)) && !field.IsDefined(typeof(InjectModuleAttribute)) && !field.IsDefined(typeof(DIAttribute))) continue;
                     field.SetValue(obj, Resolve(field.FieldType, null, inject != null && inject.IsOptional));
                 }
             return obj;
@@ -66,4 +66,12 @@ namespace UnityDI
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class InjectModuleAttribute : Attribute { }
+
+    public enum Strategy { Singleton }
+
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public sealed class DIAttribute : Attribute
+    {
+        public DIAttribute(Strategy strategy) { }
+    }
 }
