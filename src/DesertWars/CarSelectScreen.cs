@@ -14,6 +14,60 @@ namespace DesertWars
 {
 	public partial class CarSelectScreen : MonoBehaviour
 	{
+		[InjectModule] private CarsModule _carsModule;
+		[InjectModule] private UpgradesModule _upgradesModule;
+		[InjectModule] private OffersModule _offersModule;
+		[InjectModule] private MoneyModule _moneyModule;
+		[Inject] private LordaraLib.SharedLogic.Definitions _definitions;
+		[Inject] private LocalizationData _localizationData;
+		[Inject] private Gui _gui;
+		[Inject] private SharedTime _sharedTime;
+		[Inject] private Rarity _rarity;
+		[Inject] private SpritesDatabase _spriteDatabase;
+		[Inject] private DesertWarsNotificationsManager _notificationsManager;
+		[Inject] private DialogUtils _dialogUtils;
+
+		[SerializeField] private ItemView _itemViewPrefab;
+		[SerializeField] private Transform _container;
+		[SerializeField] private GridLayoutGroup _grid;
+		[SerializeField] private RectTransform _scrollRectTransform;
+		[SerializeField] private float wideScreenScrollXPos;
+		[SerializeField] private PackageOfferBanner _offerBanner;
+		[SerializeField] private TextMeshProUGUI _name;
+		[SerializeField] private TextMeshProUGUI _description;
+		[SerializeField] private Image _abilityIcon;
+		[SerializeField] private string _parameterFormat = "<size=18>{0}</size>\n<size=24><b>{1}</b></size>{2}";
+		[SerializeField] private TextMeshProUGUI _armour;
+		[SerializeField] private TextMeshProUGUI _speed;
+		[SerializeField] private TextMeshProUGUI _weight;
+		[SerializeField] private TextMeshProUGUI _mobility;
+		[SerializeField] private TextMeshProUGUI _level;
+		[SerializeField] private List<Button> _buttons;
+		[SerializeField] private Button _equippedButton;
+		[SerializeField] private Button _equipButton;
+		[SerializeField] private Button _buyNowButton;
+		[SerializeField] private Button _upgradeButton;
+		[SerializeField] private TextMeshProUGUI _upgradeButtonText;
+		[SerializeField] private Image[] _rarityImages;
+		[SerializeField] private TextMeshProUGUI[] _rarityTexts;
+		[SerializeField] private UpgradeMarker _upgradeMarker;
+
+		public UnityEngine.Events.UnityEvent OnSelectionChanged = new UnityEngine.Events.UnityEvent();
+
+		private readonly List<ItemView> _items = new List<ItemView>();
+		private readonly System.Text.StringBuilder _stringBuilder = new System.Text.StringBuilder();
+		private Resolution res;
+		private ItemView _selectedItemView;
+		private ItemView _selectedBeforeBuyTokens;
+		private RectTransform target;
+		private CarDef def;
+		private bool isActiveCar;
+		private bool enoughTokens;
+		private int tokensCount;
+		private float sliderValue;
+		private CarUpgradeDef _currUpgradeDef;
+		private CarUpgradeDef _nextUpgrade;
+
 		public string SelectedCarId
 		{
 			get { return _selectedItemView.ItemId; }

@@ -9,6 +9,7 @@ namespace UnityEngine.Rendering
         internal readonly List<(Renderer renderer, Material material)> draws = new List<(Renderer, Material)>();
 
         public void DrawRenderer(Renderer renderer, Material material) => draws.Add((renderer, material));
+        public void Clear() => draws.Clear();
         public void Dispose() => draws.Clear();
     }
 

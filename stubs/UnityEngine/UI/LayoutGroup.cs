@@ -18,6 +18,9 @@ namespace UnityEngine.UI
 
         public RectOffset padding { get => m_Padding; set => m_Padding = value; }
 
+        /// <summary>Lays the group out at once, as Unity's layout pass does when a script asks for it.</summary>
+        public void CalculateLayoutInputVertical() => SetLayout();
+
         protected RectTransform[] rectChildren =>
             transform.children.Where(c => c.gameObject.activeInHierarchy).OfType<RectTransform>().ToArray();
 
