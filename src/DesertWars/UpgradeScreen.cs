@@ -16,6 +16,57 @@ namespace DesertWars
 {
     public partial class UpgradeScreen : MonoBehaviour
     {
+        [SerializeField] private Image _itemIcon;
+        [SerializeField] private TextMeshProUGUI _itemName;
+        [SerializeField] private TextMeshProUGUI _itemDescription;
+        [SerializeField] private TextMeshProUGUI _upgradeLevel;
+        [SerializeField] private TextMeshProUGUI _upgradeDuration;
+        [SerializeField] private TextMeshProUGUI _upgradeCostTokens;
+        [SerializeField] private TextMeshProUGUI _speedUpPrice;
+        [SerializeField] private TextMeshProUGUI _upgradeCaption;
+        [SerializeField] private TextMeshProUGUI _upgradeButtonTxt;
+        [SerializeField] private GameObject _tokensHintTxt;
+        [SerializeField] private Image _upgradeSlider;
+        [SerializeField] private GameObject _readyToUnlock;
+        [SerializeField] private GameObject _upgradeButton;
+        [SerializeField] private GameObject _speedUpButton;
+        [SerializeField] private GameObject _completeButton;
+        [SerializeField] private GameObject _buyTokensButton;
+        [SerializeField] private GameObject _upgradeTimerBlock;
+        [SerializeField] private GameObject _partsBlock;
+        [SerializeField] private Image _upgradeSliderAnim;
+        [SerializeField] private float _animSpeed;
+        [SerializeField] private float _resetDistance;
+        [SerializeField] private Image[] _rarityImages;
+        [SerializeField] private TextMeshProUGUI[] _rarityTexts;
+        [SerializeField] private TextMeshProUGUI[] _paramsTxts;
+        [SerializeField] private Image[] _paramsIcons;
+        [SerializeField] private Tooltip[] _tooltips;
+        [SerializeField] private string _parameterFormat = "<size=18>{0}</size>\n<size=24><b>{1}</b></size>{2}";
+        [SerializeField] private string _parameterFormatUpgrade = "<size=18>{0}</size>\n<size=24><b>{1}</b></size>{2} <color=#48D2F9FF>+{3}</color>";
+        [SerializeField] private TextMeshProUGUI _perkDescription;
+        [SerializeField] private Image _abilityIcon;
+        [SerializeField] private GameObject _perkBlocker;
+
+        [Inject] private Gui _gui;
+        [Inject] private LordaraLib.SharedLogic.Definitions _definitions;
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private SpritesDatabase _spritesDatabase;
+        [Inject] private SharedTime _sharedTime;
+        [Inject] private Rarity _rarity;
+        [Inject] private DialogUtils _dialogUtils;
+        [Inject] private MoneyModule _moneyModule;
+        [Inject] private UpgradesModule _upgradesModule;
+        [Inject] private CarsModule _carsModule;
+        [Inject] private WeaponsModule _weaponsModule;
+        [Inject] private GameStatisticsModule _gameStatisticsModule;
+
+        private List<string> _firearms = new List<string> { "Vulcan", "Sniper", "ShotGun", "SoloGun", "Seeker", "PlasmaGun", "RailGun" };
+        private List<string> _beams = new List<string> { "LaserImpulse", "LightningGun", "PlasmaBeam", "PlasmaBeamHeavy", "FlameRed" };
+
+        private UpgradeInfo _currentUpgradeInfo;
+        private UpgradeMode _upgradeMode;
+
         /// <summary>
         /// BuildUp has to run before OnEnable, which reads the injected modules. Unity calls Awake
         /// first on activation.

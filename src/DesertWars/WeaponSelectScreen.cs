@@ -16,6 +16,65 @@ namespace DesertWars
 {
   public partial class WeaponSelectScreen : MonoBehaviour
   {
+    [SerializeField] private ItemView _itemViewPrefab;
+    [SerializeField] private Transform _container;
+    [SerializeField] private GridLayoutGroup _grid;
+    [SerializeField] private RectTransform _scrollRectTransform;
+    [SerializeField] private float wideScreenScrollXPos;
+    [SerializeField] private Vector3 _res22Scale;
+    [SerializeField] private Vector3 _gridSpacing22;
+    [SerializeField] private GameObject _infoContainer;
+    [SerializeField] private PackageOfferBanner _offerBanner;
+    [SerializeField] private TextMeshProUGUI _name;
+    [SerializeField] private TextMeshProUGUI _description;
+    [SerializeField] private TextMeshProUGUI _damage;
+    [SerializeField] private TextMeshProUGUI _range;
+    [SerializeField] private TextMeshProUGUI _fireRate;
+    [SerializeField] private TextMeshProUGUI _special;
+    [SerializeField] private GameObject _specialGO;
+    [SerializeField] private Image _specialIcon;
+    [SerializeField] private TextMeshProUGUI _level;
+    [SerializeField] private string _parameterFormat = "<size=18>{0}</size>\n<size=24><b>{1}</b></size>{2}";
+    [SerializeField] private Tooltip[] _tooltips;
+    [SerializeField] private Image[] _rarityImages;
+    [SerializeField] private TextMeshProUGUI[] _rarityTexts;
+    [SerializeField] private List<Button> _buttons;
+    [SerializeField] private Button _equipButton;
+    [SerializeField] private Button _equippedButton;
+    [SerializeField] private Button _upgradeButton;
+    [SerializeField] private TextMeshProUGUI _upgradeButtonText;
+    [SerializeField] private TextMeshProUGUI _upgradeCost;
+    [SerializeField] private GameObject _upgradeSlider;
+    [SerializeField] private Image _upgradeSliderFill;
+    [SerializeField] private GameObject _upgradeReanyAnim;
+    [SerializeField] private TextMeshProUGUI _upgradeTime;
+    [SerializeField] private UpgradeMarker _upgradeMarker;
+
+    [Inject] private Gui _gui;
+    [Inject] private LordaraLib.SharedLogic.Definitions _definitions;
+    [Inject] private LocalizationData _localizationData;
+    [Inject] private SpritesDatabase _spritesDatabase;
+    [Inject] private SharedTime _sharedTime;
+    [Inject] private Rarity _rarity;
+    [Inject] private DialogUtils _dialogUtils;
+    [Inject] private DesertWarsNotificationsManager _notificationsManager;
+    [Inject] private MoneyModule _moneyModule;
+    [Inject] private UpgradesModule _upgradesModule;
+    [Inject] private CarsModule _carsModule;
+    [Inject] private WeaponsModule _weaponsModule;
+    [Inject] private OffersModule _offersModule;
+
+    private List<string> _firearms = new List<string> { "Vulcan", "Sniper", "ShotGun", "SoloGun", "Seeker", "PlasmaGun", "RailGun" };
+    private List<string> _beams = new List<string> { "LaserImpulse", "LightningGun", "PlasmaBeam", "PlasmaBeamHeavy", "FlameRed" };
+
+    private readonly List<ItemView> _items = new List<ItemView>();
+    private readonly System.Text.StringBuilder _stringBuilder = new System.Text.StringBuilder();
+    private Resolution res;
+    private RectTransform target;
+    private ItemView _selectedItemView;
+    private WeaponUpgradeDef _upgradeDef;
+    private WeaponUpgradeDef _nextUpgradeDef;
+
     private void Awake()
     {
       ContainerHolder.Container.BuildUp<WeaponSelectScreen>(this);

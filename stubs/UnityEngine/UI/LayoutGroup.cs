@@ -18,6 +18,9 @@ namespace UnityEngine.UI
 
         public RectOffset padding { get => m_Padding; set => m_Padding = value; }
 
+        // Unity's pass that measures the group's minimum and preferred heights; no script here reads them.
+        public virtual void CalculateLayoutInputVertical() { }
+
         protected RectTransform[] rectChildren =>
             transform.children.Where(c => c.gameObject.activeInHierarchy).OfType<RectTransform>().ToArray();
 
