@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
+using TMPro;
 using UnityDI;
 using UnityEngine;
 
@@ -11,6 +12,22 @@ namespace DesertWars
 {
     public partial class LootboxShopItem : PremiumShopItemBase
     {
+        [Dependency] private LocalizationData _loc;
+        [Dependency] private ChestAnimator _chestAnimator;
+        [Dependency] private LootboxProbability _lootboxProbability;
+
+        [SerializeField] private TMP_Text Description;
+        [SerializeField] private bool _isFree;
+
+        public string timeFormatNoTextHours;
+        public string timeFormatNoText;
+
+        private readonly StringBuilder _stringBuilder;
+        private readonly WaitForSeconds _timerUpdateStep;
+
+        private new ChestDef _def;
+        private int _index;
+
         public LootboxShopItem()
         {
             _stringBuilder = new StringBuilder();

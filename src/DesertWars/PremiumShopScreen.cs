@@ -18,6 +18,13 @@ namespace DesertWars
 {
     public partial class PremiumShopScreen : TabPanel
     {
+        [Inject] private SharedTime _sharedTime;
+        [Inject] private DialogUtils _dialogUtils;
+
+        [SerializeField] private GameObject[] _noAdsTxt;
+
+        private int _currentTab;
+
         #region Injections
 
         [Inject] private LordaraLib.UI.Gui _gui;
