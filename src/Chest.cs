@@ -1,8 +1,20 @@
+using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
 
 public partial class Chest : MonoBehaviour
 {
+    public ChestType chestType;
+    public new Camera camera;
+
+    [Inject] private Gui _gui;
+    [Inject] private ChestAnimator _chestAnimator;
+
+    private Animator _animator;
+    private Camera mainCamera;
+    private bool isShown;
+    private bool isOpen;
+
     private void Awake()
     {
         ContainerHolder.Container.BuildUp(this);

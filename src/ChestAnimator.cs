@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using LordaraLib.UI;
 using LordaraLib.SharedLogic.Modules;
@@ -6,6 +7,18 @@ using UnityDI;
 
 public partial class ChestAnimator : MonoBehaviour
 {
+    public event Action OnRewardsClaimed = () => { };
+
+    [SerializeField] private List<Chest> chests;
+
+    [Inject] private Gui _gui;
+
+    private Chest _chest;
+    private ChestDef _chestDef;
+    private List<ChestsRewardDef> _rewards;
+    private RewardsPopupScreen _rewardsPopup;
+    private readonly List<GameObject> windows = new List<GameObject>();
+
     public void ShowChest(ChestType chestType, ChestDef def, List<ChestsRewardDef> rewards)
     {
         for (int i = 0; i < chests.Count; i++)

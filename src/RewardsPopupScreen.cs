@@ -1,8 +1,9 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using DesertWars;
+using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
+using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -10,6 +11,47 @@ using UnityEngine.UI;
 
 public partial class RewardsPopupScreen : MonoBehaviour
 {
+    public Graphic tapToOpen;
+
+    [SerializeField] private CanvasGroup _claimButton;
+    [SerializeField] private GameObject showAllButton;
+    [SerializeField] private Button okButton;
+    [SerializeField] private Button speedupSmallRewards;
+    [SerializeField] private Button speedupMain;
+    [SerializeField] private ChestRewardItemFull _rewardCard;
+    [SerializeField] private Tooltip _tooltip;
+    [SerializeField] private Animator _animator;
+    [SerializeField] private Animator _rewardCardAnimator;
+    [SerializeField] private GameObject _background;
+    [SerializeField] private GameObject window;
+    [SerializeField] private List<GameObject> _cardsList;
+    [SerializeField] private TextMeshProUGUI lootBoxName;
+    [SerializeField] private GameObject _counterBlock;
+    [SerializeField] private TextMeshProUGUI _counterText;
+    [SerializeField] private GameObject allRewardsBlock;
+    [SerializeField] private GridLayoutGroup allRewardsGrid;
+    [SerializeField] private ScrollRect scrollRect;
+    [SerializeField] private GameObject _rewardEmptyPrefab;
+    [SerializeField] private ChestRewardItem rewardItemPrefab;
+
+    [Inject] private Gui _gui;
+    [Inject] private LocalizationData _localizationData;
+    [Inject] private Definitions _definitions;
+    [Inject] private MoneyModule _moneyModule;
+    [Inject] private CarsModule _carsModule;
+    [Inject] private WeaponsModule _weaponsModule;
+    [Inject] private ChestAnimator _chestAnimator;
+
+    private readonly List<GameObject> _smallEmptyRewards = new List<GameObject>();
+    private readonly List<ChestRewardItem> _smallRewardItems = new List<ChestRewardItem>();
+    private readonly WaitForSeconds seconds = new WaitForSeconds(0.25f);
+    private ChestDef _def;
+    private List<ChestsRewardDef> _rewards;
+    private int currentRewardIndex;
+    private float smallRewardsSpeedFacor;
+    private bool showAll;
+    private Coroutine enableClaimButtonRoutine;
+
     /// <summary>
     /// Dependencies are injected first because the listeners and FillGrid below use injected
     /// fields.

@@ -1,16 +1,26 @@
 using System.Linq;
+using System.Text;
+using LordaraLib.SharedLogic;
 using LordaraLib.UI;
 using LordaraLib.SharedLogic.Modules;
 using TMPro;
 using UnityDI;
 using UnityEngine;
-using Button = UnityEngine.UI.Button;
 using Image = UnityEngine.UI.Image;
 
 namespace DesertWars
 {
     public partial class ChestRewardItem : MonoBehaviour
     {
+        [SerializeField] private bool ChestReward = false;
+
+        [DI(Strategy.Singleton)]
+        protected Definitions _definitions = null;
+
+        private Animator animator;
+        private ChestsRewardDef _def;
+        private readonly StringBuilder _stringBuilder = new StringBuilder();
+
         [SerializeField] private SpritesDatabase _spritesDatabase = null;
 
         [SerializeField] private Image _carTokenIcon = null;

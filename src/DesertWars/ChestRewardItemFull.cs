@@ -10,6 +10,12 @@ namespace DesertWars
 {
     internal partial class ChestRewardItemFull : ChestRewardItem
     {
+        public event Action RewardShown;
+
+        [SerializeField] private float progressBarValue = 0;
+
+        public int ItemRarity { get; private set; }
+
         [SerializeField] private TextMeshProUGUI _headerText = null;
         [SerializeField] private TextMeshProUGUI _cardTypeText = null;
 

@@ -94,9 +94,11 @@ namespace UnityEngine.UI
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
         [SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
+        [SerializeField] RectTransform m_FillRect;
         [NonSerialized] SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public RectTransform fillRect { get => m_FillRect; set => m_FillRect = value; }
         public float minValue { get => m_MinValue; set => m_MinValue = value; }
         public float maxValue { get => m_MaxValue; set => m_MaxValue = value; }
 
