@@ -12,7 +12,7 @@ public abstract partial class MenuScreenBase : MonoBehaviour
     [SerializeField] protected MenuButton _menuButton;
     [SerializeField] protected GameObject _controlsPanel;
     [SerializeField] protected Transform _controlsPanelTransform;
-    protected List<MenuButton> _buttons;
+    protected List<MenuButton> _buttons = new List<MenuButton>();
     protected Dictionary<string, UnityEngine.Events.UnityAction> _actions;
 
     protected void CreateControls()

@@ -1,12 +1,37 @@
+using System;
+using System.Text;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
+using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
 
 public partial class PackageOfferBanner : MonoBehaviour
 {
+    [Inject] private LordaraLib.SharedLogic.Definitions _defs;
+    [Inject] private LocalizationData _loc;
+    [Inject] private Purchaser _purchaser;
+    [Inject] private Gui _gui;
+    [Inject] private GameStatisticsModule _gameStatisticsModule;
+    [Inject] private SharedTime _sharedTime;
+    [Inject] private OffersModule _offersModule;
+
+    [SerializeField] private Button _button;
+    [SerializeField] private Image[] _offerImages;
+    [SerializeField] private Image _shadow;
+    [SerializeField] private TextMeshProUGUI[] _packageName;
+    [SerializeField] private Image _bg;
+    [SerializeField] private TextMeshProUGUI[] _timer;
+    [SerializeField] private Image[] _glows;
+
+    private OfferState _offer;
+    private OfferDef _offerDef;
+    private int _seconds = -1;
+    private TimeSpan _timeLeft;
+    private readonly StringBuilder _stringBuilder = new StringBuilder();
+
     /// <summary>
     /// Injection runs in Awake so the click handler and dependencies are ready, and SetOffer
     /// repeats it because it can be called before Awake.

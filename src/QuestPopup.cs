@@ -9,6 +9,16 @@ using UnityEngine.UI;
 
 public partial class QuestPopup : MonoBehaviour
 {
+    [SerializeField] private CanvasGroup _canvasGroup;
+    [SerializeField] private TextMeshProUGUI _message;
+    [SerializeField] private TextMeshProUGUI _count;
+    [SerializeField] private Image[] _frames;
+    [SerializeField] private Color _inProgressColor;
+    [SerializeField] private Color _completeColor;
+    [SerializeField] private float _time;
+
+    private Sequence _seq;
+
     #region Injections
     [Inject]
     private LocalizationData _localizationData;

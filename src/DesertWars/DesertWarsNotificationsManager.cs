@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
@@ -12,6 +13,17 @@ namespace DesertWars
 {
     public partial class DesertWarsNotificationsManager : MonoBehaviour
     {
+        [Inject] private CarsModule _carsModule;
+        [Inject] private WeaponsModule _weaponsModule;
+        [Inject] private NotificationModule _notificationModule;
+        [Inject] private TutorialModule _tutorialModule;
+        [Inject] private DesertWarsLeaderboardModule _leaderboardLeagueModule;
+        [Inject] private LordaraLib.SharedLogic.Definitions _definitions;
+        [Inject] private Gui _gui;
+
+        private Dictionary<string, LeaderboardLeagueDef> _leaderboardLeagues => _definitions.LeaderboardLeagueDefDict;
+        private Dictionary<string, BattleRevenueDef> _revenueDefDict => _definitions.BattleRevenueDefDict;
+
         private void Start()
         {
             ContainerHolder.Container.BuildUp(this);

@@ -8,6 +8,15 @@ namespace DesertWars
 {
     public partial class OfferItem : MonoBehaviour
     {
+        [SerializeField] private UnityEngine.UI.Image _image;
+        [SerializeField] private TextMeshProUGUI _title;
+        [SerializeField] private TextMeshProUGUI _timer;
+        [SerializeField] private ChestRewardItem _rewardItemPrefab;
+
+        private TabElement _tab;
+        private MenuButton _button;
+        private List<ChestRewardItem> _rewardItems = new List<ChestRewardItem>();
+
         public OfferDef Definition { get; private set; }
 
         public bool IsActive { get; private set; }

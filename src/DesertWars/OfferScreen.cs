@@ -13,6 +13,26 @@ namespace DesertWars
 {
     public partial class OfferScreen : TabPanel
     {
+        [Inject] private OffersModule _offersModule;
+        [Inject] private DesertWarsChestModule _chestModule;
+        [Inject] private ChestAnimator _chestAnimator;
+        [Inject] private LordaraLib.SharedLogic.Definitions _defs;
+        [Inject] private LocalizationData _loc;
+        [Inject] private SpritesDatabase _spritesDatabase;
+        [Inject] private Purchaser _purchaser;
+        [Inject] private SharedTime _sharedTime;
+
+        [SerializeField] private OfferItem _eliteItem;
+        [SerializeField] private OfferItem _christmasItem;
+        [SerializeField] private OfferItem _regularItem;
+        [SerializeField] private Scrollbar _scrollBar;
+        [SerializeField] private ScrollRect _scrollView;
+        [SerializeField] private TextMeshProUGUI _name;
+        [SerializeField] private TextMeshProUGUI _discount;
+        [SerializeField] private TextMeshProUGUI _price;
+
+        private OfferDef _offerDef;
+
         /// <summary>
         /// Reused buffer that GetRewards fills for the selected offer.
         /// </summary>

@@ -45,6 +45,7 @@ namespace LordaraLib.SharedLogic
         [NonSerialized] public Dictionary<string, OfferDef> OfferDefDict;
         [NonSerialized] public Dictionary<string, TokenShopItemDef> TokenShopItemDefDict;
         [NonSerialized] public Dictionary<string, BattleRevenueDef> BattleRevenueDefDict;
+        [NonSerialized] public Dictionary<string, LeaderboardLeagueDef> LeaderboardLeagueDefDict;
         [NonSerialized] public Dictionary<string, ExperienceDef> ExperienceDefDict;
 
         public void OnAfterDeserialize()
@@ -61,6 +62,7 @@ namespace LordaraLib.SharedLogic
             OfferDefDict = OfferDefs.ToDictionary(def => def.Id);
             TokenShopItemDefDict = TokenShopItemDefs.ToDictionary(def => def.Id);
             BattleRevenueDefDict = BattleRevenueDefs.ToDictionary(def => def.Id);
+            LeaderboardLeagueDefDict = LeaderboardLeagueDefs.ToDictionary(def => def.Id);
             ExperienceDefDict = ExperienceDefs.ToDictionary(def => def.Id);
         }
     }

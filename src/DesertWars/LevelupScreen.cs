@@ -1,0 +1,30 @@
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.UI;
+using TMPro;
+using UnityDI;
+using UnityEngine;
+
+namespace DesertWars
+{
+    // The dialog that tells the player of the level reached; its button closes it.
+    public class LevelupScreen : MonoBehaviour
+    {
+        [SerializeField] private TextMeshProUGUI _level;
+        [Inject] private Gui _gui;
+
+        private void Awake()
+        {
+            ContainerHolder.Container.BuildUp(this);
+        }
+
+        public void Setup(ExperienceDef experienceDef, int level)
+        {
+            _level.SetText("{0}", level);
+        }
+
+        public void Close()
+        {
+            _gui.Hide(gameObject, false);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace DesertWars
+{
+    // The screen shown while a scene loads.
+    public class LoadingScreen : MonoBehaviour
+    {
+    }
+}
