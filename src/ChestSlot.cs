@@ -11,6 +11,34 @@ using UnityEngine.UI;
 
 public partial class ChestSlot : MonoBehaviour
 {
+    [Inject] private ChestSlotsModule _chestSlotsModule;
+    [Inject] private DesertWarsChestModule _chestModule;
+    [Inject] private SharedTime _sharedTime;
+    [Inject] private Purchaser _purchaser;
+    [Inject] private Gui _gui;
+
+    [SerializeField] private Button SlotButton;
+    [SerializeField] private GameObject Plus;
+    [SerializeField] private GameObject ChestBlock;
+    [SerializeField] private GameObject IsOpening;
+    [SerializeField] private GameObject SpeedUpButton;
+    [SerializeField] private GameObject NotOpening;
+    [SerializeField] private GameObject Glow;
+    [SerializeField] private Image Icon;
+    // By the chest's rarity.
+    [SerializeField] private ChestInfo[] ChestInfos;
+    [SerializeField] private TextMeshProUGUI OpenTime;
+    [SerializeField] private TextMeshProUGUI TimeLeft;
+    [SerializeField] private ShaderAnimator _shaderAnimator;
+    [SerializeField] private Animator _animator;
+
+    private int slotId;
+    private DesertWars.MainMenuScreen _mainMenuScreen;
+    private ChestSlotInfo slotInfo;
+    private ChestDef chestDef;
+    private bool needAnimation;
+    private readonly System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+
     private void Awake()
     {
         ContainerHolder.Container.BuildUp(this);

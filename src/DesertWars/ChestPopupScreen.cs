@@ -21,6 +21,64 @@ namespace DesertWars
 {
     public partial class ChestPopupScreen : MonoBehaviour
     {
+        private const string timeFormatNoTextDays = "<color=#009EC8FF>{0}</color><size=90%>d</size> <color=#009EC8FF>{1}</color><size=90%>h</size> <color=#009EC8FF>{2}</color><size=90%>m</size> <color=#009EC8FF>{3}</color><size=90%>s</size>";
+        private const string timeFormatNoTextHours = "<color=#009EC8FF>{0}</color><size=90%>h</size> <color=#009EC8FF>{1}</color><size=90%>m</size> <color=#009EC8FF>{2}</color><size=90%>s</size>";
+        private const string timeFormatNoText = "<color=#009EC8FF>{0}</color><size=90%>m</size> <color=#009EC8FF>{1}</color><size=90%>s</size>";
+        private const string timeFormatHoursNewline = "{0}\n<color=#009EC8FF>{1}</color><size=90%>h</size> <color=#009EC8FF>{2}</color><size=90%>m</size> <color=#009EC8FF>{3}</color><size=90%>s</size>";
+        private const string timeFormatNewline = "{0}\n<color=#009EC8FF>{1}</color><size=90%>m</size> <color=#009EC8FF>{2}</color><size=90%>s</size>";
+        private const string timeFormatHours = "{0} <color=#009EC8FF>{1}</color><size=90%>h</size> <color=#009EC8FF>{2}</color><size=90%>m</size> <color=#009EC8FF>{3}</color><size=90%>s</size>";
+        private const string timeFormat = "{0} <color=#009EC8FF>{1}</color><size=90%>m</size> <color=#009EC8FF>{2}</color><size=90%>s</size>";
+
+        [Inject] private ChestSlotsModule _chestSlotsModule;
+        [Inject] private DesertWarsChestModule _chestModule;
+        [Inject] private SharedTime _sharedTime;
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private Purchaser _purchaser;
+        [Inject] private Gui _gui;
+        [Inject] private DialogUtils _dialogUtils;
+        [Inject] private AdsManager _ads;
+        [Inject] private TutorialModule _tutorialModule;
+        [Inject] private CarsModule _carsModule;
+        [Inject] private WeaponsModule _weaponsModule;
+        [Inject] private DesertWarsNotificationsManager _notificationsManager;
+        [Inject] private ChestAnimator _chestAnimator;
+        [Inject] private SpritesDatabase _chestAtlas;
+
+        [SerializeField] private TextMeshProUGUI _chestTitle;
+        [SerializeField] private TextMeshProUGUI _rewardsText;
+        [SerializeField] private Image _chestImage;
+        [SerializeField] private Button _openButton;
+        [SerializeField] private Button _openNowButton;
+        [SerializeField] private Button _reduceTimeButton;
+        [SerializeField] private Button _okButton;
+        [SerializeField] private Button _premiumTimeButton;
+        [SerializeField] private Button _premiumIndicator;
+        [SerializeField] private Button _closeOnTapAnywhere;
+        [SerializeField] private Button _closeButton;
+        [SerializeField] private Transform _hint;
+        [SerializeField] private Transform _rewardsContainer;
+        [SerializeField] private Transform _rewardsDescriptionContainer;
+        [SerializeField] private GameObject _isOpeningContainer;
+        [SerializeField] private Carousel _carousel;
+        [SerializeField] private Image _leftFade;
+        [SerializeField] private Image _rightFade;
+        [SerializeField] private TextMeshProUGUI _timeLeft;
+        [SerializeField] private TextMeshProUGUI _premiumTime;
+        [SerializeField] private TextMeshProUGUI _openButtonTime;
+        [SerializeField] private TextMeshProUGUI _openNowButtonCost;
+        [SerializeField] private TextMeshProUGUI _reduceTimeButtonTime;
+        [SerializeField] private Slider _timeLeftSlider;
+        [SerializeField] private Slider _timeLeftPremiumSlider;
+
+        private int _slotId;
+        private ChestSlotInfo _slotInfo;
+        private ChestDef chestDef;
+        private TimeSpan timeLeft;
+        private TimeSpan _premiumTimeLeft;
+        private float _sliderValue;
+        private bool _gotRewards;
+        private readonly System.Text.StringBuilder _stringBuilder = new System.Text.StringBuilder();
+
         
         [ContextMenu("IsAnyOpeningChests")]
         public void IsAnyOpeningChests()

@@ -19,6 +19,52 @@ namespace DesertWars
 {
     public partial class MainMenuScreen : MenuScreenBase, IScreen
     {
+        [Inject] private UpgradesModule _upgradesModule;
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private ChestSlotsModule _chestSlotsModule;
+        [Inject] private PremiumShopModule _premiumShopModule;
+        [Inject] private MoneyModule _moneyModule;
+        [Inject] private OffersModule _offersModule;
+        [Inject] private SharedTime _sharedTime;
+        [Inject] private BattleResultsModule _battleResultsModule;
+        [Inject] private KingChestModule _kingChestModule;
+        [Inject] private TokenShopModule _tokenShopModule;
+        [Inject] private DesertWarsQuestsModule _questModule;
+        [Inject] private AchievementModule _achievementModule;
+        [Inject] private DesertWarsDailyRewardModule _dailyRewardModule;
+        [Inject] private FreeStuffModule _freeStuffModule;
+        [Inject] private CarsModule _carsModule;
+        [Inject] private WeaponsModule _weaponsModule;
+        [Inject] private DesertWarsChestModule _chestModule;
+        [Inject] private RateGameModule _rateGameModule;
+        [Inject] private Config _config;
+        [Inject] private Storage _storage;
+        [Inject] private BattleResultsCollector _battleResultsCollector;
+        [Inject] private ChestAnimator _chestAnimator;
+        [Inject] private SwitchCamerasWithAnim _switchCamerasWithAnim;
+
+        [SerializeField] private GameObject _chestSlotPrefab;
+        [SerializeField] private Button _kingChestButton;
+        [SerializeField] private Button _spinBattleChestButton;
+        [SerializeField] private Button _battleChestInfoButton;
+        [SerializeField] private TextMeshProUGUI _rollChestPrice;
+        [SerializeField] private TextMeshProUGUI _kingChestCounter;
+        [SerializeField] private TextMeshProUGUI _cooldownText;
+        [SerializeField] private TextMeshProUGUI _chestTimer;
+        [SerializeField] private Slider _kingChestSlider;
+        [SerializeField] private GameObject _cooldownBlocker;
+        [SerializeField] private GameObject _highlight;
+        [SerializeField] private GameObject _hasAnyUnlockSign;
+        [SerializeField] private GameObject _carUpgradeSign;
+        [SerializeField] private GameObject[] _kingChestCanOpenEffects;
+        [SerializeField] private PackageOfferBanner _offerBanner;
+        [SerializeField] private PackageOfferBanner _xmassBanner;
+        [SerializeField] private CanvasGroup _battlePointsIndicator;
+        [SerializeField] private Roulette _roulette;
+
+        private readonly StringBuilder _stringBuilder;
+        private int _seconds;
+
         public MainMenuScreen()
         {
             // A fixed capacity of 128 characters. Formatted timer text longer than that makes the

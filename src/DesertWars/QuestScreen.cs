@@ -17,6 +17,12 @@ namespace DesertWars
 
     public partial class QuestScreen : TabPanel
     {
+        [Inject] private DesertWarsQuestsModule _questModule;
+        [Inject] private AchievementModule _achievementModule;
+        [Inject] private DesertWarsDailyRewardModule _dailyRewardsModule;
+        [Inject] private SharedTime _sharedTime;
+        [Inject] private LocalE2CLevelController _levelInitializer;
+
         /// <summary>
         /// Injects the screen's dependencies first, so the modules and the level initializer are
         /// already set when CreateControls and OnEnable run.

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+// How a chest slot draws a chest of one rarity.
+[Serializable]
+public class ChestInfo
+{
+    public Sprite Icon;
+}
