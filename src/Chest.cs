@@ -5,7 +5,7 @@ using UnityEngine;
 public partial class Chest : MonoBehaviour
 {
     public ChestType chestType;
-    public new Camera camera;
+    public Camera camera;
 
     [Inject] private Gui _gui;
     [Inject] private ChestAnimator _chestAnimator;

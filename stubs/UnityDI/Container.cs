@@ -41,9 +41,10 @@ namespace UnityDI
             for (var t = obj.GetType(); t != null && t != typeof(object); t = t.BaseType)
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    var inject = field.GetCustomAttribute<InjectAttribute>();
-                    if (inject == null && !field.IsDefined(typeof(DependencyAttribute)) && !field.IsDefined(typeof(InjectModuleAttribute)) && !field.IsDefined(typeof(DIAttribute))) continue;
-                    field.SetValue(obj, Resolve(field.FieldType, null, inject != null && inject.IsOptional));
+                    if (!field.IsDefined(typeof(InjectAttribute)) && !field.IsDefined(typeof(DependencyAttribute)) && !field.IsDefined(typeof(InjectModuleAttribute)) && !field.IsDefined(typeof(DIAttribute))) continue;
+                    // A field whose type nothing registered keeps what the scene set (the scripts also mark serialized arrays).
+                    var value = Resolve(field.FieldType, null, true);
+                    if (value != null) field.SetValue(obj, value);
                 }
             return obj;
         }

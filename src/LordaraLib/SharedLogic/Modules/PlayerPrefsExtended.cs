@@ -9,5 +9,10 @@ namespace LordaraLib.SharedLogic.Modules
         {
             PlayerPrefs.SetInt(key, value ? 1 : 0);
         }
+
+        public static bool GetBool(string key)
+        {
+            return PlayerPrefs.GetInt(key, 0) == 1;
+        }
     }
 }
