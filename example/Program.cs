@@ -57,7 +57,7 @@ public static class BootScene
             new LootboxContentDescription { Color = new Color(0.6f, 0.3f, 0.9f), ColorWithAlpha = new Color(0.6f, 0.3f, 0.9f, 0.5f) },
             new LootboxContentDescription { Color = new Color(1f, 0.6f, 0.1f), ColorWithAlpha = new Color(1f, 0.6f, 0.1f, 0.5f) }
         });
-        var garage = new GameObject("Garage Camera", typeof(Camera), typeof(SwitchCamerasWithAnim));
+        var garage = new GameObject("Garage Camera", typeof(Camera), typeof(SwitchCamerasWithAnim), typeof(GarageCameraController));
         garage.GetComponent<Camera>().enabled = false;
         new GameObject("FixUIDisappear", typeof(FixUIDisappear));
         var definitions = Add<DefinitionsContainer>("Definitions", "_definitions", Json<Definitions>("Definitions"), "_localizationDefContainer", Json<LocalizationDefContainer>("Localization"));
@@ -69,7 +69,8 @@ public static class BootScene
         foreach (var script in new[] { typeof(Camera), typeof(CameraStack), typeof(BlurOptimized), typeof(MainCameraBlurController) }) mainCamera.AddComponent(script);
         mainCamera.tag = "MainCamera";
         Add<Initializer>("Initializer", "_gui", ui, "_rarity", rarity, "_switchCamerasWithAnim", garage.GetComponent<SwitchCamerasWithAnim>(), "_definitionsContainer", definitions,
-            "_adsManager", ads, "_photonServerInterface", photon, "_scoreboardStateHolder", scoreboard, "_hud", hud, "_cameraStack", mainCamera.GetComponent<CameraStack>());
+            "_adsManager", ads, "_photonServerInterface", photon, "_scoreboardStateHolder", scoreboard, "_hud", hud, "_cameraStack", mainCamera.GetComponent<CameraStack>(),
+            "_chestAnimator", Add<ChestAnimator>("ChestAnimator", "chests", new List<Chest>()), "_garageCameraController", garage.GetComponent<GarageCameraController>());
         mainCamera.SetActive(true);
         Add<MusicController>("MusicController", "_menuMusic", Music("MenuMusic"), "_battleMusic", new[] { Music("BattleMusic1"), Music("BattleMusic2") });
         Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", mixer);

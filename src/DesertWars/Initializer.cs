@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Common.Logging;
 using LordaraLib.ClientConfig;
 using LordaraLib.ServerClientUtils;
 using LordaraLib.SharedLogic.Modules;
@@ -23,6 +24,8 @@ namespace DesertWars
         [SerializeField] private ScoreboardStateHolder _scoreboardStateHolder;
         [SerializeField] private HUD _hud;
         [SerializeField] private CameraStack _cameraStack;
+        [SerializeField] private ChestAnimator _chestAnimator;
+        [SerializeField] private GarageCameraController _garageCameraController;
 
         private SharedTime _sharedTime;
         private UpgradesModule _upgradesModule;
@@ -115,6 +118,15 @@ namespace DesertWars
             container.RegisterInstance(new Storage());
             container.RegisterInstance(gameObject.AddComponent<BattleResultsCollector>());
             container.RegisterInstance(gameObject.AddComponent<TargetSelectionDispatcher>());
+            // The menu: the chests' show, the garage camera, the notices queued for the menu, the premium shop's purchases,
+            // the studio's log and the chests' odds.
+            container.RegisterInstance(_chestAnimator);
+            container.BuildUp(_chestAnimator);
+            container.RegisterInstance(_garageCameraController);
+            container.RegisterInstance(gameObject.AddComponent<DesertWarsNotificationsManager>());
+            container.RegisterInstance(new PremiumShopModule());
+            container.RegisterInstance(LogManager.GetLogger<Initializer>());
+            container.RegisterInstance(gameObject.AddComponent<LootboxProbability>());
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over
             // until it is finished, and the quests' views redraw their timers.

@@ -247,10 +247,11 @@ namespace UnityEngine
         static void DestroyTree(GameObject go)
         {
             foreach (Transform child in go.transform) DestroyTree(child.gameObject);
-            // Each OnDestroy still finds the object's other components, as in Unity.
+            // Each OnDestroy still finds the object's other components, as in Unity; one that throws is logged and the object still goes.
             foreach (var c in go.components.ToArray())
             {
-                if (c.awoken && !(c is Transform)) Call(c, "OnDestroy");
+                try { if (c.awoken && !(c is Transform)) Call(c, "OnDestroy"); }
+                catch (Exception e) { Debug.LogException(e); }
             }
             foreach (var c in go.components) c.destroyed = true;
             go.destroyed = true;

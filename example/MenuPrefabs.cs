@@ -1,0 +1,29 @@
+// The menu scene's shared parts, as the screens' prefabs hold them.
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static BootScene;
+
+public static class MenuPrefabs
+{
+    // The offer banner of a menu screen: a picture per offer icon, its shadow, the pack's name and timer; hidden until an offer is set.
+    public static PackageOfferBanner OfferBanner(Transform parent)
+    {
+        var banner = Child("OfferBanner", parent);
+        banner.SetActive(false);
+        var component = Parts(banner.AddComponent<PackageOfferBanner>(), "_button", typeof(Button), "_shadow", typeof(Image), "_bg", typeof(Image));
+        Set(component, "_offerImages", new[] { "offer_starter", "offer_gift" }.Select(icon => Picture(icon, banner.transform)).ToArray());
+        Set(component, "_packageName", new[] { Child("name", banner.transform).AddComponent<TextMeshProUGUI>() });
+        Set(component, "_timer", new[] { Child("timer", banner.transform).AddComponent<TextMeshProUGUI>() });
+        Set(component, "_glows", new[] { Child("glow", banner.transform).AddComponent<Image>() });
+        return component;
+    }
+
+    static Image Picture(string sprite, Transform parent)
+    {
+        var image = Child(sprite, parent).AddComponent<Image>();
+        image.sprite = Resources.Load<Sprite>(sprite);
+        return image;
+    }
+}
