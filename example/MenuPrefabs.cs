@@ -1,5 +1,7 @@
 // The menu scene's shared parts, as the screens' prefabs hold them.
 using System.Linq;
+using DesertWars;
+using LordaraLib.SharedLogic.Modules;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,6 +20,18 @@ public static class MenuPrefabs
         Set(component, "_timer", new[] { Child("timer", banner.transform).AddComponent<TextMeshProUGUI>() });
         Set(component, "_glows", new[] { Child("glow", banner.transform).AddComponent<Image>() });
         return component;
+    }
+
+    // A reward card of a chest or an offer: the item's token icons, its name and amount, the frame in its rarity's colours,
+    // the money icons and the parts count. Lists copy it for each reward.
+    public static T RewardItem<T>(Transform parent) where T : ChestRewardItem
+    {
+        var item = Parts(Child(typeof(T).Name, parent).AddComponent<T>(), "_carTokenIcon", typeof(Image), "_weaponTokenIcon", typeof(Image), "_name", typeof(TextMeshProUGUI),
+            "_amount", typeof(TextMeshProUGUI), "_border", typeof(Image), "_blur", typeof(Image), "_overlay", typeof(Image), "_headerLine", typeof(Image), "_glow", typeof(Image),
+            "_softIcon", typeof(Image), "_hardIcon", typeof(Image), "_infoMarker", typeof(Image), "_upgrade", typeof(GameObject), "_partsIconParentText", typeof(RectTransform),
+            "_partsIcon", typeof(Image));
+        Set(item, "_spritesDatabase", new SpritesDatabase());
+        return item;
     }
 
     static Image Picture(string sprite, Transform parent)
