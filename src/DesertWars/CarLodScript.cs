@@ -14,8 +14,10 @@ namespace DesertWars
             _renderer = GetComponent<SkinnedMeshRenderer>();
         }
 
+        // In the garage the menu's main camera is off: the pose is kept until it is back.
         private void Update()
         {
+            if (Camera.main == null) return;
             var distance = Vector3.Distance(Camera.main.transform.position, transform.position);
             _renderer.quality = distance > FarDistance ? SkinQuality.Bone1 : SkinQuality.Bone4;
         }

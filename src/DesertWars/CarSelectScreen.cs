@@ -586,9 +586,9 @@ namespace DesertWars
 
 		public void StartUpgrade()
 		{
-			// Buys by the current upgrade id, so _currUpgradeDef must have been set by
+			// Buys the next level, so _nextUpgrade must have been set by
 			// UpdateButtons for the selected car before this runs.
-			SharedLogicCommand.UpgradesModule.BuyUpgrade(_currUpgradeDef.Id);
+			SharedLogicCommand.UpgradesModule.BuyUpgrade(_nextUpgrade.Id);
 		}
 	}
 }

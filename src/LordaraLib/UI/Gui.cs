@@ -23,6 +23,7 @@ namespace LordaraLib.UI
             GuiScreenType.DeleteDataConfirmation, GuiScreenType.TokenPacksScreen, GuiScreenType.TooltipPopup
         };
 
+        // The top shown screen, dialog or overlay changed: the one before, the one now.
         public event Action<Component, Component> OnChangeScreen = (from, to) => { };
 
         public Canvas Canvas => _canvas;
@@ -69,7 +70,7 @@ namespace LordaraLib.UI
                 screen.name = prefab.name;
             }
 
-            var topScreen = TopScreen;
+            var topScreen = TopOverlay;
             _shown.RemoveAll(pair => pair.Key == screen);
             _shown.Add(new KeyValuePair<Component, GuiScreenType>(screen, type));
             screen.transform.SetAsLastSibling();
@@ -96,7 +97,7 @@ namespace LordaraLib.UI
         // animate: a popup with a PopUpBackgroundAnim fades out through it.
         public void Hide(GameObject screen, bool animate = true)
         {
-            var topScreen = TopScreen;
+            var topScreen = TopOverlay;
             _shown.RemoveAll(pair => pair.Key == null || pair.Key.gameObject == screen);
             var anim = screen.GetComponent<PopUpBackgroundAnim>();
             if (animate && anim != null)
@@ -147,7 +148,7 @@ namespace LordaraLib.UI
 
         private void ChangedFrom(Component topScreen)
         {
-            var now = TopScreen;
+            var now = TopOverlay;
             if (now != topScreen)
             {
                 OnChangeScreen(topScreen, now);
