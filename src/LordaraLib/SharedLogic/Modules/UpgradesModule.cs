@@ -64,9 +64,9 @@ namespace LordaraLib.SharedLogic.Modules
             {
                 return;
             }
-            _money.SpendTokens(def.ItemId, def.TokenPrice);
             State.UpgradeId = upgradeId;
             State.StartTime = _time.Now;
+            _money.SpendTokens(def.ItemId, def.TokenPrice);
             OnUpgradeStarted.Invoke(new UpgradeInfo(def));
         }
 
