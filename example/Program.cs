@@ -48,7 +48,8 @@ public static class BootScene
             LobbyScreenPrefab(),
             BattlePrefabs.RespawnScreenPrefab(),
             BattlePrefabs.MatchStatisticScreenPrefab(),
-            GaragePrefabs.SetupCarScreenPrefab(), GaragePrefabs.CarSelectScreenPrefab()
+            GaragePrefabs.SetupCarScreenPrefab(), GaragePrefabs.CarSelectScreenPrefab(),
+            UpgradePrefabs.WeaponSelectScreenPrefab(), UpgradePrefabs.UpgradeScreenPrefab()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
