@@ -65,7 +65,7 @@ namespace LordaraLib.UI
         {
             if (_def.AutoHide)
             {
-                ContainerHolder.Container.Resolve<Gui>().Close(gameObject);
+                ContainerHolder.Container.Resolve<Gui>().Hide(gameObject, false);
             }
             action?.Invoke();
         }
