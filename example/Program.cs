@@ -49,7 +49,8 @@ public static class BootScene
             BattlePrefabs.RespawnScreenPrefab(),
             BattlePrefabs.MatchStatisticScreenPrefab(),
             GaragePrefabs.SetupCarScreenPrefab(), GaragePrefabs.CarSelectScreenPrefab(),
-            UpgradePrefabs.WeaponSelectScreenPrefab(), UpgradePrefabs.UpgradeScreenPrefab()
+            UpgradePrefabs.WeaponSelectScreenPrefab(), UpgradePrefabs.UpgradeScreenPrefab(),
+            ShopPrefabs.PremiumShopScreen()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
