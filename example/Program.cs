@@ -47,7 +47,8 @@ public static class BootScene
             ScreenPrefab<DeleteDataConfirmationScreen>(),
             LobbyScreenPrefab(),
             BattlePrefabs.RespawnScreenPrefab(),
-            BattlePrefabs.MatchStatisticScreenPrefab()
+            BattlePrefabs.MatchStatisticScreenPrefab(),
+            ChestPrefabs.RewardsPopupScreen()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
@@ -79,6 +80,7 @@ public static class BootScene
         new GameObject("GeneratedPool", typeof(OBRELINPoolManager));
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
         new GameObject("EventSystem", typeof(EventSystem));
+        ChestPrefabs.Chests(Object.FindObjectOfType<ChestAnimator>());
     }
 
     // A screen-space canvas: its rect is the screen's size.

@@ -3,8 +3,9 @@ using UnityEngine;
 
 namespace LordaraLib.SharedLogic.Modules
 {
-    // The game's sprites by name, loaded once from the resources (a blank placeholder where the art is missing).
-    public class SpritesDatabase
+    // The game's sprites by name, loaded once from the resources (a blank placeholder where the art is missing); an asset
+    // that prefabs refer to.
+    public class SpritesDatabase : ScriptableObject
     {
         private readonly Dictionary<string, Sprite> _sprites = new Dictionary<string, Sprite>();
 
