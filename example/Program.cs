@@ -50,7 +50,8 @@ public static class BootScene
             BattlePrefabs.MatchStatisticScreenPrefab(),
             GaragePrefabs.SetupCarScreenPrefab(), GaragePrefabs.CarSelectScreenPrefab(),
             UpgradePrefabs.WeaponSelectScreenPrefab(), UpgradePrefabs.UpgradeScreenPrefab(),
-            ShopPrefabs.PremiumShopScreen()
+            ShopPrefabs.PremiumShopScreen(),
+            ChestPrefabs.RewardsPopupScreen()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
@@ -83,6 +84,7 @@ public static class BootScene
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
         new GameObject("EventSystem", typeof(EventSystem));
         GaragePrefabs.Garage(garage.GetComponent<GarageCameraController>());
+        ChestPrefabs.Chests(Object.FindObjectOfType<ChestAnimator>());
     }
 
     // A screen-space canvas: its rect is the screen's size.
