@@ -47,7 +47,8 @@ public static class BootScene
             ScreenPrefab<DeleteDataConfirmationScreen>(),
             LobbyScreenPrefab(),
             BattlePrefabs.RespawnScreenPrefab(),
-            BattlePrefabs.MatchStatisticScreenPrefab()
+            BattlePrefabs.MatchStatisticScreenPrefab(),
+            OfferPrefabs.OfferScreen(), OfferPrefabs.QuestPopup(), OfferPrefabs.LevelupScreen(), OfferPrefabs.ItemUnlockedScreen(), OfferPrefabs.LeaderboardRewardScreen()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]

@@ -3,6 +3,7 @@ using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace DesertWars
 {
@@ -10,12 +11,14 @@ namespace DesertWars
     public class ItemUnlockedScreen : MonoBehaviour
     {
         [SerializeField] private TextMeshProUGUI _itemName;
+        [SerializeField] private Button _closeButton;
         [Inject] private Gui _gui;
         [Inject] private LocalizationData _loc;
 
         private void Awake()
         {
             ContainerHolder.Container.BuildUp(this);
+            _closeButton.onClick.AddListener(Close);
         }
 
         public void Setup(string itemName)
@@ -23,7 +26,7 @@ namespace DesertWars
             _itemName.SetText(_loc.Get(itemName));
         }
 
-        public void Close()
+        private void Close()
         {
             _gui.Hide(gameObject, false);
         }

@@ -3,6 +3,7 @@ using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace DesertWars
 {
@@ -13,6 +14,7 @@ namespace DesertWars
         [SerializeField] private TextMeshProUGUI _leagueName;
         [SerializeField] private TextMeshProUGUI _softMoney;
         [SerializeField] private TextMeshProUGUI _premiumMoney;
+        [SerializeField] private Button _closeButton;
         [Inject] private Gui _gui;
         [Inject] private LocalizationData _loc;
         [Inject] private LordaraLib.SharedLogic.Definitions _definitions;
@@ -20,6 +22,7 @@ namespace DesertWars
         private void Awake()
         {
             ContainerHolder.Container.BuildUp(this);
+            _closeButton.onClick.AddListener(Close);
         }
 
         public void Setup(string leagueId, int softMoney, int premiumMoney)
@@ -29,7 +32,7 @@ namespace DesertWars
             _premiumMoney.SetText("{0}", premiumMoney);
         }
 
-        public void Close()
+        private void Close()
         {
             _gui.Hide(gameObject, false);
         }

@@ -3,6 +3,7 @@ using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace DesertWars
 {
@@ -10,11 +11,13 @@ namespace DesertWars
     public class LevelupScreen : MonoBehaviour
     {
         [SerializeField] private TextMeshProUGUI _level;
+        [SerializeField] private Button _closeButton;
         [Inject] private Gui _gui;
 
         private void Awake()
         {
             ContainerHolder.Container.BuildUp(this);
+            _closeButton.onClick.AddListener(Close);
         }
 
         public void Setup(ExperienceDef experienceDef, int level)
@@ -22,7 +25,7 @@ namespace DesertWars
             _level.SetText("{0}", level);
         }
 
-        public void Close()
+        private void Close()
         {
             _gui.Hide(gameObject, false);
         }

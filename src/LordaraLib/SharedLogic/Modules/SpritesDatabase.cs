@@ -4,7 +4,7 @@ using UnityEngine;
 namespace LordaraLib.SharedLogic.Modules
 {
     // The game's sprites by name, loaded once from the resources (a blank placeholder where the art is missing).
-    public class SpritesDatabase
+    public class SpritesDatabase : UnityEngine.ScriptableObject
     {
         private readonly Dictionary<string, Sprite> _sprites = new Dictionary<string, Sprite>();
 

@@ -1,0 +1,56 @@
+// The offers' and notices' screens, as their prefabs hold them.
+using DesertWars;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static BootScene;
+
+public static class OfferPrefabs
+{
+    public static GameObject LevelupScreen() => ScreenPrefab<LevelupScreen>("_level", typeof(TextMeshProUGUI), "_closeButton", typeof(Button));
+
+    public static GameObject ItemUnlockedScreen() => ScreenPrefab<ItemUnlockedScreen>("_itemName", typeof(TextMeshProUGUI), "_closeButton", typeof(Button));
+
+    public static GameObject LeaderboardRewardScreen() => ScreenPrefab<LeaderboardRewardScreen>("_leagueName", typeof(TextMeshProUGUI), "_softMoney", typeof(TextMeshProUGUI),
+        "_premiumMoney", typeof(TextMeshProUGUI), "_closeButton", typeof(Button));
+
+    // The offers: the list in its scroll view with a hidden template item for each kind (elite, christmas, the others), and the
+    // selected offer's name, discount, price and reward cards (a hidden card the items copy for each reward).
+    public static GameObject OfferScreen()
+    {
+        var prefab = ScreenPrefab<OfferScreen>("_scrollView", typeof(ScrollRect), "_scrollBar", typeof(Scrollbar), "_name", typeof(TextMeshProUGUI),
+            "_discount", typeof(TextMeshProUGUI), "_price", typeof(TextMeshProUGUI));
+        var reward = MenuPrefabs.RewardItem<ChestRewardItem>(Child("rewards", prefab.transform).transform);
+        reward.gameObject.SetActive(false);
+        foreach (var kind in new[] { "_eliteItem", "_christmasItem", "_regularItem" })
+            Set(prefab.GetComponent<OfferScreen>(), kind, Item(kind.Substring(1), prefab.transform.Find("scrollView"), reward));
+        return prefab;
+    }
+
+    // An offer in the list: the tab it selects with its marker, its menu button, picture, title and timer.
+    static OfferItem Item(string name, Transform list, ChestRewardItem reward)
+    {
+        var go = Child(name, list);
+        go.SetActive(false);
+        var item = Parts(go.AddComponent<OfferItem>(), "_image", typeof(Image), "_title", typeof(TextMeshProUGUI), "_timer", typeof(TextMeshProUGUI));
+        Parts(go.AddComponent<TabElement>(), "_canvasGroup", typeof(CanvasGroup), "_isActive", typeof(GameObject));
+        var button = Parts(go.AddComponent<MenuButton>(), "_name", typeof(TextMeshProUGUI), "_normal", typeof(GameObject), "_active", typeof(GameObject),
+            "_pressed", typeof(GameObject), "_disabled", typeof(GameObject), "_content", typeof(RectTransform));
+        Set(button, "_button", go.GetComponent<Button>());
+        Set(item, "_rewardItemPrefab", reward);
+        return item;
+    }
+
+    // The quest popup fades as a whole; its count and frames take the quest's progress colour.
+    public static GameObject QuestPopup()
+    {
+        var prefab = ScreenPrefab<QuestPopup>("_message", typeof(TextMeshProUGUI), "_count", typeof(TextMeshProUGUI));
+        var popup = prefab.GetComponent<QuestPopup>();
+        Set(popup, "_canvasGroup", prefab.AddComponent<CanvasGroup>());
+        Set(popup, "_frames", new[] { Child("frame", prefab.transform).AddComponent<Image>() });
+        Set(popup, "_inProgressColor", Color.white);
+        Set(popup, "_completeColor", Color.green);
+        Set(popup, "_time", 0.5f);
+        return prefab;
+    }
+}
