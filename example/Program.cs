@@ -51,7 +51,8 @@ public static class BootScene
             GaragePrefabs.SetupCarScreenPrefab(), GaragePrefabs.CarSelectScreenPrefab(),
             UpgradePrefabs.WeaponSelectScreenPrefab(), UpgradePrefabs.UpgradeScreenPrefab(),
             ShopPrefabs.PremiumShopScreen(),
-            ChestPrefabs.RewardsPopupScreen()
+            ChestPrefabs.RewardsPopupScreen(),
+            OfferPrefabs.OfferScreen(), OfferPrefabs.QuestPopup(), OfferPrefabs.LevelupScreen(), OfferPrefabs.ItemUnlockedScreen(), OfferPrefabs.LeaderboardRewardScreen()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
