@@ -7,4 +7,7 @@ public class CameraStack : MonoBehaviour
     public static readonly Stack<Camera> Cameras = new Stack<Camera>();
 
     public Camera TopCamera => Cameras.Count > 0 ? Cameras.Peek() : GetComponent<Camera>();
+
+    // The stack goes with the menu's camera, as its scene unloads.
+    private void OnDestroy() => Cameras.Clear();
 }

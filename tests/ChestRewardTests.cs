@@ -151,11 +151,11 @@ public class ChestRewardTests : SceneTest
         Assert.Equal((true, false, false), (Shown(popup, "okButton"), Shown(popup, "speedupSmallRewards"), Part<ScrollRect>(popup, "allRewardsBlock/scrollRect").enabled));
     }
 
-    // The garage half needs lane a1's garage prefabs and the menu's show cars (SetupCarScreen.GarageCar, CurrentCar).
     [Fact]
     public void TapHintPulsesAndGoToGarageClosesThePopupOnTheRewardsCar()
     {
         Boot();
+        ShowCars();
         var popup = Reveal("jeep_5");
         var pulse = new[] { 1f, 2f, 3f }.Select(time => { Engine.Step(time - Time.time); return System.Math.Round(popup.tapToOpen.color.a, 3); }).ToArray();
         Assert.Equal(new[] { 0.35, 0.55, 0.35 }, pulse);

@@ -12,26 +12,16 @@ using Xunit;
 using Command = LordaraLib.SharedLogicClient.SharedLogicCommand;
 
 // The garage's page of the equipped car and gun, and the car picker, on the boot scene's services and screens.
-public class GarageTests : SceneTest, System.IDisposable
+public class GarageTests : SceneTest
 {
     Gui _gui;
 
-    // The garage page puts its camera on the menu's static camera stack.
-    public void Dispose() => CameraStack.Cameras.Clear();
-
-    // The boot, then the menu's show cars as its loader places them: the garage's and the equipped one, of the active car.
     void Boot()
     {
         BootScene.Load();
         Engine.Step(0f);
         _gui = Resolve<Gui>();
-        foreach (var garage in new[] { true, false })
-        {
-            var car = Object.Instantiate(Resources.Load<GameObject>("Car")).GetComponent<BodyChanger>();
-            if (garage) SetupCarScreen.GarageCar = car; else SetupCarScreen.CurrentCar = car;
-            car.GetComponent<CarScript>().ApplyCarState(Resolve<CarsModule>().ActiveCarClone);
-            car.ApplyCarState(Resolve<CarsModule>().ActiveCarClone);
-        }
+        ShowCars();
     }
 
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();

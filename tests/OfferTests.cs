@@ -163,6 +163,8 @@ public class OfferTests : SceneTest
         Resolve<Definitions>().ChestDefs.Add(new ChestDef { Id = "chest_gift_event", Tag = "chest_gift_event", ChestRarity = (int)ChestType.Gift });
         Offer("offer_xmas", OfferType.Christmas, free: true);
         var screen = ShowOffers();
+        // The starter's two reward cards are made while the screen is open: the screen selects it after the gift closes it.
+        Press(Item(screen, "offer_starter"));
         Press(Item(screen, "offer_xmas"));
         screen.BuyOffer();
         Engine.Step(0f);

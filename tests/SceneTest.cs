@@ -1,3 +1,4 @@
+using DesertWars;
 using LordaraLib.SharedLogic.Modules;
 using MessagePack;
 using TestPlugins.DesertWars.Protobuff;
@@ -31,6 +32,19 @@ public abstract class SceneTest
         PhotonNetwork.ConnectToMaster("localhost", 5055, "YOUR_PHOTON_APP_ID", "1.0");
         PhotonNetwork.CreateRoom(null, new RoomOptions(), null);
         PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
+    }
+
+    // The menu's show cars as its loader places them: the garage's and the equipped one, of the active car.
+    protected static void ShowCars()
+    {
+        var cars = ContainerHolder.Container.Resolve<CarsModule>();
+        foreach (var garage in new[] { true, false })
+        {
+            var car = Object.Instantiate(Resources.Load<GameObject>("Car")).GetComponent<BodyChanger>();
+            if (garage) SetupCarScreen.GarageCar = car; else SetupCarScreen.CurrentCar = car;
+            car.GetComponent<CarScript>().ApplyCarState(cars.ActiveCarClone);
+            car.ApplyCarState(cars.ActiveCarClone);
+        }
     }
 
     // A car the network spawns from the "Car" prefab with its instantiation data: the car state, team, spawn point, bot flag

@@ -23,6 +23,11 @@ public class UpgradeTests : SceneTest
         Engine.Step(0f);
         _gui = Resolve<Gui>();
         _money = Resolve<MoneyModule>();
+        // The RailGun's offer of the weapons kind, as the definitions would hold it.
+        var defs = Resolve<LordaraLib.SharedLogic.Definitions>();
+        defs.OfferDefDict["offer_railgun"] = new OfferDef { Id = "offer_railgun", ItemId = "RailGun", OfferType = OfferType.WeaponsRestricted, BannerName = "offer_railgun_banner",
+            BankId = "offer_starter", Discount = 30, DurationHours = 24, RewardIds = { "railgun_5" } };
+        defs.OfferDefs.Add(defs.OfferDefDict["offer_railgun"]);
     }
 
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();
