@@ -47,7 +47,8 @@ public static class BootScene
             ScreenPrefab<DeleteDataConfirmationScreen>(),
             LobbyScreenPrefab(),
             BattlePrefabs.RespawnScreenPrefab(),
-            BattlePrefabs.MatchStatisticScreenPrefab()
+            BattlePrefabs.MatchStatisticScreenPrefab(),
+            MainMenuPrefabs.MainMenuScreen(), MainMenuPrefabs.QuestScreen(), MainMenuPrefabs.ChestPopupScreen(), MainMenuPrefabs.DesertWarsLeaderboard(), MainMenuPrefabs.BattleCratePopup()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]

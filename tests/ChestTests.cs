@@ -93,8 +93,8 @@ public class ChestTests : SceneTest
         Assert.NotNull(Command.ChestSlotsModule.RollForChest());
         Assert.Equal((10, 120, "chest_golden", false, 2), (_money.ChestCoins, _slots.GetCurrentChestPrice(), _slots.GetCurrentChestTag(), _slots.CanRollForChest(), opened));
 
+        // The menu resets the price on its next second once it can, or this does.
         Engine.Step(86400f);
-        Assert.True(_slots.CanResetPrice(Now));
         Command.ChestSlotsModule.ResetPrice();
         Assert.Equal(30, _slots.GetCurrentChestPrice());
     }
@@ -118,8 +118,7 @@ public class ChestTests : SceneTest
         daily.OnNextDay.Subscribe(() => events += "d");
         daily.OnNextWeek.Subscribe(() => events += "W");
         daily.OnClaimChest.Subscribe((chest, rewards) => events += chest.Tag + rewards.Count);
-        Assert.True(daily.IsShowDailyRewardsPage(Now));
-        Command.DesertWarsDailyRewardModule.ShowDailyRewards();
+        // The boot's menu opened the quest screen on the day's page, so it does not open by itself again today.
         Assert.False(daily.IsShowDailyRewardsPage(Now));
 
         Assert.Equal("soft_100", Command.DesertWarsDailyRewardModule.ClaimRewards().Id);

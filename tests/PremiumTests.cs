@@ -234,10 +234,10 @@ public class PremiumTests : SceneTest
     {
         Boot();
         var offers = Resolve<OffersModule>();
+        // The boot's menu gave the new offers; another update adds none.
         var added = offers.GetCurrentOffersList().Count;
-        Assert.True(offers.HasNewOffers());
         Command.DesertWarsOffersModule.UpdateOffers();
-        Assert.Equal((0, false, true, true), (added, offers.HasNewOffers(), offers.HasOffer(OfferType.Personal), offers.HasOfferForItem("Jeep")));
+        Assert.Equal((added, false, true, true), (offers.GetCurrentOffersList().Count, offers.HasNewOffers(), offers.HasOffer(OfferType.Personal), offers.HasOfferForItem("Jeep")));
 
         Command.DesertWarsOffersModule.ClaimFreeOffer("offer_starter");
         Command.DesertWarsOffersModule.CloseExpiredOffer("offer_starter");

@@ -134,6 +134,12 @@ namespace DesertWars
             Debug.Log("Initializer: services registered");
         }
 
+        // The menu opens over the boot scene.
+        private void Start()
+        {
+            _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
+        }
+
         private void UpdateSharedLogic()
         {
             _upgradesModule.Update(_sharedTime.Now);

@@ -155,7 +155,8 @@ namespace LordaraLib.SharedLogic.Modules
         private List<ChestsRewardDef> Open(int slot)
         {
             var rewards = Give(State.Slots[slot].ChestTag);
-            State.Slots[slot] = default;
+            // The emptied slot keeps the chest's tag: the chest popup, told of the change, shows the rewards by it.
+            State.Slots[slot] = new ChestSlotInfo { ChestTag = State.Slots[slot].ChestTag };
             OnSlotsChanged.Invoke();
             return rewards;
         }

@@ -1,0 +1,104 @@
+// The main menu's screens as their prefabs hold them: the menu with its chest slots, roulette and banners, the quest
+// screen's tabs, the chest popup, the leaderboard and the battle crate popup.
+using System.Linq;
+using DesertWars;
+using LordaraLib.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using static BootScene;
+
+public static class MainMenuPrefabs
+{
+    // The menu: its four menu buttons, the slot template copied into each of the four slots, the king chest, the battle chest's
+    // price, timer and roulette, the offer banners and the signs (the highlight off).
+    public static GameObject MainMenuScreen()
+    {
+        var prefab = ScreenPrefab<MainMenuScreen>("_controlsPanel", typeof(GameObject), "_kingChestButton", typeof(Button), "_spinBattleChestButton", typeof(Button),
+            "_battleChestInfoButton", typeof(Button), "_rollChestPrice", typeof(TextMeshProUGUI), "_kingChestCounter", typeof(TextMeshProUGUI), "_cooldownText", typeof(TextMeshProUGUI),
+            "_chestTimer", typeof(TextMeshProUGUI), "_kingChestSlider", typeof(Slider), "_cooldownBlocker", typeof(GameObject), "_highlight", typeof(GameObject),
+            "_hasAnyUnlockSign", typeof(GameObject), "_carUpgradeSign", typeof(GameObject), "_battlePointsIndicator", typeof(CanvasGroup));
+        var screen = prefab.GetComponent<MainMenuScreen>();
+        prefab.transform.Find("highlight").gameObject.SetActive(false);
+        Set(screen, "_menuButton", MenuButton());
+        Set(screen, "_chestSlotPrefab", ChestSlot(Child("Slots", prefab.transform).transform));
+        Set(screen, "_kingChestCanOpenEffects", new[] { Child("KingChestGlow", prefab.transform) });
+        // The menu's banners are shown: it only hides one that has no offer.
+        var banners = new[] { MenuPrefabs.OfferBanner(prefab.transform), MenuPrefabs.OfferBanner(prefab.transform) };
+        banners[1].name = "XmassBanner";
+        foreach (var banner in banners) banner.gameObject.SetActive(true);
+        Set(screen, "_offerBanner", banners[0]);
+        Set(screen, "_xmassBanner", banners[1]);
+        Set(screen, "_roulette", Roulette(prefab.transform));
+        return prefab;
+    }
+
+    // The quest screen: a menu button and a tab for the daily bonus, combat missions, career goals and achievements.
+    public static GameObject QuestScreen()
+    {
+        var prefab = ScreenPrefab<QuestScreen>("_controlsPanel", typeof(GameObject));
+        var screen = prefab.GetComponent<QuestScreen>();
+        Set(screen, "_menuButton", MenuButton());
+        screen.tabs = new[] { "DailyBonus", "CombatMissions", "CareerGoals", "Achievements" }
+            .Select(name => Parts(Child(name, prefab.transform).AddComponent<TabElement>(), "_canvasGroup", typeof(CanvasGroup), "_isActive", typeof(GameObject))).ToList();
+        return prefab;
+    }
+
+    // The chest popup: title, picture and description, the timers and their bars, the open, open-now, ad and premium buttons,
+    // the close buttons, and the rewards' carousel with its edge fades; it fades out when it closes.
+    public static GameObject ChestPopupScreen()
+    {
+        var prefab = ScreenPrefab<ChestPopupScreen>("_chestTitle", typeof(TextMeshProUGUI), "_rewardsText", typeof(TextMeshProUGUI), "_chestImage", typeof(Image),
+            "_openButton", typeof(Button), "_openNowButton", typeof(Button), "_reduceTimeButton", typeof(Button), "_okButton", typeof(Button), "_premiumTimeButton", typeof(Button),
+            "_premiumIndicator", typeof(Button), "_closeOnTapAnywhere", typeof(Button), "_closeButton", typeof(Button), "_hint", typeof(RectTransform),
+            "_rewardsContainer", typeof(RectTransform), "_rewardsDescriptionContainer", typeof(RectTransform), "_isOpeningContainer", typeof(GameObject), "_carousel", typeof(Carousel),
+            "_leftFade", typeof(Image), "_rightFade", typeof(Image), "_timeLeft", typeof(TextMeshProUGUI), "_premiumTime", typeof(TextMeshProUGUI),
+            "_openButtonTime", typeof(TextMeshProUGUI), "_openNowButtonCost", typeof(TextMeshProUGUI), "_reduceTimeButtonTime", typeof(TextMeshProUGUI),
+            "_timeLeftSlider", typeof(Slider), "_timeLeftPremiumSlider", typeof(Slider));
+        var carousel = prefab.GetComponentInChildren<Carousel>(true);
+        carousel.scrollRect = carousel.gameObject.AddComponent<ScrollRect>();
+        carousel.scrollRect.horizontalScrollbar = Child("Scrollbar", carousel.transform).AddComponent<Scrollbar>();
+        prefab.AddComponent<PopUpBackgroundAnim>();
+        return prefab;
+    }
+
+    public static GameObject DesertWarsLeaderboard() => ScreenPrefab<DesertWarsLeaderboard>();
+
+    public static GameObject BattleCratePopup() => ScreenPrefab<BattleCratePopup>();
+
+    static MenuButton MenuButton()
+    {
+        var button = Parts(Engine.CreatePrefab("MenuButton").AddComponent<MenuButton>(), "_name", typeof(TextMeshProUGUI), "_normal", typeof(GameObject), "_active", typeof(GameObject),
+            "_pressed", typeof(GameObject), "_disabled", typeof(GameObject), "_content", typeof(RectTransform), "_notification", typeof(GameObject), "_freeIndicator", typeof(GameObject),
+            "_upgradeIndicator", typeof(GameObject));
+        Set(button, "_button", button.GetComponent<Button>());
+        return button;
+    }
+
+    // A chest slot: its button, the empty slot's plus, the chest with its icon by rarity, timers and state marks, and its animations.
+    static GameObject ChestSlot(Transform parent)
+    {
+        var slot = Parts(Child("ChestSlot", parent).AddComponent<ChestSlot>(), "SlotButton", typeof(Button), "Plus", typeof(GameObject), "ChestBlock", typeof(GameObject),
+            "IsOpening", typeof(GameObject), "SpeedUpButton", typeof(GameObject), "NotOpening", typeof(GameObject), "Glow", typeof(GameObject), "Icon", typeof(Image),
+            "OpenTime", typeof(TextMeshProUGUI), "TimeLeft", typeof(TextMeshProUGUI), "_animator", typeof(Animator));
+        slot.gameObject.AddComponent<Tutorial>().enabled = false;
+        Set(slot, "ChestInfos", Enumerable.Range(0, 6).Select(rarity => new ChestInfo { Icon = Resources.Load<Sprite>("chest_0" + rarity) }).ToArray());
+        var shine = Parts(Child("Shine", slot.transform).AddComponent<ShaderAnimator>(), "_graphic", typeof(Image));
+        Set(shine, "_animations", new[] { new ShaderAnimator.ShaderAnimation { Property = "_Shine", Curve = AnimationCurve.Linear(0f, 0f, 1f, 1f), Duration = 0.5f } });
+        Set(slot, "_shaderAnimator", shine);
+        return slot.gameObject;
+    }
+
+    // The battle chest roulette: a strip of cells, one per rarity, each with its glow.
+    static Roulette Roulette(Transform parent)
+    {
+        var names = new[] { "Common", "Rare", "Epic", "Legendary" };
+        var grid = Child("Grid", Child("Roulette", parent).transform).AddComponent<GridLayoutGroup>();
+        foreach (var name in names) Child("Glow", Child(name, grid.transform).AddComponent<Animation>().transform).AddComponent<Image>();
+        var roulette = grid.transform.parent.gameObject.AddComponent<Roulette>();
+        Set(roulette, "grid", grid);
+        Set(roulette, "baseSpeed", 1000f);
+        Set(roulette, "chestRarities", names);
+        return roulette;
+    }
+}
