@@ -52,7 +52,8 @@ public static class BootScene
             UpgradePrefabs.WeaponSelectScreenPrefab(), UpgradePrefabs.UpgradeScreenPrefab(),
             ShopPrefabs.PremiumShopScreen(),
             ChestPrefabs.RewardsPopupScreen(),
-            OfferPrefabs.OfferScreen(), OfferPrefabs.QuestPopup(), OfferPrefabs.LevelupScreen(), OfferPrefabs.ItemUnlockedScreen(), OfferPrefabs.LeaderboardRewardScreen()
+            OfferPrefabs.OfferScreen(), OfferPrefabs.QuestPopup(), OfferPrefabs.LevelupScreen(), OfferPrefabs.ItemUnlockedScreen(), OfferPrefabs.LeaderboardRewardScreen(),
+            MainMenuPrefabs.MainMenuScreen(), MainMenuPrefabs.QuestScreen(), MainMenuPrefabs.ChestPopupScreen(), MainMenuPrefabs.DesertWarsLeaderboard(), MainMenuPrefabs.BattleCratePopup()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]
