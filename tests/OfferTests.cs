@@ -26,6 +26,8 @@ public class OfferTests : SceneTest
         Engine.Step(0f);
         _gui = Resolve<Gui>();
         _notices = Resolve<NotificationModule>();
+        // The menu opened the day's quests over itself; the player closes them.
+        _gui.Hide<QuestScreen>(false);
         if (pastTutorial) PastTutorial();
     }
 
