@@ -1,4 +1,3 @@
-using System;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
@@ -6,7 +5,6 @@ using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using UnityEngine.UI;
 
 public partial class ChestSlot : MonoBehaviour

@@ -1,4 +1,3 @@
-using System.Collections;
 using DG.Tweening;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;

@@ -1,4 +1,3 @@
-using System;
 using Common.Logging;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;

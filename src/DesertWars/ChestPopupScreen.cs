@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Security.AccessControl;
 using DesertWars;
@@ -8,13 +7,10 @@ using DG.Tweening;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
-using LordaraLib.Utils;
 using TMPro;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Debug = System.Diagnostics.Debug;
 using Random = System.Random;
 
 namespace DesertWars

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Text;
-using DarkTonic.MasterAudio;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;

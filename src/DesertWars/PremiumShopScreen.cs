@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Common.Logging;
-using DarkTonic.MasterAudio;
 using DesertWars;
 using DG.Tweening;
 using LordaraLib.SharedLogic.Modules;
@@ -12,7 +11,6 @@ using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.UI;
 
 namespace DesertWars
 {

@@ -1,15 +1,11 @@
-using System;
 using System.Collections.Generic;
 using System.Text;
-using DG.Tweening;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
-using LordaraLib.Utils;
 using S;
 using UnityDI;
-using UnityEngine;
 using UnityEngine.Events;
 
 namespace DesertWars

@@ -1,10 +1,7 @@
-using DesertWars;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
-using LordaraLib.Utils;
 using TMPro;
 using UnityDI;
-using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 

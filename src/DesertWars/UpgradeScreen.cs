@@ -9,7 +9,6 @@ using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace DesertWars

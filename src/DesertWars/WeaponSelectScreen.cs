@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using AlteDex;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
