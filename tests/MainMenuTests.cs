@@ -372,7 +372,7 @@ public class MainMenuTests : SceneTest
         var popup = ClickSlot(0);
         Engine.Step(1800f);
         const string time = "<color=#009EC8FF>30</color><size=90%>m</size> <color=#009EC8FF>0</color><size=90%>s</size>";
-        Assert.Equal((0.5f, 0f), (Part(popup, "timeLeftSlider").GetComponent<Slider>().value, Part(popup, "timeLeftPremiumSlider").GetComponent<Slider>().value));
+        Assert.Equal((0.5f, 0.3f), (Part(popup, "timeLeftSlider").GetComponent<Slider>().value, Part(popup, "timeLeftPremiumSlider").GetComponent<Slider>().value));
         Assert.Equal((time, "open " + time, "open_now 5 <sprite name=\"money_hard\">", "Reduce by <color=#009EC8FF>30</color> min"),
             (Text(popup, "timeLeft"), Text(popup, "openButtonTime"), Text(popup, "openNowButtonCost"), Text(popup, "reduceTimeButtonTime")));
         Assert.Equal("buy_premium_name\n<color=#009EC8FF>18</color><size=90%>m</size> <color=#009EC8FF>0</color><size=90%>s</size>", Text(popup, "premiumTime"));

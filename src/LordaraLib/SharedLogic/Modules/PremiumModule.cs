@@ -7,8 +7,8 @@ namespace LordaraLib.SharedLogic.Modules
     // expires.
     public class PremiumModule
     {
-        // A premium player's chests open in this part of their time.
-        public const float ChestOpenTimeFactor = 0.5f;
+        // A premium player's chests open in this part of their time: the chest popup cuts a fifth of it.
+        public const float ChestOpenTimeFactor = 0.8f;
 
         private readonly Definitions _defs;
         private readonly Purchaser _purchaser;
