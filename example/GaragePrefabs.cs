@@ -19,8 +19,8 @@ public static class GaragePrefabs
             "_specialIcon", typeof(Image), "_carUpgradeSign", typeof(GameObject), "_weaponUpgradeSign", typeof(GameObject), "_carUnlockSign", typeof(GameObject),
             "_weaponUnlockSign", typeof(GameObject));
         var screen = prefab.GetComponent<SetupCarScreen>();
-        Set(screen, "_menuButton", Button(Engine.CreatePrefab("MenuButton")));
-        Set(screen, "_buttons", new[] { "Ability", "Car", "Gun" }.Select(name => Button(Child(name, prefab.transform))).ToArray());
+        Set(screen, "_menuButton", MenuPrefabs.MenuButton(Engine.CreatePrefab("MenuButton")));
+        Set(screen, "_buttons", new[] { "Ability", "Car", "Gun" }.Select(name => MenuPrefabs.MenuButton(Child(name, prefab.transform))).ToArray());
         Set(screen, "_tooltips", Enumerable.Range(0, 4).Select(i => Child("Tooltip" + i, prefab.transform).AddComponent<RectTransform>().gameObject.AddComponent<Tooltip>()).ToArray());
         Set(screen, "_carRarityImages", new[] { Child("CarFrame", prefab.transform).AddComponent<Image>() });
         Set(screen, "_weaponRarityImages", new[] { Child("WeaponFrame", prefab.transform).AddComponent<Image>() });
@@ -48,7 +48,7 @@ public static class GaragePrefabs
         Set(screen, "_rarityImages", new[] { Child("Frame", prefab.transform).AddComponent<Image>() });
         Set(screen, "_rarityTexts", new[] { prefab.transform.Find("name").GetComponent<TextMeshProUGUI>() });
         Set(screen, "_offerBanner", MenuPrefabs.OfferBanner(prefab.transform));
-        Set(screen, "_itemViewPrefab", Card());
+        Set(screen, "_itemViewPrefab", MenuPrefabs.ItemCard());
         return prefab;
     }
 
@@ -73,28 +73,5 @@ public static class GaragePrefabs
         preset.position = new Vector3(index * 2f, 2f, -6f);
         preset.rotation = Quaternion.Euler(10f, 0f, 0f);
         return preset;
-    }
-
-    // A tab or indicator button: its label, a look per state, the content that moves when pressed, and the notification, free and
-    // upgrade indicators.
-    static MenuButton Button(GameObject go)
-    {
-        var button = Parts(go.AddComponent<MenuButton>(), "_name", typeof(TextMeshProUGUI), "_normal", typeof(GameObject), "_active", typeof(GameObject),
-            "_pressed", typeof(GameObject), "_disabled", typeof(GameObject), "_content", typeof(RectTransform), "_notification", typeof(GameObject),
-            "_freeIndicator", typeof(GameObject), "_upgradeIndicator", typeof(GameObject));
-        Set(button, "_button", go.GetComponent<Button>());
-        return button;
-    }
-
-    // A car card: its states, icon, rarity frame, parts count, timer, level, slider, marker, upgrade particles and selection marks.
-    static ItemView Card()
-    {
-        var card = Parts(Engine.CreatePrefab("CarCard").AddComponent<ItemView>(), "_lockedState", typeof(GameObject), "_highlight", typeof(GameObject),
-            "_readyToUnlockState", typeof(GameObject), "_upgradeSliderCanvasGroup", typeof(GameObject), "_upgradeLevelTxt", typeof(GameObject), "_icon", typeof(Image),
-            "_partsAmount", typeof(TextMeshProUGUI), "_upgradeTime", typeof(TextMeshProUGUI), "_upgradeLevel", typeof(TextMeshProUGUI), "_upgradeSliderFill", typeof(Image),
-            "_upgradeMarker", typeof(UpgradeMarker), "_upgradeInProgress", typeof(ParticleSystem), "_selected", typeof(Image), "_equipped", typeof(Image));
-        Parts(card.GetComponentInChildren<UpgradeMarker>(true), "_marker", typeof(GameObject));
-        Set(card, "_rarityImages", new[] { Child("Frame", card.transform).AddComponent<Image>() });
-        return card;
     }
 }

@@ -66,14 +66,7 @@ public static class MainMenuPrefabs
 
     public static GameObject BattleCratePopup() => ScreenPrefab<BattleCratePopup>();
 
-    static MenuButton MenuButton()
-    {
-        var button = Parts(Engine.CreatePrefab("MenuButton").AddComponent<MenuButton>(), "_name", typeof(TextMeshProUGUI), "_normal", typeof(GameObject), "_active", typeof(GameObject),
-            "_pressed", typeof(GameObject), "_disabled", typeof(GameObject), "_content", typeof(RectTransform), "_notification", typeof(GameObject), "_freeIndicator", typeof(GameObject),
-            "_upgradeIndicator", typeof(GameObject));
-        Set(button, "_button", button.GetComponent<Button>());
-        return button;
-    }
+    static MenuButton MenuButton() => MenuPrefabs.MenuButton(Engine.CreatePrefab("MenuButton"));
 
     // A chest slot: its button, the empty slot's plus, the chest with its icon by rarity, timers and state marks, and its animations.
     static GameObject ChestSlot(Transform parent)

@@ -34,6 +34,31 @@ public static class MenuPrefabs
         return item;
     }
 
+    // A garage card of the car and weapon pickers: its states, icon, rarity frame, tokens with their fill, level, timer, marker and the upgrade's particles; the
+    // tutorial's hint on it is off until the tutorial turns it on.
+    public static ItemView ItemCard()
+    {
+        var card = Parts(Engine.CreatePrefab("ItemView").AddComponent<ItemView>(), "_lockedState", typeof(GameObject), "_highlight", typeof(GameObject),
+            "_readyToUnlockState", typeof(GameObject), "_upgradeSliderCanvasGroup", typeof(GameObject), "_upgradeLevelTxt", typeof(GameObject), "_icon", typeof(Image),
+            "_partsAmount", typeof(TextMeshProUGUI), "_upgradeTime", typeof(TextMeshProUGUI), "_upgradeLevel", typeof(TextMeshProUGUI), "_upgradeSliderFill", typeof(Image),
+            "_upgradeMarker", typeof(UpgradeMarker), "_upgradeInProgress", typeof(ParticleSystem), "_selected", typeof(Image), "_equipped", typeof(Image));
+        Set(card, "_rarityImages", new[] { Child("frame", card.transform).AddComponent<Image>() });
+        Parts(card.GetComponentInChildren<UpgradeMarker>(true), "_marker", typeof(GameObject));
+        card.gameObject.AddComponent<Tutorial>().enabled = false;
+        return card;
+    }
+
+    // A tab or indicator button: its label, a look per state, the content that moves when pressed, and the notification, free and
+    // upgrade indicators.
+    public static MenuButton MenuButton(GameObject go)
+    {
+        var button = Parts(go.AddComponent<MenuButton>(), "_name", typeof(TextMeshProUGUI), "_normal", typeof(GameObject), "_active", typeof(GameObject),
+            "_pressed", typeof(GameObject), "_disabled", typeof(GameObject), "_content", typeof(RectTransform), "_notification", typeof(GameObject),
+            "_freeIndicator", typeof(GameObject), "_upgradeIndicator", typeof(GameObject));
+        Set(button, "_button", go.GetComponent<Button>());
+        return button;
+    }
+
     static Image Picture(string sprite, Transform parent)
     {
         var image = Child(sprite, parent).AddComponent<Image>();

@@ -34,9 +34,7 @@ public static class OfferPrefabs
         go.SetActive(false);
         var item = Parts(go.AddComponent<OfferItem>(), "_image", typeof(Image), "_title", typeof(TextMeshProUGUI), "_timer", typeof(TextMeshProUGUI));
         Parts(go.AddComponent<TabElement>(), "_canvasGroup", typeof(CanvasGroup), "_isActive", typeof(GameObject));
-        var button = Parts(go.AddComponent<MenuButton>(), "_name", typeof(TextMeshProUGUI), "_normal", typeof(GameObject), "_active", typeof(GameObject),
-            "_pressed", typeof(GameObject), "_disabled", typeof(GameObject), "_content", typeof(RectTransform));
-        Set(button, "_button", go.GetComponent<Button>());
+        MenuPrefabs.MenuButton(go);
         Set(item, "_rewardItemPrefab", reward);
         return item;
     }

@@ -223,10 +223,7 @@ public static class BootScene
             "_buildVersion", typeof(TextMeshProUGUI), "_languageContainer", typeof(RectTransform), "_socialNetworkButton", typeof(GameObject), "_googlePlayStatus", typeof(TextMeshProUGUI),
             "_googlePlayButtonLabel", typeof(TextMeshProUGUI), "_googlePlayIcon", typeof(Image), "_promoCodesBtn", typeof(GameObject), "_promoCode", typeof(InputField));
         var screen = prefab.GetComponent<SettingsScreen>();
-        var button = Parts(Engine.CreatePrefab("MenuButton").AddComponent<MenuButton>(), "_name", typeof(TextMeshProUGUI), "_normal", typeof(GameObject), "_active", typeof(GameObject),
-            "_pressed", typeof(GameObject), "_disabled", typeof(GameObject), "_content", typeof(RectTransform), "_notification", typeof(GameObject), "_freeIndicator", typeof(GameObject),
-            "_upgradeIndicator", typeof(GameObject));
-        Set(button, "_button", button.GetComponent<Button>());
+        var button = MenuPrefabs.MenuButton(Engine.CreatePrefab("MenuButton"));
         var language = Parts(Child("Language", prefab.transform.Find("languageContainer")).AddComponent<LanguageItem>(), "_selected", typeof(Image), "Name", typeof(TextMeshProUGUI));
         Set(language, "Button", language.gameObject.AddComponent<Button>());
         Set(language, "_colors", new[] { Color.white, Color.yellow });

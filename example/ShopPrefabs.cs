@@ -39,14 +39,7 @@ public static class ShopPrefabs
         return tab;
     }
 
-    static MenuButton TabButton()
-    {
-        var button = Parts(Engine.CreatePrefab("ShopTabButton").AddComponent<MenuButton>(), "_name", typeof(TextMeshProUGUI), "_normal", typeof(GameObject), "_active", typeof(GameObject),
-            "_pressed", typeof(GameObject), "_disabled", typeof(GameObject), "_content", typeof(RectTransform), "_notification", typeof(GameObject), "_freeIndicator", typeof(GameObject),
-            "_upgradeIndicator", typeof(GameObject));
-        Set(button, "_button", button.GetComponent<Button>());
-        return button;
-    }
+    static MenuButton TabButton() => MenuPrefabs.MenuButton(Engine.CreatePrefab("ShopTabButton"));
 
     // A shop card: price, name, icon and the best offer badge (off), with the card's own parts.
     static T Card<T>(string name, Transform parent, params object[] parts) where T : PremiumShopItemBase

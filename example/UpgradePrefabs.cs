@@ -29,7 +29,7 @@ public static class UpgradePrefabs
         Set(screen, "_rarityImages", new[] { Child("frame", prefab.transform).AddComponent<Image>() });
         Set(screen, "_rarityTexts", new[] { prefab.transform.Find("name").GetComponent<TextMeshProUGUI>() });
         Set(screen, "_offerBanner", MenuPrefabs.OfferBanner(prefab.transform));
-        Set(screen, "_itemViewPrefab", Card());
+        Set(screen, "_itemViewPrefab", MenuPrefabs.ItemCard());
         Marker(prefab);
         return prefab;
     }
@@ -57,20 +57,6 @@ public static class UpgradePrefabs
         Set(screen, "_animSpeed", 2f);
         Set(screen, "_resetDistance", 40f);
         return prefab;
-    }
-
-    // A garage card: its states, icon, rarity frame, tokens with their fill, level, timer, marker and the upgrade's particles; the
-    // tutorial's hint on it is off until the tutorial turns it on.
-    static ItemView Card()
-    {
-        var card = Parts(Engine.CreatePrefab("ItemView").AddComponent<ItemView>(), "_lockedState", typeof(GameObject), "_highlight", typeof(GameObject),
-            "_readyToUnlockState", typeof(GameObject), "_upgradeSliderCanvasGroup", typeof(GameObject), "_upgradeLevelTxt", typeof(GameObject), "_icon", typeof(Image),
-            "_partsAmount", typeof(TextMeshProUGUI), "_upgradeTime", typeof(TextMeshProUGUI), "_upgradeLevel", typeof(TextMeshProUGUI), "_upgradeSliderFill", typeof(Image),
-            "_upgradeMarker", typeof(UpgradeMarker), "_upgradeInProgress", typeof(ParticleSystem), "_selected", typeof(Image), "_equipped", typeof(Image));
-        Set(card, "_rarityImages", new[] { Child("frame", card.transform).AddComponent<Image>() });
-        Marker(card.gameObject);
-        card.gameObject.AddComponent<Tutorial>().enabled = false;
-        return card;
     }
 
     static void Marker(GameObject root) => Parts(root.transform.Find("upgradeMarker").GetComponent<UpgradeMarker>(), "_marker", typeof(GameObject));
