@@ -35,7 +35,7 @@ public class ChestTests : SceneTest
         GiveGoldenChest();
         var changes = 0;
         _slots.OnSlotsChanged.Subscribe(() => changes++);
-        Assert.Equal((3600d, 2880d, false), (_slots.RemainingToOpenTime(0, Now, false).TotalSeconds, System.Math.Round(_slots.RemainingToOpenTime(0, Now, true).TotalSeconds), _slots.IsAnyOpeningChests(Now)));
+        Assert.Equal((3600d, 2880d, false), (_slots.RemainingToOpenTime(0, Now, false).TotalSeconds, _slots.RemainingToOpenTime(0, Now, true).TotalSeconds, _slots.IsAnyOpeningChests(Now)));
 
         Command.ChestSlotsModule.StartOpeningChest(0);
         Command.ChestSlotsModule.StartOpeningChest(1);
@@ -43,7 +43,7 @@ public class ChestTests : SceneTest
         Assert.Equal(Now.AddSeconds(3600).Ticks, _slots.GetSlotInfo(0).OpenEndTimeStamp);
         Assert.Null(Command.ChestSlotsModule.TryOpenChest(0, false));
 
-        Engine.Step(2900f);
+        Engine.Step(2880f);
         Assert.Null(Command.ChestSlotsModule.TryOpenChest(0, false));
         Assert.Single(Command.ChestSlotsModule.TryOpenChest(0, true));
         Assert.Equal((false, 2), (_slots.GetSlotInfo(0).HasChest, changes));
@@ -56,13 +56,13 @@ public class ChestTests : SceneTest
         GiveGoldenChest();
         var failed = 0;
         _slots.OnFailedToReduceTimeByMoney.Subscribe(() => failed++);
-        Assert.Equal((30, 25), (_slots.GetPriceForReducingByMoney(1, Now, false), _slots.GetPriceForReducingByMoney(1, Now, true)));
+        Assert.Equal((30, 24), (_slots.GetPriceForReducingByMoney(1, Now, false), _slots.GetPriceForReducingByMoney(1, Now, true)));
 
         Assert.Null(Command.ChestSlotsModule.TryInstantOpenAndGiveRewardsFromChest(1, false));
         Assert.Equal((1, 20, true), (failed, _money.Real, _slots.GetSlotInfo(1).HasChest));
-        _money.AddReal(10);
+        _money.AddReal(4);
         Assert.NotNull(Command.ChestSlotsModule.TryInstantOpenAndGiveRewardsFromChest(1, true));
-        Assert.Equal((1, false, 5), (failed, _slots.GetSlotInfo(1).HasChest, _money.Real));
+        Assert.Equal((1, false, 0), (failed, _slots.GetSlotInfo(1).HasChest, _money.Real));
     }
 
     [Fact]

@@ -45,12 +45,14 @@ namespace LordaraLib.SharedLogic.Modules
 
         public IList<ChestSlotInfo> GetChestSlotsInfo() => State.Slots;
 
-        // A chest not opening yet has its whole time left; a premium player's chests take ChestOpenTimeFactor of it.
+        // A chest not opening yet has its whole time left; a premium player's chests take ChestOpenTimeFactor of it, the cut
+        // in whole seconds.
         public TimeSpan RemainingToOpenTime(int slot, DateTime now, bool isPremium)
         {
             var info = State.Slots[slot];
             var openTime = TimeSpan.FromSeconds(_chests.GetChestByTag(info.ChestTag).OpenTimeSeconds);
-            return SharedTime.Left((info.IsOpening ? new DateTime(info.OpenEndTimeStamp) - now : openTime) - (isPremium ? openTime * (1 - PremiumModule.ChestOpenTimeFactor) : TimeSpan.Zero));
+            var premiumCut = TimeSpan.FromSeconds(Math.Round(openTime.TotalSeconds * (1 - PremiumModule.ChestOpenTimeFactor)));
+            return SharedTime.Left((info.IsOpening ? new DateTime(info.OpenEndTimeStamp) - now : openTime) - (isPremium ? premiumCut : TimeSpan.Zero));
         }
 
         public bool IsAnyOpeningChests(DateTime now)
