@@ -15,8 +15,7 @@ namespace LordaraLib.SharedLogic.Modules
         // "RRGGBB", as a rich-text colour tag takes it.
         public string GetHexColor()
         {
-            Color32 color = Color;
-            return color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2");
+            return ColorUtility.ToHtmlStringRGB(Color);
         }
     }
 }
