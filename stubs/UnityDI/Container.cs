@@ -58,8 +58,7 @@ namespace UnityDI
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class InjectAttribute : Attribute
     {
-        public InjectAttribute(bool isOptional = false) => IsOptional = isOptional;
-        public bool IsOptional { get; }
+        public InjectAttribute(bool isOptional = false) { }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
