@@ -39,7 +39,7 @@ public static class GaragePrefabs
             "_armour", text, "_speed", text, "_weight", text, "_mobility", text, "_level", text, "_upgradeButton", typeof(Button), "_upgradeButtonText", text,
             "_upgradeMarker", typeof(UpgradeMarker));
         var screen = prefab.GetComponent<CarSelectScreen>();
-        Parts(prefab.GetComponentInChildren<UpgradeMarker>(true), "_marker", typeof(GameObject));
+        MenuPrefabs.UpgradeMarker(screen);
         var buttons = new[] { "Equipped", "Equip", "BuyNow" }.Select(name => Child("Button", Child(name, prefab.transform).transform).AddComponent<Button>()).ToList();
         Set(screen, "_buttons", buttons);
         Set(screen, "_equippedButton", buttons[0]);

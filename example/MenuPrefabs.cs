@@ -43,7 +43,7 @@ public static class MenuPrefabs
             "_partsAmount", typeof(TextMeshProUGUI), "_upgradeTime", typeof(TextMeshProUGUI), "_upgradeLevel", typeof(TextMeshProUGUI), "_upgradeSliderFill", typeof(Image),
             "_upgradeMarker", typeof(UpgradeMarker), "_upgradeInProgress", typeof(ParticleSystem), "_selected", typeof(Image), "_equipped", typeof(Image));
         Set(card, "_rarityImages", new[] { Child("frame", card.transform).AddComponent<Image>() });
-        Parts(card.GetComponentInChildren<UpgradeMarker>(true), "_marker", typeof(GameObject));
+        UpgradeMarker(card);
         card.gameObject.AddComponent<Tutorial>().enabled = false;
         return card;
     }
@@ -58,6 +58,9 @@ public static class MenuPrefabs
         Set(button, "_button", go.GetComponent<Button>());
         return button;
     }
+
+    // The upgrade marker under a card or a screen, with its mark.
+    public static void UpgradeMarker(Component root) => Parts(root.GetComponentInChildren<UpgradeMarker>(true), "_marker", typeof(GameObject));
 
     static Image Picture(string sprite, Transform parent)
     {

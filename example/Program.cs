@@ -74,9 +74,10 @@ public static class BootScene
         mainCamera.SetActive(false);
         foreach (var script in new[] { typeof(Camera), typeof(CameraStack), typeof(BlurOptimized), typeof(MainCameraBlurController) }) mainCamera.AddComponent(script);
         mainCamera.tag = "MainCamera";
+        var chestAnimator = Add<ChestAnimator>("ChestAnimator");
         Add<Initializer>("Initializer", "_gui", ui, "_rarity", rarity, "_switchCamerasWithAnim", garage.GetComponent<SwitchCamerasWithAnim>(), "_definitionsContainer", definitions,
             "_adsManager", ads, "_photonServerInterface", photon, "_scoreboardStateHolder", scoreboard, "_hud", hud, "_cameraStack", mainCamera.GetComponent<CameraStack>(),
-            "_chestAnimator", Add<ChestAnimator>("ChestAnimator", "chests", new List<Chest>()), "_garageCameraController", garage.GetComponent<GarageCameraController>());
+            "_chestAnimator", chestAnimator, "_garageCameraController", garage.GetComponent<GarageCameraController>());
         mainCamera.SetActive(true);
         Add<MusicController>("MusicController", "_menuMusic", Music("MenuMusic"), "_battleMusic", new[] { Music("BattleMusic1"), Music("BattleMusic2") });
         Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", mixer);
@@ -86,7 +87,7 @@ public static class BootScene
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
         new GameObject("EventSystem", typeof(EventSystem));
         GaragePrefabs.Garage(garage.GetComponent<GarageCameraController>());
-        ChestPrefabs.Chests(Object.FindObjectOfType<ChestAnimator>());
+        ChestPrefabs.Chests(chestAnimator);
     }
 
     // A screen-space canvas: its rect is the screen's size.

@@ -30,7 +30,7 @@ public static class UpgradePrefabs
         Set(screen, "_rarityTexts", new[] { prefab.transform.Find("name").GetComponent<TextMeshProUGUI>() });
         Set(screen, "_offerBanner", MenuPrefabs.OfferBanner(prefab.transform));
         Set(screen, "_itemViewPrefab", MenuPrefabs.ItemCard());
-        Marker(prefab);
+        MenuPrefabs.UpgradeMarker(screen);
         return prefab;
     }
 
@@ -58,8 +58,6 @@ public static class UpgradePrefabs
         Set(screen, "_resetDistance", 40f);
         return prefab;
     }
-
-    static void Marker(GameObject root) => Parts(root.transform.Find("upgradeMarker").GetComponent<UpgradeMarker>(), "_marker", typeof(GameObject));
 
     static List<GameObject> Rows(GameObject screen, int count, string name) => Enumerable.Range(0, count).Select(i => Child(name + i, screen.transform)).ToList();
 }
