@@ -33,7 +33,7 @@ public static class MainMenuPrefabs
         return prefab;
     }
 
-    // The quest screen: a menu button and a tab for the daily bonus, combat missions, career goals and achievements.
+    // The quest screen: a menu button and a tab for the daily bonus, combat missions, career goals and achievements, with the first two's pages.
     public static GameObject QuestScreen()
     {
         var prefab = ScreenPrefab<QuestScreen>("_controlsPanel", typeof(GameObject));
@@ -41,6 +41,8 @@ public static class MainMenuPrefabs
         Set(screen, "_menuButton", MenuButton());
         screen.tabs = new[] { "DailyBonus", "CombatMissions", "CareerGoals", "Achievements" }
             .Select(name => Parts(Child(name, prefab.transform).AddComponent<TabElement>(), "_canvasGroup", typeof(CanvasGroup), "_isActive", typeof(GameObject))).ToList();
+        QuestPrefabs.DailyRewardsPage(screen, screen.tabs[0]);
+        QuestPrefabs.QuestPage(screen.tabs[1]);
         return prefab;
     }
 

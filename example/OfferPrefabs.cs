@@ -39,6 +39,18 @@ public static class OfferPrefabs
         return item;
     }
 
+    // The offer popup: the pack's name, discount, price and timer, its buy and close buttons, the background sized by the reward grid
+    // and a hidden reward card in the grid that it copies for each reward.
+    public static GameObject PackageOfferPopup()
+    {
+        var prefab = ScreenPrefab<PackageOfferPopup>("_closeButton", typeof(Button), "_buyButton", typeof(Button), "_name", typeof(TextMeshProUGUI),
+            "_discount", typeof(TextMeshProUGUI), "_price", typeof(TextMeshProUGUI), "_timer", typeof(TextMeshProUGUI), "_background", typeof(RectTransform), "_grid", typeof(GridLayoutGroup));
+        var reward = MenuPrefabs.RewardItem<ChestRewardItem>(prefab.transform.Find("grid"));
+        reward.gameObject.SetActive(false);
+        Set(prefab.GetComponent<PackageOfferPopup>(), "_rewardItemPrefab", reward);
+        return prefab;
+    }
+
     // The quest popup fades as a whole; its count and frames take the quest's progress colour.
     public static GameObject QuestPopup()
     {

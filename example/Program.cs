@@ -52,7 +52,7 @@ public static class BootScene
             UpgradePrefabs.WeaponSelectScreenPrefab(), UpgradePrefabs.UpgradeScreenPrefab(),
             ShopPrefabs.PremiumShopScreen(),
             ChestPrefabs.RewardsPopupScreen(),
-            OfferPrefabs.OfferScreen(), OfferPrefabs.QuestPopup(), OfferPrefabs.LevelupScreen(), OfferPrefabs.ItemUnlockedScreen(), OfferPrefabs.LeaderboardRewardScreen(),
+            OfferPrefabs.OfferScreen(), OfferPrefabs.QuestPopup(), OfferPrefabs.LevelupScreen(), OfferPrefabs.ItemUnlockedScreen(), OfferPrefabs.LeaderboardRewardScreen(), OfferPrefabs.PackageOfferPopup(),
             MainMenuPrefabs.MainMenuScreen(), MainMenuPrefabs.QuestScreen(), MainMenuPrefabs.ChestPopupScreen(), MainMenuPrefabs.DesertWarsLeaderboard(), MainMenuPrefabs.BattleCratePopup()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
@@ -79,6 +79,7 @@ public static class BootScene
             "_adsManager", ads, "_photonServerInterface", photon, "_scoreboardStateHolder", scoreboard, "_hud", hud, "_cameraStack", mainCamera.GetComponent<CameraStack>(),
             "_chestAnimator", chestAnimator, "_garageCameraController", garage.GetComponent<GarageCameraController>());
         mainCamera.SetActive(true);
+        new GameObject("QuestNotificationsManager", typeof(QuestNotificationsManager));
         Add<MusicController>("MusicController", "_menuMusic", Music("MenuMusic"), "_battleMusic", new[] { Music("BattleMusic1"), Music("BattleMusic2") });
         Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", mixer);
         new GameObject("PushNotificationsDispatcher", typeof(PushNotificationsDispatcher));

@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using DesertWars;
-using LordaraLib.Localization;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using TMPro;
@@ -10,6 +10,29 @@ using UnityEngine.UI;
 
 public partial class PackageOfferPopup : MonoBehaviour
 {
+    [Inject] private PremiumShopModule _shopModule;
+    [Inject] private Gui _gui;
+    [Inject] private LordaraLib.SharedLogic.Definitions _defs;
+    [Inject] private OffersModule _offersModule;
+    [Inject] private LocalizationData _loc;
+    [Inject] private Purchaser _purchaser;
+    [Inject] private SharedTime _sharedTime;
+
+    [SerializeField] private Button _closeButton;
+    [SerializeField] private Button _buyButton;
+    [SerializeField] private TextMeshProUGUI _name;
+    [SerializeField] private TextMeshProUGUI _discount;
+    [SerializeField] private TextMeshProUGUI _price;
+    [SerializeField] private TextMeshProUGUI _timer;
+    [SerializeField] private ChestRewardItem _rewardItemPrefab;
+    [SerializeField] private RectTransform _background;
+    [SerializeField] private GridLayoutGroup _grid;
+
+    private OfferState _offer;
+    private OfferDef _offerDef;
+    private readonly List<ChestsRewardDef> _rewards = new List<ChestsRewardDef>();
+    private readonly List<ChestRewardItem> _rewardItems = new List<ChestRewardItem>();
+
     private void Awake()
     {
         ContainerHolder.Container.BuildUp(this);

@@ -4,6 +4,11 @@ using UnityEngine;
 
 public partial class QuestNotificationsManager : MonoBehaviour
 {
+    [Inject] private LordaraLib.SharedLogicClient.DesertWarsQuestsModule _questModule;
+    [Inject] private DesertWars.DefinitionsContainer _definitions;
+    [Inject] private LordaraLib.SharedLogicClient.TutorialModule _tutorialModule;
+    [Inject] private DesertWars.DesertWarsNotificationsManager _notificationsManager;
+
     private void Awake()
     {
         ContainerHolder.Container.BuildUp(this);

@@ -1,6 +1,6 @@
 using System.Linq;
+using System.Text;
 using JetBrains.Annotations;
-using LordaraLib.Localization;
 using LordaraLib.ServerClientUtils;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
@@ -14,6 +14,43 @@ namespace DesertWars
 {
     public partial class DailyRewardsItem : MonoBehaviour
     {
+        [SerializeField] private Button _claimButton;
+        [SerializeField] private TextMeshProUGUI _dayName;
+        [SerializeField] private TextMeshProUGUI _dayStatus;
+        [SerializeField] private TextMeshProUGUI _rewardName;
+        [SerializeField] private TextMeshProUGUI _rewardAmount;
+        [SerializeField] private TextMeshProUGUI _specialRewardName;
+        [SerializeField] private CanvasGroup _specialRewardContainer;
+        [SerializeField] private GameObject _claimed;
+        [SerializeField] private GameObject _rewardsContainer;
+        [SerializeField] private Image _cardRarity;
+        [SerializeField] private Image _cardFrameRarity;
+        [SerializeField] private Image _tokenImage;
+        [SerializeField] private Color _transparent;
+        [SerializeField] private ParticleSystem[] _particles;
+
+        private DesertWarsDailyRewardModule _dailyRewardModule;
+        private Definitions _definitions;
+        private SpritesDatabase _spritesDatabase;
+        private SharedTime _sharedTime;
+        private LocalizationData _localizationData;
+        private Rarity _rarity;
+        private Gui _gui;
+        private DesertWarsChestModule _chestModule;
+        private AchievementModule _achievementsModule;
+        private GameStatisticsModule _gameStatisticsModule;
+        private DailyRewardsPage _page;
+        private int _day;
+        private DailyRewardsDef _def;
+        private bool _isCurrentDay;
+        private bool _isDelorianUnlocked;
+        private ChestDef _chestDef;
+        private string _rewardId;
+        private ChestsRewardDef _rewardDef;
+        private bool _isLastDay;
+        private int _seconds;
+        private readonly StringBuilder _stringBuilder = new StringBuilder();
+
         /// <summary>
         /// The owning page is taken from the hierarchy. Claim calls it without a null check, so
         /// this item must sit under a DailyRewardsPage.
@@ -218,6 +255,7 @@ namespace DesertWars
                 // stays as UpdateItem set it.
                 if (_seconds != _sharedTime.Now.Second && _dailyRewardModule.IsInCooldown(_sharedTime.Now))
                 {
+                    _seconds = _sharedTime.Now.Second;
                     // A private builder is used here so the per-frame timer does not clobber the
                     // shared StringCache.builder.
                     _stringBuilder.Length = 0;

@@ -1,12 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
-using ConditionHandlers;
 using JetBrains.Annotations;
-using PestelLib.UI;
-using PestelLib.SharedLogic.Modules;
-using PestelLib.SharedLogicClient;
+using LordaraLib.UI;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
 using MasterAudio = DarkTonic.MasterAudio.MasterAudio;
-using PestelLib.SharedLogic;
+using LordaraLib.SharedLogic;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,6 +16,20 @@ namespace DesertWars
 {
     public partial class DailyRewardsPage : MonoBehaviour, ITabPage
     {
+        [SerializeField] private Behaviour _layout;
+        [SerializeField] private Animator _animator;
+        [SerializeField] private QuestScreen _questScreen;
+        [SerializeField] private DailyRewardsItem[] _days;
+
+        private Definitions _definitions;
+        private DesertWarsDailyRewardModule _dailyRewardsModule;
+        private ChestAnimator _chestAnimator;
+        private Gui _gui;
+        private bool _weekHasChanged;
+        private Coroutine _nextWeekAnim;
+        private bool _onRewardsPopupClosed;
+        private bool _isActive;
+
         private void Awake()
         {
             ResolveDependencies();

@@ -1,8 +1,7 @@
 using System;
-using ConditionHandlers;
-using PestelLib.SharedLogicClient;
-using PestelLib.SharedLogic.Modules;
-using PestelLib.UI;
+using LordaraLib.SharedLogicClient;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
 
@@ -10,6 +9,16 @@ namespace DesertWars
 {
     public partial class QuestPage : TabPage
     {
+        [Inject] private DesertWarsQuestsModule _questModule;
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private SharedTime _sharedTime;
+
+        [SerializeField] private QuestPageItem[] _questItems;
+        [SerializeField] private Behaviour _counters;
+        [SerializeField] private GameObject _noQuestsAvailable;
+
+        private string _questClass;
+
         public QuestPage()
         {
             // This quest class is passed to HasQuestsToReroll in Rebuild.

@@ -1,21 +1,52 @@
 using System;
+using System.Collections.Generic;
 using S;
 using DarkTonic.MasterAudio;
 using JetBrains.Annotations;
-using PestelLib.SharedLogicClient;
-using PestelLib.UI;
+using LordaraLib.SharedLogicClient;
+using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
 using MasterAudio = DarkTonic.MasterAudio.MasterAudio;
-using PestelLib.SharedLogic.Modules;
-using PestelLib.SharedLogic;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogic;
 
 namespace DesertWars
 {
     public partial class QuestPageItem : MonoBehaviour
     {
+        [Inject] private DesertWarsQuestsModule _questModule;
+        [Inject] private Definitions _definitions;
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private SharedTime _sharedTime;
+        [Inject] private SpritesDatabase _spritesDatabase;
+        [Inject] private TutorialModule _tutorialModule;
+        [Inject] private LocalE2CLevelController _levelInitializer;
+        [Inject] private Gui _gui;
+        [Inject] private CarsModule _carsModule;
+        [Inject] private WeaponsModule _weaponsModule;
+        [Inject] private AdsManager _ads;
+
+        [SerializeField] private GameObject _cooldownLocker;
+        [SerializeField] private TextMeshProUGUI _cooldownText;
+        [SerializeField] private TextMeshProUGUI _name;
+        [SerializeField] private TextMeshProUGUI _progress;
+        [SerializeField] private TextMeshProUGUI _rewardTitle;
+        [SerializeField] private TextMeshProUGUI _rewardAmount;
+        [SerializeField] private Button _getRevenueButton;
+        [SerializeField] private Button _getRevenueX2Button;
+        [SerializeField] private Button _playButton;
+        [SerializeField] private GameObject _hasRevenueMark;
+        [SerializeField] private Image _rewardIcon;
+        [SerializeField] private Image _slider;
+        [SerializeField] private Color _inProgress;
+        [SerializeField] private Color _completed;
+
+        private Dictionary<string, QuestDef> _questDefsDict => _definitions.QuestDefDict;
+        private Dictionary<string, ChestsRewardDef> _chestsRewardDefsDict => _definitions.ChestsRewardDefDict;
+
         public QuestState QuestState { get; set; }
         public QuestDef QuestDef { get; set; }
 
