@@ -48,7 +48,7 @@ namespace DesertWars
         private string _rewardId;
         private ChestsRewardDef _rewardDef;
         private bool _isLastDay;
-        private int _seconds;
+        private int _seconds = -1;
         private readonly StringBuilder _stringBuilder = new StringBuilder();
 
         /// <summary>
