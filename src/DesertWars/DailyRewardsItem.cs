@@ -1,7 +1,5 @@
 using System.Linq;
 using System.Text;
-using JetBrains.Annotations;
-using LordaraLib.ServerClientUtils;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;

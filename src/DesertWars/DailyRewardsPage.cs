@@ -1,15 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
-using JetBrains.Annotations;
 using LordaraLib.UI;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
-using MasterAudio = DarkTonic.MasterAudio.MasterAudio;
 using LordaraLib.SharedLogic;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.UI;
-using System;
 using System.Linq;
 
 namespace DesertWars

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using S;
-using DarkTonic.MasterAudio;
-using JetBrains.Annotations;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
 using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
-using MasterAudio = DarkTonic.MasterAudio.MasterAudio;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogic;
 
