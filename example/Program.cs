@@ -61,7 +61,10 @@ public static class BootScene
             new LootboxContentDescription { Color = new Color(0.8f, 0.8f, 0.8f), ColorWithAlpha = new Color(0.8f, 0.8f, 0.8f, 0.5f) },
             new LootboxContentDescription { Color = new Color(0.2f, 0.5f, 1f), ColorWithAlpha = new Color(0.2f, 0.5f, 1f, 0.5f) },
             new LootboxContentDescription { Color = new Color(0.6f, 0.3f, 0.9f), ColorWithAlpha = new Color(0.6f, 0.3f, 0.9f, 0.5f) },
-            new LootboxContentDescription { Color = new Color(1f, 0.6f, 0.1f), ColorWithAlpha = new Color(1f, 0.6f, 0.1f, 0.5f) }
+            new LootboxContentDescription { Color = new Color(1f, 0.6f, 0.1f), ColorWithAlpha = new Color(1f, 0.6f, 0.1f, 0.5f) },
+            new LootboxContentDescription { Color = new Color(0.9f, 0.2f, 0.2f), ColorWithAlpha = new Color(0.9f, 0.2f, 0.2f, 0.5f) },
+            new LootboxContentDescription { Color = new Color(1f, 0.85f, 0.2f), ColorWithAlpha = new Color(1f, 0.85f, 0.2f, 0.5f) },
+            new LootboxContentDescription { Color = new Color(0.3f, 0.9f, 0.9f), ColorWithAlpha = new Color(0.3f, 0.9f, 0.9f, 0.5f) }
         });
         var garage = new GameObject("Garage Camera", typeof(Camera), typeof(SwitchCamerasWithAnim), typeof(GarageCameraController));
         garage.GetComponent<Camera>().enabled = false;

@@ -166,6 +166,9 @@ public class QuestPageTests : SceneTest
         Assert.Equal(("Jeep", "x5", "Jeep", 1f, new Vector2(100, 100)), (Text(days[2], "rewardName"), Text(days[2], "rewardAmount"), Text(days[2], "specialRewardName"),
             Part(days[2], "specialRewardContainer").GetComponent<CanvasGroup>().alpha, ((RectTransform)Part(days[2], "tokenImage").transform).sizeDelta));
         Assert.Equal(("chest_free_name", "x1", "chest_02"), (Text(days[4], "rewardName"), Text(days[4], "rewardAmount"), Part(days[4], "tokenImage").GetComponent<Image>().sprite.name));
+        // The next week ends on a mega chest.
+        days[6].UpdateItem(6, Resolve<LordaraLib.SharedLogic.Definitions>().DailyRewardsDefs.Last());
+        Assert.Equal("chest_04", Part(days[6], "tokenImage").GetComponent<Image>().sprite.name);
     }
 
     [Fact]

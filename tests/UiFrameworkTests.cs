@@ -73,7 +73,7 @@ public class UiFrameworkTests : SceneTest
         rarity.ColorElements(2, label);
         Assert.Equal(rarity.GetRarity(2).Color, image.color);
         Assert.Equal(rarity.GetRarity(2).Color, label.color);
-        Assert.Equal("No rarity container with index 4", Assert.Throws<IndexOutOfRangeException>(() => rarity.GetRarity(4)).Message);
+        Assert.Equal("No rarity container with index 7", Assert.Throws<IndexOutOfRangeException>(() => rarity.GetRarity(7)).Message);
         Assert.Equal("FF991A", rarity.GetRarity(3).GetHexColor());
     }
 
