@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using AlteDex;
 using DesertWars;
@@ -201,13 +200,12 @@ public class CombatTests : SceneTest
         var bot = Bot();
         Bot(Team.Alpha, 1);
         for (int i = 0; i < 4; i++) Engine.Step(0.25f);
-        var log = new StringWriter();
-        var stdout = System.Console.Out;
-        System.Console.SetOut(log);
-        Object.Destroy(Object.FindObjectOfType<BotStatistics>().gameObject);
-        Engine.Step(0f);
-        System.Console.SetOut(stdout);
-        Assert.Contains("BotStatistics: {\"" + bot.name + "\":1.0}", log.ToString());
+        var log = Log(() =>
+        {
+            Object.Destroy(Object.FindObjectOfType<BotStatistics>().gameObject);
+            Engine.Step(0f);
+        });
+        Assert.Contains("BotStatistics: {\"" + bot.name + "\":1.0}", log);
     }
 
     [Fact]

@@ -1,11 +1,7 @@
-using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using DesertWars;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
 using TMPro;
 using UnityDI;
@@ -32,8 +28,7 @@ public class OfferTests : SceneTest
     }
 
     // A player past the tutorial's career goals, as the profile holds one.
-    static void PastTutorial() => ((TutorialModule.ModuleState)typeof(TutorialModule).GetProperty("State", BindingFlags.Instance | BindingFlags.NonPublic)
-        .GetValue(Resolve<TutorialModule>())).LookedAtCareerGoals = true;
+    static void PastTutorial() => TutorialState().LookedAtCareerGoals = true;
 
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();
     static string Text(Component root, string part) => root.transform.Find(part).GetComponent<TMP_Text>().text;
@@ -73,15 +68,6 @@ public class OfferTests : SceneTest
         Resolve<DesertWarsNotificationsManager>().AddNotification(new S.NotificationContainer { Type = type, ContentId = id, ContentAmount = amount, SkipScreenValidation = skip });
         Engine.Step(0f);
         return _gui.TopDialog;
-    }
-
-    static string Log(Action action)
-    {
-        var (stdout, log) = (Console.Out, new StringWriter());
-        Console.SetOut(log);
-        action();
-        Console.SetOut(stdout);
-        return log.ToString();
     }
 
     [Fact]

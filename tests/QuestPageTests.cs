@@ -1,10 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
 using TMPro;
 using UnityDI;
@@ -38,18 +35,6 @@ public class QuestPageTests : SceneTest
     static bool Sparkles(DailyRewardsItem day) => day.GetComponentInChildren<ParticleSystem>().isPlaying;
     DailyRewardsItem[] Days => _screen.GetComponentsInChildren<DailyRewardsItem>();
     QuestPageItem[] Rows => _screen.GetComponentsInChildren<QuestPageItem>();
-
-    static void Tutorial(Action<TutorialModule.ModuleState> step) => step((TutorialModule.ModuleState)typeof(TutorialModule)
-        .GetProperty("State", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Resolve<TutorialModule>()));
-
-    static string Log(Action action)
-    {
-        var (stdout, log) = (Console.Out, new StringWriter());
-        Console.SetOut(log);
-        action();
-        Console.SetOut(stdout);
-        return log.ToString();
-    }
 
     class Level : LocalE2CLevelController { public int Loads; public void LoadLevel() => Loads++; }
 
@@ -135,7 +120,7 @@ public class QuestPageTests : SceneTest
         // Before the tutorial's shotgun battle, a mission's play starts a team battle; after it, it goes where the quest is done: the chest quest lights up the menu.
         Click(Rows[2], "playButton");
         Assert.Equal((1, GameMode.TeamDeathmatch), (level.Loads, GameModePicker.GameMode));
-        Tutorial(state => state.WentToBattleWithShotgun = true);
+        TutorialState().WentToBattleWithShotgun = true;
         Click(Rows[2], "playButton");
         Assert.True(Shown(_gui.Get<MainMenuScreen>(), "highlight"));
     }
@@ -148,7 +133,7 @@ public class QuestPageTests : SceneTest
         Engine.Step(0f);
         Assert.Null(_gui.Get<QuestPopup>());
 
-        Tutorial(state => state.LookedAtCareerGoals = true);
+        TutorialState().LookedAtCareerGoals = true;
         Command.DesertWarsQuestsModule.DebugIncrementQuestById("q_kills", 1);
         Engine.Step(0f);
         Assert.Equal("2/10", Text(_gui.Get<QuestPopup>(), "count"));

@@ -1,5 +1,8 @@
+using System.IO;
+using System.Reflection;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
 using MessagePack;
 using TestPlugins.DesertWars.Protobuff;
 using UnityDI;
@@ -17,6 +20,21 @@ public abstract class SceneTest
         Engine.Reset();
         ContainerHolder.Container = new Container();
     }
+
+    // What the step writes to the log.
+    protected static string Log(System.Action step)
+    {
+        var stdout = System.Console.Out;
+        var log = new StringWriter();
+        System.Console.SetOut(log);
+        step();
+        System.Console.SetOut(stdout);
+        return log.ToString();
+    }
+
+    // The tutorial's progress, as a saved profile holds it.
+    protected static TutorialModule.ModuleState TutorialState() => (TutorialModule.ModuleState)typeof(TutorialModule)
+        .GetProperty("State", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ContainerHolder.Container.Resolve<TutorialModule>());
 
     // Built as the scene loader builds the boot scene.
     protected static T Make<T>(string name, params object[] fields) where T : Component => BootScene.Add<T>(name, fields);

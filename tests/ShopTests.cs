@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
@@ -58,16 +57,6 @@ public class ShopTests : SceneTest
 
     static double ToMidnight => (Now.Date.AddDays(1) - Now).TotalSeconds;
 
-    // What the step writes to the log.
-    static string Log(Action step)
-    {
-        var stdout = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        step();
-        Console.SetOut(stdout);
-        return log.ToString();
-    }
 
     [Fact]
     public void CatalogueIsBuiltOnceTheStoreIsReady()
