@@ -1,6 +1,5 @@
 using System.Collections;
 using DesertWars;
-using LordaraLib.Localization;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using UnityDI;
@@ -10,6 +9,15 @@ using LordaraLib.SharedLogicClient;
 
 public partial class CareerPage : MonoBehaviour, ITabPage
 {
+	[SerializeField] private GameObject _noSteps;
+	[SerializeField] private CareerStepItem _stepPrefab;
+
+	[Inject] private DesertWarsQuestsModule _questModule;
+	[Inject] private LordaraLib.SharedLogic.Definitions _definitions;
+
+	private CareerStepDef _currentStepDef;
+	private bool _isActive;
+
 	private void Awake()
 	{
 		ContainerHolder.Container.BuildUp(this);

@@ -1,6 +1,5 @@
 using System.Linq;
 using DesertWars;
-using LordaraLib.Localization;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
@@ -11,6 +10,44 @@ using LordaraLib.SharedLogicClient;
 
 public partial class CareerStepItem : MonoBehaviour
 {
+	[SerializeField] private Button _claimButton;
+	[SerializeField] private TMPro.TextMeshProUGUI _stepName;
+	[SerializeField] private TMPro.TextMeshProUGUI _moneyTitle;
+	[SerializeField] private TMPro.TextMeshProUGUI _moneyAmount;
+	[SerializeField] private TMPro.TextMeshProUGUI _cardAmount;
+	[SerializeField] private TMPro.TextMeshProUGUI _cardTitle;
+	[SerializeField] private TMPro.TextMeshProUGUI _questProgress;
+	[SerializeField] private TMPro.TextMeshProUGUI _questRewardTitle;
+	[SerializeField] private TMPro.TextMeshProUGUI _questStatus;
+	[SerializeField] private TMPro.TextMeshProUGUI _questName;
+	[SerializeField] private Image _moneyIcon;
+	[SerializeField] private Image _cardIcon;
+	[SerializeField] private Image _cardRarity;
+	[SerializeField] private Image _cardFrameRarity;
+	[SerializeField] private Image _slider;
+	[SerializeField] private GameObject _cardReward;
+	[SerializeField] private GameObject _onNewStep;
+	[SerializeField] private CanvasGroup _claimed;
+	[SerializeField] private Image _hasRevenueMark;
+	[SerializeField] private System.Collections.Generic.List<CareerStepQuestItem> _questItems;
+	[SerializeField] private ParticleSystem[] _particles;
+	[SerializeField] private int[] emissionsRates;
+	[SerializeField] private Color _currentColor;
+	[SerializeField] private Color _defaultColor;
+	[SerializeField] private Color _claimedColor;
+	[SerializeField] private Color _noColor;
+
+	private LocalizationData _loc;
+	private Definitions _definitions;
+	private DesertWarsQuestsModule _questModule;
+	private SpritesDatabase _spritesDatabase;
+	private Rarity _rarity;
+	private Gui _gui;
+	private TutorialModule _tutorialModule;
+	private LevelInitializer _levelInitializer;
+	private CareerPage _careerPage;
+	private bool _canClaimStep;
+	private bool _isCurrentStep;
 
 	/// <summary>
 	/// Resolves from the container once; a non-null _loc marks the fields as already set.

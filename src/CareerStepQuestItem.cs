@@ -1,16 +1,12 @@
 using System;
 using System.Linq;
 using DesertWars;
-using LordaraLib.Localization;
 using LordaraLib.ServerClientUtils;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
-using LordaraLibClient;
-using LordaraLibClient.UI.Popus;
 using TMPro;
-using UI.DesertWars.PopUps.PurchasePopUp;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,6 +15,40 @@ using S;
 
 public partial class CareerStepQuestItem : MonoBehaviour
 {
+    [SerializeField] private Button _claimButton;
+    [SerializeField] private TextMeshProUGUI _questName;
+    [SerializeField] private TextMeshProUGUI _questProgress;
+    [SerializeField] private TextMeshProUGUI _questRewardTitle;
+    [SerializeField] private TextMeshProUGUI _questStatus;
+    [SerializeField] private TextMeshProUGUI _questReward;
+    [SerializeField] private TextMeshProUGUI _cardAmount;
+    [SerializeField] private GameObject _cardReward;
+    [SerializeField] private GameObject _moneyReward;
+    [SerializeField] private CanvasGroup _claimed;
+    [SerializeField] private Image _slider;
+    [SerializeField] private Image _cardIcon;
+    [SerializeField] private Image _cardRarity;
+    [SerializeField] private Image _cardFrameRarity;
+    [SerializeField] private Image _hasRevenueMark;
+    [SerializeField] private Color _completed;
+    [SerializeField] private Color _defaultColor;
+    [SerializeField] private Color _claimedColor;
+    [SerializeField] private Color _inProgress;
+    [SerializeField] private Color _transparent;
+
+    private LocalizationData _loc;
+    private Definitions _definitions;
+    private DesertWarsQuestsModule _questsModule;
+    private SpritesDatabase _spritesDatabase;
+    private Rarity _rarity;
+    private Gui _gui;
+    private TutorialModule _tutorialModule;
+    private LevelInitializer _levelInitializer;
+    private CarsModule _carsModule;
+    private WeaponsModule _weaponsModule;
+    private bool _isCurrentStep;
+    private CareerStepItem _careerStep;
+
     /// <summary>
     /// Resolves services once; _loc doubles as the "already resolved" flag, so both Awake and Init
     /// can call this. Init may run before Awake on an inactive object, which is why it calls this

@@ -2,14 +2,9 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DesertWars;
-using DesertWars.Logic;
 using DG.Tweening;
-using DragonBones;
 using log4net;
-using Lordara.Util;
-using LordaraLib.Captivates;
 using LordaraLib.ChatClient;
-using LordaraLib.Serialized;
 using LordaraLib.UI;
 using LordaraLib.Utils;
 using TMPro;
@@ -17,11 +12,38 @@ using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 using UnityDI;
+using LordaraLib.ClientConfig;
+using LordaraLib.ServerClientUtils;
+using LordaraLib.SharedLogic.Modules;
 
 namespace DesertWars
 {
     public partial class ChatScreen : MonoBehaviour
     {
+        [SerializeField] private Button _closeBtn;
+        [SerializeField] private Button _tapAnywhereBtn;
+        [SerializeField] private Button _sendMessageButton;
+        [SerializeField] private RectTransform _container;
+        [SerializeField] private Text[] _messages;
+        [SerializeField] private Image _connectionStatusImage;
+        [SerializeField] private RectTransform _messageLayout;
+        [SerializeField] private ScrollRect _scroll;
+        [SerializeField] private string _premiumColor;
+        [SerializeField] private string _defaultColor;
+        [SerializeField] private ChatInputField _inputField;
+
+        [Inject] private ChatClientLidgren _chat;
+        [Inject] private LocalizationData _localizationData;
+        [Inject] private Purchaser _desertWarsPurchaser;
+        [Inject] private PlayerIdentity _playerIdentity;
+        [Inject] private Gui _gui;
+        [Inject] private Config _config;
+        [Inject] private RequestQueue _requestQueue;
+
+        private string _chatChannelName;
+        private System.Collections.Generic.List<string> _subs;
+        private bool _firstTimeInited;
+
         private static readonly ILog Log = LogManager.GetLogger(typeof (ChatScreen));
 
         private void Awake()

@@ -140,6 +140,12 @@ namespace DesertWars
             _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
         }
 
+        // SKELETON
+        public void LoadMenuCarsAndStuff()
+        {
+            throw new NotImplementedException();
+        }
+
         private void UpdateSharedLogic()
         {
             _upgradesModule.Update(_sharedTime.Now);

@@ -11,8 +11,14 @@ using UnityEngine.SceneManagement;
 
 namespace DesertWars
 {
-    public partial class LevelInitializer : MonoBehaviour
+    public partial class LevelInitializer : MonoBehaviour, LocalE2CLevelController
     {
+        [Inject] private ExperienceModule _expModule;
+        [Inject] private SharedTime _sharedTime;
+
+        private string _currentLevel;
+        private TaskQueue taskQueue;
+
         private void Awake()
         {
             ContainerHolder.Container.BuildUp(this);

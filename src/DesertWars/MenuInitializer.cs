@@ -1,6 +1,6 @@
 using DesertWars;
-using LordaraLib.DailyReward;
-using LordaraLib.DailyReward.Modules;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.SharedLogicClient;
 using LordaraLib.TaskQueueLib;
 using LordaraLib.UI;
 using UnityDI;
@@ -11,13 +11,22 @@ namespace DesertWars
 {
     public partial class MenuInitializer : MonoBehaviour
     {
+        [Inject] private TutorialModule _tutorialModule;
+        [Inject] private DesertWarsDailyRewardModule _dailyRewardModule;
+        [Inject] private SharedTime _sharedTime;
+        [Inject] private Gui _gui;
+        [Inject] private DesertWarsQuestsModule _questsModule;
+        [Inject] private AchievementModule _achievementModule;
+
+        private bool _isSwitching;
+        private TaskQueue _taskQueue;
 
         private void Awake()
         {
             ContainerHolder.Container.BuildUp(this);
         }
 
-        public void GotoMainMenu(bool showResults)
+        public void GotoMainMenu(bool showResults = false)
         {
             // Guards against a second switch starting while one queue runs; it is cleared only in
             // OnQueueComplete.

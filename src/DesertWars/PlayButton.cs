@@ -13,6 +13,22 @@ namespace DesertWars
     [RequireComponent(typeof(Button))]
     public partial class PlayButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     {
+        [SerializeField] private GameObject _normal;
+        [SerializeField] private GameObject _pressed;
+        [SerializeField] private Transform _content;
+
+        [Inject] private TutorialModule _tutorialModule;
+        [Inject] private LocalE2CLevelController _levelInitializer;
+        [Inject] private Gui _gui;
+        [Inject] private Purchaser _purchaser;
+        [Inject] private ChestSlotsModule _chestSlotsModule;
+        [Inject] private DesertWarsChestModule _chestModule;
+        [Inject] private ChestAnimator _chestAnimator;
+        [Inject] private LocalizationData _localizationData;
+
+        private Button _playButton;
+        private ButtonState _state;
+
         void Awake()
         {
             ContainerHolder.Container.BuildUp(this);

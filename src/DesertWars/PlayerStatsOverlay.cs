@@ -16,6 +16,67 @@ namespace DesertWars
 {
 	public partial class PlayerStatsOverlay : MonoBehaviour
 	{
+		[SerializeField] private Button _addMoneyButton;
+		[SerializeField] private Button _chatButton;
+		[SerializeField] private Button _profileButton;
+		[SerializeField] private Button _levelButton;
+		[SerializeField] private Button _backButton;
+		[SerializeField] private Button _ratingButton;
+		[SerializeField] private Button _settingsButton;
+		[SerializeField] private Image _shopIcon;
+		[SerializeField] private Image _myLeagueIcon;
+		[SerializeField] private Image _earnedRatingSld;
+		[SerializeField] private Image _lastRatingSld;
+		[SerializeField] private Image _lastExpSld;
+		[SerializeField] private Image _earnedExpSld;
+		[SerializeField] private Sprite _defaultShopSprite;
+		[SerializeField] private Sprite _hasFreeSprite;
+		[SerializeField] private GameObject _marker;
+		[SerializeField] private GameObject _premiumSign;
+		[SerializeField] private TMP_Text _earnedExpTxt;
+		[SerializeField] private TMP_Text _leagueName;
+		[SerializeField] private TMP_Text _earnedRatingTxt;
+		[SerializeField] private TMP_Text _ratingTxt;
+		[SerializeField] private TMP_Text _levelText;
+		[SerializeField] private TMP_Text _expTxt;
+		[SerializeField] private TMP_Text _allMoney;
+		[SerializeField] private TMP_Text _myLeagueName;
+		[SerializeField] private TMP_Text _caption;
+		[SerializeField] private DiagonalCutSlider _leagueSlider;
+		[SerializeField] private DiagonalCutSlider _coolnessSlider;
+		[SerializeField] private Color _defaultColor;
+		[SerializeField] private Color _premiumColor;
+
+		[Inject] private PlayerIdentity _playerIdentity;
+		[Inject] private PremiumModule _premiumModule;
+		[Inject] private MoneyModule _moneyModule;
+		[Inject] private ExperienceModule _experienceModule;
+		[Inject] private LocalizationData _localizationData;
+		[Inject] private CarsModule _carsModule;
+		[Inject] private Gui _gui;
+		[Inject] private UpgradesModule _upgradesModule;
+		[Inject] private DesertWarsLeaderboardModule _desertWarsLeaderboardModule;
+		[Inject] private LordaraLib.ChatClient.ChatClientLidgren _chat;
+		[Inject] private FreeStuffModule _freeStuffModule;
+		[Inject] private SharedTime _sharedTime;
+		[Inject] private LordaraLib.SharedLogicClient.TutorialModule _tutorial;
+		[Inject] private DefinitionsContainer _defs;
+		[Inject] private DesertWarsNotificationsManager _notificationsManager;
+		[Inject] private HonorPointsCalculator _honorPointsCalculator;
+		[Inject] private WeaponsModule _weaponsModule;
+		[Inject] private Purchaser _desertWarsPurchaser;
+		[Inject] private LordaraLib.ClientConfig.Config _config;
+
+		private int _expAmount;
+		private bool _hasFreeStuff;
+		private float _maxCoolness;
+		private readonly Action<string> _calculaceCoolness;
+
+		public PlayerStatsOverlay()
+		{
+			_calculaceCoolness = carId => CalculateCarCoolness();
+		}
+
 		private void Awake()
 		{
 			// Fields are injected before anything below uses them.
@@ -215,7 +276,7 @@ namespace DesertWars
 			ExperienceDef experienceDef = _defs.Defs.ExperienceDefs.Find(x => x.Level == level);
 			_notificationsManager.AddNotification(new NotificationContainer
 			{
-				Type = NotificationType.NewLevel,
+				Type = NotificationType.Levelup,
 				ContentId = experienceDef.Id,
 				ContentAmount = level
 			});

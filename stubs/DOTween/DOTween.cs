@@ -38,6 +38,9 @@ namespace DG.Tweening
 
         public static Tweener To(Func<float> getter, Action<float> setter, float endValue, float duration) =>
             new ValueTweener<float>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t);
+        // An int tween rounds each step, as DOTween does.
+        public static Tweener To(Func<int> getter, Action<int> setter, int endValue, float duration) =>
+            new ValueTweener<int>(getter, setter, endValue, duration, (a, b, t) => (int)Math.Round(a + (b - a) * t));
         public static Tweener To(Func<Vector2> getter, Action<Vector2> setter, Vector2 endValue, float duration) =>
             new ValueTweener<Vector2>(getter, setter, endValue, duration, Vector2.LerpUnclamped);
         public static Tweener To(Func<Vector3> getter, Action<Vector3> setter, Vector3 endValue, float duration) =>

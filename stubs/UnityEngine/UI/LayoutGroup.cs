@@ -27,6 +27,15 @@ namespace UnityEngine.UI
         protected abstract void SetLayout();
     }
 
+    public static class LayoutRebuilder
+    {
+        /// <summary>Lays out the layout groups under the root at once, inner ones first, as Unity's rebuild does.</summary>
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+            foreach (var group in layoutRoot.GetComponentsInChildren<LayoutGroup>().Reverse()) group.CalculateLayoutInputVertical();
+        }
+    }
+
     public class GridLayoutGroup : LayoutGroup
     {
         public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }

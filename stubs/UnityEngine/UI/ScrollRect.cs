@@ -45,6 +45,8 @@ namespace UnityEngine.UI
             }
         }
 
+        public float verticalNormalizedPosition { get => GetNormalizedPosition(1); set => SetNormalizedPosition(value, 1); }
+
         float GetNormalizedPosition(int axis)
         {
             Bounds view = ViewBounds, content = ContentBounds;

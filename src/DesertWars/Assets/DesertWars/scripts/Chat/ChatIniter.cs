@@ -1,12 +1,13 @@
 using System.Collections;
 using System.Collections.Generic;
-using PestelLib.ChatClient;
+using LordaraLib.ChatClient;
 using UnityEngine;
 
 namespace DesertWars.Assets.DesertWars.scripts.Chat
 {
     public partial class ChatIniter : MonoBehaviour
     {
+        private ChatClientUnity _chat;
 
         void Start()
         {
