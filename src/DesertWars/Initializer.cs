@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Common.Logging;
+using LordaraLib.ChatClient;
 using LordaraLib.ClientConfig;
 using LordaraLib.ServerClientUtils;
 using LordaraLib.SharedLogic.Modules;
@@ -127,6 +128,13 @@ namespace DesertWars
             container.RegisterInstance(new PremiumShopModule());
             container.RegisterInstance(LogManager.GetLogger<Initializer>());
             container.RegisterInstance(gameObject.AddComponent<LootboxProbability>());
+            // The battle levels' and the menu's loading, the top bar's league, and the chat.
+            var levelInitializer = gameObject.AddComponent<LevelInitializer>();
+            container.RegisterInstance(levelInitializer);
+            container.RegisterInstance<LocalE2CLevelController>(levelInitializer);
+            container.RegisterInstance(gameObject.AddComponent<MenuInitializer>());
+            container.RegisterInstance(new HonorPointsCalculator());
+            container.RegisterInstance(new ChatClientLidgren());
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over
             // until it is finished, and the quests' views redraw their timers.
