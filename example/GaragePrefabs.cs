@@ -52,10 +52,11 @@ public static class GaragePrefabs
         return prefab;
     }
 
-    // The garage in the menu scene: a camera preset for each car type, the equipped car's reflection on the menu camera, and the
+    // The garage in the menu scene, where the show cars stand: a camera preset for each car type, the equipped car's reflection on the menu camera, and the
     // projector shadows of the garage's and the menu's show cars, each redrawn by its own camera.
     public static void Garage(GarageCameraController camera)
     {
+        new GameObject("Garage").tag = "Garage";
         Set(camera, "_carPresets", System.Enum.GetNames(typeof(CarType)).Select((name, i) => Preset(name, i)).ToArray());
         Set(GameObject.FindWithTag("MainCamera").AddComponent<ReflectionFx>(), "_reflectionMaterial", new Material(Shader.Find("Reflection")));
         foreach (var tag in new[] { "GarageShadow", "MenuShadow" })

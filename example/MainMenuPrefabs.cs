@@ -30,6 +30,7 @@ public static class MainMenuPrefabs
         Set(screen, "_offerBanner", banners[0]);
         Set(screen, "_xmassBanner", banners[1]);
         Set(screen, "_roulette", Roulette(prefab.transform));
+        Parts(Child("PlayButton", prefab.transform).AddComponent<PlayButton>(), "_normal", typeof(GameObject), "_pressed", typeof(GameObject), "_content", typeof(RectTransform));
         return prefab;
     }
 

@@ -53,7 +53,8 @@ public static class BootScene
             ShopPrefabs.PremiumShopScreen(),
             ChestPrefabs.RewardsPopupScreen(),
             OfferPrefabs.OfferScreen(), OfferPrefabs.QuestPopup(), OfferPrefabs.LevelupScreen(), OfferPrefabs.ItemUnlockedScreen(), OfferPrefabs.LeaderboardRewardScreen(), OfferPrefabs.PackageOfferPopup(),
-            MainMenuPrefabs.MainMenuScreen(), MainMenuPrefabs.QuestScreen(), MainMenuPrefabs.ChestPopupScreen(), MainMenuPrefabs.DesertWarsLeaderboard(), MainMenuPrefabs.BattleCratePopup()
+            MainMenuPrefabs.MainMenuScreen(), MainMenuPrefabs.QuestScreen(), MainMenuPrefabs.ChestPopupScreen(), MainMenuPrefabs.DesertWarsLeaderboard(), MainMenuPrefabs.BattleCratePopup(),
+            ScreenPrefab<LoadingScreen>("_levelName", typeof(TextMeshProUGUI))
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
         var rarity = Add<Rarity>("Rarity", "_rarityContainers", new[]

@@ -155,7 +155,6 @@ public class ChestRewardTests : SceneTest
     public void TapHintPulsesAndGoToGarageClosesThePopupOnTheRewardsCar()
     {
         Boot();
-        ShowCars();
         var popup = Reveal("jeep_5");
         var pulse = new[] { 1f, 2f, 3f }.Select(time => { Engine.Step(time - Time.time); return System.Math.Round(popup.tapToOpen.color.a, 3); }).ToArray();
         Assert.Equal(new[] { 0.35, 0.55, 0.35 }, pulse);

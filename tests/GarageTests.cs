@@ -21,7 +21,6 @@ public class GarageTests : SceneTest
         BootScene.Load();
         Engine.Step(0f);
         _gui = Resolve<Gui>();
-        ShowCars();
     }
 
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();

@@ -16,13 +16,6 @@ using Command = LordaraLib.SharedLogicClient.SharedLogicCommand;
 // The game modes of the battle level, the lobby and the player's experience.
 public class LobbyTests : SceneTest
 {
-    // Stands in for LevelInitializer, which comes with the battle levels' loading.
-    class Levels : LocalE2CLevelController
-    {
-        public int Loads;
-        public void LoadLevel() => Loads++;
-    }
-
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();
 
     static void LoadBattle(GameMode mode)
@@ -125,8 +118,6 @@ public class LobbyTests : SceneTest
     [Fact]
     public void ModeButtonsLoadTheLevelHighlightAndClose()
     {
-        var levels = new Levels();
-        ContainerHolder.Container.RegisterInstance<LocalE2CLevelController>(levels);
         var lobby = Lobby();
         lobby.HighLight(GameMode.GrabPoints, true);
         lobby.HighLight(GameMode.Survival, true);
@@ -135,7 +126,7 @@ public class LobbyTests : SceneTest
 
         lobby.Survival();
         Engine.Step(0f);
-        Assert.Equal((GameMode.Survival, 1, true), (GameModePicker.GameMode, levels.Loads, lobby == null));
+        Assert.Equal((GameMode.Survival, true, true), (GameModePicker.GameMode, Resolve<Gui>().IsLoading, lobby == null));
     }
 
     [Fact]

@@ -64,12 +64,6 @@ public class MainMenuTests : SceneTest
         return _gui.Get<ChestPopupScreen>();
     }
 
-    class Level : LocalE2CLevelController
-    {
-        public int Loads;
-        public void LoadLevel() => Loads++;
-    }
-
     [Fact]
     public void BootOpensTheMainMenu()
     {
@@ -217,15 +211,13 @@ public class MainMenuTests : SceneTest
     [Fact]
     public void QuestTabsSwitchAndPlayLoadsTheLevel()
     {
-        var level = new Level();
-        ContainerHolder.Container.RegisterInstance<LocalE2CLevelController>(level);
         Boot(false);
         var quests = _gui.Get<QuestScreen>();
         Press(quests, 3);
         Assert.Equal(new[] { 0f, 0f, 0f, 1f }, TabsAlpha(quests));
         Assert.True(MenuButton(quests, 3).GetComponent<MenuButton>().IsActive);
         quests.Play();
-        Assert.Equal(1, level.Loads);
+        Assert.True(_gui.IsLoading);
     }
 
     [Fact]

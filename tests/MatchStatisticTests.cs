@@ -73,17 +73,16 @@ public class MatchStatisticTests : SceneTest
         menu.onClick.Invoke();
         Assert.IsType<GenericMessageBoxScreen>(Gui.TopDialog);
         Gui.GoBack();
+        screen.transform.Find("continueButton").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal((false, true), (screen.gameObject.activeSelf, hud.gameObject.activeSelf));
+        Assert.Same(hud, Gui.TopScreen);
 
         var mode = GameModePicker.GameModeController;
         mode.OnPlayerRespawn();
         mode.OnLeaveBatte("Death");
-        // An ended match leaves at once, with no dialog.
+        // An ended match leaves for the menu at once, with no dialog.
         menu.onClick.Invoke();
-        Assert.Null(Gui.TopDialog);
-
-        screen.transform.Find("continueButton").GetComponent<Button>().onClick.Invoke();
-        Assert.Equal((false, true), (screen.gameObject.activeSelf, hud.gameObject.activeSelf));
-        Assert.Same(hud, Gui.TopScreen);
+        Assert.Equal((null, true), (Gui.TopDialog, Gui.IsLoading));
     }
 
     [Fact]

@@ -36,8 +36,6 @@ public class QuestPageTests : SceneTest
     DailyRewardsItem[] Days => _screen.GetComponentsInChildren<DailyRewardsItem>();
     QuestPageItem[] Rows => _screen.GetComponentsInChildren<QuestPageItem>();
 
-    class Level : LocalE2CLevelController { public int Loads; public void LoadLevel() => Loads++; }
-
     [Fact]
     public void CombatMissionsListTheRegularQuestsAndAreRebuiltWhenTheListChanges()
     {
@@ -101,8 +99,6 @@ public class QuestPageTests : SceneTest
     [Fact]
     public void QuestRowClaimsItsRewardDoublesItThroughAnAdAndGoesToTheQuest()
     {
-        var level = new Level();
-        ContainerHolder.Container.RegisterInstance<LocalE2CLevelController>(level);
         Boot();
         var money = Resolve<MoneyModule>();
         Command.DesertWarsQuestsModule.DebugIncrementQuestById("q_kills", 10);
@@ -118,10 +114,11 @@ public class QuestPageTests : SceneTest
         Assert.Contains("VideoWatched: QuestScreen, DoubleReward, q_victory", GameStatistics.Events);
 
         // Before the tutorial's shotgun battle, a mission's play starts a team battle; after it, it goes where the quest is done: the chest quest lights up the menu.
-        Click(Rows[2], "playButton");
-        Assert.Equal((1, GameMode.TeamDeathmatch), (level.Loads, GameModePicker.GameMode));
+        var chestQuest = Rows[2];
+        Click(chestQuest, "playButton");
+        Assert.Equal((true, GameMode.TeamDeathmatch), (_gui.IsLoading, GameModePicker.GameMode));
         TutorialState().WentToBattleWithShotgun = true;
-        Click(Rows[2], "playButton");
+        Click(chestQuest, "playButton");
         Assert.True(Shown(_gui.Get<MainMenuScreen>(), "highlight"));
     }
 

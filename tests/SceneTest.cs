@@ -41,28 +41,17 @@ public abstract class SceneTest
 
     protected static void Set(object target, string field, object value) => BootScene.Set(target, field, value);
 
-    // The boot scene, then the battle level over it, in a room of the offline Photon stand-in, the local player on Alpha.
+    // The boot scene, then the battle level loaded over it as Play loads it, in a room of the offline Photon stand-in, the local
+    // player on Alpha.
     protected static void EnterBattle()
     {
         BootScene.Load();
         Engine.Step(0f);
-        BattleScene.Load();
+        ContainerHolder.Container.Resolve<LevelInitializer>().LoadLevel(BattleScene.Name);
+        Engine.Step(0f);
         PhotonNetwork.ConnectToMaster("localhost", 5055, "YOUR_PHOTON_APP_ID", "1.0");
         PhotonNetwork.CreateRoom(null, new RoomOptions(), null);
         PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
-    }
-
-    // The menu's show cars as its loader places them: the garage's and the equipped one, of the active car.
-    protected static void ShowCars()
-    {
-        var cars = ContainerHolder.Container.Resolve<CarsModule>();
-        foreach (var garage in new[] { true, false })
-        {
-            var car = Object.Instantiate(Resources.Load<GameObject>("Car")).GetComponent<BodyChanger>();
-            if (garage) SetupCarScreen.GarageCar = car; else SetupCarScreen.CurrentCar = car;
-            car.GetComponent<CarScript>().ApplyCarState(cars.ActiveCarClone);
-            car.ApplyCarState(cars.ActiveCarClone);
-        }
     }
 
     // A car the network spawns from the "Car" prefab with its instantiation data: the car state, team, spawn point, bot flag

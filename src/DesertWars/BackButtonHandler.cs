@@ -22,9 +22,9 @@ namespace DesertWars
             });
         }
 
-        // Left for P17, where MenuInitializer builds: ContainerHolder.Container.Resolve<MenuInitializer>().GotoMainMenu().
         public static void ExitToMainMenuNow()
         {
+            ContainerHolder.Container.Resolve<MenuInitializer>().GotoMainMenu();
         }
     }
 }

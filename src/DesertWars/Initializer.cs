@@ -31,6 +31,7 @@ namespace DesertWars
         private SharedTime _sharedTime;
         private UpgradesModule _upgradesModule;
         private DesertWarsQuestsModule _questsModule;
+        private CarsModule _carsModule;
 
         public static Initializer Instance { get; private set; }
 
@@ -57,7 +58,7 @@ namespace DesertWars
             var profile = Load<UserProfile>("UserProfile");
             var money = new MoneyModule(defs, profile.Money);
             var weapons = new WeaponsModule(defs, profile.Weapons, money);
-            var cars = new CarsModule(defs, profile.Cars, money, weapons);
+            var cars = _carsModule = new CarsModule(defs, profile.Cars, money, weapons);
             _upgradesModule = new UpgradesModule(defs, profile.Upgrades, _sharedTime, money, cars, weapons);
             container.RegisterInstance(money);
             container.RegisterInstance(weapons);
@@ -111,6 +112,12 @@ namespace DesertWars
             container.RegisterInstance(new NamesHolderRegistry());
             container.RegisterInstance(new SpawnPointsRegistry());
             container.RegisterInstance(new AbilitiesSettings());
+            // The battle levels' and the menu's loading; the menu opens before the results collector starts, so it finds the
+            // battle the last run left.
+            var levelInitializer = gameObject.AddComponent<LevelInitializer>();
+            container.RegisterInstance(levelInitializer);
+            container.RegisterInstance<LocalE2CLevelController>(levelInitializer);
+            container.RegisterInstance(gameObject.AddComponent<MenuInitializer>());
             // The battle's HUD with its target frame, the main camera, the device's storage, the results a battle collects, and
             // the cars' target choice spread over frames.
             container.RegisterInstance(_hud);
@@ -128,11 +135,7 @@ namespace DesertWars
             container.RegisterInstance(new PremiumShopModule());
             container.RegisterInstance(LogManager.GetLogger<Initializer>());
             container.RegisterInstance(gameObject.AddComponent<LootboxProbability>());
-            // The battle levels' and the menu's loading, the top bar's league, and the chat.
-            var levelInitializer = gameObject.AddComponent<LevelInitializer>();
-            container.RegisterInstance(levelInitializer);
-            container.RegisterInstance<LocalE2CLevelController>(levelInitializer);
-            container.RegisterInstance(gameObject.AddComponent<MenuInitializer>());
+            // The top bar's league and the chat.
             container.RegisterInstance(new HonorPointsCalculator());
             container.RegisterInstance(new ChatClientLidgren());
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
@@ -142,16 +145,18 @@ namespace DesertWars
             Debug.Log("Initializer: services registered");
         }
 
-        // The menu opens over the boot scene.
-        private void Start()
-        {
-            _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
-        }
-
-        // SKELETON
+        // The menu's show cars, of the active car, in the garage: the garage's and the one behind the menu.
         public void LoadMenuCarsAndStuff()
         {
-            throw new NotImplementedException();
+            var state = _carsModule.ActiveCarClone;
+            var garage = GameObject.FindWithTag("Garage").transform;
+            SetupCarScreen.GarageCar = Instantiate(Resources.Load<GameObject>("Car"), garage).GetComponent<BodyChanger>();
+            SetupCarScreen.CurrentCar = Instantiate(Resources.Load<GameObject>("Car"), garage).GetComponent<BodyChanger>();
+            foreach (var car in new[] { SetupCarScreen.GarageCar, SetupCarScreen.CurrentCar })
+            {
+                car.GetComponent<CarScript>().ApplyCarState(state);
+                car.ApplyCarState(state);
+            }
         }
 
         private void UpdateSharedLogic()

@@ -21,6 +21,14 @@ namespace DesertWars
         private bool _isSwitching;
         private TaskQueue _taskQueue;
 
+        // The boot opens the menu as a return from a battle does: the main menu under the player's top bar, then the show cars.
+        private void Start()
+        {
+            _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
+            //TEMP-PSO _gui.Show<PlayerStatsOverlay>(GuiScreenType.Default);
+            Initializer.Instance.LoadMenuCarsAndStuff();
+        }
+
         private void Awake()
         {
             ContainerHolder.Container.BuildUp(this);

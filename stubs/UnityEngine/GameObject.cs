@@ -10,6 +10,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool dontDestroyOnLoad;
+        // The scene the object was made in; a child goes with its root.
+        internal readonly string sceneName = SceneManagement.SceneManager.Loading ?? SceneManagement.SceneManager.GetActiveScene().name;
         internal bool constructed = true;
         bool _activeSelf = true;
         Transform _transform;

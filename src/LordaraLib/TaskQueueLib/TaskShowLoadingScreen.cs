@@ -1,10 +1,25 @@
+using DesertWars;
+using LordaraLib.UI;
+using UnityDI;
+
 namespace LordaraLib.TaskQueueLib
 {
-    // SKELETON
+    // Shows the loading screen over the others, naming what loads, and completes at once.
     public class TaskShowLoadingScreen : Task
     {
-        public TaskShowLoadingScreen(string levelName) { }
+        [Inject] private Gui _gui;
+        private readonly string _levelName;
 
-        public override void Run() => throw new System.NotImplementedException();
+        public TaskShowLoadingScreen(string levelName)
+        {
+            _levelName = levelName;
+        }
+
+        public override void Run()
+        {
+            ContainerHolder.Container.BuildUp(this);
+            _gui.Show<LoadingScreen>(GuiScreenType.Overlay).SetLevel(_levelName);
+            OnComplete(this);
+        }
     }
 }

@@ -1,10 +1,13 @@
+using UnityEngine.SceneManagement;
+
 namespace LordaraLib.TaskQueueLib
 {
-    // SKELETON
+    // Unloads the battle level, the active scene, and completes when it is gone; the boot scene becomes active again.
     public class TaskUnloadGameScene : Task
     {
-        public TaskUnloadGameScene() { }
-
-        public override void Run() => throw new System.NotImplementedException();
+        public override void Run()
+        {
+            SceneManager.UnloadSceneAsync(SceneManager.GetActiveScene().name).completed += unloaded => OnComplete(this);
+        }
     }
 }
