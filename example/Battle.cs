@@ -334,4 +334,45 @@ public static class BattlePrefabs
     {
         return Enumerable.Range(0, count).Select(i => Child(name + i, parent)).Select(go => go.GetComponent<T>() ?? go.AddComponent<T>()).ToArray();
     }
+
+    // The results after a battle: the four stars, the reward rows with their premium twins, the car and weapon, the match's counts,
+    // the king chest's counter, slider, pulses and button, the three premium stars, the experience bar, and the premium and plain
+    // halves, faded and masked by the premium state.
+    public static GameObject ResultsScreen()
+    {
+        var prefab = ScreenPrefab<ResultsScreen>("_victoryStar", typeof(GameObject), "_fragsStar", typeof(GameObject), "_pickupsStar", typeof(GameObject),
+            "_mvpStar", typeof(GameObject), "_crate", typeof(GameObject), "_premiumDefaultCrateGo", typeof(GameObject), "_premiumCrateGo", typeof(GameObject),
+            "_premiumIngameGo", typeof(GameObject), "_premiumRealGo", typeof(GameObject), "_ingameRewardGo", typeof(GameObject), "_premiumChestMoneyGo", typeof(GameObject),
+            "_premiumAdsCrateGo", typeof(GameObject), "_chestMoneyGo", typeof(GameObject), "_isCubeMode", typeof(GameObject), "_victory", typeof(GameObject),
+            "_defeat", typeof(GameObject), "_pickups", typeof(GameObject), "_mvp", typeof(GameObject), "_cooldownBlocker", typeof(GameObject),
+            "_getPremiumButton", typeof(GameObject), "_maskUnderline", typeof(GameObject), "_maskUnderline_forPremBlock", typeof(GameObject),
+            "_kingChestButton", typeof(Button), "_receiveButton", typeof(Button), "_receiveWithPremiumButton", typeof(Button), "_carName", typeof(TextMeshProUGUI),
+            "_weaponName", typeof(TextMeshProUGUI), "_upgrade", typeof(TextMeshProUGUI), "_upgradeText", typeof(TextMeshProUGUI), "_deaths", typeof(TextMeshProUGUI),
+            "_kills", typeof(TextMeshProUGUI), "_barrels", typeof(TextMeshProUGUI), "_ingame", typeof(TextMeshProUGUI), "_ingamePremium", typeof(TextMeshProUGUI),
+            "_realPremium", typeof(TextMeshProUGUI), "_chestMoney", typeof(TextMeshProUGUI), "_chestMoneyPremium", typeof(TextMeshProUGUI),
+            "_victoryCount", typeof(TextMeshProUGUI), "_adsBtnText", typeof(TextMeshProUGUI), "_premiumAdsBtnText", typeof(TextMeshProUGUI),
+            "_expTxt", typeof(TextMeshProUGUI), "_earnedExpTxt", typeof(TextMeshProUGUI), "_cooldownText", typeof(TextMeshProUGUI),
+            "_kingChestCounter", typeof(TextMeshProUGUI), "_icon", typeof(Image), "_kingChestIcon", typeof(Image), "_lastExpSld", typeof(Image),
+            "_earnedExpSld", typeof(Image), "_premiumGroup", typeof(CanvasGroup), "_noPremiumGroup", typeof(CanvasGroup), "_maskBG", typeof(Image),
+            "_maskBG_forPremBlock", typeof(Image), "_maskPremium", typeof(Image), "_maskPremium_forPremBlock", typeof(Image), "_kingChestSlider", typeof(Slider));
+        var screen = prefab.GetComponent<ResultsScreen>();
+        var premiumStars = Many<Image>(prefab.transform, "PremiumStar", 3);
+        Set(screen, "_premiumStars", premiumStars);
+        Set(screen, "_premiumStarsTweens", premiumStars.Select(Pulse).ToArray());
+        Set(screen, "_kingStarTween", Pulse(prefab.transform.Find("kingChestCounter")));
+        Set(screen, "_kingChestTween", Pulse(prefab.transform.Find("kingChestIcon")));
+        Set(screen, "_kingChestActiveColor", new Color(1f, 0.85f, 0.2f));
+        Set(screen, "_transparentCanvasGroupAlpha", 0.3f);
+        return prefab;
+    }
+
+    // A one-shot pulse of the part's picture and a glow behind it, off until the screen plays it.
+    static TweenAnimation Pulse(Component part)
+    {
+        var pulse = Parts(part.gameObject.AddComponent<TweenAnimation>(), "_target", typeof(RectTransform), "_effect", typeof(RectTransform));
+        Set(pulse, "_duration", 0.2f);
+        Set(pulse, "_backDuration", 0.15f);
+        pulse.enabled = false;
+        return pulse;
+    }
 }

@@ -48,6 +48,7 @@ public static class BootScene
             LobbyScreenPrefab(),
             BattlePrefabs.RespawnScreenPrefab(),
             BattlePrefabs.MatchStatisticScreenPrefab(),
+            BattlePrefabs.ResultsScreen(),
             GaragePrefabs.SetupCarScreenPrefab(), GaragePrefabs.CarSelectScreenPrefab(),
             UpgradePrefabs.WeaponSelectScreenPrefab(), UpgradePrefabs.UpgradeScreenPrefab(),
             ShopPrefabs.PremiumShopScreen(),
