@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
 using System.Globalization;
 using DarkTonic.MasterAudio;
 using DG.Tweening;
@@ -10,7 +9,6 @@ using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
-using Toggle = UnityEngine.UI.Toggle;
 
 namespace DesertWars
 {
