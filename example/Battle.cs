@@ -1,4 +1,4 @@
-// The battle's objects as the scene files and prefabs hold them: the HUD on the boot's canvas, the respawn and match statistics screens' prefabs,
+// The battle's objects as the scene files and prefabs hold them: the HUD on the boot's canvas, the respawn, match statistics and results screens' prefabs,
 // the car prefab with its parts and widgets, and the car and weapon models (blank placeholders with the dummies the code finds).
 using System.Linq;
 using AlteDex;
