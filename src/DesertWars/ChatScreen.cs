@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using DesertWars;
 using DG.Tweening;
 using log4net;
 using LordaraLib.ChatClient;
 using LordaraLib.UI;
-using LordaraLib.Utils;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;

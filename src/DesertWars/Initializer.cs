@@ -128,13 +128,14 @@ namespace DesertWars
             container.RegisterInstance(new PremiumShopModule());
             container.RegisterInstance(LogManager.GetLogger<Initializer>());
             container.RegisterInstance(gameObject.AddComponent<LootboxProbability>());
-            // The battle levels' and the menu's loading, the top bar's league, and the chat.
+            // The battle levels' and the menu's loading, the top bar's league, and the chat's client, whose component
+            // raises its events each frame.
             var levelInitializer = gameObject.AddComponent<LevelInitializer>();
             container.RegisterInstance(levelInitializer);
             container.RegisterInstance<LocalE2CLevelController>(levelInitializer);
             container.RegisterInstance(gameObject.AddComponent<MenuInitializer>());
             container.RegisterInstance(new HonorPointsCalculator());
-            container.RegisterInstance(new ChatClientLidgren());
+            container.RegisterInstance(gameObject.AddComponent<ChatClientUnity>().Client);
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over
             // until it is finished, and the quests' views redraw their timers.

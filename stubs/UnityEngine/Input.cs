@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Input: a keyboard, mouse and axes that the host feeds with SetKey, SetMousePosition and SetAxis,
-// and the input manager's buttons on their keys.
+// Stand-in for UnityEngine.Input: a keyboard, mouse, axes and touches that the host feeds with SetKey, SetMousePosition,
+// SetAxis and SetTouchCount, and the input manager's buttons on their keys.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -13,7 +13,7 @@ namespace UnityEngine
         static readonly Dictionary<string, KeyCode[]> Buttons = new Dictionary<string, KeyCode[]> { ["Fire2"] = new[] { KeyCode.LeftAlt, KeyCode.Mouse1 } };
 
         public static Vector3 mousePosition { get; private set; }
-        public static int touchCount => 0;
+        public static int touchCount { get; private set; }
         public static bool anyKey => Held.Count > 0;
         public static bool anyKeyDown => Held.Any(k => !Before.Contains(k));
 
@@ -35,6 +35,8 @@ namespace UnityEngine
 
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
         public static void SetAxis(string axisName, float value) => Axes[axisName] = value;
+        /// <summary>The host puts fingers on the screen (0 by default).</summary>
+        public static void SetTouchCount(int count) => touchCount = count;
 
         internal static void EndFrame()
         {
@@ -48,6 +50,7 @@ namespace UnityEngine
             Before.Clear();
             Axes.Clear();
             mousePosition = Vector3.zero;
+            touchCount = 0;
         }
     }
 

@@ -3,7 +3,8 @@ using UnityEngine;
 
 namespace LordaraLib.ChatClient
 {
-    // SKELETON (P17 chat lane fills it)
+    // The chat client as a scene's component: it holds a ChatClientLidgren, is ready (Inited) once started, relays the
+    // client's events and raises them each frame.
     public class ChatClientUnity : MonoBehaviour
     {
         public bool Inited { get; private set; }
@@ -14,8 +15,35 @@ namespace LordaraLib.ChatClient
         public event Action<string> OnJoinChannel = channel => { };
         public event Action<string> OnLeaveChannel = channel => { };
 
-        public void Init(string name, string ip, int port) => throw new NotImplementedException();
-        public void Connect(string channel, Guid playerId) => throw new NotImplementedException();
-        public void SendChatMessage(string message, Action<string> callback) => throw new NotImplementedException();
+        public ChatClientLidgren Client { get; } = new ChatClientLidgren();
+
+        private void Awake()
+        {
+            Client.OnConnected += () => OnConnected();
+            Client.OnDisconnected += () => OnDisconnected();
+            Client.OnReceiveMessage += (from, message) => OnReceiveMessage(from, message);
+            Client.OnJoinChannel += channel => OnJoinChannel(channel);
+            Client.OnLeaveChannel += channel => OnLeaveChannel(channel);
+        }
+
+        private void Start()
+        {
+            Inited = true;
+            OnInit();
+        }
+
+        private void Update()
+        {
+            Client.Update();
+        }
+
+        private void OnDestroy()
+        {
+            Client.Disconnect();
+        }
+
+        public void Init(string name, string ip, int port) => Client.Init(name, ip, port);
+        public void Connect(string channel, Guid playerId) => Client.Connect(channel, playerId);
+        public void SendChatMessage(string message, Action<string> callback) => Client.SendChatMessage(message, callback);
     }
 }

@@ -3,9 +3,9 @@ using UnityEngine.UI;
 
 namespace LordaraLib.ChatClient
 {
-    // SKELETON (P17 chat lane fills it)
+    // The chat's input field, with the on-screen keyboard open for it; a device without one (this one) leaves it null.
     public class ChatInputField : InputField
     {
-        public TouchScreenKeyboard Keyboard => null;
+        public TouchScreenKeyboard Keyboard { get; set; }
     }
 }
