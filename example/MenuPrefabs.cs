@@ -68,4 +68,34 @@ public static class MenuPrefabs
         image.sprite = Resources.Load<Sprite>(sprite);
         return image;
     }
+
+    // The chat: a tap-anywhere button behind the panel (400 x 600 from its lower left corner, slid in from the left) with the close
+    // and send buttons, the connection's light, the input field, and the scroll view of ten message rows, each a Text under its
+    // own row; a premium sender's name is gold, another's white.
+    public static GameObject ChatScreen()
+    {
+        var prefab = ScreenPrefab<ChatScreen>("_tapAnywhereBtn", typeof(Button), "_container", typeof(RectTransform));
+        var screen = prefab.GetComponent<ChatScreen>();
+        var panel = (RectTransform)prefab.transform.Find("container");
+        panel.anchorMin = panel.anchorMax = panel.pivot = Vector2.zero;
+        panel.sizeDelta = new Vector2(400, 600);
+        T Part<T>(string field, Transform parent) where T : Component
+        {
+            var part = Child(field.TrimStart('_'), parent).AddComponent<T>();
+            Set(screen, field, part);
+            return part;
+        }
+        Part<Button>("_closeBtn", panel);
+        Part<Button>("_sendMessageButton", panel);
+        Part<Image>("_connectionStatusImage", panel);
+        Part<LordaraLib.ChatClient.ChatInputField>("_inputField", panel);
+        var scroll = Part<ScrollRect>("_scroll", panel);
+        ((RectTransform)scroll.transform).sizeDelta = new Vector2(400, 500);
+        scroll.content = Part<RectTransform>("_messageLayout", scroll.transform);
+        scroll.content.sizeDelta = new Vector2(400, 600);
+        Set(screen, "_messages", Enumerable.Range(0, 10).Select(row => Child("Text", Child("Row" + row, scroll.content).transform).AddComponent<Text>()).ToArray());
+        Set(screen, "_premiumColor", "FFD700");
+        Set(screen, "_defaultColor", "FFFFFF");
+        return prefab;
+    }
 }

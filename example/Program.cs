@@ -46,6 +46,7 @@ public static class BootScene
             ScreenPrefab<ChangeNameScreen>("_name", typeof(InputField)),
             ScreenPrefab<DeleteDataConfirmationScreen>(),
             LobbyScreenPrefab(),
+            MenuPrefabs.ChatScreen(),
             BattlePrefabs.RespawnScreenPrefab(),
             BattlePrefabs.MatchStatisticScreenPrefab(),
             GaragePrefabs.SetupCarScreenPrefab(), GaragePrefabs.CarSelectScreenPrefab(),
@@ -377,6 +378,8 @@ public static class Program
         bool quit = false;
         Application.quitting += () => quit = true;
         BootScene.Load();
+        // The chat server, on this machine, at the config's port.
+        using var chatServer = new ChatServer(UnityDI.ContainerHolder.Container.Resolve<LordaraLib.ClientConfig.Config>().ChatPort);
         Debug.Log("Scene loaded: " + SceneManager.GetActiveScene().name + ", " + Object.FindObjectsOfType<MonoBehaviour>().Length + " scripts running");
         for (int frame = 1; frame <= 120 && !quit; frame++)
         {
