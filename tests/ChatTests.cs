@@ -87,6 +87,26 @@ public class ChatTests : SceneTest
     }
 
     [Fact]
+    public void AnotherPlayersLineIsWhiteAndAFingerOnTheScreenKeepsTheScroll()
+    {
+        using var server = Boot();
+        var chat = Show();
+        Until(() => Connected);
+        Engine.Step(0.3f);
+        var scroll = Part<ScrollRect>(chat, "scroll");
+        scroll.verticalNormalizedPosition = 1;
+        Input.SetTouchCount(1);
+        var ann = new ChatClientLidgren();
+        ann.OnJoinChannel += channel => ann.SendChatMessage("gg", result => { });
+        ann.Init("Ann", "localhost", Resolve<Config>().ChatPort);
+        ann.Connect("MetalMadness_Main_English", Guid.NewGuid());
+        var line = Part<RectTransform>(chat, "scroll/messageLayout/Row0/Text").GetComponent<Text>();
+        Until(() => { ann.Update(); return line.text != ""; });
+        Engine.Step(0.2f);
+        Assert.Equal(("<color=#FFFFFF><b>Ann</b>:</color> gg", 1f), (line.text, scroll.verticalNormalizedPosition));
+    }
+
+    [Fact]
     public void StripHtmlRemovesTagsAndAClosedPanelLeavesTheChannel()
     {
         Assert.Equal(("acd", "a < b"), (ChatScreen.StripHTML("a<b>c</b>d"), ChatScreen.StripHTML("a < b")));
