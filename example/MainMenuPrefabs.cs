@@ -1,5 +1,5 @@
 // The main menu's screens as their prefabs hold them: the menu with its chest slots, roulette and banners, the quest
-// screen's tabs, the chest popup, the leaderboard and the battle crate popup.
+// screen's tabs, the chest popup, the leaderboard, the battle crate popup and the top bar.
 using System.Linq;
 using DesertWars;
 using LordaraLib.UI;
@@ -95,5 +95,37 @@ public static class MainMenuPrefabs
         Set(roulette, "baseSpeed", 1000f);
         Set(roulette, "chestRarities", names);
         return roulette;
+    }
+
+    // The top bar: its buttons, the shop icon with its two sprites, the league icon, the rating and experience bars, the chat marker and
+    // premium sign, its texts, the league and coolness sliders, and the name's colours.
+    public static GameObject PlayerStatsOverlay()
+    {
+        var prefab = ScreenPrefab<PlayerStatsOverlay>("_addMoneyButton", typeof(Button), "_chatButton", typeof(Button), "_profileButton", typeof(Button),
+            "_levelButton", typeof(Button), "_backButton", typeof(Button), "_ratingButton", typeof(Button), "_settingsButton", typeof(Button), "_shopIcon", typeof(Image),
+            "_myLeagueIcon", typeof(Image), "_earnedRatingSld", typeof(Image), "_lastRatingSld", typeof(Image), "_lastExpSld", typeof(Image), "_earnedExpSld", typeof(Image),
+            "_marker", typeof(GameObject), "_premiumSign", typeof(GameObject), "_earnedExpTxt", typeof(TextMeshProUGUI), "_leagueName", typeof(TextMeshProUGUI),
+            "_earnedRatingTxt", typeof(TextMeshProUGUI), "_ratingTxt", typeof(TextMeshProUGUI), "_levelText", typeof(TextMeshProUGUI), "_expTxt", typeof(TextMeshProUGUI),
+            "_allMoney", typeof(TextMeshProUGUI), "_myLeagueName", typeof(TextMeshProUGUI), "_caption", typeof(TextMeshProUGUI));
+        var bar = prefab.GetComponent<PlayerStatsOverlay>();
+        Set(bar, "_defaultShopSprite", Resources.Load<Sprite>("icon_shop"));
+        Set(bar, "_hasFreeSprite", Resources.Load<Sprite>("icon_shop_free"));
+        Set(bar, "_leagueSlider", DiagonalCutSlider("LeagueSlider", prefab.transform));
+        Set(bar, "_coolnessSlider", DiagonalCutSlider("CoolnessSlider", prefab.transform));
+        Set(bar, "_defaultColor", Color.white);
+        Set(bar, "_premiumColor", new Color(1f, 0.8f, 0f));
+        return prefab;
+    }
+
+    // A slider cut on the diagonal: its points, a 200-wide bar, and its fill, from the bar's left edge, behind a 10-wide corner.
+    static DiagonalCutSlider DiagonalCutSlider(string name, Transform parent)
+    {
+        var slider = Parts(Child(name, parent).AddComponent<DiagonalCutSlider>(), "_points", typeof(TextMeshProUGUI), "_parentFill", typeof(RectTransform),
+            "_corner", typeof(Image), "_fill", typeof(RectTransform));
+        ((RectTransform)slider.transform.Find("parentFill")).sizeDelta = new Vector2(200, 20);
+        slider.transform.Find("corner").GetComponent<Image>().rectTransform.sizeDelta = new Vector2(10, 20);
+        var fill = (RectTransform)slider.transform.Find("fill");
+        fill.anchorMin = fill.anchorMax = fill.pivot = new Vector2(0, 0.5f);
+        return slider;
     }
 }

@@ -53,6 +53,7 @@ public static class BootScene
             ShopPrefabs.PremiumShopScreen(),
             ChestPrefabs.RewardsPopupScreen(),
             OfferPrefabs.OfferScreen(), OfferPrefabs.QuestPopup(), OfferPrefabs.LevelupScreen(), OfferPrefabs.ItemUnlockedScreen(), OfferPrefabs.LeaderboardRewardScreen(), OfferPrefabs.PackageOfferPopup(),
+            MainMenuPrefabs.PlayerStatsOverlay(),
             MainMenuPrefabs.MainMenuScreen(), MainMenuPrefabs.QuestScreen(), MainMenuPrefabs.ChestPopupScreen(), MainMenuPrefabs.DesertWarsLeaderboard(), MainMenuPrefabs.BattleCratePopup()
         });
         var hud = BattlePrefabs.Hud(canvas.transform);

@@ -133,7 +133,7 @@ namespace DesertWars
             container.RegisterInstance(levelInitializer);
             container.RegisterInstance<LocalE2CLevelController>(levelInitializer);
             container.RegisterInstance(gameObject.AddComponent<MenuInitializer>());
-            container.RegisterInstance(new HonorPointsCalculator());
+            container.RegisterInstance(new HonorPointsCalculator(leaderboard, localization, container.Resolve<SpritesDatabase>()));
             container.RegisterInstance(new ChatClientLidgren());
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over

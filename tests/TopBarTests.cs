@@ -1,0 +1,162 @@
+using System;
+using System.Reflection;
+using DarkTonic.MasterAudio;
+using DesertWars;
+using LordaraLib.ChatClient;
+using LordaraLib.ClientConfig;
+using LordaraLib.SharedLogic.Modules;
+using LordaraLib.UI;
+using TMPro;
+using UnityDI;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+using Command = LordaraLib.SharedLogicClient.SharedLogicCommand;
+
+// The top bar over the menu: money, level, league, coolness, name, premium, shop icon, its buttons and the chat marker.
+public class TopBarTests : SceneTest
+{
+    Gui _gui;
+    PlayerStatsOverlay _bar;
+
+    // The boot's new player, with the bar shown as the menu shows it.
+    void Boot()
+    {
+        BootScene.Load();
+        Engine.Step(0f);
+        _gui = Resolve<Gui>();
+        _bar = _gui.Show<PlayerStatsOverlay>(GuiScreenType.Default);
+    }
+
+    static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();
+    GameObject Part(string part) => _bar.transform.Find(part).gameObject;
+    string Text(string part) => Part(part).GetComponent<TMP_Text>().text;
+    float Fill(string part) => Part(part).GetComponent<Image>().fillAmount;
+    string Sprite(string part) => Part(part).GetComponent<Image>().sprite.name;
+    void Click(string part) => Part(part).GetComponent<Button>().onClick.Invoke();
+    static string Box<T>(string part) where T : Component => Resolve<Gui>().Get<T>().transform.Find(part).GetComponent<TMP_Text>().text;
+
+    [Fact]
+    public void WiringWithCurrencyLevelAndExperience()
+    {
+        Boot();
+        var money = Resolve<MoneyModule>();
+        money.AddChestCoins(5);
+        var all = Part("allMoney").GetComponent<TMP_Text>();
+        Assert.Equal("<sprite name=money_chest> 5   <sprite name=money_soft><sprite name=add_small> 1000   <sprite name=money_hard><sprite name=add_small> 20", all.text);
+        Resolve<ExperienceModule>().AddBattleExp(false, 30);
+        Assert.Equal(("1", "/50", "30", 0.6f, 0.6f), (Text("levelText"), Text("expTxt"), Text("earnedExpTxt"), Fill("lastExpSld"), Fill("earnedExpSld")));
+
+        UnityEngine.Object.Destroy(_bar.gameObject);
+        Engine.Step(0f);
+        money.AddIngame(100);
+        Assert.Contains("> 1000 ", all.text);
+    }
+
+    [Fact]
+    public void GainedExperienceAndLevelUpNotification()
+    {
+        Boot();
+        Resolve<MoneyModule>().AddTokens("Buggy", 15);
+        Command.UpgradesModule.BuyUpgrade("Buggy_1");
+        Command.UpgradesModule.SpeedUpUpgrade();
+        Engine.Step(0f);
+        // The 20 gained count up from 0 after 2 s, over 1 s, eased out; the last bar follows at the end.
+        Assert.Equal(("0", 0f, 0f), (Text("earnedExpTxt"), Fill("earnedExpSld"), Fill("lastExpSld")));
+        Engine.Step(2.5f);
+        Assert.Equal((0.3f, 0f), (Fill("earnedExpSld"), Fill("lastExpSld")));
+        Engine.Step(1f);
+        Assert.Equal(("20", 0.4f, 0.4f), (Text("earnedExpTxt"), Fill("earnedExpSld"), Fill("lastExpSld")));
+
+        Resolve<ExperienceModule>().AddBattleExp(true, 40);
+        Engine.Step(0f);
+        var notice = Resolve<NotificationModule>().GetNotification();
+        Assert.Equal((NotificationType.Levelup, "level_2", 2), (notice.Type, notice.ContentId, notice.ContentAmount));
+    }
+
+    [Fact]
+    public void LeagueCoolnessNameAndPremium()
+    {
+        Boot();
+        Assert.Equal(("league_bronze_name", "league_bronze_name", "league_bronze", "0", "/100", "0 100"),
+            (Text("leagueName"), Text("myLeagueName"), Sprite("myLeagueIcon"), Text("earnedRatingTxt"), Text("ratingTxt"), Text("LeagueSlider/points")));
+        Resolve<DesertWarsLeaderboardModule>().AddHonorPoints(150);
+        Assert.Equal(("league_silver", "150", "/300", 0.5f, 0.5f, "150 300"),
+            (Sprite("myLeagueIcon"), Text("earnedRatingTxt"), Text("ratingTxt"), Fill("earnedRatingSld"), Fill("lastRatingSld"), Text("LeagueSlider/points")));
+        // The Buggy's 1000 hit points and its first Vulcan's 30 damage, of the best 1800 and 280.
+        Resolve<CarsModule>().SetActiveCar("Buggy");
+        Assert.Equal("1030 2080", Text("CoolnessSlider/points"));
+
+        Resolve<PlayerIdentity>().SetPlayerName("Bob");
+        var purchaser = Resolve<Purchaser>();
+        purchaser.Subscription = new SubscriptionInfo("premium_week", DateTime.UtcNow.AddDays(1));
+        Resolve<PremiumModule>().OnBuyPremium.Invoke();
+        var caption = Part("caption").GetComponent<TMP_Text>();
+        Assert.Equal(("Bob", new Color(1f, 0.8f, 0f), true), (caption.text, caption.color, Part("premiumSign").activeSelf));
+        // A lapsed subscription shows within 2 s.
+        purchaser.Subscription = null;
+        Engine.Step(2f);
+        Assert.Equal((Color.white, false), (caption.color, Part("premiumSign").activeSelf));
+    }
+
+    [Fact]
+    public void FreeStuffIconAndBackOrSettingsButton()
+    {
+        Boot();
+        Engine.Step(0f);
+        Assert.Equal("icon_shop_free", Sprite("shopIcon"));
+        var state = (FreeStuffModule.ModuleState)typeof(FreeStuffModule).GetProperty("State", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Resolve<FreeStuffModule>());
+        foreach (FreeStuffModule.CooldownTypes type in Enum.GetValues(typeof(FreeStuffModule.CooldownTypes))) state.DailyClaims[type] = state.AdsClaims[type] = Resolve<SharedTime>().Now;
+        Engine.Step(0f);
+        Assert.Equal("icon_shop", Sprite("shopIcon"));
+        // The soft money's ad opens again after an hour.
+        Time.fixedDeltaTime = 60f;
+        Engine.Step(3600f);
+        Assert.Equal("icon_shop_free", Sprite("shopIcon"));
+
+        _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
+        Assert.Equal((false, true), (Part("backButton").activeSelf, Part("settingsButton").activeSelf));
+        _gui.Show<QuestScreen>();
+        Assert.Equal((true, false), (Part("backButton").activeSelf, Part("settingsButton").activeSelf));
+    }
+
+    [Fact]
+    public void NavigationLevelHintAndChatMarker()
+    {
+        Boot();
+        _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
+        _gui.Show<QuestScreen>();
+        Click("backButton");
+        Assert.Equal((false, true), (_gui.Get<QuestScreen>().gameObject.activeSelf, Part("settingsButton").activeSelf));
+        _bar.BackButton();
+        Assert.Equal(("Exit", "ExitFromGameConfirm", "Yes"), (Box<GenericMessageBoxScreen>("caption"), Box<GenericMessageBoxScreen>("description"), Box<GenericMessageBoxScreen>("buttonALabel")));
+        var quit = false;
+        Application.quitting += () => quit = true;
+        _gui.Get<GenericMessageBoxScreen>().transform.Find("buttonA").GetComponent<Button>().onClick.Invoke();
+        Assert.True(quit);
+
+        Click("settingsButton");
+        Assert.Equal(_gui.Get<SettingsScreen>(), _gui.TopScreen);
+        Click("addMoneyButton");
+        Assert.Equal((_gui.Get<PremiumShopScreen>(), "TopPlusButton"), (_gui.TopScreen, PremiumShopScreen.CameFrom));
+        Click("ratingButton");
+        Assert.Equal("Offline mode", Box<MessageBoxScreen>("caption"));
+        Resolve<Config>().UseLocalState = false;
+        Click("ratingButton");
+        Assert.Equal(_gui.Get<DesertWarsLeaderboard>(), _gui.TopScreen);
+        Assert.Contains("PREMIUM: False 00:00:00", Log(() => Click("levelButton")));
+        Assert.Equal(("Level", "levelup_hint", "common_ok"), (Box<GenericMessageBoxScreen>("caption"), Box<GenericMessageBoxScreen>("description"), Box<GenericMessageBoxScreen>("buttonALabel")));
+        Assert.Contains("UiClick", MasterAudio.Played);
+
+        // A chat line marks the chat unread; so does the bar's return.
+        Part("marker").SetActive(false);
+        var receive = (Action<string, string>)typeof(ChatClientLidgren).GetField("OnReceiveMessage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Resolve<ChatClientLidgren>());
+        receive("Bob", "hi");
+        Assert.True(Part("marker").activeSelf);
+        Part("marker").SetActive(false);
+        _gui.Hide<PlayerStatsOverlay>(false);
+        _gui.Show<PlayerStatsOverlay>(GuiScreenType.Default);
+        Assert.True(Part("marker").activeSelf);
+    }
+}
