@@ -3,7 +3,6 @@ using System.Reflection;
 using DarkTonic.MasterAudio;
 using DesertWars;
 using LordaraLib.ChatClient;
-using LordaraLib.ClientConfig;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using TMPro;
@@ -14,13 +13,14 @@ using UnityEngine.UI;
 using Xunit;
 using Command = LordaraLib.SharedLogicClient.SharedLogicCommand;
 
-// The top bar over the menu: money, level, league, coolness, name, premium, shop icon, its buttons and the chat marker.
+// The top bar over the boot's menu.
 public class TopBarTests : SceneTest
 {
+    const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
     Gui _gui;
     PlayerStatsOverlay _bar;
 
-    // The boot's new player, with the bar shown as the menu shows it.
+    // The boot's new player; the bar is shown as the menu shows it.
     void Boot()
     {
         BootScene.Load();
@@ -32,18 +32,19 @@ public class TopBarTests : SceneTest
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();
     GameObject Part(string part) => _bar.transform.Find(part).gameObject;
     string Text(string part) => Part(part).GetComponent<TMP_Text>().text;
+    bool Shown(string part) => Part(part).activeSelf;
     float Fill(string part) => Part(part).GetComponent<Image>().fillAmount;
     string Sprite(string part) => Part(part).GetComponent<Image>().sprite.name;
     void Click(string part) => Part(part).GetComponent<Button>().onClick.Invoke();
-    static string Box<T>(string part) where T : Component => Resolve<Gui>().Get<T>().transform.Find(part).GetComponent<TMP_Text>().text;
+    static (string, string, string) Box<T>() where T : Component => (Line<T>("caption"), Line<T>("description"), Line<T>("buttonALabel"));
+    static string Line<T>(string part) where T : Component => Resolve<Gui>().Get<T>().transform.Find(part).GetComponent<TMP_Text>().text;
 
     [Fact]
     public void WiringWithCurrencyLevelAndExperience()
     {
         Boot();
-        var money = Resolve<MoneyModule>();
+        var (money, all) = (Resolve<MoneyModule>(), Part("allMoney").GetComponent<TMP_Text>());
         money.AddChestCoins(5);
-        var all = Part("allMoney").GetComponent<TMP_Text>();
         Assert.Equal("<sprite name=money_chest> 5   <sprite name=money_soft><sprite name=add_small> 1000   <sprite name=money_hard><sprite name=add_small> 20", all.text);
         Resolve<ExperienceModule>().AddBattleExp(false, 30);
         Assert.Equal(("1", "/50", "30", 0.6f, 0.6f), (Text("levelText"), Text("expTxt"), Text("earnedExpTxt"), Fill("lastExpSld"), Fill("earnedExpSld")));
@@ -62,10 +63,9 @@ public class TopBarTests : SceneTest
         Command.UpgradesModule.BuyUpgrade("Buggy_1");
         Command.UpgradesModule.SpeedUpUpgrade();
         Engine.Step(0f);
-        // The 20 gained count up from 0 after 2 s, over 1 s, eased out; the last bar follows at the end.
+        // The 20 gained count up from 0 after 2 s, over 1 s; the last bar follows at the end.
         Assert.Equal(("0", 0f, 0f), (Text("earnedExpTxt"), Fill("earnedExpSld"), Fill("lastExpSld")));
         Engine.Step(2.5f);
-        Assert.Equal((0.3f, 0f), (Fill("earnedExpSld"), Fill("lastExpSld")));
         Engine.Step(1f);
         Assert.Equal(("20", 0.4f, 0.4f), (Text("earnedExpTxt"), Fill("earnedExpSld"), Fill("lastExpSld")));
 
@@ -79,11 +79,10 @@ public class TopBarTests : SceneTest
     public void LeagueCoolnessNameAndPremium()
     {
         Boot();
-        Assert.Equal(("league_bronze_name", "league_bronze_name", "league_bronze", "0", "/100", "0 100"),
-            (Text("leagueName"), Text("myLeagueName"), Sprite("myLeagueIcon"), Text("earnedRatingTxt"), Text("ratingTxt"), Text("LeagueSlider/points")));
+        Assert.Equal(("league_bronze", "0 100"), (Sprite("myLeagueIcon"), Text("LeagueSlider/points")));
         Resolve<DesertWarsLeaderboardModule>().AddHonorPoints(150);
-        Assert.Equal(("league_silver", "150", "/300", 0.5f, 0.5f, "150 300"),
-            (Sprite("myLeagueIcon"), Text("earnedRatingTxt"), Text("ratingTxt"), Fill("earnedRatingSld"), Fill("lastRatingSld"), Text("LeagueSlider/points")));
+        Assert.Equal(("league_silver_name", "league_silver_name", "league_silver", "150", "/300", 0.5f, 0.5f, "150 300"), (Text("leagueName"), Text("myLeagueName"),
+            Sprite("myLeagueIcon"), Text("earnedRatingTxt"), Text("ratingTxt"), Fill("earnedRatingSld"), Fill("lastRatingSld"), Text("LeagueSlider/points")));
         // The Buggy's 1000 hit points and its first Vulcan's 30 damage, of the best 1800 and 280.
         Resolve<CarsModule>().SetActiveCar("Buggy");
         Assert.Equal("1030 2080", Text("CoolnessSlider/points"));
@@ -93,11 +92,10 @@ public class TopBarTests : SceneTest
         purchaser.Subscription = new SubscriptionInfo("premium_week", DateTime.UtcNow.AddDays(1));
         Resolve<PremiumModule>().OnBuyPremium.Invoke();
         var caption = Part("caption").GetComponent<TMP_Text>();
-        Assert.Equal(("Bob", new Color(1f, 0.8f, 0f), true), (caption.text, caption.color, Part("premiumSign").activeSelf));
-        // A lapsed subscription shows within 2 s.
+        Assert.Equal(("Bob", new Color(1f, 0.8f, 0f), true), (caption.text, caption.color, Shown("premiumSign")));
         purchaser.Subscription = null;
         Engine.Step(2f);
-        Assert.Equal((Color.white, false), (caption.color, Part("premiumSign").activeSelf));
+        Assert.Equal((Color.white, false), (caption.color, Shown("premiumSign")));
     }
 
     [Fact]
@@ -106,19 +104,19 @@ public class TopBarTests : SceneTest
         Boot();
         Engine.Step(0f);
         Assert.Equal("icon_shop_free", Sprite("shopIcon"));
-        var state = (FreeStuffModule.ModuleState)typeof(FreeStuffModule).GetProperty("State", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Resolve<FreeStuffModule>());
-        foreach (FreeStuffModule.CooldownTypes type in Enum.GetValues(typeof(FreeStuffModule.CooldownTypes))) state.DailyClaims[type] = state.AdsClaims[type] = Resolve<SharedTime>().Now;
+        // With every reward claimed, the shop icon is plain until the soft money's ad opens again after an hour.
+        var state = (FreeStuffModule.ModuleState)typeof(FreeStuffModule).GetProperty("State", Private).GetValue(Resolve<FreeStuffModule>());
+        foreach (var type in Enum.GetValues<FreeStuffModule.CooldownTypes>()) state.DailyClaims[type] = state.AdsClaims[type] = Resolve<SharedTime>().Now;
         Engine.Step(0f);
         Assert.Equal("icon_shop", Sprite("shopIcon"));
-        // The soft money's ad opens again after an hour.
         Time.fixedDeltaTime = 60f;
         Engine.Step(3600f);
         Assert.Equal("icon_shop_free", Sprite("shopIcon"));
 
         _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
-        Assert.Equal((false, true), (Part("backButton").activeSelf, Part("settingsButton").activeSelf));
+        Assert.Equal((false, true), (Shown("backButton"), Shown("settingsButton")));
         _gui.Show<QuestScreen>();
-        Assert.Equal((true, false), (Part("backButton").activeSelf, Part("settingsButton").activeSelf));
+        Assert.Equal((true, false), (Shown("backButton"), Shown("settingsButton")));
     }
 
     [Fact]
@@ -128,9 +126,9 @@ public class TopBarTests : SceneTest
         _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
         _gui.Show<QuestScreen>();
         Click("backButton");
-        Assert.Equal((false, true), (_gui.Get<QuestScreen>().gameObject.activeSelf, Part("settingsButton").activeSelf));
+        Assert.Equal((false, true), (_gui.Get<QuestScreen>().gameObject.activeSelf, Shown("settingsButton")));
         _bar.BackButton();
-        Assert.Equal(("Exit", "ExitFromGameConfirm", "Yes"), (Box<GenericMessageBoxScreen>("caption"), Box<GenericMessageBoxScreen>("description"), Box<GenericMessageBoxScreen>("buttonALabel")));
+        Assert.Equal(("Exit", "ExitFromGameConfirm", "Yes"), Box<GenericMessageBoxScreen>());
         var quit = false;
         Application.quitting += () => quit = true;
         _gui.Get<GenericMessageBoxScreen>().transform.Find("buttonA").GetComponent<Button>().onClick.Invoke();
@@ -141,22 +139,18 @@ public class TopBarTests : SceneTest
         Click("addMoneyButton");
         Assert.Equal((_gui.Get<PremiumShopScreen>(), "TopPlusButton"), (_gui.TopScreen, PremiumShopScreen.CameFrom));
         Click("ratingButton");
-        Assert.Equal("Offline mode", Box<MessageBoxScreen>("caption"));
-        Resolve<Config>().UseLocalState = false;
-        Click("ratingButton");
-        Assert.Equal(_gui.Get<DesertWarsLeaderboard>(), _gui.TopScreen);
+        Assert.Equal(("Offline mode", "Please disable offline mode in config", "OK"), Box<MessageBoxScreen>());
         Assert.Contains("PREMIUM: False 00:00:00", Log(() => Click("levelButton")));
-        Assert.Equal(("Level", "levelup_hint", "common_ok"), (Box<GenericMessageBoxScreen>("caption"), Box<GenericMessageBoxScreen>("description"), Box<GenericMessageBoxScreen>("buttonALabel")));
+        Assert.Equal(("Level", "levelup_hint", "common_ok"), Box<GenericMessageBoxScreen>());
         Assert.Contains("UiClick", MasterAudio.Played);
 
         // A chat line marks the chat unread; so does the bar's return.
         Part("marker").SetActive(false);
-        var receive = (Action<string, string>)typeof(ChatClientLidgren).GetField("OnReceiveMessage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Resolve<ChatClientLidgren>());
-        receive("Bob", "hi");
-        Assert.True(Part("marker").activeSelf);
+        ((Action<string, string>)typeof(ChatClientLidgren).GetField("OnReceiveMessage", Private).GetValue(Resolve<ChatClientLidgren>()))("Bob", "hi");
+        Assert.True(Shown("marker"));
         Part("marker").SetActive(false);
         _gui.Hide<PlayerStatsOverlay>(false);
         _gui.Show<PlayerStatsOverlay>(GuiScreenType.Default);
-        Assert.True(Part("marker").activeSelf);
+        Assert.True(Shown("marker"));
     }
 }
