@@ -136,7 +136,7 @@ namespace DesertWars
             container.RegisterInstance(LogManager.GetLogger<Initializer>());
             container.RegisterInstance(gameObject.AddComponent<LootboxProbability>());
             // The top bar's league and the chat's client, whose component raises its events each frame.
-            container.RegisterInstance(new HonorPointsCalculator());
+            container.RegisterInstance(new HonorPointsCalculator(leaderboard, localization, container.Resolve<SpritesDatabase>()));
             container.RegisterInstance(gameObject.AddComponent<ChatClientUnity>().Client);
             purchaser.Initialize(Load<List<Purchaser.Product>>("Products"));
             // The shared logic's timers are checked once a second, so an upgrade whose time is up reads as over

@@ -25,7 +25,7 @@ namespace DesertWars
         private void Start()
         {
             _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
-            //TEMP-PSO _gui.Show<PlayerStatsOverlay>(GuiScreenType.Default);
+            _gui.Show<PlayerStatsOverlay>(GuiScreenType.Default);
             Initializer.Instance.LoadMenuCarsAndStuff();
         }
 

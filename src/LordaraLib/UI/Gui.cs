@@ -38,9 +38,10 @@ namespace LordaraLib.UI
         public Component TopOverlay => Top(type => true);
         public bool AnyVisibleDialog => TopDialog != null;
 
+        // A screen shown as Default (the player's top bar) stays under the others and is never the top one.
         private Component Top(Func<GuiScreenType, bool> kind)
         {
-            return _shown.LastOrDefault(pair => pair.Key != null && pair.Key.gameObject.activeSelf && kind(pair.Value)).Key;
+            return _shown.LastOrDefault(pair => pair.Key != null && pair.Key.gameObject.activeSelf && pair.Value != GuiScreenType.Default && kind(pair.Value)).Key;
         }
 
         public T Get<T>() where T : Component
@@ -51,7 +52,7 @@ namespace LordaraLib.UI
 
         public T Show<T>() where T : Component
         {
-            return Show<T>(GuiScreenType.Default);
+            return Show<T>(GuiScreenType.Main);
         }
 
         // animate: a popup with a PopUpBackgroundAnim fades in through it.
