@@ -20,13 +20,13 @@ public class TopBarTests : SceneTest
     Gui _gui;
     PlayerStatsOverlay _bar;
 
-    // The boot's new player; the bar is shown as the menu shows it.
+    // The boot's new player, with the bar the menu shows.
     void Boot()
     {
         BootScene.Load();
         Engine.Step(0f);
         _gui = Resolve<Gui>();
-        _bar = _gui.Show<PlayerStatsOverlay>(GuiScreenType.Default);
+        _bar = _gui.Get<PlayerStatsOverlay>();
     }
 
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();
@@ -123,7 +123,6 @@ public class TopBarTests : SceneTest
     public void NavigationLevelHintAndChatMarker()
     {
         Boot();
-        _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
         _gui.Show<QuestScreen>();
         Click("backButton");
         Assert.Equal((false, true), (_gui.Get<QuestScreen>().gameObject.activeSelf, Shown("settingsButton")));
@@ -144,9 +143,13 @@ public class TopBarTests : SceneTest
         Assert.Equal(("Level", "levelup_hint", "common_ok"), Box<GenericMessageBoxScreen>());
         Assert.Contains("UiClick", MasterAudio.Played);
 
-        // A chat line marks the chat unread; so does the bar's return.
-        Part("marker").SetActive(false);
-        ((Action<string, string>)typeof(ChatClientLidgren).GetField("OnReceiveMessage", Private).GetValue(Resolve<ChatClientLidgren>()))("Bob", "hi");
+        // The open chat reads its lines; a line to a closed chat marks it unread; so does the bar's return.
+        Click("chatButton");
+        var line = (Action<string, string>)typeof(ChatClientLidgren).GetField("OnReceiveMessage", Private).GetValue(Resolve<ChatClientLidgren>());
+        line("Bob", "hi");
+        Assert.Equal((false, _gui.Get<ChatScreen>()), (Shown("marker"), _gui.TopOverlay));
+        _gui.Hide<ChatScreen>();
+        line("Bob", "hi");
         Assert.True(Shown("marker"));
         Part("marker").SetActive(false);
         _gui.Hide<PlayerStatsOverlay>(false);
