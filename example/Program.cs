@@ -343,14 +343,6 @@ public static class BattleScene
         BootScene.Set(trigger.gameObject.AddComponent<BlockForcefieldOnLeave>(), "forceFieldCollider", field);
     }
 
-    // The level loads over the boot scene and becomes the active one, as the game's level loading has it.
-    public static void Load()
-    {
-        SceneManager.LoadScene(Name, LoadSceneMode.Additive);
-        Engine.Step(0f);
-        SceneManager.SetActiveScene(SceneManager.GetSceneByName(Name));
-    }
-
     static void SpawnPoint(Team team, Vector3 position, Quaternion rotation)
     {
         var point = new GameObject(team + "Spawn").AddComponent<SpawnPoint>();
