@@ -1,13 +1,8 @@
-using DarkTonic.MasterAudio;
 using System;
-using DesertWars;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogicClient;
 using LordaraLib.TaskQueueLib;
-using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace DesertWars
 {

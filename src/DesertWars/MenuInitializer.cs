@@ -1,4 +1,3 @@
-using DesertWars;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.TaskQueueLib;
