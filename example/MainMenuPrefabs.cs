@@ -34,7 +34,7 @@ public static class MainMenuPrefabs
         return prefab;
     }
 
-    // The quest screen: a menu button and a tab for the daily bonus, combat missions, career goals and achievements, with the first two's pages.
+    // The quest screen: a menu button and a tab for the daily bonus, combat missions, career goals and achievements, with the first three's pages.
     public static GameObject QuestScreen()
     {
         var prefab = ScreenPrefab<QuestScreen>("_controlsPanel", typeof(GameObject));
@@ -44,6 +44,7 @@ public static class MainMenuPrefabs
             .Select(name => Parts(Child(name, prefab.transform).AddComponent<TabElement>(), "_canvasGroup", typeof(CanvasGroup), "_isActive", typeof(GameObject))).ToList();
         QuestPrefabs.DailyRewardsPage(screen, screen.tabs[0]);
         QuestPrefabs.QuestPage(screen.tabs[1]);
+        QuestPrefabs.CareerPage(screen.tabs[2]);
         return prefab;
     }
 

@@ -1,4 +1,4 @@
-// The quest screen's pages, as its prefab holds them: the daily bonus's seven days and the combat missions' rows.
+// The quest screen's pages, as its prefab holds them: the daily bonus's seven days, the combat missions' rows and the career's step.
 using System.Linq;
 using DesertWars;
 using TMPro;
@@ -46,6 +46,50 @@ public static class QuestPrefabs
             "_rewardIcon", typeof(Image), "_slider", typeof(Image));
         Set(row, "_inProgress", Color.yellow);
         Set(row, "_completed", Color.green);
+        return row;
+    }
+
+    // The career goals page, on its tab's canvas group: the no-steps sign and the current step.
+    public static void CareerPage(TabElement tab)
+    {
+        var page = Parts(Page(tab).AddComponent<CareerPage>(), "_noSteps", typeof(GameObject));
+        Set(page, "_stepPrefab", Step(page.transform));
+    }
+
+    // The step: its name, the money reward's title, amount and icon, the card reward's block, picture in its rarity's frame, amount
+    // and title, the quests' progress bar and status, the claim button, the claimed and new-step marks, the reward mark, three quest
+    // rows and the particles of a reward ready to claim.
+    static CareerStepItem Step(Transform page)
+    {
+        var text = typeof(TextMeshProUGUI);
+        var step = Parts(Child("Step", page).AddComponent<CareerStepItem>(), "_claimButton", typeof(Button), "_stepName", text, "_moneyTitle", text, "_moneyAmount", text,
+            "_cardAmount", text, "_cardTitle", text, "_questProgress", text, "_questRewardTitle", text, "_questStatus", text, "_questName", text, "_moneyIcon", typeof(Image),
+            "_cardIcon", typeof(Image), "_cardRarity", typeof(Image), "_cardFrameRarity", typeof(Image), "_slider", typeof(Image), "_cardReward", typeof(GameObject),
+            "_onNewStep", typeof(GameObject), "_claimed", typeof(CanvasGroup), "_hasRevenueMark", typeof(Image));
+        Set(step, "_questItems", Enumerable.Range(1, 3).Select(row => StepQuest(step.transform)).ToList());
+        Set(step, "_particles", new[] { Child("Sparks", step.transform).AddComponent<ParticleSystem>(), Child("Glow", step.transform).AddComponent<ParticleSystem>() });
+        Set(step, "emissionsRates", new[] { 10, 20 });
+        Set(step, "_currentColor", Color.yellow);
+        Set(step, "_defaultColor", Color.white);
+        Set(step, "_claimedColor", Color.gray);
+        Set(step, "_noColor", Color.red);
+        return step;
+    }
+
+    // A step's quest row: its name, progress bar and status, the reward's title, name, amount and picture in its rarity's frame, the
+    // claim button, the claimed mark and the reward mark.
+    static CareerStepQuestItem StepQuest(Transform step)
+    {
+        var text = typeof(TextMeshProUGUI);
+        var row = Parts(Child("Quest", step).AddComponent<CareerStepQuestItem>(), "_claimButton", typeof(Button), "_questName", text, "_questProgress", text,
+            "_questRewardTitle", text, "_questStatus", text, "_questReward", text, "_cardAmount", text, "_cardReward", typeof(GameObject), "_moneyReward", typeof(GameObject),
+            "_claimed", typeof(CanvasGroup), "_slider", typeof(Image), "_cardIcon", typeof(Image), "_cardRarity", typeof(Image), "_cardFrameRarity", typeof(Image),
+            "_hasRevenueMark", typeof(Image));
+        Set(row, "_completed", Color.green);
+        Set(row, "_defaultColor", Color.white);
+        Set(row, "_claimedColor", Color.gray);
+        Set(row, "_inProgress", Color.yellow);
+        Set(row, "_transparent", Color.clear);
         return row;
     }
 

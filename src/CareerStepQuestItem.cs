@@ -109,7 +109,7 @@ public partial class CareerStepQuestItem : MonoBehaviour
 
         _cardReward.SetActive(true);
         _moneyReward.SetActive(false);
-        _claimed.SetActive(false);
+        _claimed.alpha = 0f;
         _claimButton.SetActive(false);
         // StringCache.builder is one shared buffer. Every use resets Length to 0 first, or text
         // from an earlier SetText would be appended to.
