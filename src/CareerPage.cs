@@ -1,10 +1,8 @@
 using System.Collections;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.UI;
 using LordaraLib.SharedLogicClient;
 
 public partial class CareerPage : MonoBehaviour, ITabPage

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using DesertWars;
-using LordaraLib.ServerClientUtils;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
