@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.TaskQueueLib;
@@ -37,14 +36,14 @@ public class ResultsScreenTests : SceneTest
         return Resolve<Gui>().Get<ResultsScreen>();
     }
 
-    // Five finished matches, as a saved profile holds them: the forced ad plays.
+    // The third finished match: the forced ad plays.
     [Fact]
     public void InitialStateAndForcedAd()
     {
         var screen = Show(GameMode.GrabPoints, () =>
         {
-            var stats = typeof(GameStatisticsModule).GetProperty("State", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Resolve<GameStatisticsModule>());
-            ((GameStatisticsModule.ModuleState)stats).TotalMatches = 5;
+            Register(new BattleResult());
+            Register(new BattleResult());
             Advertisement.ReadyPlacements.Add("video");
         });
         Assert.Equal((screen, true, true, true), (Resolve<Gui>().TopDialog, Advertisement.isShowing, Shown(screen, "isCubeMode"), Shown(screen, "pickups")));

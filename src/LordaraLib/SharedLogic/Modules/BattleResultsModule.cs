@@ -6,7 +6,8 @@ namespace LordaraLib.SharedLogic.Modules
 {
     // Registers battle results: the revenue of the player's league (premium doubles the soft money and chest coins
     // and adds the premium money), its experience, king chest stars, honor points, and a premium chest at every third
-    // victory of a premium player. The result registered last is kept for the results screen until cleaned.
+    // victory of a premium player. The result registered last is kept for the results screen until cleaned; it counts as a
+    // finished match.
     public class BattleResultsModule : SharedLogicModule<BattleResultsModule.ModuleState>
     {
         private const int PremiumFactor = 2;
@@ -27,14 +28,16 @@ namespace LordaraLib.SharedLogic.Modules
         private readonly KingChestModule _kingChest;
         private readonly DesertWarsLeaderboardModule _leaderboard;
         private readonly ExperienceModule _experience;
+        private readonly GameStatisticsModule _statistics;
 
         public BattleResultsModule(Definitions defs, ModuleState state, MoneyModule money, KingChestModule kingChest, DesertWarsLeaderboardModule leaderboard,
-            ExperienceModule experience) : base(defs, state)
+            ExperienceModule experience, GameStatisticsModule statistics) : base(defs, state)
         {
             _money = money;
             _kingChest = kingChest;
             _leaderboard = leaderboard;
             _experience = experience;
+            _statistics = statistics;
         }
 
         public BattleResult Results => State.Results;
@@ -64,6 +67,7 @@ namespace LordaraLib.SharedLogic.Modules
             State.Results = result;
             State.RevenueId = _leaderboard.League.RevenueId;
             State.IsPremium = isPremium;
+            _statistics.AddFinishedGame();
             Register(result, isPremium);
         }
 

@@ -33,6 +33,11 @@ namespace LordaraLib.SharedLogic.Modules
             return State.StartedMatches;
         }
 
+        public void AddFinishedGame()
+        {
+            State.TotalMatches++;
+        }
+
         public void AddStartedGames()
         {
             State.StartedMatches++;
