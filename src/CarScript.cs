@@ -223,11 +223,11 @@ public partial class CarScript : Photon.PunBehaviour
         _nicknameHolder.Init(this);
     }
 
-    public void SpawnCar(CarState carState, Team team, int spawnPointIndex, bool isBot)
+    public void SpawnCar(CarState carState, Team team, int spawnPointIndex = 0, bool spawnRespawnTime = false)
     {
         _spawnPointIndex = spawnPointIndex;
         Team = team;
-        _isBot = isBot;
+        _isBot = spawnRespawnTime;
         if (_isBot)
         {
             name = "BOT_" + photonView.viewID;

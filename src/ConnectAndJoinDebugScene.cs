@@ -6,6 +6,12 @@ using UnityEngine;
 
 public partial class ConnectAndJoinDebugScene : Photon.PunBehaviour
 {
+	public bool AutoConnect;
+	public bool ConnectInUpdate;
+	// Set once this client is in its room.
+	public bool started;
+	[UnityDI.Inject] private LocalizationData _localizationData;
+
 	/// <summary>
 	/// Both flags start true so the first Update after load makes exactly one connection attempt.
 	/// </summary>

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DesertWars;
-using DesertWars.Configuration;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using TestPlugins.DesertWars.Protobuff;
@@ -15,6 +14,30 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
 {
+	public enum State { None, Connecting, RoomJoining, RoomCreating, RoomCreated, RoomJoined, Fail }
+
+	public bool AutoConnect;
+	// The room the matchmaker picked, and whether this client makes it.
+	public string RoomId;
+	public bool IsHost;
+	public State PunState;
+	// Debug switches: rooms made without a skirmish, or with one that never ends.
+	public bool NoSkirmish;
+	public bool LongSkirmish;
+	private bool ConnectInUpdate;
+	private int Version;
+	private int[] _targetScores;
+	private int[] _skirmishDurations;
+	private int[] _matchDurations;
+	private int MaxPlayers;
+	private BotGenerator _botGenerator;
+	[Inject] private LordaraLib.ServerClientUtils.RequestQueue _requestQueue;
+	[Inject] private LordaraLib.ClientConfig.Config _config;
+	[Inject] private ExperienceModule _expModule;
+	[Inject] private PlayerIdentity _playerIdentity;
+	[Inject] private LocalizationData _localizationData;
+	[Inject] private LordaraLib.SharedLogicClient.TutorialModule _tutorialModule;
+
 	public ConnectAndJoinToGrabPoints()
 	{
 		// Both flags start true so the first Update connects once.

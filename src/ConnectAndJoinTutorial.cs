@@ -6,6 +6,14 @@ using UnityEngine;
 
 public partial class ConnectAndJoinTutorial : Photon.PunBehaviour
 {
+    public bool AutoConnect;
+    public bool ConnectInUpdate;
+    // Set once this client is in its room.
+    public bool started;
+    [Inject] private LordaraLib.SharedLogic.Modules.PlayerIdentity _playerIdentity;
+    [Inject] private LordaraLib.SharedLogic.Modules.LocalizationData _localizationData;
+    [Inject] private LordaraLib.SharedLogicClient.TutorialModule _tutorialModule;
+
     public ConnectAndJoinTutorial()
     {
         // Both flags start true so the first Update connects once.

@@ -11,6 +11,37 @@ namespace DesertWars
 {
 	public partial class DebugGameMode : MonoBehaviour
 	{
+		// A row of bot spawns: its two buttons' names and where each bot stands, with its share of full health (0 keeps it full).
+		[System.Serializable]
+		public class BotSpawnPreset
+		{
+			public string verticalName;
+			public string horizontalName;
+			public System.Collections.Generic.List<BotSpawnPoint> spawnPoints;
+		}
+
+		[System.Serializable]
+		public class BotSpawnPoint
+		{
+			public Transform point;
+			public float health;
+		}
+
+		[SerializeField] private string PlayerCarUpgrade;
+		[SerializeField] private string PlayerWeaponUpgrade;
+		[SerializeField] private string BotCarUpgrade;
+		[SerializeField] private string BotWeaponUpgrade;
+		[SerializeField] private Transform playerStawnPoint;
+		[SerializeField] private BotSpawnPreset[] botSpawnPresets;
+		[Inject] private SpawnPointsRegistry _spawnPoints;
+		[Inject] private NamesHolderRegistry _namesHolderRegistry;
+		[Inject] private LocalizationData _localizationData;
+
+		private GameObject carGo;
+		private readonly System.Collections.Generic.List<GameObject> bots = new System.Collections.Generic.List<GameObject>();
+		private bool startedShooting;
+		private float destructionTimer;
+
 		/// <summary>
 		/// Runs before any Start, so GameModePicker and GameModeDependent objects see DebugScene as
 		/// the chosen mode from their first frame.
@@ -70,7 +101,7 @@ namespace DesertWars
 			view.ownerId = PhotonNetwork.player.ID;
 			view.viewID = PhotonNetwork.AllocateViewID();
 			var carScript = carGo.GetComponent<CarScript>();
-			carScript.SpawnCar(playerModule, Team.Human, spawnRespawnTime: false);
+			carScript.SpawnCar(playerModule, Team.Alpha, spawnRespawnTime: false);
 
 			var vehicle = carGo.GetComponent<VehicleController>();
 			var restoreCar = carGo.GetComponent<CarRestoreScript>();
@@ -161,7 +192,7 @@ namespace DesertWars
 					var carScript = carGo.GetComponent<CarScript>();
 					// Respawning the player restores its state, and the car is then reset to the
 					// spawn point with no velocity.
-					carScript.SpawnCar(playerModule, Team.Human, spawnRespawnTime: false);
+					carScript.SpawnCar(playerModule, Team.Alpha, spawnRespawnTime: false);
 					carGo.transform.position = playerStawnPoint.position;
 					carGo.transform.rotation = playerStawnPoint.rotation;
 					carGo.GetComponent<Rigidbody>().velocity = Vector3.zero;
@@ -197,7 +228,7 @@ namespace DesertWars
 					};
 
 					var carScript = carGo.GetComponent<CarScript>();
-					carScript.SpawnCar(playerModule, Team.Human, spawnRespawnTime: false);
+					carScript.SpawnCar(playerModule, Team.Alpha, spawnRespawnTime: false);
 					carGo.transform.position = playerStawnPoint.position;
 					carGo.transform.rotation = playerStawnPoint.rotation;
 					carGo.GetComponent<Rigidbody>().velocity = Vector3.zero;
@@ -277,7 +308,7 @@ namespace DesertWars
 			};
 			var botCar = botGo.GetComponent<CarScript>();
 			botCar.UnitId = view.viewID;
-			botCar.SpawnCar(botCarState, Team.AI, spawnRespawnTime: true);
+			botCar.SpawnCar(botCarState, Team.Beta, spawnRespawnTime: true);
 			botCar.transform.position = position;
 			botCar.transform.rotation = rotation;
 

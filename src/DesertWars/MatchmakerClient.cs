@@ -8,6 +8,21 @@ namespace DesertWars
 {
 	partial class MatchmakerClient : MonoBehaviour
 	{
+		// SKELETON half
+		[Inject] private LordaraLib.ClientConfig.Config _config;
+		[Inject] private LordaraLib.ServerClientUtils.RequestQueue _requestQueue;
+		[Inject] private LordaraLib.SharedLogic.Modules.ExperienceModule _experienceModule;
+		[SerializeField] private float _ConnectionTimeout = 10f;
+
+		private ConnectAndJoinToGrabPoints _photonConnection;
+		private MatchmakerClientFSM _fsm;
+		private float _stateTime;
+		private MatchmakerTcpClient<DesertWarsMatchmakerRequest, DesertWarsMatch, MatchingStats> _client;
+		private string _error;
+		private JoinMatchPromise<DesertWarsMatch> _hostMatchPromise;
+		private DesertWarsMatch _match;
+		private KickReason _kickReason;
+
 		/// <summary>
 		/// AutoConnect is off when the matchmaker is used, so Photon waits for a host or join
 		/// decision.

@@ -6,5 +6,6 @@ namespace DesertWars
     public static class SceneManagerExtensions
     {
         public static bool IsInMainMenu => SceneManager.GetActiveScene().name == "Main";
+        public static string CurrentSceneName => SceneManager.GetActiveScene().name;
     }
 }

@@ -1,11 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
-using DesertWars.Actions;
 using EVP;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
-using LordaraLib.SharedLogicClient.SharedLogicCommand;
+using static LordaraLib.SharedLogicClient.SharedLogicCommand;
 using LordaraLib.UI;
 using LordaraLib.Utils;
 using TestPlugins.DesertWars.Protobuff;
@@ -17,6 +16,25 @@ namespace DesertWars
 {
 	public partial class TutorialGameMode : MonoBehaviour
 	{
+		// SKELETON half
+		[SerializeField] private GameObject[] bubbles;
+		[SerializeField] private Transform waypointsPath;
+		[SerializeField] private Transform inclinationPath;
+		[SerializeField] private Transform playerStawnPoint;
+		[SerializeField] private Transform botStawnPoint;
+		[SerializeField] private AnimationClip botCubePickup;
+		[Inject] private SpawnPointsRegistry _spawnPoints;
+		[Inject] private NamesHolderRegistry _namesHolderRegistry;
+		[Inject] private LocalizationData _localizationData;
+		[Inject] private Gui _gui;
+
+		private GameObject carGo;
+		private GameObject botGo;
+		private Trigger[] waypoints;
+		private Trigger[] inclinationTriggers;
+		private int currentWaypointIndex;
+		private int missionStepIndex;
+
 		/// <summary>
 		/// Runs the whole tutorial as one coroutine: wait for the tutorial room, spawn the player
 		/// and a bot, lead the player through the waypoints, stage the enemy reveal, wait for the
@@ -72,7 +90,7 @@ namespace DesertWars
 			photonView.ownerId = PhotonNetwork.player.ID;
 			photonView.viewID = PhotonNetwork.AllocateViewID();
 			var carScript = carGo.GetComponent<CarScript>();
-			carScript.SpawnCar(playerSettings, Team.Blue, 0, false);
+			carScript.SpawnCar(playerSettings, Team.Alpha, 0, false);
 			var carController = carGo.GetComponent<VehicleController>();
 			var carRestore = carGo.GetComponent<CarRestoreScript>();
 			carRestore.enabled = false;
@@ -143,7 +161,7 @@ namespace DesertWars
 			botCar.UnitId = photonView.viewID;
 			// The bot is spawned with its brain, targeting and path turned off below, so it stays
 			// passive until the fight step.
-			botCar.SpawnCar(botSettings, Team.Red, 0, true);
+			botCar.SpawnCar(botSettings, Team.Beta, 0, true);
 			botCar.transform.position = botStawnPoint.position;
 			botCar.transform.rotation = botStawnPoint.rotation;
 			botCar.damageable.OnDestroyObject += () =>

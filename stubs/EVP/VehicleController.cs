@@ -38,7 +38,7 @@ namespace EVP
 
         public Wheel[] wheels = new Wheel[0];
         public WheelData[] wheelData = new WheelData[0];
-        public float steerInput, throttleInput, brakeInput;
+        public float steerInput, throttleInput, brakeInput, handbrakeInput; // SKELETON handbrakeInput
         public float MaxSpeedForward = 27.8f;
         public float BoostKoeff = 1f;
         public readonly VehicleSpeed VehicleSpeed = new VehicleSpeed();

@@ -14,15 +14,43 @@ public class RaiseEventOptions
     public static readonly RaiseEventOptions Default = new RaiseEventOptions();
 }
 
-public class RoomOptions { }
+public class RoomOptions
+{
+    public byte MaxPlayers;
+    public string[] Plugins;
+    public string[] CustomRoomPropertiesForLobby;
+    public ExitGames.Client.Photon.Hashtable CustomRoomProperties;
+}
+
+public class AuthenticationValues
+{
+    public AuthenticationValues() { }
+    public AuthenticationValues(string userId) => UserId = userId;
+
+    public string UserId { get; set; }
+}
+
+// Why a connection could not be made or was lost.
+public enum DisconnectCause { DisconnectByServerLogic }
+
+public static class SceneManagerHelper
+{
+    public static int ActiveSceneBuildIndex => UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex;
+}
 
 public class TypedLobby { }
 
 public class Room
 {
-    internal Room(string name) => Name = name;
+    internal Room(string name, RoomOptions options)
+    {
+        Name = name;
+        Options = options;
+    }
 
     public string Name { get; }
+    // The options it was made with: its size, the server plugins and the properties the lobby matches.
+    internal RoomOptions Options { get; }
 }
 
 public static class PhotonNetwork
@@ -47,6 +75,10 @@ public static class PhotonNetwork
         Engine.Resetting += () =>
         {
             connectionStateDetailed = ClientState.PeerCreated;
+            autoJoinLobby = true;
+            AuthValues = null;
+            BackgroundTimeout = 60f;
+            _lastConnection = null;
             room = null;
             player = new PhotonPlayer(1);
             playerName = string.Empty;
@@ -70,18 +102,50 @@ public static class PhotonNetwork
     public static string playerName { get; set; } = string.Empty;
     public static bool isMasterClient => true;
     public static int sendRateOnSerialize { get; set; } = 10;
+    public static bool autoJoinLobby { get; set; } = true;
+    public static AuthenticationValues AuthValues { get; set; }
+    // Seconds the connection is kept while the app is in the background.
+    public static float BackgroundTimeout { get; set; } = 60f;
+    static (string address, int port, string appID, string gameVersion)? _lastConnection;
+    // The connection last asked for: the master server's address and port, the app id and the game version.
+    internal static (string address, int port, string appID, string gameVersion)? LastConnection => _lastConnection;
 
     public static bool ConnectToMaster(string masterServerAddress, int port, string appID, string gameVersion)
     {
+        _lastConnection = (masterServerAddress, port, appID, gameVersion);
         connectionStateDetailed = ClientState.ConnectedToMaster;
         SendMonoMessage("OnConnectedToMaster");
+        return true;
+    }
+
+    // Connects again with the settings of the last connection.
+    public static bool Reconnect()
+    {
+        if (_lastConnection == null || connected) return false;
+        var (address, port, appID, gameVersion) = _lastConnection.Value;
+        return ConnectToMaster(address, port, appID, gameVersion);
+    }
+
+    // This client is the server's only player, so no room of another is open to join: a random join fails, and so does a
+    // join by name.
+    public static bool JoinRandomRoom(ExitGames.Client.Photon.Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
+    {
+        if (!connected || inRoom) return false;
+        SendMonoMessage("OnPhotonRandomJoinFailed");
+        return true;
+    }
+
+    public static bool JoinRoom(string roomName)
+    {
+        if (!connected || inRoom) return false;
+        SendMonoMessage("OnPhotonJoinRoomFailed");
         return true;
     }
 
     public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
     {
         if (!connected || inRoom) return false;
-        room = new Room(roomName ?? Guid.NewGuid().ToString());
+        room = new Room(roomName ?? Guid.NewGuid().ToString(), roomOptions);
         connectionStateDetailed = ClientState.Joined;
         SendMonoMessage("OnCreatedRoom");
         SendMonoMessage("OnJoinedRoom");

@@ -7,5 +7,6 @@ public class PhotonPlayer
 
     public int ID { get; }
     public bool IsLocal => ID == PhotonNetwork.player.ID;
+    public string NickName { get; set; }
     public Hashtable CustomProperties { get; } = new Hashtable();
 }

@@ -9,6 +9,8 @@ namespace Photon
     public class PunBehaviour : MonoBehaviour
     {
         public virtual void OnConnectedToMaster() { }
+        public virtual void OnFailedToConnectToPhoton(DisconnectCause cause) { }
+        public virtual void OnConnectionFail(DisconnectCause cause) { }
         public virtual void OnCreatedRoom() { }
         public virtual void OnJoinedRoom() { }
         public virtual void OnLeftRoom() { }

@@ -25,5 +25,6 @@ namespace UnityEngine
         public AnimatorStateInfo(string name) => _name = name;
 
         public bool IsName(string name) => _name == name;
+        public float normalizedTime => throw new System.NotImplementedException("SKELETON");
     }
 }

@@ -21,6 +21,10 @@ namespace UnityEngine
             this.height = height;
         }
 
+        // Nothing is drawn, so the pixels go nowhere.
+        public void SetPixels(Color[] colors) { }
+        public void Apply() { }
+
         public static Texture2D whiteTexture => _white ?? (_white = new Texture2D(4, 4) { name = "UnityWhite" });
     }
 

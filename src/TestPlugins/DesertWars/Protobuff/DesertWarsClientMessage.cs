@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using LordaraLib.SharedLogic.Modules;
 using MessagePack;
 
 namespace TestPlugins.DesertWars.Protobuff
@@ -9,5 +11,7 @@ namespace TestPlugins.DesertWars.Protobuff
         [Key(0)] public RegisterDeath RegisterDeath;
         [Key(1)] public PickupItemEvent OnPickupItem;
         [Key(2)] public PickupItemEvent OnDropItem;
+        // The cars of the bots that fill the room.
+        [Key(3)] public List<CarState> BotStates;
     }
 }

@@ -1,0 +1,10 @@
+using System;
+
+namespace DesertWars.Matchmaker
+{
+    // SKELETON
+    public class DesertWarsMatch
+    {
+        public Guid Id;
+    }
+}
