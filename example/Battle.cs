@@ -29,6 +29,7 @@ public static class BattlePrefabs
             "_bigTextBG", typeof(Image), "_inactivityLine", typeof(GameObject), "_inactivityText", typeof(TextMeshProUGUI), "mainEffectIcon", typeof(Image),
             "statusProgressBar", typeof(Image), "statusProgressBarBG", typeof(CanvasGroup), "progressText", typeof(TextMeshProUGUI), "carStatusText", typeof(TextMeshProUGUI),
             "progressTextShadow", typeof(CanvasGroup), "carStatusTextShadow", typeof(CanvasGroup), "_movementJoystick", typeof(GameObject), "_controlsGroup", typeof(CanvasGroup));
+        foreach (var (part, name) in new[] { ("skirmishPanel", "SkirmishPanel"), ("grabPointsPanel", "GrabPointsPanel"), ("statsButton", "StatisticButton") }) go.transform.Find(part).name = name;
         var frame = Child("HealthFrame", go.transform).AddComponent<RectTransform>();
         frame.sizeDelta = new Vector2(200, 20);
         foreach (var bar in new[] { "healthBar", "barrier" }) go.transform.Find(bar).SetParent(frame, false);

@@ -292,6 +292,7 @@ public static class BootScene
     {
         Engine.RegisterScene(Name, Build);
         Engine.RegisterScene(BattleScene.Name, BattleScene.Build);
+        Engine.RegisterScene(DebugScene.Name, DebugScene.Build);
         Engine.RegisterResource("Car", BattlePrefabs.Car());
         foreach (var car in new[] { "Buggy", "Jeep" }) Engine.RegisterResource("Cars/Prefabs/" + car, BattlePrefabs.CarModel(car));
         SceneManager.LoadScene(0);
@@ -299,8 +300,9 @@ public static class BootScene
     }
 }
 
-// A battle level as its scene file holds it: the network clock on the object tagged PhotonScripts, and the game mode picker with
-// one object for each mode, off until it is picked. The tutorial's object stands in for TutorialGameMode until that comes.
+// A battle level as its scene file holds it: the network clock on the object tagged PhotonScripts, the connection to the game
+// server with its matchmaker client, and the game mode picker with one object for each mode, off until it is picked. The
+// tutorial's object stands in for TutorialGameMode until that comes.
 public static class BattleScene
 {
     public const string Name = "Desert_Cosmodrome";
@@ -308,6 +310,7 @@ public static class BattleScene
     public static void Build()
     {
         new GameObject("PhotonScripts", typeof(NetworkTimer)).tag = "PhotonScripts";
+        new GameObject("PhotonConnection", typeof(ConnectAndJoinToGrabPoints), typeof(MatchmakerClient));
         var modes = new[] { Mode<TeamDeathmatchGameMode>(GameMode.TeamDeathmatch, false), Mode<GameModeBase>(GameMode.GrabPoints, true), Mode<GameModeBase>(GameMode.Survival, false) };
         BootScene.Add<GameModePicker>("GameModePicker", "gameModes", modes, "tutorialGameMode", Mode<GameModeBase>(GameMode.TutorialMission, false));
         for (int i = 0; i < 3; i++)
@@ -343,7 +346,7 @@ public static class BattleScene
         BootScene.Set(trigger.gameObject.AddComponent<BlockForcefieldOnLeave>(), "forceFieldCollider", field);
     }
 
-    static void SpawnPoint(Team team, Vector3 position, Quaternion rotation)
+    public static void SpawnPoint(Team team, Vector3 position, Quaternion rotation)
     {
         var point = new GameObject(team + "Spawn").AddComponent<SpawnPoint>();
         point.Team = team;
@@ -363,6 +366,30 @@ public static class BattleScene
         overview.rotation = Quaternion.Euler(25f, 0f, 0f);
         BootScene.Set(component, "_overviewCameraPosition", overview);
         return component;
+    }
+}
+
+// The test level a developer plays: the battle's spawn points and camera, and the debug mode's object with its own connection,
+// the player's and the bots' cars and one preset of two bots ahead of the player, the second at half health.
+public static class DebugScene
+{
+    public const string Name = "DebugScene";
+
+    public static void Build()
+    {
+        new GameObject("PhotonScripts", typeof(NetworkTimer)).tag = "PhotonScripts";
+        BattleScene.SpawnPoint(Team.Alpha, new Vector3(0f, 0f, -40f), Quaternion.identity);
+        BattleScene.SpawnPoint(Team.Beta, new Vector3(0f, 0f, 40f), Quaternion.Euler(0f, 180f, 0f));
+        new GameObject("CameraController", typeof(VehicleCameraController)) { tag = "CameraController" };
+        var points = new[] { new Vector3(-5f, 0f, 0f), new Vector3(5f, 0f, 0f), new Vector3(0f, 0f, -20f) }
+            .Select(position => new GameObject("Point") { transform = { position = position } }.transform).ToArray();
+        var preset = new DebugGameMode.BotSpawnPreset { verticalName = "Two bots", horizontalName = "Two bots sideways", spawnPoints = new List<DebugGameMode.BotSpawnPoint>
+        {
+            new DebugGameMode.BotSpawnPoint { point = points[0], health = 0f }, new DebugGameMode.BotSpawnPoint { point = points[1], health = 0.5f }
+        } };
+        var debug = BootScene.Add<DebugGameMode>("DebugGameMode", "PlayerCarUpgrade", "Buggy_1", "PlayerWeaponUpgrade", "Vulcan_1", "BotCarUpgrade", "Jeep_0",
+            "BotWeaponUpgrade", "Vulcan_0", "playerStawnPoint", points[2], "botSpawnPresets", new[] { preset });
+        debug.gameObject.AddComponent<ConnectAndJoinDebugScene>();
     }
 }
 

@@ -18,6 +18,8 @@ public class PingServers
     {
         _instance = this;
         _responseTimes = servers.ToDictionary(server => server, Measure);
+        // Until the lobby picks one, the battles connect to the first server.
+        PhotonServerDescription = servers.FirstOrDefault();
     }
 
     public static PhotonServerDescription PhotonServerDescription { get; set; }

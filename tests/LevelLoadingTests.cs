@@ -50,8 +50,7 @@ public class LevelLoadingTests : SceneTest
         Assert.Equal((false, true, "Main"), (Gui.Get<MainMenuScreen>().gameObject.activeSelf, Gui.IsLoading, Active));
         Engine.Step(0f);
         Assert.Equal((BattleScene.Name, false, true), (Active, GarageShown, Gui.IsLoading));
-        PhotonNetwork.ConnectToMaster("localhost", 5055, "YOUR_PHOTON_APP_ID", "1.0");
-        PhotonNetwork.CreateRoom(null, new RoomOptions(), null);
+        Engine.Step(0f);
         SpawnCar("Buggy", Team.Alpha);
         Engine.Step(0.1f);
         Engine.Step(0.1f);

@@ -21,8 +21,8 @@ public class LobbyTests : SceneTest
     static void LoadBattle(GameMode mode)
     {
         GameModePicker.GameMode = mode;
-        Engine.RegisterScene(BattleScene.Name, BattleScene.Build);
-        SceneManager.LoadScene(BattleScene.Name);
+        BootScene.Load();
+        SceneManager.LoadScene(BattleScene.Name, LoadSceneMode.Additive);
         Engine.Step(0f);
         Engine.Step(0f);
     }

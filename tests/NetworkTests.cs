@@ -19,8 +19,8 @@ public class NetworkTests : SceneTest
 
     static void LoadBattle()
     {
-        Engine.RegisterScene(BattleScene.Name, BattleScene.Build);
-        SceneManager.LoadScene(BattleScene.Name);
+        Boot();
+        SceneManager.LoadScene(BattleScene.Name, LoadSceneMode.Additive);
         Engine.Step(0f);
     }
 
@@ -120,7 +120,7 @@ public class NetworkTests : SceneTest
     {
         LoadBattle();
         PhotonNetwork.ServerTimeOffset = 100;
-        JoinRoom();
+        Engine.Step(0f);
         var timer = GameObject.FindGameObjectWithTag("PhotonScripts").GetComponent<NetworkTimer>();
         Engine.Step(0.5f);
         Assert.Equal(100.5, timer.time, 3);
@@ -137,7 +137,7 @@ public class NetworkTests : SceneTest
         LoadBattle();
         Time.fixedDeltaTime = 1f;
         PhotonNetwork.ServerTimeOffset = 100;
-        JoinRoom();
+        Engine.Step(0f);
     }
 
     static NetworkRigidbody Body(string name, int viewId, int ownerId) => View(name, viewId, ownerId, typeof(Rigidbody), typeof(NetworkRigidbody)).GetComponent<NetworkRigidbody>();

@@ -19,6 +19,7 @@ public abstract class SceneTest
     {
         Engine.Reset();
         ContainerHolder.Container = new Container();
+        GameModePicker.GameMode = GameMode.TeamDeathmatch;
     }
 
     // What the step writes to the log.
@@ -41,16 +42,15 @@ public abstract class SceneTest
 
     protected static void Set(object target, string field, object value) => BootScene.Set(target, field, value);
 
-    // The boot scene, then the battle level loaded over it as Play loads it, in a room of the offline Photon stand-in, the local
-    // player on Alpha.
+    // The boot scene, then the battle level loaded over it as Play loads it; the level's connection makes its room in the offline
+    // Photon stand-in. The local player is on Alpha.
     protected static void EnterBattle()
     {
         BootScene.Load();
         Engine.Step(0f);
         ContainerHolder.Container.Resolve<LevelInitializer>().LoadLevel(BattleScene.Name);
         Engine.Step(0f);
-        PhotonNetwork.ConnectToMaster("localhost", 5055, "YOUR_PHOTON_APP_ID", "1.0");
-        PhotonNetwork.CreateRoom(null, new RoomOptions(), null);
+        Engine.Step(0f);
         PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
     }
 
