@@ -8,7 +8,6 @@ namespace DesertWars
 {
 	partial class MatchmakerClient : MonoBehaviour
 	{
-		// SKELETON half
 		[Inject] private LordaraLib.ClientConfig.Config _config;
 		[Inject] private LordaraLib.ServerClientUtils.RequestQueue _requestQueue;
 		[Inject] private LordaraLib.SharedLogic.Modules.ExperienceModule _experienceModule;

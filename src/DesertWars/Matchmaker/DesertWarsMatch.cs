@@ -2,7 +2,7 @@ using System;
 
 namespace DesertWars.Matchmaker
 {
-    // SKELETON
+    // A match the matchmaker made: its id names the Photon room. Sent as JSON.
     public class DesertWarsMatch
     {
         public Guid Id;

@@ -2,7 +2,7 @@ using System;
 
 namespace DesertWars.Matchmaker
 {
-    // SKELETON
+    // What the player asks the matchmaker for: a match for this player at this tier. Sent as JSON.
     public class DesertWarsMatchmakerRequest
     {
         public Guid PlayerId;

@@ -2,7 +2,9 @@ using System;
 
 namespace DesertWars.Matchmaker
 {
-    // SKELETON
+    // The matchmaker client's state machine: each event moves it to the next state and every state entry is raised. An error
+    // leads to Error from any state. An event with no transition from the current state is ignored (the state stays and no
+    // entry is raised), so a late or repeated answer changes nothing.
     public class MatchmakerClientFSM
     {
         public enum MatchmakerClientEvent { Inited, Connect, Connected, Error, Sent, Host, Join, ErrorReported }
@@ -13,6 +15,25 @@ namespace DesertWars.Matchmaker
 
         public MatchmakerClientState State { get; private set; }
 
-        public void ProcessEvent(MatchmakerClientEvent e) => throw new NotImplementedException("SKELETON");
+        public void ProcessEvent(MatchmakerClientEvent e)
+        {
+            MatchmakerClientState? next = (State, e) switch
+            {
+                (_, MatchmakerClientEvent.Error) => MatchmakerClientState.Error,
+                (MatchmakerClientState.None, MatchmakerClientEvent.Inited) => MatchmakerClientState.WaitForConnect,
+                (MatchmakerClientState.WaitForConnect, MatchmakerClientEvent.Connect) => MatchmakerClientState.Connecting,
+                (MatchmakerClientState.Connecting, MatchmakerClientEvent.Connected) => MatchmakerClientState.Requesting,
+                (MatchmakerClientState.Requesting, MatchmakerClientEvent.Sent) => MatchmakerClientState.RequestSent,
+                (MatchmakerClientState.RequestSent, MatchmakerClientEvent.Host) => MatchmakerClientState.Hosting,
+                (MatchmakerClientState.RequestSent, MatchmakerClientEvent.Join) => MatchmakerClientState.Joining,
+                (MatchmakerClientState.Hosting, MatchmakerClientEvent.Sent) => MatchmakerClientState.WaitJoin,
+                (MatchmakerClientState.Joining, MatchmakerClientEvent.Sent) => MatchmakerClientState.WaitJoin,
+                (MatchmakerClientState.Error, MatchmakerClientEvent.ErrorReported) => MatchmakerClientState.None,
+                _ => null
+            };
+            if (next == null) return;
+            State = next.Value;
+            EnterState?.Invoke(State);
+        }
     }
 }
