@@ -12,7 +12,7 @@ using Xunit;
 
 // The matchmaker client on the battle level's Photon connection (in the debug mode, which needs no picker), with the matchmaker
 // stand-in on this machine.
-public class MatchmakerTests : SceneTest, IDisposable
+public class MatchmakerTests : SceneTest
 {
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();
 
@@ -29,15 +29,12 @@ public class MatchmakerTests : SceneTest, IDisposable
         if (playerId != null) ContainerHolder.Container.RegisterInstance(new RequestQueue(playerId.Value));
         (Resolve<Config>().UseMatchmaker, Resolve<Config>().MatchmakerURL) = (true, "localhost:" + port);
         GameModePicker.GameMode = GameMode.DebugScene;
-        PingServers.PhotonServerDescription = Resolve<Config>().PhotonServers[0];
         var go = new GameObject("PhotonConnection");
         var connection = go.AddComponent<ConnectAndJoinToGrabPoints>();
         go.AddComponent<MatchmakerClient>();
         Engine.Step(0f);
         return connection;
     }
-
-    public void Dispose() => GameModePicker.GameMode = GameMode.TeamDeathmatch;
 
     [Fact]
     public void SetupHoldsPhotonBackAndConnectRegistersThePlayerAtTheConfiguredMatchmaker()
