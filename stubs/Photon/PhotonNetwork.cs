@@ -1,5 +1,6 @@
 // Stand-in for PUN's PhotonNetwork, offline: connecting succeeds at once, this client is the only player and the master of a local room,
-// Instantiate and RPCs run here, and events raised for the game server are kept where the server side would take them.
+// no other room is open to join, Instantiate and RPCs run here, and events raised for the game server are kept where the server side
+// would take them.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
