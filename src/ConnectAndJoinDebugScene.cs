@@ -1,7 +1,5 @@
-using ExitGames.Client.Photon;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
-using System;
 using UnityEngine;
 
 public partial class ConnectAndJoinDebugScene : Photon.PunBehaviour

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
@@ -8,7 +7,6 @@ using LordaraLib.UI;
 using TestPlugins.DesertWars.Protobuff;
 using UnityEngine;
 using UnityDI;
-using UnityEngine.SceneManagement;
 using ExitGames.Client.Photon;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 

@@ -1,6 +1,4 @@
-using ExitGames.Client.Photon;
 using LordaraLib.UI;
-using System;
 using UnityDI;
 using UnityEngine;
 

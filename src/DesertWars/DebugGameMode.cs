@@ -3,7 +3,6 @@ using EVP;
 using System.Collections;
 using LordaraLib.SharedLogic.Modules;
 using TestPlugins.DesertWars.Protobuff;
-using LordaraLib.Utils;
 using UnityDI;
 using UnityEngine;
 
