@@ -8,6 +8,7 @@ using Pathfinding;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityStandardAssets.CrossPlatformInput;
 using static BootScene;
 
 public static class BattlePrefabs
@@ -29,13 +30,20 @@ public static class BattlePrefabs
             "_bigTextBG", typeof(Image), "_inactivityLine", typeof(GameObject), "_inactivityText", typeof(TextMeshProUGUI), "mainEffectIcon", typeof(Image),
             "statusProgressBar", typeof(Image), "statusProgressBarBG", typeof(CanvasGroup), "progressText", typeof(TextMeshProUGUI), "carStatusText", typeof(TextMeshProUGUI),
             "progressTextShadow", typeof(CanvasGroup), "carStatusTextShadow", typeof(CanvasGroup), "_movementJoystick", typeof(GameObject), "_controlsGroup", typeof(CanvasGroup));
+        go.transform.Find("skirmishPanel").name = "SkirmishPanel";
+        // The driving buttons the tutorial teaches, each pressed through its touch area.
+        foreach (var button in new[] { "Accelerator", "Left" })
+            Child("TouchArea", Child(button, go.transform.Find("movementButtons")).AddComponent<AxisTouchButton>().transform).AddComponent<Image>();
         var frame = Child("HealthFrame", go.transform).AddComponent<RectTransform>();
         frame.sizeDelta = new Vector2(200, 20);
         foreach (var bar in new[] { "healthBar", "barrier" }) go.transform.Find(bar).SetParent(frame, false);
         var feed = Child("EventsFeed", go.transform);
         feed.AddComponent<CanvasGroup>();
         hud.EventsFeed = Parts(feed.AddComponent<EventsFeed>(), "_eventText", typeof(TextMeshProUGUI), "_eventBg", typeof(Image), "_eventIcon", typeof(Image));
-        var area = Child("TargetArea", go.transform).AddComponent<RectTransform>();
+        // The labels over the cars, found by their tag: the target area and the crosshair.
+        var labels = Child("HudLabels", go.transform);
+        labels.tag = "HudLabels";
+        var area = Child("TargetArea", labels.transform).AddComponent<RectTransform>();
         area.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
         area.sizeDelta = new Vector2(800, 600);
         hud.targetArea = Parts(area.gameObject.AddComponent<TargetArea>(), "_ammoBlock", typeof(GameObject), "_ammo", typeof(Image), "_reload", typeof(Image), "_frame", typeof(Image));
@@ -67,7 +75,7 @@ public static class BattlePrefabs
         effectIcon.gameObject.SetActive(false);
         Set(hud, "_effectIconPrefab", effectIcon);
         Set(hud, "damageDirs", Many<Image>(go.transform, "DamageDir", 4));
-        var crosshair = Child("Crosshair", go.transform);
+        var crosshair = Child("Crosshair", labels.transform);
         crosshair.AddComponent<RectTransform>();
         Parts(crosshair.AddComponent<Crosshair>(), "cantShoot", typeof(GameObject), "cross", typeof(GameObject), "box", typeof(GameObject), "melee", typeof(GameObject),
             "sniper", typeof(GameObject), "sniperCross", typeof(GameObject), "beam", typeof(GameObject), "beamLock", typeof(Image));

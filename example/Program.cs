@@ -57,6 +57,7 @@ public static class BootScene
             OfferPrefabs.OfferScreen(), OfferPrefabs.QuestPopup(), OfferPrefabs.LevelupScreen(), OfferPrefabs.ItemUnlockedScreen(), OfferPrefabs.LeaderboardRewardScreen(), OfferPrefabs.PackageOfferPopup(),
             MainMenuPrefabs.PlayerStatsOverlay(),
             MainMenuPrefabs.MainMenuScreen(), MainMenuPrefabs.QuestScreen(), MainMenuPrefabs.ChestPopupScreen(), MainMenuPrefabs.DesertWarsLeaderboard(), MainMenuPrefabs.BattleCratePopup(),
+            TutorialPrefabs.TutorialMissionHud(), TutorialPrefabs.VictoryScreen(),
             ScreenPrefab<LoadingScreen>("_levelName", typeof(TextMeshProUGUI))
         });
         var hud = BattlePrefabs.Hud(canvas.transform);
@@ -300,7 +301,7 @@ public static class BootScene
 }
 
 // A battle level as its scene file holds it: the network clock on the object tagged PhotonScripts, and the game mode picker with
-// one object for each mode, off until it is picked. The tutorial's object stands in for TutorialGameMode until that comes.
+// one object for each mode, off until it is picked, the tutorial's among them.
 public static class BattleScene
 {
     public const string Name = "Desert_Cosmodrome";
@@ -309,7 +310,7 @@ public static class BattleScene
     {
         new GameObject("PhotonScripts", typeof(NetworkTimer)).tag = "PhotonScripts";
         var modes = new[] { Mode<TeamDeathmatchGameMode>(GameMode.TeamDeathmatch, false), Mode<GameModeBase>(GameMode.GrabPoints, true), Mode<GameModeBase>(GameMode.Survival, false) };
-        BootScene.Add<GameModePicker>("GameModePicker", "gameModes", modes, "tutorialGameMode", Mode<GameModeBase>(GameMode.TutorialMission, false));
+        BootScene.Add<GameModePicker>("GameModePicker", "gameModes", modes, "tutorialGameMode", TutorialPrefabs.Tutorial());
         for (int i = 0; i < 3; i++)
         {
             SpawnPoint(Team.Alpha, new Vector3(i * 5f, 0f, -40f), Quaternion.identity);

@@ -374,10 +374,10 @@ public class BattleHudTests : SceneTest
     {
         var hud = Battle(out _);
         hud.SetSkirmishPlayers();
-        Assert.Equal(("WaitingForPlayers", true, false), (Text(hud, "skirmishDescription"), Active(hud, "skirmishPanel"), Active(hud, "barrelCounter")));
+        Assert.Equal(("WaitingForPlayers", true, false), (Text(hud, "skirmishDescription"), Active(hud, "SkirmishPanel"), Active(hud, "barrelCounter")));
         hud.SetPoints(Team.Beta, 9);
         hud.SetPoints(Team.Alpha, 10);
-        Assert.False(Active(hud, "skirmishPanel"));
+        Assert.False(Active(hud, "SkirmishPanel"));
         Engine.Step(0.3f);
         Assert.Equal((Mathf.PingPong(Time.time, 1), 1f), (Part<Image>(hud, "enemyScoreBackground").color.a, Part<Image>(hud, "playerScoreBackground").color.a));
         hud.SetPoints(Team.Alpha, 8);

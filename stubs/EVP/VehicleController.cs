@@ -1,6 +1,7 @@
 // Stand-in for Edy's Vehicle Physics' VehicleController with the studio's additions (speed limit koefficients, car state,
-// brake hold): a plain car on its Rigidbody. Throttle drives and brake slows it along its forward axis up to the speed
-// limit, steering turns it, the wheels spin with the ground speed and their visuals follow the wheel colliders.
+// brake hold): a plain car on its Rigidbody. Throttle drives and brake (or the handbrake, 0..1) slows it along its forward
+// axis up to the speed limit, steering turns it, the wheels spin with the ground speed and their visuals follow the wheel
+// colliders.
 using System;
 using System.Linq;
 using LordaraLib.SharedLogic.Modules;
@@ -38,7 +39,7 @@ namespace EVP
 
         public Wheel[] wheels = new Wheel[0];
         public WheelData[] wheelData = new WheelData[0];
-        public float steerInput, throttleInput, brakeInput, handbrakeInput; // SKELETON handbrakeInput
+        public float steerInput, throttleInput, brakeInput, handbrakeInput;
         public float MaxSpeedForward = 27.8f;
         public float BoostKoeff = 1f;
         public readonly VehicleSpeed VehicleSpeed = new VehicleSpeed();
@@ -70,7 +71,7 @@ namespace EVP
             speed = Vector3.Dot(m_rigidbody.velocity, forward);
             var boost = VehicleSpeed.BmwSpeedBoostApplied && !VehicleSpeed.BommBoxApplied ? BoostKoeff : 1f;
             var limit = MaxSpeedForward * boost * (1f - VehicleSpeed.PoliceSlowdownKoeff);
-            var brake = Brake ? 1f : brakeInput;
+            var brake = Brake ? 1f : Mathf.Max(brakeInput, handbrakeInput);
             var change = brake > 0 ? -Mathf.Sign(speed) * Mathf.Min(Mathf.Abs(speed), brake * Deceleration * dt)
                 : Mathf.Abs(speed + throttleInput * Acceleration * dt) <= limit ? throttleInput * Acceleration * dt : 0f;
             m_rigidbody.AddForce(forward * change, ForceMode.VelocityChange);

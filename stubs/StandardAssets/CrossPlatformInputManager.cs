@@ -5,10 +5,4 @@ namespace UnityStandardAssets.CrossPlatformInput
     {
         public static bool GetButtonDown(string name) => UnityEngine.Input.GetButtonDown(name);
     }
-
-    // SKELETON
-    public class AxisTouchButton
-    {
-        public static System.Collections.Generic.IDictionary<string, bool> ButtonStates = new System.Collections.Generic.Dictionary<string, bool>();
-    }
 }

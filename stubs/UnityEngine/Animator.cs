@@ -1,5 +1,6 @@
 // Stand-in for Unity's Animator: it keeps the state it was told to play, its speed and its parameters; no controller
-// asset is loaded, so nothing moves and no clip event fires by itself.
+// asset is loaded, so nothing moves and no clip event fires by itself: every state has no clip, so it lasts no time and is
+// at its end (normalizedTime 1) as soon as it plays, as a legacy clip that no asset defines (length 0) ends at once.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -25,6 +26,6 @@ namespace UnityEngine
         public AnimatorStateInfo(string name) => _name = name;
 
         public bool IsName(string name) => _name == name;
-        public float normalizedTime => throw new System.NotImplementedException("SKELETON");
+        public float normalizedTime => 1f;
     }
 }
