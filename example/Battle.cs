@@ -30,6 +30,7 @@ public static class BattlePrefabs
             "_bigTextBG", typeof(Image), "_inactivityLine", typeof(GameObject), "_inactivityText", typeof(TextMeshProUGUI), "mainEffectIcon", typeof(Image),
             "statusProgressBar", typeof(Image), "statusProgressBarBG", typeof(CanvasGroup), "progressText", typeof(TextMeshProUGUI), "carStatusText", typeof(TextMeshProUGUI),
             "progressTextShadow", typeof(CanvasGroup), "carStatusTextShadow", typeof(CanvasGroup), "_movementJoystick", typeof(GameObject), "_controlsGroup", typeof(CanvasGroup));
+        // The modes find the skirmish panel by its name.
         go.transform.Find("skirmishPanel").name = "SkirmishPanel";
         // The driving buttons the tutorial teaches, each pressed through its touch area.
         foreach (var button in new[] { "Accelerator", "Left" })

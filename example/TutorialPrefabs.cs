@@ -19,7 +19,8 @@ public static class TutorialPrefabs
 
     public static GameObject VictoryScreen() => ScreenPrefab<VictoryScreen>();
 
-    // Three rings ahead of the player's start, each over its slope's trigger area, and the bot's entrance (a clip of 2 s).
+    // Three rings ahead of the player's start, each over its slope's trigger area, two bubbles, and the bot 30 m ahead facing the
+    // player, with its entrance (a clip of 2 s).
     public static TutorialGameMode Tutorial()
     {
         var go = new GameObject("TutorialMission");

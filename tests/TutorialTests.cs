@@ -60,7 +60,7 @@ public class TutorialTests : SceneTest, IDisposable
         var player = CarScript.Player;
         Assert.Equal((Vector3.zero, "Enemy", false, false), (player.transform.position, Resolve<NamesHolderRegistry>().GetUnitName(Bot.UnitId), Bot.GetComponent<BotBrain>().enabled,
             Bot.GetComponent<VehiclePath>().enabled));
-        Assert.Equal(("pointer,Step0", true, false), (Hints, Ring(0).activeSelf, Ring(1).activeSelf));
+        Assert.Equal(("pointer,Step0", true, false, null), (Hints, Ring(0).activeSelf, Ring(1).activeSelf, GameObject.Find("TutorialMission/Bubble0")));
         Press("Accelerator");
         Steps(1);
         Assert.Equal(("", true), (Hints, player.GetComponent<VehicleStandardInput>().enabled));

@@ -1,8 +1,6 @@
 using System.Collections;
-using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using EVP;
-using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using static LordaraLib.SharedLogicClient.SharedLogicCommand;
 using LordaraLib.UI;
@@ -16,7 +14,6 @@ namespace DesertWars
 {
 	public partial class TutorialGameMode : MonoBehaviour
 	{
-		// SKELETON half
 		[SerializeField] private GameObject[] bubbles;
 		[SerializeField] private Transform waypointsPath;
 		[SerializeField] private Transform inclinationPath;
