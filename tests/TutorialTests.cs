@@ -1,9 +1,7 @@
-using System;
 using System.Linq;
 using DarkTonic.MasterAudio;
 using DesertWars;
 using EVP;
-using LordaraLib.ClientConfig;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
 using UnityDI;
@@ -14,7 +12,7 @@ using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
 
 // The tutorial mission on the battle level: its room, the rings, the enemy, and the return to the menu.
-public class TutorialTests : SceneTest, IDisposable
+public class TutorialTests : SceneTest
 {
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();
     static Gui Gui => Resolve<Gui>();
@@ -31,7 +29,6 @@ public class TutorialTests : SceneTest, IDisposable
         BootScene.Load();
         Engine.Step(0f);
         GameModePicker.GameMode = GameMode.TutorialMission;
-        PingServers.PhotonServerDescription = Resolve<Config>().PhotonServers[0];
         Resolve<LevelInitializer>().LoadLevel(BattleScene.Name);
         Time.fixedDeltaTime = 60f;
         Steps(30);
@@ -45,12 +42,6 @@ public class TutorialTests : SceneTest, IDisposable
         Press("Left");
         for (var i = 0; i < 4; i++) Steps(1);
         for (var i = 0; i < 3; i++, Steps(1)) Ring(i).SendMessage("OnTriggerEnter", CarScript.Player.damageable.hitBox);
-    }
-
-    public void Dispose()
-    {
-        GameModePicker.GameMode = GameMode.TeamDeathmatch;
-        PingServers.PhotonServerDescription = null;
     }
 
     [Fact]
@@ -105,7 +96,7 @@ public class TutorialTests : SceneTest, IDisposable
         for (var i = 0; i < 200 && Time.timeScale == 1f; i++) Steps(1);
         Assert.Equal((0.85f, false, false), (Time.timeScale, Gui.Get<HUD>().gameObject.activeSelf, MasterAudio.Played.Contains("Victory")));
         Steps(5);
-        Assert.Equal((0.1f, false), (MathF.Round(Time.timeScale, 2), MasterAudio.Played.Contains("Victory")));
+        Assert.Equal((0.1f, false), (System.MathF.Round(Time.timeScale, 2), MasterAudio.Played.Contains("Victory")));
         // The victory screen's animation has no clip, so it ends as it starts.
         Steps(1);
         Assert.Equal((1f, true, false, null, false), (Time.timeScale, MasterAudio.Played.Contains("Victory"), Gui.Get<VictoryScreen>().gameObject.activeSelf, Bot, PhotonNetwork.connected));
