@@ -7,7 +7,6 @@ using LordaraLib.UI;
 using TestPlugins.DesertWars.Protobuff;
 using UnityEngine;
 using UnityDI;
-using ExitGames.Client.Photon;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour

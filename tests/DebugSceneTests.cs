@@ -1,6 +1,5 @@
 using System.Linq;
 using DesertWars;
-using EVP;
 using LordaraLib.UI;
 using TestPlugins.DesertWars.Protobuff;
 using UnityDI;
