@@ -79,7 +79,7 @@ public static class PhotonNetwork
             autoJoinLobby = true;
             AuthValues = null;
             BackgroundTimeout = 60f;
-            _lastConnection = null;
+            LastConnection = null;
             room = null;
             player = new PhotonPlayer(1);
             playerName = string.Empty;
@@ -107,13 +107,12 @@ public static class PhotonNetwork
     public static AuthenticationValues AuthValues { get; set; }
     // Seconds the connection is kept while the app is in the background.
     public static float BackgroundTimeout { get; set; } = 60f;
-    static (string address, int port, string appID, string gameVersion)? _lastConnection;
     // The connection last asked for: the master server's address and port, the app id and the game version.
-    internal static (string address, int port, string appID, string gameVersion)? LastConnection => _lastConnection;
+    internal static (string address, int port, string appID, string gameVersion)? LastConnection { get; private set; }
 
     public static bool ConnectToMaster(string masterServerAddress, int port, string appID, string gameVersion)
     {
-        _lastConnection = (masterServerAddress, port, appID, gameVersion);
+        LastConnection = (masterServerAddress, port, appID, gameVersion);
         connectionStateDetailed = ClientState.ConnectedToMaster;
         SendMonoMessage("OnConnectedToMaster");
         return true;
@@ -122,8 +121,8 @@ public static class PhotonNetwork
     // Connects again with the settings of the last connection.
     public static bool Reconnect()
     {
-        if (_lastConnection == null || connected) return false;
-        var (address, port, appID, gameVersion) = _lastConnection.Value;
+        if (LastConnection == null || connected) return false;
+        var (address, port, appID, gameVersion) = LastConnection.Value;
         return ConnectToMaster(address, port, appID, gameVersion);
     }
 
