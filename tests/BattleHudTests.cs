@@ -284,7 +284,7 @@ public class BattleHudTests : SceneTest
         Assert.Equal(0.5f, Part<Image>(screen, "progressbar").fillAmount, 3);
         Engine.Step(5f);
         Engine.Step(0.1f);
-        Assert.Equal(("Getready", false), (Text(screen, "text"), Active(screen, "paidRespawnButton")));
+        Assert.Equal(("Get ready!", false), (Text(screen, "text"), Active(screen, "paidRespawnButton")));
         Engine.Step(1f);
         Engine.Step(0.1f);
         Assert.Equal((false, 1f, true), (screen.gameObject.activeSelf, controls.alpha, player.damageable.isAlive));
@@ -323,7 +323,7 @@ public class BattleHudTests : SceneTest
             shown.Add(Text(screen, "bigText"));
         }
         Assert.Equal(new[] { "3", "2", "1", "Go!" }, shown);
-        Assert.Equal(("Getready", false), (Text(screen, "text"), Active(screen, "skirmishButton")));
+        Assert.Equal(("Get ready!", false), (Text(screen, "text"), Active(screen, "skirmishButton")));
     }
 
     [Fact]
@@ -374,7 +374,7 @@ public class BattleHudTests : SceneTest
     {
         var hud = Battle(out _);
         hud.SetSkirmishPlayers();
-        Assert.Equal(("WaitingForPlayers", true, false), (Text(hud, "skirmishDescription"), Active(hud, "SkirmishPanel"), Active(hud, "barrelCounter")));
+        Assert.Equal(("Waiting for players", true, false), (Text(hud, "skirmishDescription"), Active(hud, "SkirmishPanel"), Active(hud, "barrelCounter")));
         hud.SetPoints(Team.Beta, 9);
         hud.SetPoints(Team.Alpha, 10);
         Assert.False(Active(hud, "SkirmishPanel"));

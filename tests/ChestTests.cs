@@ -130,7 +130,7 @@ public class ChestTests : SceneTest
             Engine.Step(86400f);
             Command.DesertWarsDailyRewardModule.ClaimRewards();
         }
-        Assert.Equal(("ddddchest_free1ddchest_golden1W", 0, 1), (events, daily.CurrentDay, daily.CurrentWeek));
+        Assert.Equal(("ddddchest_free1dchest_golden1dW", 0, 1), (events, daily.CurrentDay, daily.CurrentWeek));
     }
 
     [Fact]

@@ -92,7 +92,7 @@ public class MatchStatisticTests : SceneTest
         var red = Row(screen, "RedTeam", 0);
         Assert.True(Active(red, "isCubeMode"));
         Assert.Equal((Color.green, Color.red), (Row(screen, "GreenTeam", 1).Find("teamBand").GetComponent<Image>().color, red.Find("teamBand").GetComponent<Image>().color));
-        Assert.Equal((true, false, false, "WaitingForPlayers"), (Active(red, "waiting"), Active(red, "icon"), Active(red, "stats"), Text(red, "nicknameText")));
+        Assert.Equal((true, false, false, "Waiting for players"), (Active(red, "waiting"), Active(red, "icon"), Active(red, "stats"), Text(red, "nicknameText")));
     }
 
     [Fact]

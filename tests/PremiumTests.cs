@@ -28,17 +28,6 @@ public class PremiumTests : SceneTest
         Engine.Step(0f);
         _gui = Resolve<Gui>();
         _purchaser = Resolve<Purchaser>();
-        ContainerHolder.Container.RegisterInstance(new LocalizationData(new LocalizationDefContainer
-        {
-            LocalizationDef =
-            {
-                new LocalizationDef { Key = "n_free", en_US = "{0} free" },
-                new LocalizationDef { Key = "day_genetiv", en_US = "days" },
-                new LocalizationDef { Key = "day_plural", en_US = "days" },
-                new LocalizationDef { Key = "premium_timer_days", en_US = "{0} {1} {2:00}:{3:00}:{4:00}" },
-                new LocalizationDef { Key = "premium_timer", en_US = "{0:00}:{1:00}:{2:00}" }
-            }
-        }));
     }
 
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();
@@ -163,7 +152,7 @@ public class PremiumTests : SceneTest
         Assert.True(screen.gameObject.activeSelf);
         Engine.Step(0f);
         var box = _gui.Get<GenericMessageBoxScreen>();
-        Assert.Equal(("icon_premium_crown", "Congratulations", "premium_activated", "common_ok"),
+        Assert.Equal(("icon_premium_crown", "Congratulations", "premium_activated", "OK"),
             (box.transform.Find("icon").GetComponent<Image>().sprite.name, Text(box, "caption"), Text(box, "description"), Text(box, "buttonALabel")));
         Assert.False(screen.gameObject.activeSelf);
     }

@@ -148,9 +148,9 @@ public class QuestPageTests : SceneTest
         Assert.Equal(("Jeep", "x5", "Jeep", 1f, new Vector2(100, 100)), (Text(days[2], "rewardName"), Text(days[2], "rewardAmount"), Text(days[2], "specialRewardName"),
             Part(days[2], "specialRewardContainer").GetComponent<CanvasGroup>().alpha, ((RectTransform)Part(days[2], "tokenImage").transform).sizeDelta));
         Assert.Equal(("chest_free_name", "x1", "chest_02"), (Text(days[4], "rewardName"), Text(days[4], "rewardAmount"), Part(days[4], "tokenImage").GetComponent<Image>().sprite.name));
-        // The next week ends on a mega chest.
-        days[6].UpdateItem(6, Resolve<LordaraLib.SharedLogic.Definitions>().DailyRewardsDefs.Last());
-        Assert.Equal("chest_04", Part(days[6], "tokenImage").GetComponent<Image>().sprite.name);
+        // The next week's sixth day is a mega chest.
+        days[5].UpdateItem(5, Resolve<LordaraLib.SharedLogic.Definitions>().DailyRewardsDefs.Last(def => def.ChestTag != ""));
+        Assert.Equal("chest_04", Part(days[5], "tokenImage").GetComponent<Image>().sprite.name);
     }
 
     [Fact]
@@ -187,13 +187,29 @@ public class QuestPageTests : SceneTest
     }
 
     [Fact]
-    public void WeekChangePlaysAfterTheRewardPopupAndAChestDayShowsItsChest()
+    public void AChestDayShowsItsChestAndTheWeekChangePlaysAfterTheLastDaysRewardPopup()
     {
         Boot();
         var page = _screen.GetComponentInChildren<DailyRewardsPage>();
         var animator = page.GetComponentInChildren<Animator>();
-        Resolve<DesertWarsDailyRewardModule>().OnNextWeek.Invoke();
-        Click(Days[0], "claimButton");
+        for (var day = 0; day < 4; day++)
+        {
+            Command.DesertWarsDailyRewardModule.ClaimRewards();
+            Engine.Step(86400f);
+        }
+        _screen.ShowCombatMissions();
+        Click(Days[4], "claimButton");
+        Assert.Equal((ChestType)2, UnityEngine.Object.FindObjectOfType<Chest>().chestType);
+        // Once the chest's rewards are collected, the quest screen is back on the days.
+        Resolve<ChestAnimator>().OnRewardsCollected();
+        Assert.Equal(1f, _screen.tabs[0].GetComponentInChildren<CanvasGroup>().alpha);
+
+        // The shipped week ends on a reward day: the week change plays once its popup is closed.
+        Engine.Step(86400f);
+        Click(Days[5], "claimButton");
+        Resolve<ChestAnimator>().OnRewardsCollected();
+        Engine.Step(86400f);
+        Click(Days[6], "claimButton");
         Engine.Step(0f);
         Assert.False(animator.GetBool("IsWeekChange"));
         Click(_gui.Get<QuestRewardPopupScreen>(), "closeButton");
@@ -201,19 +217,6 @@ public class QuestPageTests : SceneTest
         Assert.True(animator.GetBool("IsWeekChange"));
         page.UpdateWeekAnimationEnded();
         Assert.Equal((false, true), (animator.GetBool("IsWeekChange"), animator.GetCurrentAnimatorStateInfo(0).IsName("Idle")));
-
-        for (var day = 1; day < 4; day++)
-        {
-            Engine.Step(86400f);
-            Command.DesertWarsDailyRewardModule.ClaimRewards();
-        }
-        Engine.Step(86400f);
-        _screen.ShowCombatMissions();
-        Click(Days[4], "claimButton");
-        Assert.Equal((ChestType)2, UnityEngine.Object.FindObjectOfType<Chest>().chestType);
-        // Once the chest's rewards are collected, the quest screen is back on the days.
-        Resolve<ChestAnimator>().OnRewardsCollected();
-        Assert.Equal(1f, _screen.tabs[0].GetComponentInChildren<CanvasGroup>().alpha);
     }
 
     PackageOfferPopup ShowOffer(string offerId)

@@ -126,7 +126,7 @@ public class ShopTests : SceneTest
         Press(Box, "buttonA");
         Engine.Step(0f);
         Assert.True(Box != null && Box.gameObject.activeSelf);
-        Assert.Equal(("NotEnoughMoney", 20), (Text(Box, "description"), Money.Real));
+        Assert.Equal(("Not enough crystals", 20), (Text(Box, "description"), Money.Real));
         Press(Box, "buttonB");
         Assert.Equal(new[] { false, false, false, true, false }, TabsShown);
         Assert.Equal("NotEnoughCrystals", PremiumShopScreen.CameFrom);
@@ -319,7 +319,7 @@ public class ShopTests : SceneTest
         Engine.Step(0f);
         Assert.Equal(new[] { false, false, true, false, false }, TabsShown);
         dialogs.GoToPremiumShop();
-        Assert.Equal(("NotEnoughMoney", "common_cancel", "GoToBank"), (Text(Box, "description"), Text(Box, "buttonALabel"), Text(Box, "buttonBLabel")));
+        Assert.Equal(("Not enough crystals", "Cancel", "GoToBank"), (Text(Box, "description"), Text(Box, "buttonALabel"), Text(Box, "buttonBLabel")));
         Press(Box, "buttonA");
         Assert.Equal(new[] { false, false, true, false, false }, TabsShown);
         dialogs.GoToPremiumShop();

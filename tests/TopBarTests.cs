@@ -140,7 +140,7 @@ public class TopBarTests : SceneTest
         Click("ratingButton");
         Assert.Equal(("Offline mode", "Please disable offline mode in config", "OK"), Box<MessageBoxScreen>());
         Assert.Contains("PREMIUM: False 00:00:00", Log(() => Click("levelButton")));
-        Assert.Equal(("Level", "levelup_hint", "common_ok"), Box<GenericMessageBoxScreen>());
+        Assert.Equal(("Level", "levelup_hint", "OK"), Box<GenericMessageBoxScreen>());
         Assert.Contains("UiClick", MasterAudio.Played);
 
         // The open chat reads its lines; a line to a closed chat marks it unread; so does the bar's return.

@@ -168,7 +168,7 @@ public class UpgradeTests : SceneTest
         var screen = ShowUpgrade("Buggy_1");
         Assert.Equal(("Buggy_name", "1:00", "<color=#48D2F9FF><b>5</b></color>/20", "toUpgrade <sprite name=money_soft> 500", "1"),
             (Text(screen, "itemName"), Text(screen, "upgradeDuration"), Text(screen, "upgradeCostTokens"), Text(screen, "upgradeCaption"), Text(screen, "upgradeLevel")));
-        Assert.Equal(("<size=18>Durability</size>\n<size=24><b>1000</b></size> <color=#48D2F9FF>+100</color>", "skill_desc_ExtraRamDamage"), (Text(screen, "param0/text"), Text(screen, "perkDescription")));
+        Assert.Equal(("<size=18>Durability</size>\n<size=24><b>1000</b></size> <color=#48D2F9FF>+100</color>", "+100% ram damage for 4 s"), (Text(screen, "param0/text"), Text(screen, "perkDescription")));
         var parts = new[] { "readyToUnlock", "upgradeButton", "buyTokensButton" };
         Assert.Equal("buyTokensButton", Shown(screen, parts));
         _money.AddTokens("Buggy", 20);
@@ -207,7 +207,7 @@ public class UpgradeTests : SceneTest
         _money.AddTokens("Buggy", 50);
         screen = ShowUpgrade("Buggy_2");
         screen.StartUpgrade();
-        Assert.Equal(("NotEnoughMoney", "NotEnoughCredits"), (Dialog(), PremiumShopScreen.CameFrom));
+        Assert.Equal(("Not enough coins", "NotEnoughCredits"), (Dialog(), PremiumShopScreen.CameFrom));
         Command.MoneyModule.TryToSpend(0, 100);
         screen.Close();
         Engine.Step(0f);
