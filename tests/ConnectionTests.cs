@@ -115,6 +115,7 @@ public class ConnectionTests : SceneTest
     public void TutorialConnectionLostOnPauseOrResumeOffersTheLevelUntilTheMissionIsDone()
     {
         var connection = Tutorial();
+        TutorialState().TutorialMissionFinished = false;
         PhotonNetwork.Disconnect();
         connection.SendMessage("OnApplicationPause", false);
         Press();

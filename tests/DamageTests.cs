@@ -288,8 +288,8 @@ public class DamageTests : SceneTest
     public void NewBattleCombatCountersAndFeedEvents()
     {
         Battle();
+        // The player's first respawn started the battle.
         var results = Results;
-        results.OnNewBattleStarted();
         Assert.Equal((true, "TeamDeathmatch", 1), (results.BattleResult.BattleStarted, results.BattleResult.GameMode, Resolve<GameStatisticsModule>().GetStartedMatches()));
         results.OnRam();
         Assert.Equal(("RAM", 1), (Feed().text, results.BattleResult.RamStrikes));

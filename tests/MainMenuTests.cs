@@ -358,7 +358,7 @@ public class MainMenuTests : SceneTest
     public void ChestPopupCountsDownClosesWithUnlockNoticesAndOpensTheChestWhenTheTimeIsUp()
     {
         Boot();
-        ContainerHolder.Container.RegisterInstance(new TutorialModule(Resolve<Definitions>(), new TutorialModule.ModuleState { LookedAtCareerGoals = true }));
+        TutorialState().LookedAtCareerGoals = true;
         Resolve<MoneyModule>().AddTokens("Jeep", 40);
         Command.ChestSlotsModule.StartOpeningChest(0);
         var popup = ClickSlot(0);
@@ -371,7 +371,7 @@ public class MainMenuTests : SceneTest
 
         Click(popup, "closeButton");
         Engine.Step(1799.9f);
-        Assert.Equal((false, 1), (popup.gameObject.activeSelf, Resolve<NotificationModule>().GetNotificationCount()));
+        Assert.Equal((false, "Jeep_name"), (popup.gameObject.activeSelf, Text(Assert.IsType<ItemUnlockedScreen>(_gui.TopDialog), "itemName")));
 
         // Opened when its time is up; while the popup fades out, its rewards' edge fades follow the carousel.
         popup = ClickSlot(0);

@@ -62,7 +62,7 @@ public class MatchStatisticTests : SceneTest
     {
         GameModePicker.GameMode = GameMode.TeamDeathmatch;
         EnterBattle();
-        ContainerHolder.Container.RegisterInstance(new TutorialModule(ContainerHolder.Container.Resolve<Definitions>(), new TutorialModule.ModuleState { FirstBattleFinished = true }));
+        TutorialState().FirstBattleFinished = true;
         SpawnCar("Buggy", Team.Alpha);
         Engine.Step(0.1f);
         var hud = Gui.Show<HUD>();

@@ -92,7 +92,9 @@ public class OfferTests : SceneTest
         Boot();
         Resolve<DesertWarsNotificationsManager>().AddNotification(NotificationType.Levelup, "level_5", 5);
         Engine.Step(1f);
-        PastTutorial();
+        // The player looks at the career goals.
+        _gui.Show<QuestScreen>().ShowCareerGoals();
+        _gui.Hide<QuestScreen>(false);
         _gui.Show<PremiumScreen>(GuiScreenType.Main);
         Engine.Step(1f);
         _gui.Hide<PremiumScreen>(false);

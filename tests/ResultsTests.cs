@@ -29,9 +29,10 @@ public class ResultsTests : SceneTest
         var results = Resolve<BattleResultsModule>();
         var money = Resolve<MoneyModule>();
         var victory = new BattleResult { Victory = true };
+        Assert.False(TutorialState().FirstBattleFinished);
         Command.BattleResultsModule.RegisterResult(victory, false);
-        Assert.Equal((victory, 100, 200, 1, 10, 20), (results.Results, results.GetBattleRevenueIngame(), results.GetBattleRevenueIngame(true),
-            results.GetBattleRevenueReal(), results.GetBattleChestMoneyReward(), results.GetBattleChestMoneyReward(true)));
+        Assert.Equal((victory, 100, 200, 1, 10, 20, true), (results.Results, results.GetBattleRevenueIngame(), results.GetBattleRevenueIngame(true),
+            results.GetBattleRevenueReal(), results.GetBattleChestMoneyReward(), results.GetBattleChestMoneyReward(true), TutorialState().FirstBattleFinished));
         Assert.Equal((1100, 20, 10), Money(money));
 
         Command.BattleResultsModule.RegisterResult(new BattleResult { Victory = true }, true);

@@ -20,6 +20,8 @@ public abstract class SceneTest
         Engine.Reset();
         ContainerHolder.Container = new Container();
         GameModePicker.GameMode = GameMode.TeamDeathmatch;
+        // A player past the tutorial mission, whom the boot takes to the menu; a new player's test removes it for the shipped profile.
+        Engine.RegisterResource("UserProfile", new TextAsset(Resources.Load<TextAsset>("UserProfile").text.Replace("\"Tutorial\": { }", "\"Tutorial\": { \"TutorialMissionFinished\": true }")));
     }
 
     // What the step writes to the log.

@@ -103,6 +103,7 @@ namespace DesertWars
 			frameCounter = 0;
 
 			SharedLogicCommand.GameStatisticsModule.AddStartedGames();
+			SharedLogicCommand.TutorialModule.SetWentToBattle();
 		}
 
 		public void OnAssist()

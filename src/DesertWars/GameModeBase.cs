@@ -1,10 +1,11 @@
 using System;
+using UnityDI;
 using UnityEngine;
 
 namespace DesertWars
 {
     // A game mode's object in the battle scene, which GameModePicker turns on when its mode is picked. While it prepares the
-    // cars wait; the player's first respawn joins the match, and leaving the battle ends it.
+    // cars wait; the player's first respawn joins the match (a new battle for the results), and leaving the battle ends it.
     public class GameModeBase : MonoBehaviour
     {
         [SerializeField] private GameMode _mode;
@@ -38,6 +39,10 @@ namespace DesertWars
         // The player's car respawns now, and the match starts for him if it has not.
         public void OnPlayerRespawn()
         {
+            if (!MatchStarted)
+            {
+                ContainerHolder.Container.Resolve<BattleResultsCollector>().OnNewBattleStarted();
+            }
             PreparingToStart = false;
             MatchStarted = true;
             CarScript.Player.ResetRespawnTimer();

@@ -73,7 +73,8 @@ namespace DesertWars
             _questsModule = new DesertWarsQuestsModule(defs, profile.Quests, _sharedTime, money, achievements);
             container.RegisterInstance(achievements);
             container.RegisterInstance(_questsModule);
-            container.RegisterInstance(new TutorialModule(defs, profile.Tutorial));
+            var tutorial = new TutorialModule(defs, profile.Tutorial, cars);
+            container.RegisterInstance(tutorial);
             container.RegisterInstance(new FreeStuffModule(defs, profile.FreeStuff, _sharedTime, money));
             container.RegisterInstance(new OffersModule(defs, profile.Offers, _sharedTime, money));
             var chests = new DesertWarsChestModule(defs, money);
@@ -87,7 +88,7 @@ namespace DesertWars
             container.RegisterInstance(notifications);
             container.RegisterInstance(leaderboard);
             container.RegisterInstance(kingChest);
-            container.RegisterInstance(new BattleResultsModule(defs, profile.BattleResults, money, kingChest, leaderboard, experience, statistics));
+            container.RegisterInstance(new BattleResultsModule(defs, profile.BattleResults, money, kingChest, leaderboard, experience, statistics, tutorial));
             container.RegisterInstance(new RateGameModule(defs, profile.RateGame, statistics));
             container.RegisterInstance(new PromoModule(defs, money));
 

@@ -1,3 +1,4 @@
+using LordaraLib.ClientConfig;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.TaskQueueLib;
@@ -16,13 +17,22 @@ namespace DesertWars
         [Inject] private Gui _gui;
         [Inject] private DesertWarsQuestsModule _questsModule;
         [Inject] private AchievementModule _achievementModule;
+        [Inject] private Config _config;
+        [Inject] private LocalE2CLevelController _levelInitializer;
 
         private bool _isSwitching;
         private TaskQueue _taskQueue;
 
-        // The boot opens the menu as a return from a battle does: the main menu under the player's top bar, then the show cars.
+        // The boot: a player who has not finished the tutorial mission begins in it. Otherwise the menu opens as a return from a
+        // battle does: the main menu under the player's top bar, then the show cars.
         private void Start()
         {
+            if (!_tutorialModule.TutorialMissionFinished && !_config.SkipTutorial)
+            {
+                GameModePicker.GameMode = GameMode.TutorialMission;
+                _levelInitializer.LoadLevel();
+                return;
+            }
             _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
             _gui.Show<PlayerStatsOverlay>(GuiScreenType.Default);
             Initializer.Instance.LoadMenuCarsAndStuff();

@@ -135,6 +135,7 @@ namespace DesertWars
 
         public void ShowCareerGoals()
         {
+            SharedLogicCommand.TutorialModule.SetLookedAtCareerGoals();
             ShowTab(tabs[2]);
         }
 

@@ -54,6 +54,8 @@ namespace LordaraLib.SharedLogicClient
         public static class TutorialModule
         {
             public static void SetTutorialMissionFinished() => Module<SharedLogicClient.TutorialModule>().SetTutorialMissionFinished();
+            public static void SetWentToBattle() => Module<SharedLogicClient.TutorialModule>().SetWentToBattle();
+            public static void SetLookedAtCareerGoals() => Module<SharedLogicClient.TutorialModule>().SetLookedAtCareerGoals();
         }
 
         public static class AchievementModule

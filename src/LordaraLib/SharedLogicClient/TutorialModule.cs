@@ -16,8 +16,11 @@ namespace LordaraLib.SharedLogicClient
             public bool LookedAtCareerGoals;
         }
 
-        public TutorialModule(Definitions defs, ModuleState state) : base(defs, state)
+        private readonly CarsModule _cars;
+
+        public TutorialModule(Definitions defs, ModuleState state, CarsModule cars) : base(defs, state)
         {
+            _cars = cars;
         }
 
         public bool WentToBattleWithShotgun => State.WentToBattleWithShotgun;
@@ -28,6 +31,22 @@ namespace LordaraLib.SharedLogicClient
         public void SetTutorialMissionFinished()
         {
             State.TutorialMissionFinished = true;
+        }
+
+        // A battle started: the player went with the ShotGun if it is the active car's main weapon.
+        public void SetWentToBattle()
+        {
+            State.WentToBattleWithShotgun |= _cars.CurrentMainWeapon.Id == "ShotGun";
+        }
+
+        public void SetFirstBattleFinished()
+        {
+            State.FirstBattleFinished = true;
+        }
+
+        public void SetLookedAtCareerGoals()
+        {
+            State.LookedAtCareerGoals = true;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using LordaraLib.SharedLogicClient;
 using S;
 
 namespace LordaraLib.SharedLogic.Modules
@@ -7,7 +8,7 @@ namespace LordaraLib.SharedLogic.Modules
     // Registers battle results: the revenue of the player's league (premium doubles the soft money and chest coins
     // and adds the premium money), its experience, king chest stars, honor points, and a premium chest at every third
     // victory of a premium player. The result registered last is kept for the results screen until cleaned; it counts as a
-    // finished match.
+    // finished match, and the player's first battle is finished.
     public class BattleResultsModule : SharedLogicModule<BattleResultsModule.ModuleState>
     {
         private const int PremiumFactor = 2;
@@ -29,15 +30,17 @@ namespace LordaraLib.SharedLogic.Modules
         private readonly DesertWarsLeaderboardModule _leaderboard;
         private readonly ExperienceModule _experience;
         private readonly GameStatisticsModule _statistics;
+        private readonly TutorialModule _tutorial;
 
         public BattleResultsModule(Definitions defs, ModuleState state, MoneyModule money, KingChestModule kingChest, DesertWarsLeaderboardModule leaderboard,
-            ExperienceModule experience, GameStatisticsModule statistics) : base(defs, state)
+            ExperienceModule experience, GameStatisticsModule statistics, TutorialModule tutorial) : base(defs, state)
         {
             _money = money;
             _kingChest = kingChest;
             _leaderboard = leaderboard;
             _experience = experience;
             _statistics = statistics;
+            _tutorial = tutorial;
         }
 
         public BattleResult Results => State.Results;
@@ -68,6 +71,7 @@ namespace LordaraLib.SharedLogic.Modules
             State.RevenueId = _leaderboard.League.RevenueId;
             State.IsPremium = isPremium;
             _statistics.AddFinishedGame();
+            _tutorial.SetFirstBattleFinished();
             Register(result, isPremium);
         }
 
