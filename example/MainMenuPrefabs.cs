@@ -34,7 +34,7 @@ public static class MainMenuPrefabs
         return prefab;
     }
 
-    // The quest screen: a menu button and a tab for the daily bonus, combat missions, career goals and achievements, with the first three's pages.
+    // The quest screen: a menu button and a tab for the daily bonus, combat missions, career goals and achievements, with their pages.
     public static GameObject QuestScreen()
     {
         var prefab = ScreenPrefab<QuestScreen>("_controlsPanel", typeof(GameObject));
@@ -45,6 +45,7 @@ public static class MainMenuPrefabs
         QuestPrefabs.DailyRewardsPage(screen, screen.tabs[0]);
         QuestPrefabs.QuestPage(screen.tabs[1]);
         QuestPrefabs.CareerPage(screen.tabs[2]);
+        QuestPrefabs.AchievementsPage(screen.tabs[3]);
         return prefab;
     }
 

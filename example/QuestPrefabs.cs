@@ -1,4 +1,5 @@
-// The quest screen's pages, as its prefab holds them: the daily bonus's seven days, the combat missions' rows and the career's step.
+// The quest screen's pages, as its prefab holds them: the daily bonus's seven days, the combat missions' rows, the career's step and the
+// achievements' row.
 using System.Linq;
 using DesertWars;
 using TMPro;
@@ -89,6 +90,34 @@ public static class QuestPrefabs
         Set(row, "_defaultColor", Color.white);
         Set(row, "_claimedColor", Color.gray);
         Set(row, "_inProgress", Color.yellow);
+        Set(row, "_transparent", Color.clear);
+        return row;
+    }
+
+    // The achievements page, on its tab's canvas group: the rows' parent, the title and the scrollbar, and the row copied for each achievement.
+    public static void AchievementsPage(TabElement tab)
+    {
+        var page = Parts(Page(tab).AddComponent<AchievementsPage>(), "groupParent", typeof(RectTransform), "_title", typeof(TextMeshProUGUI), "_scrollbar", typeof(Scrollbar));
+        Set(page, "achievementPrefab", Achievement());
+    }
+
+    // An achievement's row: the completed and in-progress blocks, the claim button, the points, level, description and progress with its
+    // bar, the icon on its back in the grade's colours, the reward's title, amount and picture in its rarity's frame.
+    static AchievementPageItem Achievement()
+    {
+        var text = typeof(TextMeshProUGUI);
+        var row = Parts(Engine.CreatePrefab("Achievement").AddComponent<AchievementPageItem>(), "_completedContainer", typeof(GameObject), "_inProgressContainer", typeof(GameObject),
+            "_getRevenueButton", typeof(Button), "_completedLabel", text, "_overallPointsValue", text, "_levelText", text, "_revenueButtonText", text, "_description", text,
+            "_progress", text, "_slider", typeof(Image), "_mainIcon", typeof(Image), "_mainIconBackground", typeof(Image), "_rewardTitle", text, "_rewardAmount", text,
+            "_rewardIcon", typeof(Image), "_rewardRarity", typeof(Image), "_rewardFrameRarity", typeof(Image));
+        Set(row, "_bronze", new Color(0.8f, 0.5f, 0.2f));
+        Set(row, "_bronzeBack", new Color(0.4f, 0.25f, 0.1f));
+        Set(row, "_silver", new Color(0.75f, 0.75f, 0.75f));
+        Set(row, "_silverBack", new Color(0.4f, 0.4f, 0.4f));
+        Set(row, "_gold", new Color(1f, 0.84f, 0f));
+        Set(row, "_goldBack", new Color(0.5f, 0.42f, 0f));
+        Set(row, "_rewardTextColorRegular", Color.white);
+        Set(row, "_rewardTextolorCompleted", Color.green);
         Set(row, "_transparent", Color.clear);
         return row;
     }

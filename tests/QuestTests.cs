@@ -161,34 +161,25 @@ public class QuestTests : SceneTest
         Assert.Equal(1200, money.Ingame);
     }
 
-    // An achievement row as its prefab holds it.
-    static AchievementPageItem Row(Transform parent)
+    // The boot's quest screen made anew (so that it reads the test's texts) on its achievements tab, two frames on: the page's rows start.
+    AchievementsPage Achievements()
     {
-        var go = new GameObject("Achievement", typeof(RectTransform));
-        go.SetActive(false);
-        go.transform.SetParent(parent, false);
-        var item = BootScene.Parts(go.AddComponent<AchievementPageItem>(), "_completedContainer", typeof(GameObject), "_inProgressContainer", typeof(GameObject),
-            "_getRevenueButton", typeof(Button), "_completedLabel", typeof(TextMeshProUGUI), "_overallPointsValue", typeof(TextMeshProUGUI), "_levelText", typeof(TextMeshProUGUI),
-            "_revenueButtonText", typeof(TextMeshProUGUI), "_description", typeof(TextMeshProUGUI), "_progress", typeof(TextMeshProUGUI), "_slider", typeof(Image),
-            "_mainIcon", typeof(Image), "_mainIconBackground", typeof(Image), "_rewardTitle", typeof(TextMeshProUGUI), "_rewardAmount", typeof(TextMeshProUGUI),
-            "_rewardIcon", typeof(Image), "_rewardRarity", typeof(Image), "_rewardFrameRarity", typeof(Image));
-        BootScene.Set(item, "_bronze", new Color(0.8f, 0.5f, 0.2f));
-        BootScene.Set(item, "_silver", new Color(0.75f, 0.75f, 0.75f));
-        BootScene.Set(item, "_rewardTextColorRegular", Color.white);
-        BootScene.Set(item, "_rewardTextolorCompleted", Color.green);
-        go.SetActive(true);
-        return item;
+        _gui.Close<QuestScreen>();
+        Engine.Step(0f);
+        _gui.Show<QuestScreen>().ShowAchievements();
+        Engine.Step(0f);
+        Engine.Step(0f);
+        return _gui.Get<QuestScreen>().GetComponentInChildren<AchievementsPage>();
     }
 
-    static AchievementDef Level(string type, int level) => Resolve<Definitions>().AchievementDefs.Single(def => def.Type == type && def.Level == level);
+    static AchievementPageItem At(AchievementsPage page, int index) => page.transform.Find("groupParent").GetChild(index).GetComponent<AchievementPageItem>();
 
     [Fact]
     public void AchievementItemShowsItsLevelAndLiveProgress()
     {
         Boot();
-        var item = Row(_gui.Canvas.transform);
-        item.ApplyDefinition(Level("BattleKills", 1));
-        Engine.Step(0f);
+        var page = Achievements();
+        var item = At(page, 1);
         Assert.Equal(("10", "1", "Kill 10", "Coins", "+100"), (Text(item, "overallPointsValue"), Text(item, "levelText"), Text(item, "description"), Text(item, "rewardTitle"), Text(item, "rewardAmount")));
         Assert.Equal(new Color(0.8f, 0.5f, 0.2f), item.transform.Find("mainIcon").GetComponent<Image>().color);
         Assert.Equal(("<color=#FFFFFF>0</color>/10", true, false), (Text(item, "progress"), Shown(item, "inProgressContainer"), Shown(item, "getRevenueButton")));
@@ -200,7 +191,7 @@ public class QuestTests : SceneTest
         Assert.True(item.RewardAvailable);
 
         // A one-off achievement shows done or not done.
-        item.ApplyDefinition(Level("FinishTutorialMission", 1));
+        item = At(page, 0);
         Assert.Equal(("<color=#FFFFFF>0</color>/1", 0f), (Text(item, "progress"), item.transform.Find("slider").GetComponent<Image>().fillAmount));
     }
 
@@ -208,9 +199,7 @@ public class QuestTests : SceneTest
     public void ClaimingAnAchievementShowsItsRewards()
     {
         Boot();
-        var item = Row(_gui.Canvas.transform);
-        item.ApplyDefinition(Level("BattleKills", 1));
-        Engine.Step(0f);
+        var item = At(Achievements(), 1);
         Command.DesertWarsQuestsModule.IncrementQuestByType("BattleKills", 10);
 
         Click(item, "getRevenueButton");
@@ -225,24 +214,18 @@ public class QuestTests : SceneTest
     public void AchievementsPageListsSortsAndRefreshesItsItems()
     {
         Boot();
-        var prefab = Row(Engine.CreatePrefab("AchievementPrefab").transform);
-        var page = BootScene.Parts(new GameObject("Achievements", typeof(RectTransform)).AddComponent<AchievementsPage>(), "groupParent", typeof(RectTransform), "_title", typeof(TextMeshProUGUI), "_scrollbar", typeof(Scrollbar));
-        BootScene.Set(page, "achievementPrefab", prefab);
-        Engine.Step(0f);
-        Engine.Step(0f);
-        var group = page.transform.Find("groupParent");
-        AchievementPageItem At(int index) => group.GetChild(index).GetComponent<AchievementPageItem>();
-        Assert.Equal((2, "Achievements (0/4)"), (group.childCount, Text(page, "title")));
-        Assert.Equal(("FinishTutorialMission", "BattleKills"), (At(0).Definition.Type, At(1).Definition.Type));
+        var page = Achievements();
+        Assert.Equal((2, "Achievements (0/4)"), (page.transform.Find("groupParent").childCount, Text(page, "title")));
+        Assert.Equal(("FinishTutorialMission", "BattleKills"), (At(page, 0).Definition.Type, At(page, 1).Definition.Type));
 
         // A claimable achievement comes first when the tab is shown again.
         Command.DesertWarsQuestsModule.IncrementQuestByType("BattleKills", 60);
         page.transform.Find("scrollbar").GetComponent<Scrollbar>().value = 0.7f;
-        page.SetActive(true);
-        Assert.Equal(("BattleKills", 0f), (At(0).Definition.Type, page.transform.Find("scrollbar").GetComponent<Scrollbar>().value));
+        _gui.Get<QuestScreen>().ShowAchievements();
+        Assert.Equal(("BattleKills", 0f), (At(page, 0).Definition.Type, page.transform.Find("scrollbar").GetComponent<Scrollbar>().value));
 
         Command.AchievementModule.ClaimReward("BattleKills");
-        Assert.Equal((2, "Achievements (1/4)"), (At(0).Definition.Level, Text(page, "title")));
+        Assert.Equal((2, "Achievements (1/4)"), (At(page, 0).Definition.Level, Text(page, "title")));
 
         _localization.CurrentLocale = "ru_RU";
         Assert.Equal("Достижения (1/4)", Text(page, "title"));
