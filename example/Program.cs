@@ -268,7 +268,8 @@ public static class BootScene
         return button;
     }
 
-    // The lobby: the server list with its template button, the current server, the mode highlights and Grab Points' lock.
+    // The lobby: the server list with its template button, the current server, the mode highlights, Grab Points' lock and the three mode
+    // buttons, each with its saved call of the lobby's method for its mode.
     static GameObject LobbyScreenPrefab()
     {
         var prefab = ScreenPrefab<LobbyScreen>("_serverButton", typeof(Button), "_serversContainer", typeof(GameObject), "_currentServer", typeof(TextMeshProUGUI),
@@ -276,6 +277,14 @@ public static class BootScene
             "_locker", typeof(GameObject), "_lockerText", typeof(TextMeshProUGUI), "_grabPointsButton", typeof(Button));
         Child("Label", prefab.transform.Find("serverButton")).AddComponent<TextMeshProUGUI>();
         foreach (var highlight in new[] { "highlight_Tdm", "highlight_Gp", "highlight_Surv" }) prefab.transform.Find(highlight).gameObject.SetActive(false);
+        void SavedCall(Button button, string method)
+        {
+            Set(button.onClick, "m_Targets", new Object[] { prefab.GetComponent<LobbyScreen>() });
+            Set(button.onClick, "m_MethodNames", new[] { method });
+        }
+        SavedCall(Child("tdmButton", prefab.transform).AddComponent<Button>(), "TDM");
+        SavedCall(prefab.transform.Find("grabPointsButton").GetComponent<Button>(), "GrabPoints");
+        SavedCall(Child("survivalButton", prefab.transform).AddComponent<Button>(), "Survival");
         return prefab;
     }
 

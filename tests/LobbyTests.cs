@@ -124,9 +124,14 @@ public class LobbyTests : SceneTest
         Assert.Equal((false, true, true), (Part<Transform>(lobby, "highlight_Tdm").gameObject.activeSelf, Part<Transform>(lobby, "highlight_Gp").gameObject.activeSelf,
             Part<Transform>(lobby, "highlight_Surv").gameObject.activeSelf));
 
-        lobby.Survival();
-        Engine.Step(0f);
-        Assert.Equal((GameMode.Survival, true, true), (GameModePicker.GameMode, Resolve<Gui>().IsLoading, lobby == null));
+        // Each mode's button calls its method on the lobby shown, a copy of the prefab made anew each time.
+        foreach (var (button, mode) in new[] { ("survivalButton", GameMode.Survival), ("tdmButton", GameMode.TeamDeathmatch), ("grabPointsButton", GameMode.GrabPoints) })
+        {
+            lobby = Resolve<Gui>().Show<LobbyScreen>();
+            Part<Button>(lobby, button).onClick.Invoke();
+            Engine.Step(0f);
+            Assert.Equal((mode, true, true), (GameModePicker.GameMode, Resolve<Gui>().IsLoading, lobby == null));
+        }
     }
 
     [Fact]

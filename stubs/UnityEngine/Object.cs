@@ -161,6 +161,11 @@ namespace UnityEngine
                     var newList = (IList)Activator.CreateInstance(value.GetType());
                     foreach (var item in list) newList.Add(CopyValue(item, map, engineType, depth + 1));
                     return newList;
+                // An event's saved calls are copied, pointed at the copy's objects; the listeners added at run time are not.
+                case Events.UnityEventBase _:
+                    var newEvent = Activator.CreateInstance(value.GetType());
+                    CopyFields(value, newEvent, map, value.GetType());
+                    return newEvent;
             }
             var type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || engineType || depth > 7 || !type.IsDefined(typeof(SerializableAttribute), false)) return value;
