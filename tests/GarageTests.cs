@@ -50,12 +50,17 @@ public class GarageTests : SceneTest
     public void GaragePageSetsUpItsControlsAndGivesTheNewOffersForItsBanner()
     {
         Boot();
-        AddOffer(OfferType.GarageBanner);
+        AddOffer(OfferType.CarUpgrade);
         var screen = Garage();
         Assert.Equal(new[] { ("Speacial ability", true), ("ChangeCar", false), ("Gun", false) },
             screen.transform.Find("controlsPanel").GetComponentsInChildren<MenuButton>().Select(b => (Text(b, "name"), b.IsDisabled)));
         Assert.NotNull(Part<Tutorial>(screen, "Gun"));
-        Assert.Equal((false, true, "GarageBanner_banner"), (Resolve<OffersModule>().HasNewOffers(), Shown(screen, "OfferBanner"), Text(screen, "OfferBanner/name")));
+        Assert.Equal((false, false), (Resolve<OffersModule>().HasNewOffers(), Shown(screen, "OfferBanner")));
+        // A garage offer that comes later (the menu gives it) shows on the banner when the page refreshes, on a change of language.
+        AddOffer(OfferType.GarageBanner);
+        Command.DesertWarsOffersModule.UpdateOffers();
+        Resolve<LocalizationData>().CurrentLocale = "en_US";
+        Assert.Equal((true, "GarageBanner_banner"), (Shown(screen, "OfferBanner"), Text(screen, "OfferBanner/name")));
         MasterAudio.Played.Clear();
         Press(screen, "Tooltip0");
         Assert.Equal(new[] { "UiClick" }, MasterAudio.Played);

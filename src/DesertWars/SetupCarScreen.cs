@@ -202,11 +202,12 @@ namespace DesertWars
 
         private void UpdateOffers()
         {
-            // When no garage offer exists the banner is hidden; SetOffer is expected to make it
-            // visible again when one returns.
+            // When no garage offer exists the banner is hidden; it is shown again, before SetOffer,
+            // when one returns.
             if (_offersModule.HasOffer(OfferType.GarageBanner))
             {
                 OfferState os = _offersModule.GetCurrentOffer(OfferType.GarageBanner);
+                _offerBanner.gameObject.SetActive(true);
                 _offerBanner.SetOffer(os);
             }
             else
