@@ -161,6 +161,12 @@ public class GarageTests : SceneTest
         AddOffer(OfferType.CarUpgrade);
         var screen = Cars();
         Assert.Equal((true, "CarUpgrade_banner"), (Shown(screen, "OfferBanner"), Text(screen, "OfferBanner/name")));
+        // The card shop that the upgrade popup opens leaves the car as it is when it closes.
+        screen.Upgrade();
+        _gui.Get<UpgradeScreen>().ShowTokenShop();
+        Press(_gui.Get<TokenPacksScreen>(), "closeButton");
+        _gui.Get<UpgradeScreen>().Close();
+        Assert.Equal("Buggy", screen.SelectedCarId);
         screen.OnSelect("Jeep");
         screen.Upgrade();
         screen.OnSelect("Buggy");

@@ -266,11 +266,12 @@ namespace DesertWars
 
 		private void OnScreenChanged(Component from, Component to)
 		{
-			// Coming back from the card shop reselects the car that was shown when it opened, so
+			// Coming back from the card shop this screen opened reselects the car shown then, so
 			// the screen redraws with the new card count.
-			if (from != null && from.GetType() == typeof(TokenPacksScreen))
+			if (from != null && from.GetType() == typeof(TokenPacksScreen) && _selectedBeforeBuyTokens != null)
 			{
 				OnSelect(_selectedBeforeBuyTokens);
+				_selectedBeforeBuyTokens = null;
 			}
 		}
 
