@@ -202,8 +202,8 @@ namespace DesertWars
 
         private void UpdateOffers()
         {
-            // When no garage offer exists the banner is hidden; it is shown again, before SetOffer,
-            // when one returns.
+            // When no garage offer exists the banner is hidden; the branch with an offer makes it
+            // visible again when one returns.
             if (_offersModule.HasOffer(OfferType.GarageBanner))
             {
                 OfferState os = _offersModule.GetCurrentOffer(OfferType.GarageBanner);
