@@ -41,6 +41,7 @@ public static class BattlePrefabs
         var feed = Child("EventsFeed", go.transform);
         feed.AddComponent<CanvasGroup>();
         hud.EventsFeed = Parts(feed.AddComponent<EventsFeed>(), "_eventText", typeof(TextMeshProUGUI), "_eventBg", typeof(Image), "_eventIcon", typeof(Image));
+        foreach (var (field, color) in new[] { ("_red", new Color(1f, 0f, 0f)), ("_orange", new Color(1f, 0.5f, 0f)), ("_blue", new Color(0f, 0f, 1f)) }) Set(hud.EventsFeed, field, color);
         // The labels over the cars, found by their tag: the target area and the crosshair.
         var labels = Child("HudLabels", go.transform);
         labels.tag = "HudLabels";

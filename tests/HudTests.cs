@@ -1,5 +1,7 @@
 using DesertWars;
+using LordaraLib.UI;
 using TMPro;
+using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -9,16 +11,11 @@ public class HudTests : SceneTest
 {
     static readonly Color Red = new Color(1, 0, 0), Orange = new Color(1, 0.5f, 0), Blue = new Color(0, 0, 1);
 
-    // The events feed as the HUD holds it, with the boot's services.
+    // The events feed of the boot's HUD, shown.
     static EventsFeed Feed()
     {
         BootScene.Load();
-        var go = new GameObject("EventsFeed", typeof(CanvasGroup));
-        go.SetActive(false);
-        var feed = BootScene.Parts(go.AddComponent<EventsFeed>(), "_eventText", typeof(TextMeshProUGUI), "_eventBg", typeof(Image), "_eventIcon", typeof(Image));
-        foreach (var (field, color) in new[] { ("_red", Red), ("_orange", Orange), ("_blue", Blue) }) BootScene.Set(feed, field, color);
-        go.SetActive(true);
-        return feed;
+        return ContainerHolder.Container.Resolve<Gui>().Show<HUD>(GuiScreenType.Hud).EventsFeed;
     }
 
     static T Part<T>(EventsFeed feed, string name) where T : Component => feed.transform.Find(name).GetComponent<T>();
