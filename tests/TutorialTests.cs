@@ -101,6 +101,6 @@ public class TutorialTests : SceneTest
         Steps(1);
         Assert.Equal((1f, true, false, null, false), (Time.timeScale, MasterAudio.Played.Contains("Victory"), Gui.Get<VictoryScreen>().gameObject.activeSelf, Bot, PhotonNetwork.connected));
         Steps(20);
-        Assert.Equal(("Main", null, null), (SceneManager.GetActiveScene().name, Gui.Get<HUD>(), Gui.Get<TutorialMissionHud>()));
+        Assert.Equal(("Main", null, Resolve<HUD>()), (SceneManager.GetActiveScene().name, Gui.Get<TutorialMissionHud>(), Gui.Show<HUD>()));
     }
 }

@@ -15,6 +15,8 @@ namespace LordaraLib.UI
         [SerializeField] private List<GameObject> _screens = new List<GameObject>();
 
         private readonly List<KeyValuePair<Component, GuiScreenType>> _shown = new List<KeyValuePair<Component, GuiScreenType>>();
+        // The screens made from the prefabs in _screens; the others are the scene's own.
+        private readonly List<GameObject> _copies = new List<GameObject>();
 
         private static readonly GuiScreenType[] DialogTypes =
         {
@@ -69,6 +71,7 @@ namespace LordaraLib.UI
                 }
                 screen = Instantiate(prefab, (dialog && _popUpCanvas != null ? _popUpCanvas : _canvas).transform, false);
                 screen.name = prefab.name;
+                _copies.Add(screen.gameObject);
             }
 
             var topScreen = TopOverlay;
@@ -121,11 +124,15 @@ namespace LordaraLib.UI
             }
         }
 
-        // Closing hides the screen and destroys it; the next Show makes it anew.
+        // Closing hides the screen and destroys it if it was made from a prefab, so the next Show makes it anew; a screen of
+        // the scene stays, hidden.
         public void Close(GameObject screen)
         {
             Hide(screen, false);
-            Destroy(screen);
+            if (_copies.Remove(screen))
+            {
+                Destroy(screen);
+            }
         }
 
         public void Close<T>() where T : Component
