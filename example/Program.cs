@@ -302,8 +302,8 @@ public static class BootScene
 }
 
 // A battle level as its scene file holds it: the network clock on the object tagged PhotonScripts, the connection to the game
-// server with its matchmaker client, and the game mode picker with one object for each mode, off until it is picked, the
-// tutorial's among them.
+// server with its matchmaker client, in the PvP modes only, and the game mode picker with one object for each mode, off until
+// it is picked, the tutorial's among them.
 public static class BattleScene
 {
     public const string Name = "Desert_Cosmodrome";
@@ -311,7 +311,9 @@ public static class BattleScene
     public static void Build()
     {
         new GameObject("PhotonScripts", typeof(NetworkTimer)).tag = "PhotonScripts";
-        new GameObject("PhotonConnection", typeof(ConnectAndJoinToGrabPoints), typeof(MatchmakerClient));
+        var connection = BootScene.Add<GameModeDependent>("PhotonConnection", "EnabledInGameModes", new[] { GameMode.TeamDeathmatch, GameMode.GrabPoints, GameMode.Survival });
+        connection.gameObject.AddComponent<ConnectAndJoinToGrabPoints>();
+        connection.gameObject.AddComponent<MatchmakerClient>();
         var modes = new[] { Mode<TeamDeathmatchGameMode>(GameMode.TeamDeathmatch, false), Mode<GameModeBase>(GameMode.GrabPoints, true), Mode<GameModeBase>(GameMode.Survival, false) };
         BootScene.Add<GameModePicker>("GameModePicker", "gameModes", modes, "tutorialGameMode", TutorialPrefabs.Tutorial());
         for (int i = 0; i < 3; i++)

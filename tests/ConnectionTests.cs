@@ -22,13 +22,15 @@ public class ConnectionTests : SceneTest
     static string Box => Gui.TopDialog.transform.Find("description").GetComponent<TMPro.TextMeshProUGUI>().text;
     static void Press() => Gui.TopDialog.transform.Find("buttonA").GetComponent<Button>().onClick.Invoke();
 
+    // The tutorial's connection on the battle level loaded in tutorial mode.
     static ConnectAndJoinTutorial Tutorial()
     {
         BootScene.Load();
         Resolve<PlayerIdentity>().SetPlayerName("Bob");
-        var connection = Make<ConnectAndJoinTutorial>("Tutorial");
-        Engine.Step(0f);
-        return connection;
+        GameModePicker.GameMode = GameMode.TutorialMission;
+        Resolve<LevelInitializer>().LoadLevel(BattleScene.Name);
+        for (var i = 0; i < 3; i++) Engine.Step(0f);
+        return Object.FindObjectOfType<ConnectAndJoinTutorial>();
     }
 
     static void Key(KeyCode key)
@@ -105,10 +107,13 @@ public class ConnectionTests : SceneTest
         connection.OnFailedToConnectToPhoton(Cause);
         Press();
         Assert.True(PhotonNetwork.inRoom);
+        PhotonNetwork.Disconnect();
         connection.OnConnectionFail(Cause);
         Assert.Equal("Check your internet connection. DisconnectByServerLogic", Box);
         Press();
         Assert.True(Gui.IsLoading);
+        for (var i = 0; i < 3; i++) Engine.Step(0f);
+        Assert.Equal(((byte)1, true), (PhotonNetwork.room.Options.MaxPlayers, Object.FindObjectOfType<ConnectAndJoinTutorial>().started));
     }
 
     [Fact]
