@@ -204,14 +204,13 @@ public class NetworkTests : SceneTest
     [Fact]
     public void PlayerSpawnsItsNetworkedCar()
     {
-        var prefab = Engine.CreatePrefab("Car");
-        prefab.AddComponent<PhotonView>();
-        Engine.RegisterResource("Car", prefab);
-        JoinRoom();
+        EnterBattle();
         new GameObject("Player", typeof(Player));
         Engine.Step(0f);
-        var car = Object.FindObjectsOfType<PhotonView>().Single();
-        Assert.Equal((Vector3.zero, 1001, true), (car.transform.position, car.viewID, car.isMine));
+        Engine.Step(0f);
+        var car = CarScript.Player;
+        Assert.Equal((new Vector3(0f, 0f, -40f), Team.Alpha, CarType.Buggy, 1001, PhotonNetwork.player.NickName),
+            (car.transform.position, car.Team, car.CarType, car.photonView.viewID, ContainerHolder.Container.Resolve<NamesHolderRegistry>().GetUnitName(car.UnitId)));
     }
 
     [Fact]
