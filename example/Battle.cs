@@ -215,7 +215,7 @@ public static class BattlePrefabs
         car.AddComponent<VehiclePath>().enabled = false;
     }
 
-    // The weapon's shots (the Vulcan's flash, the rail gun's one-shot beam) and impacts, its recoil, and the aiming presets the
+    // The weapon's shots (the Vulcan's and the shotgun's flashes, the rail gun's one-shot beam) and impacts, its recoil, and the aiming presets the
     // player switches between: the target area on (Default) or off (Sniper), the turret controller aiming in both.
     static void WeaponParts(CarScript car)
     {
@@ -224,7 +224,7 @@ public static class BattlePrefabs
         beam.GetComponent<LineRenderer>().sharedMaterial = new Material((Shader)null);
         (beam.fxType, beam.OneShot, beam.beamScale, beam.fxOffset) = (F3DFXType.RailGun, true, 1f, 0.1f);
         Set(beam, "_useLineAlpha", true);
-        Set(weapon, "_shots", new[] { (F3DFXType.Vulcan, Engine.CreatePrefab("VulcanFlash")), (F3DFXType.RailGun, beam.gameObject) }
+        Set(weapon, "_shots", new[] { (F3DFXType.Vulcan, Engine.CreatePrefab("VulcanFlash")), (F3DFXType.ShotGun, Engine.CreatePrefab("ShotGunFlash")), (F3DFXType.RailGun, beam.gameObject) }
             .Select(shot => new OBRELINWeaponPreset { Type = shot.Item1, Prefab = shot.Item2 }).ToList());
         Set(weapon, "_sniperImpact", Engine.CreatePrefab("SniperImpact").transform);
         Set(weapon, "_railgunImpact", Engine.CreatePrefab("RailGunImpact").transform);
@@ -252,7 +252,7 @@ public static class BattlePrefabs
     {
         var go = Child("Turret", car);
         var weaponView = go.AddComponent<OBRELINWeaponView>();
-        weaponView.Presets = new[] { F3DFXType.Vulcan, F3DFXType.RailGun }.Select(type => new OBRELINWeaponPreset { Type = type, Prefab = WeaponModel(type) }).ToList();
+        weaponView.Presets = new[] { F3DFXType.Vulcan, F3DFXType.ShotGun, F3DFXType.RailGun }.Select(type => new OBRELINWeaponPreset { Type = type, Prefab = WeaponModel(type) }).ToList();
         var turret = go.AddComponent<OBRELINTurret>();
         Set(turret, "_view", weaponView);
         var weapon = go.AddComponent<F3DFXController>();

@@ -178,6 +178,12 @@ public class WeaponTests : SceneTest
         Assert.DoesNotContain(Pool.Cast<Transform>(), t => t.name == "VulcanFlash(Clone)" && t.gameObject.activeSelf);
         Engine.Step(1.5f);
         Assert.Equal((3, 99, 0f), (shots, weapon.ammo, weapon.reloadTimer));
+        // A shotgun fires its own flash.
+        var shotgun = SpawnCar("Jeep", Team.Alpha, 1, false, "ShotGun");
+        Engine.Step(0f);
+        Fire(shotgun);
+        Engine.Step(0.1f);
+        Assert.Contains(Pool.Cast<Transform>(), t => t.name == "ShotGunFlash(Clone)" && t.gameObject.activeSelf);
     }
 
     [Fact]
