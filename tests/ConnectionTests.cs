@@ -22,13 +22,11 @@ public class ConnectionTests : SceneTest
     static string Box => Gui.TopDialog.transform.Find("description").GetComponent<TMPro.TextMeshProUGUI>().text;
     static void Press() => Gui.TopDialog.transform.Find("buttonA").GetComponent<Button>().onClick.Invoke();
 
-    // The tutorial's connection on the battle level loaded in tutorial mode.
+    // The tutorial's connection on the battle level a new player's boot loads in tutorial mode.
     static ConnectAndJoinTutorial Tutorial()
     {
-        BootScene.Load();
+        BootNewPlayer();
         Resolve<PlayerIdentity>().SetPlayerName("Bob");
-        GameModePicker.GameMode = GameMode.TutorialMission;
-        Resolve<LevelInitializer>().LoadLevel(BattleScene.Name);
         for (var i = 0; i < 3; i++) Engine.Step(0f);
         return Object.FindObjectOfType<ConnectAndJoinTutorial>();
     }
@@ -120,7 +118,6 @@ public class ConnectionTests : SceneTest
     public void TutorialConnectionLostOnPauseOrResumeOffersTheLevelUntilTheMissionIsDone()
     {
         var connection = Tutorial();
-        TutorialState().TutorialMissionFinished = false;
         PhotonNetwork.Disconnect();
         connection.SendMessage("OnApplicationPause", false);
         Press();

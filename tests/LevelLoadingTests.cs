@@ -98,7 +98,16 @@ public class LevelLoadingTests : SceneTest
 
         play.GetComponent<Button>().onClick.Invoke();
         Assert.Equal((GameMode.TeamDeathmatch, true), (GameModePicker.GameMode, Gui.IsLoading));
-        TutorialState().WentToBattleWithShotgun = true;
+        // The battle starts with the ShotGun on the player's car; back in the menu, Play opens the lobby.
+        Resolve<MoneyModule>().AddTokens("ShotGun", 10);
+        Command.WeaponsModule.UnlockWeapon("ShotGun");
+        Command.CarsModule.SetActiveWeapon("ShotGun");
+        Engine.Step(0f);
+        SpawnCar("Buggy", Team.Alpha, weaponId: "ShotGun");
+        Engine.Step(0f);
+        GameModePicker.instance.GameModeObject.OnPlayerRespawn();
+        Resolve<MenuInitializer>().GotoMainMenu();
+        for (var i = 0; i < 5; i++) Engine.Step(0.2f);
         play.GetComponent<Button>().onClick.Invoke();
         Assert.IsType<LobbyScreen>(Gui.TopScreen);
     }

@@ -44,6 +44,13 @@ public abstract class SceneTest
 
     protected static void Set(object target, string field, object value) => BootScene.Set(target, field, value);
 
+    // The shipped profile's new player, whom the boot takes into the tutorial mission.
+    protected static void BootNewPlayer()
+    {
+        Engine.Assets.Remove("UserProfile");
+        BootScene.Load();
+    }
+
     // The boot scene, then the battle level loaded over it as Play loads it; the level's connection makes its room in the offline
     // Photon stand-in. The local player is on Alpha.
     protected static void EnterBattle()

@@ -23,13 +23,10 @@ public class TutorialTests : SceneTest
     static void Press(string button) => Hud.Find("movementButtons/" + button).GetComponent<AxisTouchButton>().OnPointerDown(new PointerEventData(EventSystem.current));
     static void Steps(int count) { for (var i = 0; i < count; i++) Engine.Step(0.1f); }
 
-    // The level loaded in tutorial mode, the player's first hint shown.
+    // A new player's boot: the level loaded in tutorial mode, the player's first hint shown.
     static void Begin()
     {
-        BootScene.Load();
-        Engine.Step(0f);
-        GameModePicker.GameMode = GameMode.TutorialMission;
-        Resolve<LevelInitializer>().LoadLevel(BattleScene.Name);
+        BootNewPlayer();
         Time.fixedDeltaTime = 60f;
         Steps(30);
     }
@@ -45,10 +42,20 @@ public class TutorialTests : SceneTest
     }
 
     [Fact]
+    public void ANewPlayerWhoSkipsTheTutorialBootsToTheMenu()
+    {
+        Engine.RegisterResource("Config", new TextAsset(Resources.Load<TextAsset>("Config").text.Replace("\"SkipTutorial\": false", "\"SkipTutorial\": true")));
+        BootNewPlayer();
+        Engine.Step(0f);
+        Assert.Equal(("Main", GameMode.TeamDeathmatch, true), (SceneManager.GetActiveScene().name, GameModePicker.GameMode, Gui.Get<MainMenuScreen>().gameObject.activeSelf));
+    }
+
+    [Fact]
     public void SetupAndDrivingLesson()
     {
         Begin();
         var player = CarScript.Player;
+        Assert.Equal((BattleScene.Name, GameMode.TutorialMission, (byte)1, false), (SceneManager.GetActiveScene().name, GameModePicker.GameMode, PhotonNetwork.room.Options.MaxPlayers, Gui.IsLoading));
         Assert.Equal((Vector3.zero, "Enemy", false, false), (player.transform.position, Resolve<NamesHolderRegistry>().GetUnitName(Bot.UnitId), Bot.GetComponent<BotBrain>().enabled,
             Bot.GetComponent<VehiclePath>().enabled));
         Assert.Equal(("pointer,Step0", true, false, null), (Hints, Ring(0).activeSelf, Ring(1).activeSelf, GameObject.Find("TutorialMission/Bubble0")));
@@ -101,6 +108,6 @@ public class TutorialTests : SceneTest
         Steps(1);
         Assert.Equal((1f, true, false, null, false), (Time.timeScale, MasterAudio.Played.Contains("Victory"), Gui.Get<VictoryScreen>().gameObject.activeSelf, Bot, PhotonNetwork.connected));
         Steps(20);
-        Assert.Equal(("Main", null, Resolve<HUD>()), (SceneManager.GetActiveScene().name, Gui.Get<TutorialMissionHud>(), Gui.Show<HUD>()));
+        Assert.Equal(("Main", true, null, Resolve<HUD>()), (SceneManager.GetActiveScene().name, Gui.Get<MainMenuScreen>().gameObject.activeSelf, Gui.Get<TutorialMissionHud>(), Gui.Show<HUD>()));
     }
 }
