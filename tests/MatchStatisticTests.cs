@@ -1,7 +1,5 @@
 using System.Linq;
 using DesertWars;
-using LordaraLib.SharedLogic;
-using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
 using MessagePack;
 using TestPlugins.DesertWars.Protobuff;

@@ -4,7 +4,6 @@ using System.Linq;
 using DarkTonic.MasterAudio;
 using DesertWars;
 using LordaraLib.SharedLogic;
-using LordaraLib.SharedLogic.Defs;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
 using TMPro;
