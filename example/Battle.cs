@@ -1,4 +1,4 @@
-// The battle's objects as the scene files and prefabs hold them: the HUD on the boot's canvas, the respawn, match statistics and results screens' prefabs,
+// The battle's objects as the scene files and prefabs hold them: the HUD on the boot's canvas, the respawn, match statistics, defeat and results screens' prefabs,
 // the car prefab with its parts and widgets, and the car and weapon models (blank placeholders with the dummies the code finds).
 using System.Linq;
 using AlteDex;
@@ -343,6 +343,14 @@ public static class BattlePrefabs
     static T[] Many<T>(Transform parent, string name, int count) where T : Component
     {
         return Enumerable.Range(0, count).Select(i => Child(name + i, parent)).Select(go => go.GetComponent<T>() ?? go.AddComponent<T>()).ToArray();
+    }
+
+    // The screen over a lost match, with its animator.
+    public static GameObject DefeatScreen()
+    {
+        var prefab = ScreenPrefab<DefeatScreen>();
+        prefab.AddComponent<Animator>();
+        return prefab;
     }
 
     // The results after a battle: the four stars, the reward rows with their premium twins, the car and weapon, the match's counts,

@@ -49,7 +49,7 @@ public static class BootScene
             MenuPrefabs.ChatScreen(),
             BattlePrefabs.RespawnScreenPrefab(),
             BattlePrefabs.MatchStatisticScreenPrefab(),
-            BattlePrefabs.ResultsScreen(),
+            BattlePrefabs.ResultsScreen(), BattlePrefabs.DefeatScreen(),
             GaragePrefabs.SetupCarScreenPrefab(), GaragePrefabs.CarSelectScreenPrefab(),
             UpgradePrefabs.WeaponSelectScreenPrefab(), UpgradePrefabs.UpgradeScreenPrefab(),
             ShopPrefabs.PremiumShopScreen(),

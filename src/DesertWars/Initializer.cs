@@ -88,7 +88,7 @@ namespace DesertWars
             container.RegisterInstance(notifications);
             container.RegisterInstance(leaderboard);
             container.RegisterInstance(kingChest);
-            container.RegisterInstance(new BattleResultsModule(defs, profile.BattleResults, money, kingChest, leaderboard, experience, statistics, tutorial));
+            container.RegisterInstance(new BattleResultsModule(defs, profile.BattleResults, money, kingChest, leaderboard, experience, statistics, tutorial, _questsModule));
             container.RegisterInstance(new RateGameModule(defs, profile.RateGame, statistics));
             container.RegisterInstance(new PromoModule(defs, money));
 

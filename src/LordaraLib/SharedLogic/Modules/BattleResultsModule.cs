@@ -8,7 +8,7 @@ namespace LordaraLib.SharedLogic.Modules
     // Registers battle results: the revenue of the player's league (premium doubles the soft money and chest coins
     // and adds the premium money), its experience, king chest stars, honor points, and a premium chest at every third
     // victory of a premium player. The result registered last is kept for the results screen until cleaned; it counts as a
-    // finished match, and the player's first battle is finished.
+    // finished match, and the player's first battle is finished. Each registered battle counts towards the battle quests.
     public class BattleResultsModule : SharedLogicModule<BattleResultsModule.ModuleState>
     {
         private const int PremiumFactor = 2;
@@ -31,9 +31,10 @@ namespace LordaraLib.SharedLogic.Modules
         private readonly ExperienceModule _experience;
         private readonly GameStatisticsModule _statistics;
         private readonly TutorialModule _tutorial;
+        private readonly DesertWarsQuestsModule _quests;
 
         public BattleResultsModule(Definitions defs, ModuleState state, MoneyModule money, KingChestModule kingChest, DesertWarsLeaderboardModule leaderboard,
-            ExperienceModule experience, GameStatisticsModule statistics, TutorialModule tutorial) : base(defs, state)
+            ExperienceModule experience, GameStatisticsModule statistics, TutorialModule tutorial, DesertWarsQuestsModule quests) : base(defs, state)
         {
             _money = money;
             _kingChest = kingChest;
@@ -41,6 +42,7 @@ namespace LordaraLib.SharedLogic.Modules
             _experience = experience;
             _statistics = statistics;
             _tutorial = tutorial;
+            _quests = quests;
         }
 
         public BattleResult Results => State.Results;
@@ -107,6 +109,12 @@ namespace LordaraLib.SharedLogic.Modules
             if (result.Victory)
             {
                 _leaderboard.AddHonorPoints(revenue.HonorPoints);
+            }
+            // The battle quests count the battle, its kills, a victory and the cubes collected; a count of none shows no progress.
+            var counts = new[] { ("TryBattle", 1), ("BattleKills", result.Destroyed), ("BattleVictory", result.Victory ? 1 : 0), ("BattleCollectCubes", result.Collected) };
+            foreach (var (questType, amount) in counts.Where(count => count.Item2 > 0))
+            {
+                _quests.IncrementQuestByType(questType, amount);
             }
         }
 
