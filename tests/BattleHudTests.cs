@@ -2,7 +2,6 @@ using System.Linq;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
-using MessagePack;
 using TestPlugins.DesertWars.Protobuff;
 using TMPro;
 using UnityDI;
@@ -52,13 +51,6 @@ public class BattleHudTests : SceneTest
     static string Text(Component owner, string path) => Part<TextMeshProUGUI>(owner, path).text;
 
     static bool Active(Component owner, string path) => owner.transform.Find(path).gameObject.activeSelf;
-
-    static void SendScoreboard(params ScoreboardPlayerState[] players)
-    {
-        var state = new ScoreboardState();
-        state.Players.AddRange(players);
-        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(new DesertWarsServerMessage { ScoreboardState = state }));
-    }
 
     [Fact]
     public void TeamPanelsRespawnMarksKillFeedAndScoresFollowTheScoreboard()
@@ -137,11 +129,11 @@ public class BattleHudTests : SceneTest
         Engine.Step(4f);
         Assert.Equal(("", false), (Text(hud, "bigText"), background.enabled));
 
-        hud.ShowAFKWarning();
+        ServerSend(new DesertWarsServerMessage { AfkWarning = true });
         Engine.Step(0.2f);
         Assert.True(Active(hud, "inactivityLine"));
         Assert.Equal(-0.1f + 0.4f * Mathf.PingPong(Time.unscaledTime, 0.5f), Part<TextMeshProUGUI>(hud, "inactivityText").fontSharedMaterial.GetFloat("_FaceDilate"), 4);
-        hud.HideAFKWarning();
+        ServerSend(new DesertWarsServerMessage { AfkWarning = false });
         Assert.False(Active(hud, "inactivityLine"));
     }
 
@@ -296,26 +288,23 @@ public class BattleHudTests : SceneTest
         Assert.Equal((19, false, 1f, true), (ContainerHolder.Container.Resolve<MoneyModule>().Real, screen.gameObject.activeSelf, controls.alpha, player.damageable.isAlive));
     }
 
+    // The game server's wait for opponents on the respawn screen with the statistics, its cut, and the start countdown, which
+    // releases the waiting player when it runs out.
     [Fact]
-    public void SkirmishMatchStartCountdownAndWaitingForOpponents()
+    public void TheServersWaitForOpponentsItsCutAndTheStartCountdownReleaseThePlayer()
     {
-        var hud = Battle(out _);
-        var screen = Gui.Show<RespawnScreen>(GuiScreenType.Blocking);
-        var respawns = 0;
-        screen.Setup("Waiting", "Go", 20, () => respawns++, showStatisticsScreen: true);
-        Assert.Equal((true, false, true), (Active(screen, "skirmishButton"), Active(screen, "paidRespawnButton"), Active(screen, "statistics")));
-        screen.StartWaitingForOpponents(10);
-        Assert.Equal("TimeUntilMatch: 0:10", Text(screen, "bigText"));
+        Battle(out _);
+        var mode = GameModePicker.instance.GameModeObject;
+        ServerSend(new DesertWarsServerMessage { WaitForOpponents = 15 });
+        var screen = Gui.Get<RespawnScreen>();
+        Assert.Equal((true, true, true, false, "TimeUntilMatch: 0:15", false), (screen.gameObject.activeSelf, Active(screen, "statistics"), Active(screen, "skirmishButton"),
+            Active(screen, "paidRespawnButton"), Text(screen, "bigText"), mode.IsMovingAllowed()));
         Engine.Step(1f);
-        screen.DecreaseWaitingTimer(5);
+        ServerSend(new DesertWarsServerMessage { DecreaseWaiting = 5 });
         Engine.Step(1f);
-        Assert.Equal("TimeUntilMatch: 0:03", Text(screen, "bigText"));
-        Part<Button>(screen, "skirmishButton").onClick.Invoke();
-        Assert.Equal((1, false, "TimeUntilMatch 0:02", true), (respawns, screen.gameObject.activeSelf, Text(hud, "bigText"), GameModePicker.instance.GameModeObject.MatchStarted));
+        Assert.Equal("TimeUntilMatch: 0:08", Text(screen, "bigText"));
 
-        Gui.Show<RespawnScreen>(GuiScreenType.Blocking);
-        screen.StartWaitingForOpponents(10);
-        screen.BeginStartingMatchCountdown(3);
+        ServerSend(new DesertWarsServerMessage { StartCountdown = 3 });
         var shown = new System.Collections.Generic.List<string> { Text(screen, "bigText") };
         for (int i = 0; i < 3; i++)
         {
@@ -323,7 +312,28 @@ public class BattleHudTests : SceneTest
             shown.Add(Text(screen, "bigText"));
         }
         Assert.Equal(new[] { "3", "2", "1", "Go!" }, shown);
-        Assert.Equal(("Get ready!", false), (Text(screen, "text"), Active(screen, "skirmishButton")));
+        Assert.Equal(("Get ready!", false, false), (Text(screen, "text"), Active(screen, "skirmishButton"), mode.IsMovingAllowed()));
+        // The last second's message stays a second.
+        Engine.Step(1f);
+        Engine.Step(1f);
+        Assert.Equal((false, true, true), (screen.gameObject.activeSelf, mode.IsMovingAllowed(), mode.MatchStarted));
+    }
+
+    // A waiting player who starts a skirmish plays at once under the HUD's warming timer, which the start countdown stops.
+    [Fact]
+    public void ASkirmishWhileWaitingPlaysUntilTheStartCountdown()
+    {
+        var hud = Battle(out _);
+        ServerSend(new DesertWarsServerMessage { WaitForOpponents = 10 });
+        var screen = Gui.Get<RespawnScreen>();
+        Engine.Step(1f);
+        Part<Button>(screen, "skirmishButton").onClick.Invoke();
+        var background = Part<Image>(hud, "bigTextBG");
+        Assert.Equal((false, "TimeUntilMatch 0:08", true, true), (screen.gameObject.activeSelf, Text(hud, "bigText"), background.enabled,
+            GameModePicker.instance.GameModeObject.MatchStarted));
+        ServerSend(new DesertWarsServerMessage { StartCountdown = 3 });
+        Engine.Step(1f);
+        Assert.Equal((false, false, "TimeUntilMatch 0:08"), (background.enabled, screen.gameObject.activeSelf, Text(hud, "bigText")));
     }
 
     [Fact]

@@ -5,7 +5,6 @@ using DesertWars;
 using EVP;
 using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
-using MessagePack;
 using TestPlugins.DesertWars.Protobuff;
 using TMPro;
 using UnityDI;
@@ -479,8 +478,7 @@ public class CarTests : SceneTest
         var player = Player();
         var bot = SpawnCar("Buggy", Team.Beta, 1, true);
         Engine.Step(0f);
-        var state = new ScoreboardState { Players = { new ScoreboardPlayerState { UnitId = bot.UnitId, Team = Team.Beta, Items = { 11, 12, 13 } } } };
-        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(new DesertWarsServerMessage { ScoreboardState = state }));
+        SendScoreboard(new ScoreboardPlayerState { UnitId = bot.UnitId, Team = Team.Beta, Items = { 11, 12, 13 } });
         var widgets = Resolve<HUD>().healthbars;
         Assert.Equal((3, "<sprite name=cubes>3"), (bot.CurrScore, Bar().transform.Find("scores").GetComponent<TextMeshProUGUI>().text));
         Assert.Equal("3", widgets.GetComponentInChildren<OffscreenIndicator>(true).transform.Find("score").GetComponent<TextMeshProUGUI>().text);

@@ -1,7 +1,6 @@
 using System.Linq;
 using AlteDex;
 using DesertWars;
-using MessagePack;
 using TestPlugins.DesertWars.Protobuff;
 using UnityDI;
 using UnityEngine;
@@ -85,11 +84,7 @@ public class CombatTests : SceneTest
     }
 
     // The game server's scoreboard: the unit carries the items.
-    static void Carries(int unitId, params int[] items)
-    {
-        var state = new ScoreboardState { Players = { new ScoreboardPlayerState { UnitId = unitId, Items = items.ToList() } } };
-        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(new DesertWarsServerMessage { ScoreboardState = state }));
-    }
+    static void Carries(int unitId, params int[] items) => SendScoreboard(new ScoreboardPlayerState { UnitId = unitId, Items = items.ToList() });
 
     // The ram counts the speed of two physics steps back: 30 m/s at 1000 / 200 hit points each; 30 of the 40 closing is a ram strike.
     [Fact]

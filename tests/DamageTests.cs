@@ -70,12 +70,6 @@ public class DamageTests : SceneTest
         return (feed.Find("eventText").GetComponent<TextMeshProUGUI>().text, feed.Find("eventBg").GetComponent<Image>().sprite?.name);
     }
 
-    static void SendScoreboard(params ScoreboardPlayerState[] players)
-    {
-        var message = new DesertWarsServerMessage { ScoreboardState = new ScoreboardState { Players = players.ToList() } };
-        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(message));
-    }
-
     // The last message this client sent the game server.
     static DesertWarsClientMessage Sent() => MessagePackSerializer.Deserialize<DesertWarsClientMessage>((byte[])PhotonNetwork.Raised.Last().content);
 
@@ -337,34 +331,30 @@ public class DamageTests : SceneTest
         Assert.Equal(("PICKUP_DAMAGE", "event_bg_1"), Feed());
     }
 
+    // The player's damage and the damage he takes, saved when the app pauses; at the match's end the scoreboard's stars, the MVP
+    // (a teammate dealt more), the teams' kills and the victory are the result registered.
     [Fact]
-    public void DamageMvpBattleEndCrashSafeSaveAndRegister()
+    public void DamageCrashSafeSaveAndTheMatchEndsResult()
     {
         var player = Battle();
         var mate = Bot(Team.Alpha, 1);
         var enemy = Bot();
         var results = Results;
-        results.OnNewBattleStarted();
         Hit(enemy, player, 50, true);
         Hit(enemy, mate, 80);
-        results.CheckForMVP();
-        Assert.Equal((50, false), (results.BattleResult.Damage, results.BattleResult.MVP));
-        Hit(enemy, player, 30);
-        results.CheckForMVP();
-        Assert.Equal((80, true), (results.BattleResult.Damage, results.BattleResult.MVP));
         Hit(player, enemy, 10.4f);
         Hit(player, enemy, 10.4f);
-        Assert.Equal(21, results.BattleResult.DamageReceived);
-
-        SendScoreboard(new ScoreboardPlayerState { Team = Team.Alpha, Kills = 10 }, new ScoreboardPlayerState { Team = Team.Beta, Kills = 7 });
-        results.OnBattleEnd(true);
-        Assert.Equal((true, 10, 7), (results.BattleResult.Victory, results.BattleResult.PlayerTeamKills, results.BattleResult.EnemyTeamKills));
-
+        Assert.Equal((50, 21), (results.BattleResult.Damage, results.BattleResult.DamageReceived));
         results.SendMessage("OnApplicationPause", true);
         var saved = Resolve<Storage>().GetString("Battle_Result_Save", "");
         Assert.Equal(MessagePackSerializer.Serialize(results.BattleResult), System.Convert.FromBase64String(saved));
-        results.RegisterBattleResult(results.BattleResult);
-        Assert.Equal((true, 7), (results.BattleResult.Processed, Resolve<ExperienceModule>().MatchesWon));
+
+        var scoreboard = new ScoreboardState { AlphaScore = 10, BetaScore = 7, Players = { new ScoreboardPlayerState { UnitId = player.UnitId, Team = Team.Alpha, Kills = 10 },
+            new ScoreboardPlayerState { UnitId = enemy.UnitId, Team = Team.Beta, Kills = 7 } } };
+        ServerSend(new DesertWarsServerMessage { ScoreboardState = scoreboard, MatchEnd = true });
+        var result = results.BattleResult;
+        Assert.Equal((true, 10, 7, true, false, false, true, 7), (result.Victory, result.PlayerTeamKills, result.EnemyTeamKills, result.MostKills, result.MostPickups, result.MVP,
+            result.Processed, Resolve<ExperienceModule>().MatchesWon));
     }
 
     // A health pack as its prefab holds it: the pickable with its lights (the high-quality particles, the low-quality ray),

@@ -1,7 +1,6 @@
 using System.Linq;
 using DesertWars;
 using LordaraLib.UI;
-using MessagePack;
 using TestPlugins.DesertWars.Protobuff;
 using TMPro;
 using UnityDI;
@@ -28,13 +27,6 @@ public class MatchStatisticTests : SceneTest
     static string Text(Component owner, string part) => owner.transform.Find(part).GetComponent<TextMeshProUGUI>().text;
 
     static bool Active(Component owner, string part) => owner.transform.Find(part).gameObject.activeSelf;
-
-    static void SendScoreboard(params ScoreboardPlayerState[] players)
-    {
-        var state = new ScoreboardState();
-        state.Players.AddRange(players);
-        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(new DesertWarsServerMessage { ScoreboardState = state }));
-    }
 
     [Fact]
     public void RowsAreBuiltAndTheScoreboardViewFillsThemBySide()

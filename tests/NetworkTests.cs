@@ -59,7 +59,7 @@ public class NetworkTests : SceneTest
                 new ScoreboardPlayerState { UnitId = 3, Team = Team.Alpha, Kills = 5, Items = { 15 } }
             }
         };
-        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(new DesertWarsServerMessage { ScoreboardState = state }));
+        ServerSend(new DesertWarsServerMessage { ScoreboardState = state });
     }
 
     [Fact]
@@ -99,7 +99,7 @@ public class NetworkTests : SceneTest
 
         var updates = 0;
         holder.OnUpdateState += () => updates++;
-        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(new DesertWarsServerMessage()));
+        ServerSend(new DesertWarsServerMessage());
         Assert.Equal((0, 3), (updates, holder.PlayersCount));
     }
 

@@ -5,6 +5,7 @@ using LordaraLib.SharedLogic.Modules;
 using LordaraLib.TaskQueueLib;
 using LordaraLib.UI;
 using S;
+using TestPlugins.DesertWars.Protobuff;
 using TMPro;
 using UnityDI;
 using UnityEngine;
@@ -108,5 +109,33 @@ public class ResultsScreenTests : SceneTest
         Click(screen, "receiveWithPremiumButton");
         Engine.Step(0f);
         Assert.True(screen == null && Resolve<BattleResultsModule>().Results == null);
+    }
+
+    // A Team Deathmatch that the game server starts and ends, the player's team leading or behind: the victory or defeat screen,
+    // then the menu with the results dialog; the league's revenue, the experience and the king chest's stars are given.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void AMatchTheServerEndsShowsItsScreenThenTheResultsOverTheMenu(bool won)
+    {
+        EnterBattle();
+        var (money, experience, kingChest) = (Resolve<MoneyModule>(), Resolve<ExperienceModule>(), Resolve<KingChestModule>());
+        var before = (money.Ingame, money.ChestCoins, experience.Exp, kingChest.Stars);
+        var player = SpawnCar("Buggy", Team.Alpha);
+        Engine.Step(0f);
+        ServerSend(new DesertWarsServerMessage { WaitForOpponents = 10, StartCountdown = 1 });
+        for (var i = 0; i < 3; i++) Engine.Step(1f);
+        Assert.True(GameModePicker.instance.GameModeObject.MatchStarted);
+
+        var scoreboard = new ScoreboardState { AlphaScore = won ? 3 : 1, BetaScore = 2, Players = { new ScoreboardPlayerState { UnitId = player.UnitId, Team = Team.Alpha, Kills = 3 } } };
+        ServerSend(new DesertWarsServerMessage { ScoreboardState = scoreboard, MatchEnd = true });
+        var gui = Resolve<Gui>();
+        Assert.Equal((won, !won, won), (gui.Get<VictoryScreen>() != null, gui.Get<DefeatScreen>() != null, DarkTonic.MasterAudio.MasterAudio.Played.Contains("Victory")));
+        for (var i = 0; i < 5; i++) Engine.Step(0.2f);
+        var screen = gui.Get<ResultsScreen>();
+        Assert.Equal(("Main", true, screen, won, !won), (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name, gui.Get<MainMenuScreen>().gameObject.activeSelf, gui.TopDialog,
+            Shown(screen, "victory"), Shown(screen, "defeat")));
+        Assert.Equal((before.Ingame + (won ? 100 : 0), before.ChestCoins + 10, before.Exp + (won ? 30 : 10), before.Stars + (won ? 3 : 2), true),
+            (money.Ingame, money.ChestCoins, experience.Exp, kingChest.Stars, TutorialState().FirstBattleFinished));
     }
 }

@@ -54,6 +54,22 @@ public class ResultsTests : SceneTest
         Assert.Null(Resolve<BattleResultsModule>().Results);
     }
 
+    // A registered battle, finished or not, counts itself, its kills, a victory and its cubes towards the battle quests and
+    // achievements; a count of none (or a quest done, as the career's first battle) shows no progress.
+    [Fact]
+    public void RegisteredBattlesCountTheBattleQuests()
+    {
+        Boot();
+        var quests = Resolve<LordaraLib.SharedLogicClient.DesertWarsQuestsModule>();
+        var progressed = new List<string>();
+        quests.OnQuestCompletedIncrement.Subscribe((id, count) => progressed.Add(id));
+        Command.BattleResultsModule.RegisterUnfinishedBattleResult(new BattleResult { Destroyed = 2 });
+        Command.BattleResultsModule.RegisterResult(new BattleResult { Victory = true, Destroyed = 1 }, false);
+        Assert.Equal(new[] { "c_try_battle", "q_kills", "q_kills", "q_victory" }, progressed);
+        Assert.Equal((3, 1, 3), (quests.GetQuestStateCopy("q_kills").Completed, quests.GetQuestStateCopy("q_victory").Completed,
+            Resolve<AchievementModule>().Achievements["BattleKills"].CurrentProgress));
+    }
+
     [Fact]
     public void PremiumBonusGivesThePremiumPartOfTheShownResultOnce()
     {

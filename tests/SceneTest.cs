@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using DesertWars;
 using LordaraLib.SharedLogic.Modules;
@@ -62,6 +63,12 @@ public abstract class SceneTest
         Engine.Step(0f);
         PhotonNetwork.player.CustomProperties[TeamExtensions.TeamProperty] = Team.Alpha;
     }
+
+    // The game server's message, as the host plays it.
+    protected static void ServerSend(DesertWarsServerMessage message) =>
+        PhotonNetwork.ServerSend(PhotonServerInterface.PhotonServerMessageID, MessagePackSerializer.Serialize(message));
+
+    protected static void SendScoreboard(params ScoreboardPlayerState[] players) => ServerSend(new DesertWarsServerMessage { ScoreboardState = new ScoreboardState { Players = players.ToList() } });
 
     // A car the network spawns from the "Car" prefab with its instantiation data: the car state, team, spawn point, bot flag
     // and owner's nickname. It wakes at once and starts on the next frame.
