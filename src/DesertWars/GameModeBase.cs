@@ -32,6 +32,7 @@ namespace DesertWars
         public event Action GameEnded = delegate { };
 
         [Inject] private Gui _gui;
+        [Inject] private HUD _hud;
         [Inject] private LocalizationData _loc;
         [Inject] private PhotonServerInterface _server;
         [Inject] private ScoreboardStateHolder _scoreboard;
@@ -59,21 +60,20 @@ namespace DesertWars
         // releases a waiting player when it runs out; the AFK warning; the match's end for a player in it.
         private void OnServerMessage(DesertWarsServerMessage message)
         {
-            var respawnScreen = _gui.Get<RespawnScreen>();
-            var hud = _gui.Get<HUD>();
             if (message.WaitForOpponents > 0)
             {
-                respawnScreen = _gui.Show<RespawnScreen>(GuiScreenType.Blocking);
+                var respawnScreen = _gui.Show<RespawnScreen>(GuiScreenType.Blocking);
                 respawnScreen.Setup(_loc.Get("WaitingForPlayers"), _loc.Get("Getready"), message.WaitForOpponents, OnWaitOver, showStatisticsScreen: true);
                 respawnScreen.StartWaitingForOpponents(message.WaitForOpponents);
             }
             if (message.DecreaseWaiting > 0)
             {
-                respawnScreen.DecreaseWaitingTimer(message.DecreaseWaiting);
+                _gui.Get<RespawnScreen>().DecreaseWaitingTimer(message.DecreaseWaiting);
             }
             if (message.StartCountdown > 0)
             {
-                hud.StopWarmingTimer();
+                _hud.StopWarmingTimer();
+                var respawnScreen = _gui.Get<RespawnScreen>();
                 if (respawnScreen != null && respawnScreen.gameObject.activeSelf)
                 {
                     respawnScreen.Setup(_loc.Get("WaitingForPlayers"), _loc.Get("Getready"), message.StartCountdown, OnWaitOver);
@@ -82,11 +82,11 @@ namespace DesertWars
             }
             if (message.AfkWarning == true)
             {
-                hud.ShowAFKWarning();
+                _hud.ShowAFKWarning();
             }
             else if (message.AfkWarning == false)
             {
-                hud.HideAFKWarning();
+                _hud.HideAFKWarning();
             }
             if (message.MatchEnd && MatchStarted)
             {
