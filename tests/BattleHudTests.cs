@@ -259,6 +259,10 @@ public class BattleHudTests : SceneTest
         bot.transform.position = new Vector3(0, 0, 20);
         for (int i = 0; i < 5; i++) Engine.Step(0.1f);
         Assert.Equal((bot, 1f), (player.TargetSelector.targetCar, Part<TextMeshProUGUI>(bar, "targetName").alpha));
+        // Deactivated mid-flight, the bar gives its numbers back to the pool.
+        bot.damageable.RemoteApplyDamage(player.ViewId, bot.ViewId, 160, false);
+        bar.gameObject.SetActive(false);
+        Assert.DoesNotContain(hud.damageNumbers.GetComponentsInChildren<TextMeshProUGUI>(), label => label.enabled);
     }
 
     [Fact]

@@ -355,6 +355,10 @@ public class DamageTests : SceneTest
         var result = results.BattleResult;
         Assert.Equal((true, 10, 7, true, false, false, true, 7), (result.Victory, result.PlayerTeamKills, result.EnemyTeamKills, result.MostKills, result.MostPickups, result.MVP,
             result.Processed, Resolve<ExperienceModule>().MatchesWon));
+        // Without the optional scoreboard the end still records the defeat.
+        results._scoreboardStateHolder = null;
+        results.OnBattleEnd(false);
+        Assert.False(results.BattleResult.Victory);
     }
 
     // A health pack as its prefab holds it: the pickable with its lights (the high-quality particles, the low-quality ray),

@@ -68,10 +68,11 @@ namespace DesertWars
 				if (currentFps < 10f)
 					criticalFpsCount++; 
 
-				if (highestFps > currentFps)
+				if (currentFps > highestFps)
 					highestFps = currentFps;
 
-				if (lowestFps < currentFps && currentFps > 0)
+				// Zero means no frame recorded yet.
+				if ((lowestFps == 0f || currentFps < lowestFps) && currentFps > 0)
 					lowestFps = currentFps;
 
 				// Running mean: with 3 prior frames averaging 30 and a new 60, (30*3+60)/4 = 37.5.
@@ -299,6 +300,10 @@ namespace DesertWars
 			var enemyTeam = team == protobuff.Team.Alpha ? protobuff.Team.Beta : protobuff.Team.Alpha;
 
 			_result.Victory = win;
+			// The scoreboard is optional; without it the teams' kills stay unrecorded.
+			if (_scoreboardStateHolder == null)
+				return;
+
 			_result.PlayerTeamKills = _scoreboardStateHolder.GetTeamFrags(team);
 			_result.EnemyTeamKills = _scoreboardStateHolder.GetTeamFrags(enemyTeam);
 		}

@@ -316,6 +316,13 @@ namespace DesertWars
         private void OnDisable()
         {
             MoveNumbersToPool();
+            // The flights stop with the object, so their labels go back to the pool here.
+            foreach (TextMeshProUGUI text in activeNumbers)
+            {
+                text.enabled = false;
+            }
+
+            activeNumbers.Clear();
         }
 
 
@@ -327,8 +334,6 @@ namespace DesertWars
             {
                 text.alpha = 0;
             }
-
-            activeNumbers.Clear();
         }
 
 
