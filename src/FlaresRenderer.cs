@@ -49,6 +49,7 @@ public partial class FlaresRenderer : MonoBehaviour
 		if(!_flareIntensityMaterial.SetPass(0))
 		{
 			Graphics.Blit(src, dest);
+			RenderTexture.ReleaseTemporary( flareIntensityBuffer );
 			return;
 		}
 

@@ -108,6 +108,7 @@ public partial class PlanarShadowRenderer : MonoBehaviour
 			_shadowTexture.filterMode = FilterMode.Point;
 			_camera.backgroundColor = _farClipPlaneDepth;
 			_camera.targetTexture = _shadowTexture;
+			Shader.SetGlobalTexture("_PlanarShadowTexture", _shadowTexture);
 		}
 
 		if(_shouldUpdateCommandBuffer)

@@ -202,6 +202,12 @@ public class EffectsTests : SceneTest
         var xs = new List<float>();
         foreach (var box in manager.GetComponentsInChildren<RainBox>()) xs.Add(box.transform.position.x);
         Assert.Equal(new[] { 40f, 40f, 20f, 20f }, xs);
+        // A flake's quad: its diagonals cross at its centre.
+        camera.tag = "MainCamera";
+        Set(manager, "numberOfParticles", 1);
+        Set(manager, "particleSize", 1f);
+        var v = ((Mesh)typeof(RainManager).GetMethod("CreateMesh", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, null)).vertices;
+        Assert.True(v[0] + v[2] == v[1] + v[3]);
     }
 
     [Fact]
@@ -235,6 +241,13 @@ public class EffectsTests : SceneTest
         Assert.Equal(new[] { 0, 1, 2, 0, 2, 3, 4, 5, 6, 4, 6, 7 }, mesh.triangles);
         Assert.Equal((240, 135), (blur.GetTexture("_FlareBuffer").width, blur.GetTexture("_FlareBuffer").height));
         Assert.Null(RenderTexture.active);
+        // A shader pass that fails to set still gives the intensity buffer back.
+        var pool = new[] { RenderTexture.GetTemporary(1920, 1080, 24), RenderTexture.GetTemporary(1920, 1080, 24) };
+        foreach (var t in pool) RenderTexture.ReleaseTemporary(t);
+        Set(flares, "_flareIntensityMaterial", new Material((Shader)null));
+        Engine.Step(0.1f);
+        Assert.Contains(RenderTexture.GetTemporary(1920, 1080, 24), pool);
+        Assert.Contains(RenderTexture.GetTemporary(1920, 1080, 24), pool);
     }
 
     static PlanarShadowRenderer MakeShadows(out Camera main, out Camera light)
@@ -281,6 +294,9 @@ public class EffectsTests : SceneTest
 
         shadows.enabled = false;
         Assert.Equal((false, Texture2D.whiteTexture), (Shader.IsKeywordEnabled("ENABLE_PLANAR_SHADOWS"), Shader.GetGlobalTexture("_PlanarShadowTexture")));
+        shadows.enabled = true;
+        Engine.Step(0.1f);
+        Assert.IsType<RenderTexture>(Shader.GetGlobalTexture("_PlanarShadowTexture"));
     }
 
     [Fact]

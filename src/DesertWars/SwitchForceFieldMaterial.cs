@@ -48,7 +48,8 @@ namespace DesertWars
 
 		void Update()
 		{
-			if (_renderer.isVisible)
+			// Only the team copies are written, never the shared asset the renderer starts with.
+			if (_renderer.isVisible && (_renderer.sharedMaterial == _allyMaterial || _renderer.sharedMaterial == _enemyMaterial))
 			{
 				// Distance in bubble radii minus one: 0 at the surface, 1 one radius outside; Lerp
 				// clamps, so inside the bubble gives 0.125 opacity and beyond two radii gives 0.4.

@@ -298,7 +298,7 @@ namespace EVP
 					var firstValue = Mathf.Lerp(0.0f, m_values[cindex].x, delta);
 					// The second edge adds one step so each quad's far end matches the next quad's
 					// near fade.
-					var secondValue = m_values[cindex].y * delta + step;
+					var secondValue = m_values[cindex].y * (delta + step);
 
 					m_colors[index].a = firstValue;
 					m_colors[index + 1].a = firstValue;

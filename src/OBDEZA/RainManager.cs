@@ -90,10 +90,10 @@ namespace OBDEZA
                 // Width and height share one random draw, so every quad has equal half-extents.
                 float width = particleSize + rand * flakeRandom;
                 float height = particleSize + rand * flakeRandom;
-                verts[vi] = cameraRight * width - cameraUp * height;
+                verts[vi] = cameraRight * width + cameraUp * height;
                 verts[vi + 1] = cameraRight * width - cameraUp * height;
                 verts[vi + 2] = cameraRight * width + cameraUp * height;
-                verts[vi + 3] = cameraRight * width + cameraUp * height;
+                verts[vi + 3] = cameraRight * width - cameraUp * height;
 
                 Quaternion quaternion = Quaternion.Euler(Random.Range(0, 360), Random.Range(0, 360), Random.Range(0, 360));
                 Matrix4x4 m2 = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
