@@ -240,7 +240,7 @@ public class WeaponTests : SceneTest
         crosshair.SetCurrentCrosshair(CrosshairType.SNIPER);
         crosshair.SetLockValue(0.25f);
         crosshair.ShootingEnabled(false);
-        Assert.Equal(("sniper,sniperCross", 1.75f), (Shown(), Part("sniper").localScale.x));
+        Assert.Equal(("cantShoot,sniper,sniperCross", 1.75f), (Shown(), Part("sniper").localScale.x));
     }
 
     [Fact]

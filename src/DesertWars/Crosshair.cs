@@ -37,7 +37,7 @@ namespace DesertWars
             // The locking square sets cantShoot itself in SetLockValue, so it is left alone here.
             if (currentCrosshair != CrosshairType.LOCKING_SQUARE)
             {
-                cantShoot.SetActive(enabled);
+                cantShoot.SetActive(!enabled);
             }
         }
 

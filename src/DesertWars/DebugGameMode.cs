@@ -40,6 +40,7 @@ namespace DesertWars
 		private readonly System.Collections.Generic.List<GameObject> bots = new System.Collections.Generic.List<GameObject>();
 		private bool startedShooting;
 		private float destructionTimer;
+		private Texture2D timerBackground;
 
 		/// <summary>
 		/// Runs before any Start, so GameModePicker and GameModeDependent objects see DebugScene as
@@ -178,7 +179,7 @@ namespace DesertWars
 			for (var i = 0; i < botSpawnPresets.Length; i++)
 			{
 				GUILayout.BeginHorizontal();
-				if (GUILayout.Button(botSpawnPresets[i].verticalName))
+				if (GUILayout.Button(botSpawnPresets[i].verticalName) && carGo != null)
 				{
 					var playerModule = new CarState
 					{
@@ -216,7 +217,7 @@ namespace DesertWars
 					}
 				}
 
-				if (GUILayout.Button(botSpawnPresets[i].horizontalName))
+				if (GUILayout.Button(botSpawnPresets[i].horizontalName) && carGo != null)
 				{
 					var playerModule = new CarState
 					{
@@ -265,10 +266,13 @@ namespace DesertWars
 			}
 
 
-			// OnGUI can run several times a frame, and each pass allocates a new background
-			// texture.
+			// OnGUI can run several times a frame, so the background texture is made once and kept.
 			var style = new GUIStyle();
-			style.normal.background = MakeTex(2, 2, Color.black);
+			if (timerBackground == null)
+			{
+				timerBackground = MakeTex(2, 2, Color.black);
+			}
+			style.normal.background = timerBackground;
 			GUILayout.BeginHorizontal(style);
 			GUI.color = Color.green;
 

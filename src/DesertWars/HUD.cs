@@ -550,14 +550,14 @@ namespace DesertWars
 
 		public void SetStatusText(string text)
 		{
-			ChangeWithTween(_statusLineTween, _statusLine, text);
+			ChangeWithTween(ref _statusLineTween, _statusLine, text);
 		}
 
 		public void SetBigText(string text, float delay = 0)
 		{
 			_bigTextBG.enabled = !string.IsNullOrEmpty(text);
 
-			ChangeWithTween(_bigTextTween, _bigText, text);
+			ChangeWithTween(ref _bigTextTween, _bigText, text);
 		}
 
 		public void ShowAFKWarning()
@@ -578,13 +578,13 @@ namespace DesertWars
 
 		public void SetCountdownTick(string text)
 		{
-			ChangeWithTween(_countdownTextTween, _countdownText, text);
+			ChangeWithTween(ref _countdownTextTween, _countdownText, text);
 		}
 
 		public void SetCountdownTick(string text, bool isMyTeam)
 		{
 			_countdownText.fontSharedMaterial = !isMyTeam ? _enemyTeamMaterial : _myTeamMaterial;
-			ChangeWithTween(_countdownTextTween, _countdownText, text);
+			ChangeWithTween(ref _countdownTextTween, _countdownText, text);
 		}
 
 		public void StartWarmingTimer(int amount, bool isBigText = false)
@@ -631,7 +631,7 @@ namespace DesertWars
 			_bigTextBG.enabled = false;
 		}
 
-		private void ChangeWithTween(Sequence sequence, TextMeshProUGUI label, string text, float delay = 0f)
+		private void ChangeWithTween(ref Sequence sequence, TextMeshProUGUI label, string text, float delay = 0f)
 		{
 			if (label.text != text)
 			{
