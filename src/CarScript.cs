@@ -98,6 +98,7 @@ public partial class CarScript : Photon.PunBehaviour
     private float _lastBarrierValue;
     private int _lastMaxHealth;
     private float _timeUntilRespawn;
+    private float _baseDamageKoeff;
 
     private Coroutine _carAbilityCoroutine;
     private Coroutine _barrierCoroutine;
@@ -339,6 +340,7 @@ public partial class CarScript : Photon.PunBehaviour
                 WeaponController.DamageKoeff /= 1.5f;
             }
         }
+        _baseDamageKoeff = WeaponController.DamageKoeff;
 
         damageable.ApplyUpgrade(_upgradeDef);
         _vehicleController.ApplyCarState(carDef, _upgradeDef);
@@ -370,9 +372,10 @@ public partial class CarScript : Photon.PunBehaviour
         if (!PhotonView.isMine)
             return;
 
-        // Resets to the neutral value before a skill coroutine starts. This runs on every spawn,
-        // so a boost left from a previous life does not carry over.
-        WeaponController.DamageKoeff = 1.0f;
+        // Resets to the car's own value (its upgrade's, scaled for a new player's bots) before a
+        // skill coroutine starts. This runs on every spawn, so a boost left from a previous life
+        // does not carry over.
+        WeaponController.DamageKoeff = _baseDamageKoeff;
 
         if (_carAbilityCoroutine != null)
         {

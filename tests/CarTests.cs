@@ -65,6 +65,7 @@ public class CarTests : SceneTest
         Assert.Equal((CarType.Jeep, "RailGun_0", 5, 1600f), (bot.CarType, bot.WeaponController.WeaponUpgradeDef.Id, bot.WeaponController.ammo, bot.damageable.maxHitpoints));
         Assert.Equal((22f, true, false), (bot._vehicleController.MaxSpeedForward, bot._vehicleController.disableWheelHitCorrection, player._vehicleController.disableWheelHitCorrection));
         Assert.Equal(25f, CameraSpeedEffects.maxSpeedForward);
+        Assert.Equal(1f / 1.5f, bot.WeaponController.DamageKoeff, 4); // a new player's enemy bot hits softer
         Assert.All(bot.GetComponentsInChildren<Transform>(true), t => Assert.Equal(LayerMask.NameToLayer("Car"), t.gameObject.layer));
     }
 
