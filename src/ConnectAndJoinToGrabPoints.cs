@@ -127,7 +127,7 @@ public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
 			return 7;
 		}
 
-		var idx = Mathf.Min(_expModule.MatchesWon, _targetScores.Length - 1);
+		var idx = Mathf.Min(_matchesWon, _targetScores.Length - 1);
 		return _targetScores[idx];
 	}
 
@@ -144,13 +144,13 @@ public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
 			return 999999;
 		}
 
-		var idx = Mathf.Min(_expModule.MatchesWon, _skirmishDurations.Length - 1);
+		var idx = Mathf.Min(_matchesWon, _skirmishDurations.Length - 1);
 		return _skirmishDurations[idx];
 	}
 
 	private int GetMatchDuration()
 	{
-		var idx = Mathf.Min(_expModule.MatchesWon, _matchDurations.Length - 1);
+		var idx = Mathf.Min(_matchesWon, _matchDurations.Length - 1);
 		return _matchDurations[idx];
 	}
 

@@ -68,6 +68,10 @@ public class ConnectionTests : SceneTest
         Assert.Contains("JoinRandomRoom();", Route());
         APKIntegrityChecker.IsGenuine = false;
         Assert.Equal(Resolve<PlayerIdentity>().PlayerName, PhotonNetwork.player.NickName);
+        // With no experience module the room takes two wins' settings.
+        Set(connection, "_expModule", null);
+        Route();
+        Assert.Equal(5, PhotonNetwork.room.Options.CustomRoomProperties["SkirmishDuration"]);
     }
 
     [Fact]
