@@ -78,17 +78,17 @@ public partial class RigidbodyView : Photon.MonoBehaviour
             lag = Mathf.Abs((float)(PhotonNetwork.time - info.timestamp));
             var networkRelativeVelocity = _rigidbody.velocity * lag;
 
-            // An error of more than 6 m starts a coroutine that drags the car back with its hit
-            // box disabled.
-            if ((_rigidbody.position - networkPosition).magnitude > 6f)
+            // An error of more than 6 m starts a coroutine, unless one already runs, that drags the
+            // car back with its hit box disabled.
+            if (!springing && (_rigidbody.position - networkPosition).magnitude > 6f)
                 StartCoroutine(Spring());
 
             networkPosition += networkRelativeVelocity;
 
             if (Quaternion.Angle(_rigidbody.rotation, networkRotation) > 15)
                 _rigidbody.rotation = networkRotation;
-            // Applies angular velocity to Euler angles as if they were degrees per second.
-            networkRotation.eulerAngles = networkRotation.eulerAngles + _rigidbody.angularVelocity * lag;
+            // Angular velocity is in radians per second; the Euler angles take degrees.
+            networkRotation.eulerAngles = networkRotation.eulerAngles + _rigidbody.angularVelocity * lag * Mathf.Rad2Deg;
         }
     }
 
@@ -97,10 +97,11 @@ public partial class RigidbodyView : Photon.MonoBehaviour
         springing = true;
         _owner.damageable.hitBox.enabled = false;
 
-        // Step speed equals the current speed, so a car standing still never closes the gap.
+        // Step speed equals the current speed, but at least the 1 m/s of the regular sync, so a car
+        // standing still still closes the gap.
         while ((_rigidbody.position - networkPosition).magnitude > 0.5f)
         {
-            _rigidbody.position = Vector3.MoveTowards(_rigidbody.position, networkPosition, Time.deltaTime * _rigidbody.velocity.magnitude);
+            _rigidbody.position = Vector3.MoveTowards(_rigidbody.position, networkPosition, Time.deltaTime * Mathf.Max(_rigidbody.velocity.magnitude, 1f));
             _rigidbody.rotation = Quaternion.Lerp(_rigidbody.rotation, networkRotation, Time.deltaTime);
             yield return null;
         }

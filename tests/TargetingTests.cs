@@ -322,6 +322,10 @@ public class TargetingTests : SceneTest
         for (int i = 0; i < 40 && !hitBox.enabled; i++) Engine.Step(0.05f);
         Assert.True(hitBox.enabled);
         Assert.True((remote.transform.position - new Vector3(12, 0, 10)).magnitude < 1f);
+        // A car that has stopped 8 m off is pulled back too.
+        Receive(remote, new Vector3(20, 0, 10), Quaternion.identity, Vector3.zero, false);
+        for (int i = 0; i < 20 && !hitBox.enabled; i++) Engine.Step(0.5f);
+        Assert.True(hitBox.enabled);
     }
 
     [Fact]
