@@ -1464,9 +1464,8 @@ public partial class CarScript : Photon.PunBehaviour
             _resetAfterDeath = StartCoroutine(ResetAfterDeath(10.0f, false));
         }
 
-        // Player is dereferenced here without a null check, so this relies on the local player car
-        // existing when any car dies.
-        if (killerId == Player.photonView.viewID && Player.GetEffect(EffectType.PickUpExtraDamage) != null)
+        // The local player car may be gone already.
+        if (Player != null && killerId == Player.photonView.viewID && Player.GetEffect(EffectType.PickUpExtraDamage) != null)
         {
             _battleResultsCollector.KillUnderPickupDamageBonus();
         }

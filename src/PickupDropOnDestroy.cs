@@ -70,7 +70,7 @@ public partial class PickupDropOnDestroy : Photon.PunBehaviour
             item.Drop(pos, onKill: true, useImpulse: true);
         }
 
-        if (killerId == CarScript.Player.photonView.viewID) {
+        if (CarScript.Player != null && killerId == CarScript.Player.photonView.viewID) {
             _battleResultsCollector.SmashBoxes(smashedNumber);
         }
     }

@@ -221,5 +221,10 @@ public class CombatTests : SceneTest
         Engine.Step(0f);
         Engine.Step(0f);
         Assert.Equal((true, 2), (box3.gameObject.activeSelf, Resolve<BattleResultsCollector>().BattleResult.BoxesSmashed));
+        // With the player's car gone, a car still dies.
+        Object.Destroy(player.gameObject);
+        Engine.Step(0f);
+        var last = Bot();
+        last.damageable.RegisterDeath(bot.ViewId, last.ViewId);
     }
 }
