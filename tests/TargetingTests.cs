@@ -159,7 +159,10 @@ public class TargetingTests : SceneTest
         Engine.Step(1.6f);
         Assert.Equal((player, 0f, player, 0f), (first.TargetSelector.targetCar, first.TargetSelector.lockValue, second.TargetSelector.targetCar, second.TargetSelector.lockValue));
         Engine.Step(0.01f);
-        Assert.Equal((0.04f, 0f), (first.TargetSelector.lockValue, second.TargetSelector.lockValue));
+        Assert.Equal((0.04, 0f), (System.Math.Round(first.TargetSelector.lockValue, 4), second.TargetSelector.lockValue));
+        // Each turn counts the time since the last one: 0.41 s, a full lock.
+        for (int i = 0; i < 8; i++) Engine.Step(0.05f);
+        Assert.Equal(1f, second.TargetSelector.lockValue);
     }
 
     [Fact]
@@ -179,6 +182,8 @@ public class TargetingTests : SceneTest
         Assert.Equal((false, -1f), (selector.IsVisible(enemy), selector.DistanceToCar[enemy]));
         Object.DestroyImmediate(wall.gameObject);
         Place(enemy, new Vector3(0, 0, 51));
+        Assert.False(selector.IsVisible(enemy));
+        Place(enemy, new Vector3(0, 0, 10)).damageable.hitBox = null;
         Assert.False(selector.IsVisible(enemy));
     }
 

@@ -29,6 +29,7 @@ namespace DesertWars
         private Vector2 viewAngles;
         private readonly List<CarScript> targetableCars = new List<CarScript>();
         private readonly Dictionary<CarScript, bool> EnemiesInFramesCache = new Dictionary<CarScript, bool>();
+        private float _lastUpdateTime;
 
         public CarScript Owner
         {
@@ -91,7 +92,7 @@ namespace DesertWars
 
         public bool IsVisible(CarScript car)
         {
-            if ((car.damageable.hitBox!= null && car.IsInvisible)  || Owner == null)
+            if (car.damageable.hitBox == null || car.IsInvisible || Owner == null)
             {
                 return false;
             }
@@ -206,6 +207,10 @@ namespace DesertWars
 
         public void UpdateTargets()
         {
+            // The player's car updates every frame; the others take the time since their last
+            // turn at the dispatcher.
+            var deltaTime = Owner != null && Owner.IsMainPlayer ? Time.deltaTime : Time.time - _lastUpdateTime;
+            _lastUpdateTime = Time.time;
             if (Owner == null || !Owner.damageable.isAlive)
             {
                 return;
@@ -296,15 +301,15 @@ namespace DesertWars
                     {
                         // Bots lock twice as fast as players.
                         if (Owner.IsBot)
-                            lockValue = Mathf.Clamp01(lockValue + 2f * Time.deltaTime / Owner.WeaponController.WeaponDef.LockTime);
+                            lockValue = Mathf.Clamp01(lockValue + 2f * deltaTime / Owner.WeaponController.WeaponDef.LockTime);
                         else
-                            lockValue = Mathf.Clamp01(lockValue + Time.deltaTime / Owner.WeaponController.WeaponDef.LockTime);
+                            lockValue = Mathf.Clamp01(lockValue + deltaTime / Owner.WeaponController.WeaponDef.LockTime);
                     }
                     else
                     {
                         // Lock decays over lockLossTime while the target is out of frame, and the
                         // target is dropped at zero.
-                        lockValue = Mathf.Clamp01(lockValue - Time.deltaTime / lockLossTime);
+                        lockValue = Mathf.Clamp01(lockValue - deltaTime / lockLossTime);
                         if (targetCar != null && lockValue == 0)
                         {
                             targetCar = null;
