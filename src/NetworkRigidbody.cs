@@ -156,8 +156,9 @@ public partial class NetworkRigidbody : Photon.MonoBehaviour
         }
         else
         {
-            // Extrapolation time is not clamped to m_ExtrapolationLimit here.
-            var extrapolationLength = (float)(NetworkTime - m_BufferedState[0].timestamp);
+            // Extrapolation time is clamped to m_ExtrapolationLimit, so a car whose packets stop
+            // does not drift on without bound.
+            var extrapolationLength = Mathf.Min((float)(NetworkTime - m_BufferedState[0].timestamp), m_ExtrapolationLimit);
 
             var targetPosition = m_BufferedState[0].pos + m_BufferedState[0].velocity * extrapolationLength;
 

@@ -180,6 +180,9 @@ public class NetworkTests : SceneTest
         Assert.Equal(0.5f, turning.transform.position.x, 3);
         Assert.Equal(9f, turning.transform.eulerAngles.y, 2);
         Assert.Equal(Quaternion.identity, straight.transform.rotation);
+        // A second after the state, the car is drawn no more than half a second past it.
+        Engine.Step(0.5f);
+        Assert.Equal(0.95f, turning.transform.position.x, 3);
     }
 
     [Fact]
