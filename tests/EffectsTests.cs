@@ -69,12 +69,12 @@ public class EffectsTests : SceneTest
         Engine.Step(0.1f);
         Assert.Equal(3, pool.transform.childCount);
 
-        var copy = pool.Spawn(prefab, new Vector3(1, 2, 3), Quaternion.identity, null);
+        var copy = pool.Spawn(prefab, new Vector3(1, 2, 3), Quaternion.identity, new GameObject("Car").transform);
         Assert.NotNull(pool.Spawn(prefab, Vector3.zero, Quaternion.identity, null));
         Assert.Null(pool.Spawn(prefab, Vector3.zero, Quaternion.identity, null));
         Assert.Equal((new Vector3(1, 2, 3), 1), (copy.position, copy.GetComponent<Probe>().spawned));
         pool.Despawn(copy);
-        Assert.Equal((false, 1), (copy.gameObject.activeSelf, copy.GetComponent<Probe>().despawned));
+        Assert.Equal((false, 1, pool.transform), (copy.gameObject.activeSelf, copy.GetComponent<Probe>().despawned, copy.parent));
 
         var source = pool.SpawnAudi2o(clip, Vector3.one, null);
         Assert.Equal((clip, Vector3.one), (source.clip, source.transform.position));

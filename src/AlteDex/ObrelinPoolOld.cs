@@ -141,10 +141,11 @@ namespace AlteDex
         public void Despawn(Transform obj)
         {
             // Broadcasting must come before deactivation so receivers still get OnDespawned. The
-            // object keeps its current parent.
+            // object goes back under the pool, so it outlives the parent it was spawned under.
             obj.BroadcastMessage("OnDespawned", SendMessageOptions.DontRequireReceiver);
             // Turn off object
             obj.gameObject.SetActive(false);
+            obj.parent = this.transform;
         }
 
     }
