@@ -170,9 +170,11 @@ public class DamageTests : SceneTest
         Assert.Equal(18.57f, body.velocity.y, 2);
         Assert.Equal(296.42f, body.velocity.z, 2);
 
+        var healed = 0f;
+        d.OnHeal += (_, amount) => healed = amount;
         d.Heal(remote.ViewId, 300);
         d.RemoteAddBarrier(player.ViewId, 400);
-        Assert.Equal((1000f, 300f), (d.hitpoints, d.barierPoints));
+        Assert.Equal((1000f, 200f, 300f), (d.hitpoints, healed, d.barierPoints));
         Assert.Equal((true, true), (player.GetEffect(EffectType.Repair) != null, player.shieldEffect.enabled));
     }
 

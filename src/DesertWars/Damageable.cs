@@ -466,7 +466,7 @@ namespace DesertWars
 			if (hitpoints < maxHitpoints)
 			{
 				var newHealth = Mathf.Clamp(hitpoints + healValue, healValue, _upgradeDef.HitPoints);
-				var realHealAmount = hitpoints - newHealth;
+				var realHealAmount = newHealth - hitpoints;
 				hitpoints = newHealth;
 				OnHeal(healerViewId, realHealAmount);
 			}
