@@ -400,13 +400,13 @@ public class TargetingTests : SceneTest
         Place(bot, new Vector3(0, 0, 30));
         Engine.Step(1f);
         Object.DestroyImmediate(rock.gameObject);
-        // Neither spot was kept; the distances from the kept one are counted for the cars other than the player's.
+        // Neither spot was kept; the distances between samples are counted for the cars other than the player's.
         restore.ResetCar();
         Near(new Vector3(0, 1.6f, 10), bot.transform.position);
-        Assert.Equal(driven + 30f, CarRestoreScript.TotalDistance, 3);
+        Assert.Equal(driven + 20f, CarRestoreScript.TotalDistance, 3);
         Place(bot, new Vector3(0, 0, 40));
         Engine.Step(1f);
-        Assert.Equal(driven + 30f, CarRestoreScript.TotalDistance, 3);
+        Assert.Equal(driven + 20f, CarRestoreScript.TotalDistance, 3);
     }
 
     [Fact]

@@ -22,25 +22,29 @@ namespace DesertWars
         private bool _isOwnerPlayer;
         private readonly List<Tuple> _positionsHistory = new List<Tuple>();
         private float _resetTimestamp;
+        private Vector3 _lastSamplePosition;
 
         private void Start()
         {
             _vehicleController = GetComponent<VehicleController>();
             _colisionChecker = GetComponentInChildren<CollisionChecker>();
+            _lastSamplePosition = transform.position;
             StartCoroutine(StorePositionsRoutine());
             _owner = GetComponent<CarScript>();
             _isOwnerPlayer = _owner.IsMainPlayer;
         }
         
         /// <summary>
-        /// Samples once a second; the total distance is kept for players and for other cars
-        /// separately, even when the sample is not stored.
+        /// Samples once a second; the distance since the last sample is added to the total, kept
+        /// for players and for other cars separately, even when the sample is not stored.
         /// </summary>
         private IEnumerator StorePositionsRoutine()
         {
             while (true)
             {
                 yield return new WaitForSeconds(1);
+                var travelled = Vector3.Distance(transform.position, _lastSamplePosition);
+                _lastSamplePosition = transform.position;
                 // Right after a reset nothing is recorded, so the reset spot is not saved as a new
                 // safe position.
                 if (StoreHistoryProhibited) continue;
@@ -52,9 +56,9 @@ namespace DesertWars
                     var distance = Vector3.Distance(transform.position,
                         _positionsHistory[_positionsHistory.Count - 1].Item1);
                     if (!_isOwnerPlayer)
-                        TotalDistance += distance;
+                        TotalDistance += travelled;
                     else
-                        TotalDistancePlayer += distance;
+                        TotalDistancePlayer += travelled;
                     
                     // A new point is stored only after the car has moved far enough; the first one
                     // is stored at once.
