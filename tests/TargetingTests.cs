@@ -82,6 +82,7 @@ public class TargetingTests : SceneTest
     {
         EnterBattle();
         BootScene.Child("taillight_left", Resources.Load<GameObject>("Cars/Prefabs/Buggy").transform).transform.localPosition = new Vector3(-0.8f, 0.6f, -2);
+        BootScene.Child("reflection", Resources.Load<GameObject>("Cars/Prefabs/Buggy").transform);
         var car = SpawnCar("Buggy", Team.Alpha);
         var other = SpawnCar("Jeep", Team.Beta, 0, true);
         Engine.Step(0.02f);
@@ -105,6 +106,7 @@ public class TargetingTests : SceneTest
         body.FadeIn();
         Assert.Equal((1f, true, true, false), (material.color.a, body.Visible, shadow.enabled, material.IsKeywordEnabled("ENABLE_DITHER_FADE")));
         Assert.DoesNotContain((car.damageable.hitBox, other.damageable.hitBox), Physics.Ignored);
+        Assert.True(car.transform.Find("container/Buggy(Clone)/reflection").gameObject.activeSelf);
     }
 
     [Fact]

@@ -153,12 +153,15 @@ namespace DesertWars
         }
 
         /// <summary>
-        /// Reverses FadeOut: shows transparent renderers, clears the dither keyword, sets alpha 1,
-        /// restores gravity and collisions.
+        /// Reverses FadeOut: shows transparent renderers and the reflection, clears the dither
+        /// keyword, sets alpha 1, restores gravity and collisions.
         /// </summary>
         public void FadeIn () {
             for (int i = 0; i < transparentRenderer.Count; ++i)
                 transparentRenderer[i].enabled = true;
+            if (_reflection != null) {
+                _reflection.SetActive(true);
+            }
             for (int i = 0; i < opaqueMaterials.Count; ++i) {
                 opaqueMaterials[i].DisableKeyword("ENABLE_DITHER_FADE");
 
