@@ -71,6 +71,17 @@ public class BotPathTests : SceneTest
         Engine.Step(0.5f);
         Assert.Equal((1, 0), (paths.Count, paths[0].path.vectorPath.Count));
         Assert.Single(bot.GetComponent<Seeker>().pathCallback.GetInvocationList());
+        // Switched on again it asks for a path; switched off and on after steering at the player on its right, with the player
+        // gone far off, it steers along no old path.
+        player.transform.position = new Vector3(40, 0, 40);
+        follower.enabled = true;
+        Engine.Step(0.1f);
+        player.transform.position = new Vector3(-20, 0, 40);
+        Engine.Step(0.04f);
+        follower.enabled = false;
+        (follower.enabled, player.transform.position) = (true, new Vector3(-20, 0, 100));
+        Engine.Step(0.04f);
+        Assert.Equal((3, 1f), (paths.Count, vehicle.steerInput));
     }
 
     [Fact]

@@ -73,14 +73,16 @@ namespace DesertWars
 
         /// <summary>
         /// Cancels any pending request and releases the claimed path, so a late callback and pooled
-        /// path data do not outlive the disabled agent.
+        /// path data do not outlive the disabled agent; re-enabled, it searches again.
         /// </summary>
         public void OnDisable () {
             seeker.CancelCurrentPathRequest();
+            canSearchAgain = true;
 
             if (path != null)
                 path.Release(this);
             path = null;
+            interpolator.SetPath(null);
             seeker.pathCallback -= OnPathComplete;
         }
 

@@ -29,9 +29,10 @@ namespace Pathfinding.Util
             }
         }
 
+        // A null path leaves it invalid, as in the A* project.
         public void SetPath(List<Vector3> path)
         {
-            _path = new List<Vector3>(path);
+            _path = path == null ? null : new List<Vector3>(path);
             _segment = 0;
             _fraction = 0;
         }
