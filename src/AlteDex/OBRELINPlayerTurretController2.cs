@@ -168,7 +168,6 @@ namespace AlteDex
                     }
 
                     worldHit = true;
-                    break;
                 }
 
                 if (worldHit)
@@ -177,7 +176,7 @@ namespace AlteDex
                 }
                 else
                 {
-                    _target.transform.position = transform.forward * 50000;
+                    _target.transform.position = transform.position + transform.forward * 50000;
                 }
             }
             else
