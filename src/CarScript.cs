@@ -700,6 +700,7 @@ public partial class CarScript : Photon.PunBehaviour
             if (damageable.isAlive == false)
             {
                 yield return null;
+                continue;
             }
 
             bool attachMagnetEffect = false;
@@ -789,14 +790,14 @@ public partial class CarScript : Photon.PunBehaviour
 
     public void ApplyPoliceSlowdown(float damageNormalized)
     {
-        // _slowdownCoroutine is never assigned here, so a new slowdown runs alongside any running
-        // one instead of replacing it.
+        // A new slowdown replaces a running one, and its effect.
         if (_slowdownCoroutine != null)
         {
             StopCoroutine(_slowdownCoroutine);
+            currentEffects.RemoveAll(e => e.type == EffectType.Slowdown);
         }
 
-        StartCoroutine(SlowDown(damageNormalized));
+        _slowdownCoroutine = StartCoroutine(SlowDown(damageNormalized));
     }
 
     private IEnumerator SlowDown(float damageNormalized)
