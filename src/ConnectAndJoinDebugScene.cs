@@ -30,9 +30,9 @@ public partial class ConnectAndJoinDebugScene : Photon.PunBehaviour
 	{
 		PhotonNetwork.autoJoinLobby = false;
 
-		// Seeding from the frame count gives a random user id each session. Range excludes
-		// int.MaxValue as its upper bound.
-		UnityEngine.Random.seed = Time.frameCount;
+		// A fresh seed gives a random user id each session. Range excludes int.MaxValue as its
+		// upper bound.
+		UnityEngine.Random.seed = System.Guid.NewGuid().GetHashCode();
 		string temp = UnityEngine.Random.Range(int.MinValue, int.MaxValue).ToString();
 		PhotonNetwork.AuthValues = new AuthenticationValues(temp);
 	}

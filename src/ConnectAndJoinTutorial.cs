@@ -30,8 +30,8 @@ public partial class ConnectAndJoinTutorial : Photon.PunBehaviour
     {
         PhotonNetwork.autoJoinLobby = false;
 
-        // Random per-session user id seeded from the frame count.
-        UnityEngine.Random.seed = Time.frameCount;
+        // Random per-session user id, seeded anew each session.
+        UnityEngine.Random.seed = System.Guid.NewGuid().GetHashCode();
         string temp = UnityEngine.Random.Range(int.MinValue, int.MaxValue).ToString();
         PhotonNetwork.AuthValues = new AuthenticationValues(temp);
     }
