@@ -98,6 +98,7 @@ public partial class CarScript : Photon.PunBehaviour
     private float _lastBarrierValue;
     private int _lastMaxHealth;
     private float _timeUntilRespawn;
+    private float _baseDamageKoeff;
 
     private Coroutine _carAbilityCoroutine;
     private Coroutine _barrierCoroutine;
@@ -339,6 +340,7 @@ public partial class CarScript : Photon.PunBehaviour
                 WeaponController.DamageKoeff /= 1.5f;
             }
         }
+        _baseDamageKoeff = WeaponController.DamageKoeff;
 
         damageable.ApplyUpgrade(_upgradeDef);
         _vehicleController.ApplyCarState(carDef, _upgradeDef);
@@ -370,9 +372,10 @@ public partial class CarScript : Photon.PunBehaviour
         if (!PhotonView.isMine)
             return;
 
-        // Resets to the neutral value before a skill coroutine starts. This runs on every spawn,
-        // so a boost left from a previous life does not carry over.
-        WeaponController.DamageKoeff = 1.0f;
+        // Resets to the car's own value (its upgrade's, scaled for a new player's bots) before a
+        // skill coroutine starts. This runs on every spawn, so a boost left from a previous life
+        // does not carry over.
+        WeaponController.DamageKoeff = _baseDamageKoeff;
 
         if (_carAbilityCoroutine != null)
         {
@@ -697,6 +700,7 @@ public partial class CarScript : Photon.PunBehaviour
             if (damageable.isAlive == false)
             {
                 yield return null;
+                continue;
             }
 
             bool attachMagnetEffect = false;
@@ -786,14 +790,14 @@ public partial class CarScript : Photon.PunBehaviour
 
     public void ApplyPoliceSlowdown(float damageNormalized)
     {
-        // _slowdownCoroutine is never assigned here, so a new slowdown runs alongside any running
-        // one instead of replacing it.
+        // A new slowdown replaces a running one, and its effect.
         if (_slowdownCoroutine != null)
         {
             StopCoroutine(_slowdownCoroutine);
+            currentEffects.RemoveAll(e => e.type == EffectType.Slowdown);
         }
 
-        StartCoroutine(SlowDown(damageNormalized));
+        _slowdownCoroutine = StartCoroutine(SlowDown(damageNormalized));
     }
 
     private IEnumerator SlowDown(float damageNormalized)
@@ -1461,9 +1465,8 @@ public partial class CarScript : Photon.PunBehaviour
             _resetAfterDeath = StartCoroutine(ResetAfterDeath(10.0f, false));
         }
 
-        // Player is dereferenced here without a null check, so this relies on the local player car
-        // existing when any car dies.
-        if (killerId == Player.photonView.viewID && Player.GetEffect(EffectType.PickUpExtraDamage) != null)
+        // The local player car may be gone already.
+        if (Player != null && killerId == Player.photonView.viewID && Player.GetEffect(EffectType.PickUpExtraDamage) != null)
         {
             _battleResultsCollector.KillUnderPickupDamageBonus();
         }

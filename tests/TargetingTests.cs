@@ -82,6 +82,7 @@ public class TargetingTests : SceneTest
     {
         EnterBattle();
         BootScene.Child("taillight_left", Resources.Load<GameObject>("Cars/Prefabs/Buggy").transform).transform.localPosition = new Vector3(-0.8f, 0.6f, -2);
+        BootScene.Child("reflection", Resources.Load<GameObject>("Cars/Prefabs/Buggy").transform);
         var car = SpawnCar("Buggy", Team.Alpha);
         var other = SpawnCar("Jeep", Team.Beta, 0, true);
         Engine.Step(0.02f);
@@ -105,6 +106,7 @@ public class TargetingTests : SceneTest
         body.FadeIn();
         Assert.Equal((1f, true, true, false), (material.color.a, body.Visible, shadow.enabled, material.IsKeywordEnabled("ENABLE_DITHER_FADE")));
         Assert.DoesNotContain((car.damageable.hitBox, other.damageable.hitBox), Physics.Ignored);
+        Assert.True(car.transform.Find("container/Buggy(Clone)/reflection").gameObject.activeSelf);
     }
 
     [Fact]
@@ -159,7 +161,10 @@ public class TargetingTests : SceneTest
         Engine.Step(1.6f);
         Assert.Equal((player, 0f, player, 0f), (first.TargetSelector.targetCar, first.TargetSelector.lockValue, second.TargetSelector.targetCar, second.TargetSelector.lockValue));
         Engine.Step(0.01f);
-        Assert.Equal((0.04f, 0f), (first.TargetSelector.lockValue, second.TargetSelector.lockValue));
+        Assert.Equal((0.04, 0f), (System.Math.Round(first.TargetSelector.lockValue, 4), second.TargetSelector.lockValue));
+        // Each turn counts the time since the last one: 0.41 s, a full lock.
+        for (int i = 0; i < 8; i++) Engine.Step(0.05f);
+        Assert.Equal(1f, second.TargetSelector.lockValue);
     }
 
     [Fact]
@@ -179,6 +184,8 @@ public class TargetingTests : SceneTest
         Assert.Equal((false, -1f), (selector.IsVisible(enemy), selector.DistanceToCar[enemy]));
         Object.DestroyImmediate(wall.gameObject);
         Place(enemy, new Vector3(0, 0, 51));
+        Assert.False(selector.IsVisible(enemy));
+        Place(enemy, new Vector3(0, 0, 10)).damageable.hitBox = null;
         Assert.False(selector.IsVisible(enemy));
     }
 
@@ -322,6 +329,10 @@ public class TargetingTests : SceneTest
         for (int i = 0; i < 40 && !hitBox.enabled; i++) Engine.Step(0.05f);
         Assert.True(hitBox.enabled);
         Assert.True((remote.transform.position - new Vector3(12, 0, 10)).magnitude < 1f);
+        // A car that has stopped 8 m off is pulled back too.
+        Receive(remote, new Vector3(20, 0, 10), Quaternion.identity, Vector3.zero, false);
+        for (int i = 0; i < 20 && !hitBox.enabled; i++) Engine.Step(0.5f);
+        Assert.True(hitBox.enabled);
     }
 
     [Fact]
@@ -391,13 +402,13 @@ public class TargetingTests : SceneTest
         Place(bot, new Vector3(0, 0, 30));
         Engine.Step(1f);
         Object.DestroyImmediate(rock.gameObject);
-        // Neither spot was kept; the distances from the kept one are counted for the cars other than the player's.
+        // Neither spot was kept; the distances between samples are counted for the cars other than the player's.
         restore.ResetCar();
         Near(new Vector3(0, 1.6f, 10), bot.transform.position);
-        Assert.Equal(driven + 30f, CarRestoreScript.TotalDistance, 3);
+        Assert.Equal(driven + 20f, CarRestoreScript.TotalDistance, 3);
         Place(bot, new Vector3(0, 0, 40));
         Engine.Step(1f);
-        Assert.Equal(driven + 30f, CarRestoreScript.TotalDistance, 3);
+        Assert.Equal(driven + 20f, CarRestoreScript.TotalDistance, 3);
     }
 
     [Fact]
