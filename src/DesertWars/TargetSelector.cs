@@ -59,6 +59,7 @@ namespace DesertWars
             // dispatcher.
             if (!Owner.IsMainPlayer)
             {
+                _lastUpdateTime = Time.time;
                 _dispatcher.AddTargetSelector(this);
             }
         }
