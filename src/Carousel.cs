@@ -133,10 +133,9 @@ public partial class Carousel : MonoBehaviour {
 
         numElements = elementsCount;
 
-        // Items are rebuilt only when the count crosses the window size, in either direction.
+        // Items are rebuilt whenever the window needs another number of them than exists.
         // Otherwise the existing items are rebound from index 0.
-        if ((listItems.Count < minElements && numElements > minElements) ||
-            (listItems.Count == minElements && numElements < minElements))
+        if (listItems.Count != Mathf.Min(numElements, minElements))
         {
             for (int i = 0; i < listItems.Count; i++)
             {
@@ -162,7 +161,10 @@ public partial class Carousel : MonoBehaviour {
             }
         }
 
-        scrollRect.horizontalScrollbar.value = 0;
+        if (scrollRect.horizontal)
+            scrollRect.horizontalScrollbar.value = 0;
+        else
+            scrollRect.verticalScrollbar.value = 1;
         scrollRect.content.anchoredPosition = new Vector2(0, 0);
         OnScroll();
     }
@@ -293,7 +295,7 @@ public partial class Carousel : MonoBehaviour {
             var viewBounds = new Bounds(scrollRect.viewRect.rect.center, scrollRect.viewRect.rect.size);
             float upSide = scrollRect.content.anchoredPosition.y - scrollRect.content.rect.height;
             // Length of the data that still lies after the window.
-            var toTheEdge = (numElements - positionIndex) * elemSize;
+            var toTheEdge = (numElements - 1 - positionIndex) * elemSize;
 
             scrollRect.verticalScrollbar.size = (float)scrollRect.viewport.rect.height / (octuSize);
             scrollRect.verticalScrollbar.value = -(viewBounds.min.y - (upSide - toTheEdge)) / (viewBounds.size.y - (octuSize));

@@ -78,6 +78,23 @@ public class WidgetTests : SceneTest
         Assert.Equal(new[] { 0, 1, 2 }, bound);
         Assert.Equal(3, carousel.scrollRect.content.childCount);
         Assert.Equal(Vector2.zero, carousel.scrollRect.content.anchoredPosition);
+        carousel.SetElementsCount(5);
+        Engine.Step(0.1f);
+        Assert.Equal(5, carousel.scrollRect.content.childCount);
+
+        // A vertical carousel, 3 cells of 200 in a 200-high view, has only a vertical bar: at the top, then 100 of 1800 down.
+        var go = CarouselRig(out var scroll, out var grid, out var prefab);
+        scroll.verticalScrollbar = scroll.horizontalScrollbar; scroll.horizontalScrollbar = null; scroll.horizontal = false; scroll.vertical = true;
+        ((RectTransform)grid.transform).sizeDelta = new Vector2(100, 600);
+        carousel = go.AddComponent<Carousel>();
+        Set(carousel, "scrollRect", scroll); Set(carousel, "grid", grid);
+        go.SetActive(true);
+        carousel.Init(3, prefab, (item, i) => { });
+        carousel.SetElementsCount(10);
+        Assert.Equal(1f, scroll.verticalScrollbar.value, 3);
+        scroll.content.anchoredPosition = new Vector2(0, 100);
+        Engine.Step(0.1f);
+        Assert.Equal(17f / 18, scroll.verticalScrollbar.value, 3);
     }
 
     static Transform Demo<T>() where T : MonoBehaviour
