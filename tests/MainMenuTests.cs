@@ -341,8 +341,12 @@ public class MainMenuTests : SceneTest
     public void ChestPopupOffersPremiumAndSendsToTheShopWhenCrystalsAreShort()
     {
         Boot();
+        // A two-day chest: the premium cut of a fifth leaves 38 h 24 min.
+        Resolve<LordaraLib.SharedLogic.Definitions>().ChestDefs.First(chest => chest.Tag == "chest_free").OpenTimeSeconds = 172800;
         Command.ChestSlotsModule.StartOpeningChest(0);
         var popup = ClickSlot(0);
+        Engine.Step(0f);
+        Assert.StartsWith("buy_premium_name\n<color=#009EC8FF>38<", Text(popup, "premiumTime"));
         Resolve<ChestSlotsModule>().OnFailedToReduceTimeByMoney.Invoke();
         Assert.Equal(("NotEnoughCrystals", true), (PremiumShopScreen.CameFrom, _gui.Get<GenericMessageBoxScreen>().gameObject.activeSelf));
 

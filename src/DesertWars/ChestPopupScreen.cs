@@ -296,9 +296,9 @@ namespace DesertWars
             if (_premiumTimeLeft.Ticks > 0)
             {
                 _stringBuilder.Length = 0;
-                if (_premiumTimeLeft.Hours > 0)
+                if (_premiumTimeLeft.TotalHours >= 1)
                 {
-                    _stringBuilder.ConcatFormat(timeFormatHoursNewline, _localizationData.Get("buy_premium_name"), _premiumTimeLeft.Hours, _premiumTimeLeft.Minutes, _premiumTimeLeft.Seconds);
+                    _stringBuilder.ConcatFormat(timeFormatHoursNewline, _localizationData.Get("buy_premium_name"), (int)_premiumTimeLeft.TotalHours, _premiumTimeLeft.Minutes, _premiumTimeLeft.Seconds);
                 }
                 else
                 {
