@@ -177,6 +177,10 @@ public class TweenTests : SceneTest
         Assert.False(menu.enabled);
         Assert.Equal(0f, menu.volume, 3);
         Assert.Single(battle, b => b.enabled && b.volume == 1f);
+        music.PlayMenuMusic();
+        music.PlayMenuMusic();
+        Engine.Step(1f);
+        Assert.True(menu.enabled && menu.volume == 1f);
     }
 
     [Fact]

@@ -38,7 +38,9 @@ namespace DesertWars
 
         public void PlayMenuMusic()
         {
-            StopMusic();
+            // Music already current keeps playing: its pending fade is killed so no fade-out
+            // ends it under the new fade-in.
+            if (currentMusic == _menuMusic) KillTweener(); else StopMusic();
 
             currentMusic = _menuMusic;
             currentMusic.enabled = true;
@@ -47,9 +49,10 @@ namespace DesertWars
         
         public void PlayRandomBattleMusic()
         {
-            StopMusic();
+            var music = _battleMusic[Random.Range(0, _battleMusic.Length)];
+            if (currentMusic == music) KillTweener(); else StopMusic();
 
-            currentMusic = _battleMusic[Random.Range(0, _battleMusic.Length)];
+            currentMusic = music;
             currentMusic.enabled = true;
             _tweener = currentMusic.DOFade(1, 1);
         }
