@@ -170,6 +170,7 @@ public class ChestTests : SceneTest
         _money.AddTokens("Buggy", 15);
         Command.UpgradesModule.BuyUpgrade("Buggy_1");
         Command.ChestSlotsModule.StartOpeningChest(0);
+        Command.ChestSlotsModule.ReduceTimeByAd(0);
         Command.ChestSlotsModule.ResetPrice();
         _money.AddChestCoins(30);
         Command.ChestSlotsModule.RollForChest();
@@ -178,7 +179,7 @@ public class ChestTests : SceneTest
         quests.QuestCooldownStarted.Invoke(30);
         Resolve<KingChestModule>().AddStars(25);
         Command.KingChestModule.TryOpenChest();
-        Assert.Equal("pn_plr_not_active 86400, pn_car_upgrade_finished 65, pn_container_opened 3605, pn_chest_price_reset " + (int)(Now.Date.AddDays(1) - Now).TotalSeconds +
+        Assert.Equal("pn_plr_not_active 86400, pn_car_upgrade_finished 65, pn_container_opened 1805, pn_chest_price_reset " + (int)(Now.Date.AddDays(1) - Now).TotalSeconds +
             ", pn_new_quest_available 125, pn_king_chest_star_collection_available 86400", Reminders);
 
         // The upgrade is done and the chest opened: their reminders go.

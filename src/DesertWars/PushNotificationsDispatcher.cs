@@ -132,6 +132,8 @@ namespace DesertWars
                 // Now is read again, so the ticks can differ slightly from the check above.
                 var cooldown = (chests[i].OpenEndTimeStamp - _sharedTime.Now.Ticks) / TimeSpan.TicksPerSecond;
 
+                // The earlier reminder goes first, so each change leaves only one pending.
+                _notificationsTracker.RemoveAllWithDefId("pn_container_opened");
                 _notificationsTracker.ScheduleNotification("pn_container_opened", cooldown + 5);
                 // Only the first opening chest in slot order gets a reminder.
                 return;
