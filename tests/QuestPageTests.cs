@@ -114,7 +114,9 @@ public class QuestPageTests : SceneTest
         Assert.Contains("VideoWatched: QuestScreen, DoubleReward, q_victory", GameStatistics.Events);
 
         // Before the tutorial's shotgun battle, a mission's play starts a team battle; after it, it goes where the quest is done: the chest quest lights up the menu.
-        var chestQuest = Rows[2];
+        // A copy of the row, awake before its Init, plays as well.
+        var chestQuest = UnityEngine.Object.Instantiate(Rows[2], Rows[2].transform.parent);
+        chestQuest.Init(Rows[2].QuestState);
         Click(chestQuest, "playButton");
         Assert.Equal((true, GameMode.TeamDeathmatch), (_gui.IsLoading, GameModePicker.GameMode));
         TutorialState().WentToBattleWithShotgun = true;

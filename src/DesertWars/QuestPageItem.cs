@@ -310,9 +310,9 @@ namespace DesertWars
         }
 
         /// <summary>
-        /// Both properties require QuestState and QuestDef to be set, which Init does.
+        /// Before Init has set QuestState and QuestDef (Awake runs first), no revenue is ready.
         /// </summary>
-        public bool RevenueReady => QuestState.Completed >= QuestDef.Amount;
+        public bool RevenueReady => QuestState != null && QuestState.Completed >= QuestDef.Amount;
         public bool RevenueUsed => QuestState.RevenueUsed;
 
         [ContextMenu("DebugIncrease")]
