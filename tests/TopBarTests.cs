@@ -43,7 +43,7 @@ public class TopBarTests : SceneTest
     public void WiringWithCurrencyLevelAndExperience()
     {
         Boot();
-        var (money, all) = (Resolve<MoneyModule>(), Part("allMoney").GetComponent<TMP_Text>());
+        var (money, all, fill) = (Resolve<MoneyModule>(), Part("allMoney").GetComponent<TMP_Text>(), Part("lastExpSld").GetComponent<Image>());
         money.AddChestCoins(5);
         Assert.Equal("<sprite name=money_chest> 5   <sprite name=money_soft><sprite name=add_small> 1000   <sprite name=money_hard><sprite name=add_small> 20", all.text);
         Resolve<ExperienceModule>().AddBattleExp(false, 30);
@@ -53,6 +53,11 @@ public class TopBarTests : SceneTest
         Engine.Step(0f);
         money.AddIngame(100);
         Assert.Contains("> 1000 ", all.text);
+        money.AddTokens("Buggy", 15);
+        Command.UpgradesModule.BuyUpgrade("Buggy_1");
+        Command.UpgradesModule.SpeedUpUpgrade();
+        Engine.Step(0f);
+        Assert.Equal(0.6f, fill.fillAmount);
     }
 
     [Fact]

@@ -227,6 +227,11 @@ namespace DesertWars
 				_carsModule.OnCarChanged.Unsubscribe(_calculaceCoolness);
 			}
 
+			if (_upgradesModule != null)
+			{
+				_upgradesModule.OnUpgradeFinished.Unsubscribe(ShowGainedExp);
+			}
+
 			if (_gui != null)
 			{
 				_gui.OnChangeScreen -= ShowBackButton;
