@@ -190,7 +190,10 @@ public class TweenTests : SceneTest
         var menu = GameObject.FindWithTag("MainCamera");
         var garage = GameObject.Find("Garage Camera").GetComponent<Camera>();
         var fix = Object.FindObjectOfType<FixUIDisappear>();
+        // A garage camera left on is switched off by the startup Hide.
+        garage.enabled = true;
         Engine.Step(0.6f);
+        Assert.False(garage.enabled);
         var switcher = ContainerHolder.Container.Resolve<SwitchCamerasWithAnim>();
         switcher.Show();
         Engine.Step(0.01f);

@@ -33,6 +33,8 @@ namespace DesertWars
 		void Start()
 		{
 			ContainerHolder.Container.BuildUp(this);
+			// The menu camera is found before the startup Hide, whose slide reads it.
+			_menuCamera = GameObject.FindWithTag("MainCamera").GetComponent<Camera>();
 			// Hide runs at startup so the view begins outside the garage with the flag cleared.
 			Hide();
 			fixUIDisappear = FindObjectOfType<FixUIDisappear>();
@@ -66,6 +68,8 @@ namespace DesertWars
 			if (inGarage)
 				return;
 
+			// A Hide cut short by this Show has not removed the camera yet, so it is not pushed twice.
+			_stack.RemoveCamera(_camera);
 			_stack.Push(_camera);
 
 			if (_menuCamera == null)
