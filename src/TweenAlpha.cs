@@ -7,11 +7,12 @@ using UnityEngine.UI;
 public partial class TweenAlpha : MonoBehaviour
 {
     private Material _material;
+    private Tweener _tweener;
 
     void OnEnable()
     {
-        // Kills every running DOTween tween in the game, not only this object's.
-        DOTween.KillAll();
+        // Kills only this object's fade loop from an earlier enable, not other objects' tweens.
+        _tweener?.Kill();
         _material = GetComponent<Image>().material;
         // The material is shared by every Image that uses it, so the fade shows on all of them.
         _material.DOFade(1, 0.01f);
@@ -23,6 +24,6 @@ public partial class TweenAlpha : MonoBehaviour
         // Waits one frame so the reset to full alpha lands before the endless yoyo fade to 0
         // starts.
         yield return new WaitForEndOfFrame();
-        _material.DOFade(0f, 0.5f).SetLoops(-1, LoopType.Yoyo);
+        _tweener = _material.DOFade(0f, 0.5f).SetLoops(-1, LoopType.Yoyo);
     }
 }

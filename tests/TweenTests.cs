@@ -29,7 +29,7 @@ public class TweenTests : SceneTest
         var image = UI<Image>("Glow");
         image.material = new Material(Shader.Find("UI/Default")) { color = new Color(1, 1, 1, 0.3f) };
         image.gameObject.AddComponent<TweenAlpha>();
-        Assert.False(other.IsActive());
+        Assert.True(other.IsActive());
         Engine.Step(0.01f);
         Assert.Equal(1f, image.material.color.a, 3);
         Engine.Step(0.5f);
