@@ -72,8 +72,8 @@ public partial class RewardsPopupScreen : MonoBehaviour
 
     private void FillGrid()
     {
-        // Makes two rows of empty cells. ShowAllRewards puts reward i into cell i, so this count
-        // limits how many rewards the summary can place.
+        // Makes two rows of empty cells. ShowAllRewards puts reward i into cell i, and makes two
+        // more rows when the rewards outgrow the cells.
         for (int i = 0; i < allRewardsGrid.constraintCount * 2; i++)
         {
             GameObject empty = Instantiate(_rewardEmptyPrefab, allRewardsGrid.transform);
@@ -220,6 +220,8 @@ public partial class RewardsPopupScreen : MonoBehaviour
         // add small rewards if not added yet
         for (int i = itemsCount; i < _rewards.Count; i++)
         {
+            if (i == _smallEmptyRewards.Count)
+                FillGrid();
             ChestRewardItem rewardItem = Instantiate(rewardItemPrefab, _smallEmptyRewards[i].transform);
             rewardItem.transform.localScale = Vector3.one;
             rewardItem.gameObject.SetActive(true);

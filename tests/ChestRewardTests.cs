@@ -244,6 +244,13 @@ public class ChestRewardTests : SceneTest
         Assert.Equal(("10000", false, true), (Cards(popup), Shown(popup, "allRewardsBlock"), Shown(popup, "window")));
         ShowAll(popup);
         Assert.Equal(("x5", 2), (Text(SmallCards(popup).Single(), "amount"), Part<Transform>(popup, Grid).GetComponentsInChildren<ChestRewardItem>(true).Length));
+
+        // Nine rewards outgrow the two rows of four cells.
+        Press(popup, "okButton");
+        Reveal(Enumerable.Repeat("soft_100", 9).ToArray());
+        Press(popup, "showAllButton");
+        for (var i = 0; i < 12; i++) Engine.Step(0.1f);
+        Assert.Equal(9, SmallCards(popup).Length);
     }
 
     [Fact]
