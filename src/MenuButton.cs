@@ -183,10 +183,10 @@ public partial class MenuButton : MonoBehaviour, IPointerDownHandler, IPointerUp
         }
         else
         {
-            // Non-active, non-pressed states reset offsets to Vector3.one, not zero.
-            _active.transform.localPosition = Vector3.one;
-            _pressed.transform.localPosition = Vector3.one;
-            _content.localPosition = Vector3.one;
+            // Non-active, non-pressed states reset offsets to the origin.
+            _active.transform.localPosition = Vector3.zero;
+            _pressed.transform.localPosition = Vector3.zero;
+            _content.localPosition = Vector3.zero;
         }
     }
 }

@@ -94,7 +94,7 @@ public class LevelLoadingTests : SceneTest
         Assert.Equal((new Vector3(0, -5, 0), false, true), (play.transform.Find("content").localPosition, play.transform.Find("normal").gameObject.activeSelf,
             play.transform.Find("pressed").gameObject.activeSelf));
         play.OnPointerUp(new PointerEventData(EventSystem.current));
-        Assert.Equal((Vector3.one, ButtonState.Normal), (play.transform.Find("pressed").localPosition, play.State));
+        Assert.Equal((Vector3.zero, ButtonState.Normal), (play.transform.Find("pressed").localPosition, play.State));
 
         play.GetComponent<Button>().onClick.Invoke();
         Assert.Equal((GameMode.TeamDeathmatch, true), (GameModePicker.GameMode, Gui.IsLoading));

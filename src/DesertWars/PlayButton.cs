@@ -134,15 +134,15 @@ namespace DesertWars
 
             if (State == ButtonState.Pressed)
             {
-                // Pressed drops the graphic and content 5 units; other states reset them to
-                // Vector3.one.
+                // Pressed drops the graphic and content 5 units; other states reset them to the
+                // origin.
                 _pressed.transform.localPosition = new Vector3(0, -5, 0);
                 _content.localPosition = new Vector3(0, -5, 0);
             }
             else
             {
-                _pressed.transform.localPosition = Vector3.one;
-                _content.localPosition = Vector3.one;
+                _pressed.transform.localPosition = Vector3.zero;
+                _content.localPosition = Vector3.zero;
             }
         }
 
