@@ -57,8 +57,8 @@ namespace DesertWars
 
         private void OnEnable()
         {
-            // Listeners are added on enable and all are removed on disable. A reused popup
-            // therefore never collects duplicate handlers.
+            // Listeners are added on enable and removed on disable, leaving Awake's click sound. A
+            // reused popup therefore never collects duplicate handlers.
             _closeOnTapAnywhere.onClick.AddListener(CloseOnTapAnywhere);
             _closeButton.onClick.AddListener(CloseOnTapAnywhere);
             _button.onClick.AddListener(CloseOnTapAnywhere);
@@ -67,10 +67,10 @@ namespace DesertWars
 
         private void OnDisable()
         {
-            _closeOnTapAnywhere.onClick.RemoveAllListeners();
-            _closeButton.onClick.RemoveAllListeners();
-            _button.onClick.RemoveAllListeners();
-            _doubleButton.onClick.RemoveAllListeners();
+            _closeOnTapAnywhere.onClick.RemoveListener(CloseOnTapAnywhere);
+            _closeButton.onClick.RemoveListener(CloseOnTapAnywhere);
+            _button.onClick.RemoveListener(CloseOnTapAnywhere);
+            _doubleButton.onClick.RemoveListener(WatchAds);
         }
 
         public void SetRewards(ChestsRewardDef rewardDef, int amount, Action onComplete = null)
