@@ -83,8 +83,8 @@ public partial class QuestPopup : MonoBehaviour
         _seq.Append(DOTween.To(() => _canvasGroup.alpha, x => _canvasGroup.alpha = x, 1, _time));
         _seq.Play();
 
-        // Each Show starts its own hide timer and earlier ones are not stopped, so a second Show
-        // within 2 seconds is faded out by the first timer.
+        // The hide timer of an earlier Show is stopped, so each Show stays its full 2 seconds.
+        StopAllCoroutines();
         StartCoroutine(Hide());
     }
 
