@@ -117,9 +117,8 @@ public partial class RewardsPopupScreen : MonoBehaviour
 
         lootBoxName.text    = _def != null ? _localizationData.Get(_def.Name) : _localizationData.Get("Congratulations");
         currentRewardIndex  = 0;
-        // The summary starts at 5x speed by default. The speed-up button sets the same value, so
-        // it changes nothing after this reset.
-        smallRewardsSpeedFacor = 5;
+        // The summary starts at normal speed; its speed-up button sets 5x.
+        smallRewardsSpeedFacor = 1;
         // The list must not be empty, because the first reward is loaded before any claim.
         SetupReward(_rewards[0]);
         _animator.speed        = 1;

@@ -48,10 +48,11 @@ public class ChestRewardTests : SceneTest
         return _gui.Get<RewardsPopupScreen>();
     }
 
-    static void ShowAll(Component popup)
+    static void ShowAll(Component popup, int frames = 4)
     {
         Press(popup, "showAllButton");
-        for (var i = 0; i < 4; i++) Engine.Step(0.1f);
+        Press(popup, "speedupSmallRewards");
+        for (var i = 0; i < frames; i++) Engine.Step(0.1f);
     }
 
     [Fact]
@@ -141,6 +142,7 @@ public class ChestRewardTests : SceneTest
         Assert.True(Claimable(popup));
 
         Press(popup, "showAllButton");
+        Press(popup, "speedupSmallRewards");
         Assert.Equal((false, true, true, false, "Recieved", 1), (Shown(popup, "window"), Shown(popup, "allRewardsBlock"), Shown(popup, "speedupSmallRewards"),
             Shown(popup, "okButton"), Text(popup, "lootBoxName"), SmallCards(popup).Length));
         Engine.Step(0.1f);
@@ -248,8 +250,7 @@ public class ChestRewardTests : SceneTest
         // Nine rewards outgrow the two rows of four cells.
         Press(popup, "okButton");
         Reveal(Enumerable.Repeat("soft_100", 9).ToArray());
-        Press(popup, "showAllButton");
-        for (var i = 0; i < 12; i++) Engine.Step(0.1f);
+        ShowAll(popup, 12);
         Assert.Equal(9, SmallCards(popup).Length);
     }
 
