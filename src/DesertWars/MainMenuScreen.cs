@@ -105,7 +105,7 @@ namespace DesertWars
             
             SharedLogicCommand.DesertWarsOffersModule.UpdateFakeTimers();
             
-            _offersModule.OnBuyOffer.Subscribe((o, r) => { UpdateOffers(); });
+            _offersModule.OnBuyOffer.Subscribe(UpdateOffers);
             UpdateOffers();
             
             _actions = new Dictionary<string, UnityAction>()
@@ -215,6 +215,7 @@ namespace DesertWars
             _chestSlotsModule.OnSlotsChanged.Unsubscribe(CheckForUnlocks);
             _premiumShopModule.OnPurchase.Unsubscribe(CheckForUnlocks);
             _moneyModule.OnChestCoinsChanged.Unsubscribe(UpdateChestMarker);
+            _offersModule.OnBuyOffer.Unsubscribe(UpdateOffers);
         }
 
         public void HighLight(bool show)
@@ -226,6 +227,12 @@ namespace DesertWars
         {
             SetupOfferBanner(_offerBanner, OfferType.Personal);
             SetupOfferBanner(_xmassBanner, OfferType.Weekly);
+        }
+
+        // Matches OnBuyOffer, so OnDestroy can unsubscribe it.
+        private void UpdateOffers(OfferDef offer, List<ChestsRewardDef> rewards)
+        {
+            UpdateOffers();
         }
 
         private void SetupOfferBanner(PackageOfferBanner banner, OfferType type)
