@@ -191,6 +191,8 @@ namespace DesertWars
             }  
 
             StopCoroutine(_nextWeekAnim);
+            // The pending week change is dropped with its animation; the days are redrawn below.
+            _weekHasChanged = false;
             _animator.SetBool("IsWeekChange", false);
             _animator.Play("Idle");
             
