@@ -37,10 +37,9 @@ namespace DesertWars
             if (fillWidth <= cornerWidth)
             {
                 _fill.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 0);
-                // Within the corner width, only the corner image fills. Its share is
-                // cornerWidth/100*fillWidth, which matches the real share only when the corner is
-                // 10 units wide.
-                float val = cornerWidth / 100 * fillWidth;
+                // Within the corner width, only the corner image fills, by its share
+                // fillWidth/cornerWidth.
+                float val = fillWidth / cornerWidth;
                 _corner.fillAmount = val;
                 return;
             }
