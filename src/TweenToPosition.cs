@@ -48,8 +48,9 @@ public partial class TweenToPosition : MonoBehaviour
         DOTween.To(() => gameObject.transform.localPosition, x => gameObject.transform.localPosition = x, _origin,
             _durationToOrigin);
 
-        // Elastic bounds come back only after delay plus travel time, e.g. 0.3 + 0.5 = 0.8 s.
-        var time = _durationToOrigin + delay;
+        // Elastic bounds come back once the travel ends, the delay having been waited above, e.g.
+        // 0.3 + 0.5 = 0.8 s after the start.
+        var time = _durationToOrigin;
         StartCoroutine(EnableScrollingEffects(time));
     }
 
