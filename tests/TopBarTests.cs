@@ -53,6 +53,7 @@ public class TopBarTests : SceneTest
         Engine.Step(0f);
         money.AddIngame(100);
         Assert.Contains("> 1000 ", all.text);
+        // The destroyed bar hears no finished upgrade either.
         money.AddTokens("Buggy", 15);
         Command.UpgradesModule.BuyUpgrade("Buggy_1");
         Command.UpgradesModule.SpeedUpUpgrade();

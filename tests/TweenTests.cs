@@ -177,6 +177,7 @@ public class TweenTests : SceneTest
         Assert.False(menu.enabled);
         Assert.Equal(0f, menu.volume, 3);
         Assert.Single(battle, b => b.enabled && b.volume == 1f);
+        // Asked for again while fading in, the menu music keeps playing.
         music.PlayMenuMusic();
         music.PlayMenuMusic();
         Engine.Step(1f);
