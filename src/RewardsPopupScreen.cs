@@ -72,8 +72,8 @@ public partial class RewardsPopupScreen : MonoBehaviour
 
     private void FillGrid()
     {
-        // Makes two rows of empty cells. ShowAllRewards puts reward i into cell i, so this count
-        // limits how many rewards the summary can place.
+        // Makes two rows of empty cells. ShowAllRewards puts reward i into cell i, and makes two
+        // more rows when the rewards outgrow the cells.
         for (int i = 0; i < allRewardsGrid.constraintCount * 2; i++)
         {
             GameObject empty = Instantiate(_rewardEmptyPrefab, allRewardsGrid.transform);
@@ -117,9 +117,8 @@ public partial class RewardsPopupScreen : MonoBehaviour
 
         lootBoxName.text    = _def != null ? _localizationData.Get(_def.Name) : _localizationData.Get("Congratulations");
         currentRewardIndex  = 0;
-        // The summary starts at 5x speed by default. The speed-up button sets the same value, so
-        // it changes nothing after this reset.
-        smallRewardsSpeedFacor = 5;
+        // The summary starts at normal speed; its speed-up button sets 5x.
+        smallRewardsSpeedFacor = 1;
         // The list must not be empty, because the first reward is loaded before any claim.
         SetupReward(_rewards[0]);
         _animator.speed        = 1;
@@ -220,6 +219,8 @@ public partial class RewardsPopupScreen : MonoBehaviour
         // add small rewards if not added yet
         for (int i = itemsCount; i < _rewards.Count; i++)
         {
+            if (i == _smallEmptyRewards.Count)
+                FillGrid();
             ChestRewardItem rewardItem = Instantiate(rewardItemPrefab, _smallEmptyRewards[i].transform);
             rewardItem.transform.localScale = Vector3.one;
             rewardItem.gameObject.SetActive(true);

@@ -29,7 +29,7 @@ public class TweenTests : SceneTest
         var image = UI<Image>("Glow");
         image.material = new Material(Shader.Find("UI/Default")) { color = new Color(1, 1, 1, 0.3f) };
         image.gameObject.AddComponent<TweenAlpha>();
-        Assert.False(other.IsActive());
+        Assert.True(other.IsActive());
         Engine.Step(0.01f);
         Assert.Equal(1f, image.material.color.a, 3);
         Engine.Step(0.5f);
@@ -177,6 +177,11 @@ public class TweenTests : SceneTest
         Assert.False(menu.enabled);
         Assert.Equal(0f, menu.volume, 3);
         Assert.Single(battle, b => b.enabled && b.volume == 1f);
+        // Asked for again while fading in, the menu music keeps playing.
+        music.PlayMenuMusic();
+        music.PlayMenuMusic();
+        Engine.Step(1f);
+        Assert.True(menu.enabled && menu.volume == 1f);
     }
 
     [Fact]
@@ -186,7 +191,10 @@ public class TweenTests : SceneTest
         var menu = GameObject.FindWithTag("MainCamera");
         var garage = GameObject.Find("Garage Camera").GetComponent<Camera>();
         var fix = Object.FindObjectOfType<FixUIDisappear>();
+        // A garage camera left on is switched off by the startup Hide.
+        garage.enabled = true;
         Engine.Step(0.6f);
+        Assert.False(garage.enabled);
         var switcher = ContainerHolder.Container.Resolve<SwitchCamerasWithAnim>();
         switcher.Show();
         Engine.Step(0.01f);
