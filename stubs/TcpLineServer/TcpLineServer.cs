@@ -47,9 +47,9 @@ public abstract class TcpLineServer<T> : IDisposable where T : TcpLineConnection
                 new Thread(() => Serve(connection)) { IsBackground = true }.Start();
             }
         }
-        catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+        catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
         {
-            // Disposed.
+            // Disposed, before the first accept too (not listening).
         }
     }
 
