@@ -118,7 +118,8 @@ public class TopBarTests : SceneTest
         Time.fixedDeltaTime = 60f;
         Engine.Step(3600f);
         Assert.Equal("icon_shop_free", Sprite("shopIcon"));
-
+        // The hour may cross midnight: the new day's rewards page is taken as seen.
+        Resolve<DesertWarsDailyRewardModule>().ShowDailyRewards();
         _gui.Show<MainMenuScreen>(GuiScreenType.Independent);
         Assert.Equal((false, true), (Shown("backButton"), Shown("settingsButton")));
         _gui.Show<QuestScreen>();
