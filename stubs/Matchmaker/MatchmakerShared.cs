@@ -102,7 +102,8 @@ namespace LordaraLib.MatchmakerShared
                 var reader = new StreamReader(stream);
                 for (string line; (line = reader.ReadLine()) != null;) _received.Enqueue(line);
             }
-            catch (Exception e) when (e is SocketException || e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            // A client disposed while connecting has no socket left: NullReferenceException.
+            catch (Exception e) when (e is SocketException || e is IOException || e is ObjectDisposedException || e is InvalidOperationException || e is NullReferenceException)
             {
             }
             _writer = null;
