@@ -84,6 +84,7 @@ public class PremiumTests : SceneTest
     {
         Boot();
         var card = ShowPacks()[0];
+        Assert.True(Subscribed(_purchaser, "OnProductsLoaded", card));
         card.SetAsPopular();
         card.SetAsBestOffer();
         card.ShowParticles();

@@ -190,6 +190,10 @@ public class ShopTests : SceneTest
         Assert.Equal((WatchAd, false), (Text(free, "Price"), Shown(free, "blocker")));
 
         Advertisement.ReadyPlacements.Add("rewardedVideo");
+        // An ad closed before its end leaves the chest open to another.
+        free.OnClickFree();
+        Advertisement.End(ShowResult.Skipped);
+        Assert.False(Shown(free, "blocker"));
         free.OnClickFree();
         Advertisement.End(ShowResult.Finished);
         Pass(1);
@@ -197,9 +201,16 @@ public class ShopTests : SceneTest
         Assert.Contains("VideoWatched: PremiumShopScreen, FreeChest, chest_free", GameStatistics.Events);
         Pass(4 * 3600);
         Pass(1);
-        Assert.Equal(WatchAd, Text(free, "Price"));
+        Assert.Equal((WatchAd, false), (Text(free, "Price"), Shown(free, "blocker")));
         Pass(ToMidnight + 1);
         Assert.Equal("<color=#74E3E8FF>free</color>", Text(free, "Price"));
+        // A card left with the shop stops its timers.
+        free.OnClickFree();
+        var price = free.transform.Find("Price").GetComponent<TMP_Text>();
+        UnityEngine.Object.Destroy(free.gameObject);
+        Engine.Step(0f);
+        Pass(ToMidnight + 1);
+        Assert.Equal(WatchAd, price.text);
     }
 
     [Fact]
@@ -219,7 +230,12 @@ public class ShopTests : SceneTest
         Boot();
         OpenShop();
         PremiumShopScreen.CameFrom = "TopPlusButton";
-        Assert.Contains("the purchase of hard_100 failed", Log(() => Press(Cards<MoneyShopItem>("hardMoney")[4])));
+        // Redrawn, the card still buys once a tap.
+        var card = Cards<MoneyShopItem>("hardMoney")[4];
+        card.Def = Resolve<LordaraLib.SharedLogic.Definitions>().BankCardsDefs[4];
+        var events = GameStatistics.Events.Count;
+        Assert.Contains("the purchase of hard_100 failed", Log(() => Press(card)));
+        Assert.Equal(events + 1, GameStatistics.Events.Count);
         Assert.StartsWith("ShopItemClick: hard_100, TopPlusButton", GameStatistics.Events.Last());
         Assert.Equal(20, Money.Real);
     }
@@ -232,10 +248,13 @@ public class ShopTests : SceneTest
         OpenShop();
         var free = Cards<MoneyShopItem>("hardMoney")[5];
         Assert.Equal(("<color=#74E3E8FF>free</color>", false), (Text(free, "Price"), Shown(free, "blocker")));
-        Press(free);
-        Assert.Equal((25, "<voffset=-0.08em>5</voffset> <size=50><sprite name=money_hard></size>", WatchAd), (Money.Real, Text(_gui.Get<QuestRewardPopupScreen>(), "amount"), Text(free, "Price")));
-
+        // Redrawn, the card still gives one reward a tap.
+        free.Def = Resolve<LordaraLib.SharedLogic.Definitions>().BankCardsDefs[5];
         Advertisement.ReadyPlacements.Add("rewardedVideo");
+        Press(free);
+        Assert.Equal((25, "<voffset=-0.08em>5</voffset> <size=50><sprite name=money_hard></size>", WatchAd, false),
+            (Money.Real, Text(_gui.Get<QuestRewardPopupScreen>(), "amount"), Text(free, "Price"), Advertisement.isShowing));
+
         Press(free);
         Advertisement.End(ShowResult.Finished);
         Pass(1);
@@ -243,7 +262,22 @@ public class ShopTests : SceneTest
         Assert.Contains("VideoWatched: PremiumShopScreen, FreeMoney, hard_free", GameStatistics.Events);
         Pass(2 * 3600);
         Pass(1);
-        Assert.Equal(WatchAd, Text(free, "Price"));
+        Assert.Equal((WatchAd, false), (Text(free, "Price"), Shown(free, "blocker")));
+        // The day ends during the ad's countdown: the daily reward is back and open.
+        Pass(ToMidnight - 60);
+        Press(free);
+        Advertisement.End(ShowResult.Finished);
+        Pass(61);
+        Pass(1);
+        Assert.Equal(("<color=#74E3E8FF>free</color>", false), (Text(free, "Price"), Shown(free, "blocker")));
+        // A card left with the shop stops its timers.
+        Press(free);
+        var price = free.transform.Find("Price").GetComponent<TMP_Text>();
+        var countdown = price.text;
+        UnityEngine.Object.Destroy(free.gameObject);
+        Engine.Step(0f);
+        Pass(3 * 3600);
+        Assert.Equal(countdown, price.text);
     }
 
     [Fact]

@@ -172,7 +172,7 @@ namespace DesertWars
                 {
                     // While the daily chest is on cooldown, a timer is started that switches the
                     // label back to free when the day ends.
-                    _updateProvider.StartCoroutine(DailyCooldownCoroutine());
+                    _dailyCooldown = RestartOnProvider(_dailyCooldown, DailyCooldownCoroutine());
                 
                     if (!_freeStuffModule.IsOnAdsCooldown(FreeStuffModule.CooldownTypes.Chest,_sharedTime.Now))
                     {
@@ -184,7 +184,7 @@ namespace DesertWars
                     {
                         // When both cooldowns are active, the countdown replaces the label and the
                         // blocker prevents clicks.
-                        _updateProvider.StartCoroutine(AdsCooldownCoroutine());
+                        _adsCooldown = RestartOnProvider(_adsCooldown, AdsCooldownCoroutine());
                         _blocker.SetActiveFast(true);
                     } 
                 }
@@ -213,7 +213,7 @@ namespace DesertWars
                     return;
                 
                 _chestAnimator.ShowChest(ChestType.Ad, _def, list);
-                _updateProvider.StartCoroutine(AdsCooldownCoroutine());
+                _adsCooldown = RestartOnProvider(_adsCooldown, AdsCooldownCoroutine());
                 _blocker.SetActiveFast(true);
                 GameStatistics.OnVideoWatched("PremiumShopScreen","FreeChest", _def.Tag);
             }
@@ -221,15 +221,15 @@ namespace DesertWars
             private bool TryRecieveDailyReward()
             {
                 List<ChestsRewardDef> list = SharedLogicCommand.FreeStuffModule.GiveDailyChestToPlayer(_def.Tag);
-                // The blocker is raised before the result is checked; on failure the caller
-                // decides whether the ad path will lower it again.
-                _blocker.SetActiveFast(true);
+                // On failure the blocker is left to the ad path, which raises it only when the ad
+                // is used up too or once its chest is given.
                 if (list == null)
                     return false;
                 
+                _blocker.SetActiveFast(true);
                 _chestAnimator.ShowChest(ChestType.Ad, _def, list);
                 CheckCooldowns();
-                _updateProvider.StartCoroutine(DailyCooldownCoroutine());
+                _dailyCooldown = RestartOnProvider(_dailyCooldown, DailyCooldownCoroutine());
                 return true;
             }
 
@@ -262,13 +262,18 @@ namespace DesertWars
                 }
 
                 _stringBuilder.Length = 0;
-                // Once the ad cooldown ends, the ad prompt is shown only if the daily chest is
-                // still on cooldown; otherwise the label is cleared.
+                // Once the ad cooldown ends, the chest can be taken again: the ad prompt if the
+                // daily chest is still on cooldown, otherwise the free label.
                 if (_freeStuffModule.IsOnDailyCooldown(FreeStuffModule.CooldownTypes.Chest,_sharedTime.Now))
                 {
                     _stringBuilder.ConcatFormat("<color=#74E3E8FF>{0}</color> <sprite=\"freeStaff\" name=\"TV-Icon\">", _loc.Get("WhatchAd"));
                 }
+                else
+                {
+                    _stringBuilder.ConcatFormat("<color=#74E3E8FF>{0}</color>", _loc.Get("free"));
+                }
                 Price.SetText(_stringBuilder);
+                _blocker.SetActiveFast(false);
             }
 
             private IEnumerator DailyCooldownCoroutine()
@@ -281,12 +286,14 @@ namespace DesertWars
                 _stringBuilder.Length = 0;
                 _stringBuilder.ConcatFormat("<color=#74E3E8FF>{0}</color>", _loc.Get("free"));
                 Price.SetText(_stringBuilder);
-                // This stops every coroutine on this component, including a running ad countdown.
-                StopAllCoroutines();
+                _blocker.SetActiveFast(false);
+                // This stops a running ad countdown, so it does not write over the free label.
+                StopOnProvider(_adsCooldown);
             }
             
             protected override void OnDestroy()
             {
+                // base.OnDestroy stops the countdowns running on the update provider.
                 base.OnDestroy();
                 StopAllCoroutines();
             }

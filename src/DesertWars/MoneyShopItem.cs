@@ -92,8 +92,9 @@ namespace DesertWars
             Price.text = strings.Length < 2
                 ? "N/A"
                 : string.Format("<color=#74E3E8FF>{0}</color> {1}", strings[0],strings[1]);
-            // UpdatePrice runs again on every product load, so each run adds another listener to
-            // the same button.
+            // UpdatePrice runs again on every product load, so the listener is taken off before it
+            // is added: one tap buys once.
+            _btn.onClick.RemoveListener(OnClickBuy);
             _btn.onClick.AddListener(OnClickBuy);
             _blocker.SetActiveFast(false);
         }
@@ -102,6 +103,7 @@ namespace DesertWars
         {
             ContainerHolder.Container.BuildUp(this);
             CheckCooldowns();
+            _btn.onClick.RemoveListener(OnClickFree);
             _btn.onClick.AddListener(OnClickFree);
         }
         
@@ -139,7 +141,7 @@ namespace DesertWars
 
             // Daily reward is used up, so a timer waits for the day to end and then shows the free
             // label again.
-            _updateProvider.StartCoroutine(DailyCooldownCoroutine());
+            _dailyCooldown = RestartOnProvider(_dailyCooldown, DailyCooldownCoroutine());
 
             if (!_freeStuffModule.IsOnAdsCooldown(_moneyType, _sharedTime.Now))
             {
@@ -150,7 +152,7 @@ namespace DesertWars
             }
 
             // Both rewards are used up: the button stays blocked while the ad countdown runs.
-            _updateProvider.StartCoroutine(AdsCooldownCoroutine());
+            _adsCooldown = RestartOnProvider(_adsCooldown, AdsCooldownCoroutine());
             _blocker.SetActiveFast(true);
         }
 
@@ -222,8 +224,8 @@ namespace DesertWars
         {
             if (_freeStuffModule.IsOnDailyCooldown(_moneyType, _sharedTime.Now))
             {
-                // Blocking here lets the ad path below still run on the same click.
-                _blocker.SetActiveFast(true);
+                // The ad path below runs on the same click; the item is blocked once the ad's
+                // reward is given.
                 return false;
             }
 
@@ -240,7 +242,7 @@ namespace DesertWars
             CheckCooldowns();
             ShowRewardMessage();
 
-            _updateProvider.StartCoroutine(DailyCooldownCoroutine());
+            _dailyCooldown = RestartOnProvider(_dailyCooldown, DailyCooldownCoroutine());
             return true;
         }
 
@@ -269,7 +271,8 @@ namespace DesertWars
 
         private void RecieveAdsItem()
         {
-            _updateProvider.StartCoroutine(AdsCooldownCoroutine());
+            _adsCooldown = RestartOnProvider(_adsCooldown, AdsCooldownCoroutine());
+            _blocker.SetActiveFast(true);
             ShowRewardMessage();
             
             GameStatistics.OnVideoWatched(_gui.TopScreen.name, "FreeMoney", _def.Id);
@@ -300,14 +303,19 @@ namespace DesertWars
             }
 
             _stringBuilder.Length = 0;
-            // Ad cooldown is over; the ad label is written only while the daily reward is still
-            // used up, otherwise the price text is left empty.
+            // Ad cooldown is over, so the item can be claimed again: the ad label while the daily
+            // reward is still used up, otherwise the free label.
             if (_freeStuffModule.IsOnDailyCooldown(_moneyType, _sharedTime.Now))
             {
                 _stringBuilder.ConcatFormat("<color=#74E3E8FF>{0}</color> <sprite=\"freeStaff\" name=\"TV-Icon\">", Localization.Get("WhatchAd"));
             }
+            else
+            {
+                _stringBuilder.ConcatFormat("<color=#74E3E8FF>{0}</color>", Localization.Get("free"));
+            }
 
             Price.SetText(_stringBuilder);
+            _blocker.SetActiveFast(false);
         }
 
         private IEnumerator DailyCooldownCoroutine()
@@ -319,16 +327,17 @@ namespace DesertWars
             _stringBuilder.Length = 0;
             _stringBuilder.ConcatFormat("<color=#74E3E8FF>{0}</color>", Localization.Get("free"));
             Price.SetText(_stringBuilder);
+            _blocker.SetActiveFast(false);
 
-            // Also stops any ad countdown started by this component.
-            StopAllCoroutines();
+            // Also stops any ad countdown started by this component, so it does not write over
+            // the free label.
+            StopOnProvider(_adsCooldown);
         }
 
         protected override void OnDestroy()
         {
+            // The countdowns started through _updateProvider are stopped by base.OnDestroy.
             base.OnDestroy();
-            // Coroutines started through _updateProvider are not owned by this component and are
-            // not stopped here.
             StopAllCoroutines();
         }
     }

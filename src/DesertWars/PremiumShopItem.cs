@@ -10,8 +10,9 @@ namespace DesertWars
     /// </summary>
     public class PremiumShopItem : PremiumShopItemBase
     {
-        private void Awake()
+        protected override void Awake()
         {
+            base.Awake();
             ContainerHolder.Container.BuildUp(this);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using DarkTonic.MasterAudio;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.UI;
@@ -40,6 +41,8 @@ namespace DesertWars
         protected Button _btn;
         protected FreeStuffModule.CooldownTypes _moneyType;
         protected TimeSpan _timeLeft;
+        protected Coroutine _adsCooldown;
+        protected Coroutine _dailyCooldown;
 
         public bool IsFree { get; protected set; }
 
@@ -72,6 +75,27 @@ namespace DesertWars
         {
             _purchaser.OnProductsLoaded -= UpdatePrice;
             Localization.OnChangeLocale -= UpdateFreeLabels;
+            // The countdowns run on the update provider, so they end with the item here.
+            StopOnProvider(_adsCooldown);
+            StopOnProvider(_dailyCooldown);
+        }
+
+        /// <summary>
+        /// Countdowns run on the update provider, so they go on while the shop is hidden; one of
+        /// each kind runs at a time, the new one in place of the one given.
+        /// </summary>
+        protected Coroutine RestartOnProvider(Coroutine running, IEnumerator routine)
+        {
+            StopOnProvider(running);
+            return _updateProvider.StartCoroutine(routine);
+        }
+
+        protected void StopOnProvider(Coroutine running)
+        {
+            if (running != null)
+            {
+                _updateProvider.StopCoroutine(running);
+            }
         }
 
         /// <summary>
