@@ -183,9 +183,29 @@ public class GarageTests : SceneTest
         Tokens("Buggy", 15);
         screen.OnSelect("Buggy");
         Command.UpgradesModule.BuyUpgrade("Buggy_1");
+        Engine.Step(0f);
+        Assert.Equal("1:00", Text(screen, "upgradeButtonText"));
         // The timer check runs each second: its last run before the end, then a frame after it.
         for (int second = 1; second <= 60; second++) Engine.Step(second < 60 ? 1f : 0.7f);
         Engine.Step(0.5f);
         Assert.Equal("upgrade_completed", Text(screen, "upgradeButtonText"));
+    }
+
+    [Fact]
+    public void DestroyedGarageScreensNoLongerFollowTheOffers()
+    {
+        Boot();
+        var garage = Garage();
+        var cars = garage.DoChangeCar();
+        Engine.Step(0f);
+        var screens = new Component[] { garage, cars, garage.DoChangeMainGun() };
+        Engine.Step(0f);
+        var banners = screens.Select(screen => screen.transform.Find("OfferBanner").gameObject).ToArray();
+        foreach (var screen in screens) Object.Destroy(screen.gameObject);
+        Engine.Step(0f);
+        foreach (var type in new[] { OfferType.GarageBanner, OfferType.CarUpgrade, OfferType.WeaponsRestricted }) AddOffer(type);
+        Command.DesertWarsOffersModule.UpdateOffers();
+        Command.DesertWarsOffersModule.ClaimFreeOffer("offer_weekly_gift");
+        Assert.Equal(new[] { false, false, false }, banners.Select(banner => banner.activeSelf));
     }
 }

@@ -67,6 +67,8 @@ namespace DesertWars
 		private float sliderValue;
 		private CarUpgradeDef _currUpgradeDef;
 		private CarUpgradeDef _nextUpgrade;
+		private Action<OfferDef, List<ChestsRewardDef>> _onBuyOffer;
+		private Action<OfferState> _onAddedOffer;
 
 		public string SelectedCarId
 		{
@@ -99,9 +101,9 @@ namespace DesertWars
 		{
 			_localizationData.OnChangeLocale += UpdateOffers;
 
-			_offersModule.OnBuyOffer.Subscribe((x, y) => { UpdateOffers(); });
+			_offersModule.OnBuyOffer.Subscribe(_onBuyOffer = (x, y) => { UpdateOffers(); });
 
-			_offersModule.OnAddedOffer.Subscribe(x => { UpdateOffers(); });
+			_offersModule.OnAddedOffer.Subscribe(_onAddedOffer = x => { UpdateOffers(); });
 		}
 
 		void OnEnable()
@@ -153,6 +155,8 @@ namespace DesertWars
 		void OnDestroy()
 		{
 			_localizationData.OnChangeLocale -= UpdateOffers;
+			_offersModule.OnBuyOffer.Unsubscribe(_onBuyOffer);
+			_offersModule.OnAddedOffer.Unsubscribe(_onAddedOffer);
 		}
 
 		void FullRedraw()
@@ -303,6 +307,7 @@ namespace DesertWars
 					{
 						_stringBuilder.Length = 0;
 						_stringBuilder.Append(StringCache.FormatTime(remainTime, _localizationData));
+						_upgradeButtonText.SetText(_stringBuilder);
 					}
 				}
 			}

@@ -150,6 +150,8 @@ namespace DesertWars
 
         private UpgradeDef _weaponUpgradeDef;
 
+        private System.Action<OfferDef, List<ChestsRewardDef>> _onBuyOffer;
+
         void Awake()
         {
             // Fill the [Inject] fields first; the handlers and lookups below all dereference
@@ -171,7 +173,7 @@ namespace DesertWars
 
             // Refresh the banner after any purchase so a bought offer is replaced or hidden
             // without reopening the screen.
-            _offersModule.OnBuyOffer.Subscribe((o, r) => UpdateOffers());
+            _offersModule.OnBuyOffer.Subscribe(_onBuyOffer = (o, r) => UpdateOffers());
 
             // Set the banner once at start-up; afterwards it only changes on locale change or
             // purchase.
@@ -195,9 +197,8 @@ namespace DesertWars
 
         void OnDestroy()
         {
-            // Only the locale handler is removed here; the OnBuyOffer subscription is not undone
-            // in this class.
             _localizationData.OnChangeLocale -= UpdateOffers;
+            _offersModule.OnBuyOffer.Unsubscribe(_onBuyOffer);
         }
 
         private void UpdateOffers()

@@ -73,6 +73,8 @@ namespace DesertWars
     private ItemView _selectedItemView;
     private WeaponUpgradeDef _upgradeDef;
     private WeaponUpgradeDef _nextUpgradeDef;
+    private Action<OfferDef, List<ChestsRewardDef>> _onBuyOffer;
+    private Action<OfferState> _onAddedOffer;
 
     private void Awake()
     {
@@ -187,8 +189,8 @@ namespace DesertWars
     private void Start()
     {
       this._localizationData.OnChangeLocale += new Action(this.UpdateOffers);
-      this._offersModule.OnBuyOffer.Subscribe((Action<OfferDef, List<ChestsRewardDef>>) ((x, y) => this.UpdateOffers()));
-      this._offersModule.OnAddedOffer.Subscribe((Action<OfferState>) (x => this.UpdateOffers()));
+      this._offersModule.OnBuyOffer.Subscribe(this._onBuyOffer = (Action<OfferDef, List<ChestsRewardDef>>) ((x, y) => this.UpdateOffers()));
+      this._offersModule.OnAddedOffer.Subscribe(this._onAddedOffer = (Action<OfferState>) (x => this.UpdateOffers()));
       if (Tutorial.CurrentStep == TutorialStep.WeaponSelection)
       {              
         ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == "ShotGun"));
@@ -200,6 +202,8 @@ namespace DesertWars
     private void OnDestroy()
     {
       this._localizationData.OnChangeLocale -= new Action(this.UpdateOffers);
+      this._offersModule.OnBuyOffer.Unsubscribe(this._onBuyOffer);
+      this._offersModule.OnAddedOffer.Unsubscribe(this._onAddedOffer);
     }
 
     private void UnlockWeapon()
