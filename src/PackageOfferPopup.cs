@@ -73,9 +73,9 @@ public partial class PackageOfferPopup : MonoBehaviour
 
         StringCache.builder.Length = 0;
         // The price string is split on its first space into two parts, the first colored; a price
-        // string with no space makes price[1] throw.
+        // string with no space is shown whole, colored.
         var price = _purchaser.GetPriceString(_offerDef.BankId, 1).Split(' ');
-        _price.SetText(StringCache.builder.ConcatFormat("<color=#74E3E8FF>{0}</color> {1}", price[0], price[1]));
+        _price.SetText(StringCache.builder.ConcatFormat("<color=#74E3E8FF>{0}</color> {1}", price[0], price.Length > 1 ? price[1] : string.Empty));
 
         // Reward items are pooled: only the shortfall is instantiated, e.g. 5 rewards and 3 items
         // creates 2, and extras are never destroyed.

@@ -172,10 +172,10 @@ public partial class TokenPacksScreen : MonoBehaviour
                 currentPack.packFreeAmountText.text = string.Empty;
             }
             _stringBuilder.Length = 0;
-            // Expects the price string to hold at least one space, for example "4.99 USD" giving
-            // "4.99" and "USD". Without a space, priceString[1] throws.
+            // The price string is split at its spaces, for example "4.99 USD" giving "4.99" and
+            // "USD"; without a space the second part is empty.
             var priceString = _purchaser.GetPriceString(currentPacks[i].Id, 1m).Split(' ');
-            currentPack.priceText.SetText(_stringBuilder.ConcatFormat(priceFormat, priceString[0], priceString[1]));
+            currentPack.priceText.SetText(_stringBuilder.ConcatFormat(priceFormat, priceString[0], priceString.Length > 1 ? priceString[1] : string.Empty));
         }
     }
 
@@ -200,7 +200,7 @@ public partial class TokenPacksScreen : MonoBehaviour
         unlockPrefab.button.onClick.AddListener(OnUnlockPackClick);
         _stringBuilder.Length = 0;
         var priceString = _purchaser.GetPriceString(currentPack.Id, 1m).Split(' ');
-        unlockPrefab.priceText.SetText(_stringBuilder.ConcatFormat(priceFormat, priceString[0], priceString[1]));
+        unlockPrefab.priceText.SetText(_stringBuilder.ConcatFormat(priceFormat, priceString[0], priceString.Length > 1 ? priceString[1] : string.Empty));
     }
 
     private void OnPackClick(int packId)

@@ -255,9 +255,9 @@ namespace DesertWars
             if (!_offerDef.IsFree)
             {
                 // The price string is split at the first space; element 0 is colored and element 1
-                // printed after it, so a price string without a space makes array[1] throw.
+                // printed after it, or nothing when the price string holds no space.
                 string[] array = _purchaser.GetPriceString(_offerDef.BankId, 1m).Split(' ');
-                _price.SetText(StringCache.builder.ConcatFormat("<color=#74E3E8FF>{0}</color> {1}", array[0], array[1]));
+                _price.SetText(StringCache.builder.ConcatFormat("<color=#74E3E8FF>{0}</color> {1}", array[0], array.Length > 1 ? array[1] : string.Empty));
             }
             else
             {
