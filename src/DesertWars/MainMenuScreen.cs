@@ -63,6 +63,7 @@ namespace DesertWars
 
         private readonly StringBuilder _stringBuilder;
         private int _seconds;
+        private System.Action<OfferDef, List<ChestsRewardDef>> _onBuyOffer;
 
         public MainMenuScreen()
         {
@@ -105,7 +106,7 @@ namespace DesertWars
             
             SharedLogicCommand.DesertWarsOffersModule.UpdateFakeTimers();
             
-            _offersModule.OnBuyOffer.Subscribe((o, r) => { UpdateOffers(); });
+            _offersModule.OnBuyOffer.Subscribe(_onBuyOffer = (o, r) => { UpdateOffers(); });
             UpdateOffers();
             
             _actions = new Dictionary<string, UnityAction>()
@@ -212,6 +213,7 @@ namespace DesertWars
             _kingChestButton.onClick.RemoveAllListeners();
             _upgradesModule.OnUpgradeFinished.Unsubscribe(CheckForUpgrading);
             _localizationData.OnChangeLocale -= UpdateOffers;
+            _offersModule.OnBuyOffer.Unsubscribe(_onBuyOffer);
             _chestSlotsModule.OnSlotsChanged.Unsubscribe(CheckForUnlocks);
             _premiumShopModule.OnPurchase.Unsubscribe(CheckForUnlocks);
             _moneyModule.OnChestCoinsChanged.Unsubscribe(UpdateChestMarker);
