@@ -36,10 +36,10 @@ public partial class FlightStabilizer : MonoBehaviour
         var xAngleError = Mathf.DeltaAngle(0, _rigidbody.transform.localEulerAngles.x);
         var zAngleError = Mathf.DeltaAngle(0, _rigidbody.transform.localEulerAngles.z);
 
-        var xSpricTorque = -_springConstant * xAngleError - _dampingCoeff * localAngularVelocity.x;
+        var xSpringTorque = -_springConstant * xAngleError - _dampingCoeff * localAngularVelocity.x;
         var zSpringTorque = -_springConstant * zAngleError - _dampingCoeff * localAngularVelocity.z;
 
-        _rigidbody.AddRelativeTorque(xSpricTorque, 0, zSpringTorque);
+        _rigidbody.AddRelativeTorque(xSpringTorque, 0, zSpringTorque);
 
         // The force cancels part of gravity: a multiplier of 0.6 pushes up by 0.4 g, so the car
         // falls at 0.6 g.

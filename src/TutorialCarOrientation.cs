@@ -16,12 +16,12 @@ public partial class TutorialCarOrientation : MonoBehaviour
     {
         var localAngularVelocity = transform.InverseTransformDirection(_rigidbody.angularVelocity);
 
-        var yAngleErrorr = Mathf.DeltaAngle(TargetAngle, _rigidbody.transform.localEulerAngles.y);
+        var yAngleError = Mathf.DeltaAngle(TargetAngle, _rigidbody.transform.localEulerAngles.y);
 
-        var zSpringTorque = -_springConstant * yAngleErrorr - _dampingCoeff * localAngularVelocity.y;
+        var ySpringTorque = -_springConstant * yAngleError - _dampingCoeff * localAngularVelocity.y;
 
         // The spring and damping act around the local y axis, turning the car toward TargetAngle.
-        _rigidbody.AddRelativeTorque(0, zSpringTorque, 0);
+        _rigidbody.AddRelativeTorque(0, ySpringTorque, 0);
         
         // Once the world heading is within 30 degrees of the target, the component removes itself
         // and steering is no longer forced.
