@@ -71,7 +71,7 @@ public partial class NetworkRigidbody : Photon.MonoBehaviour
         else
         {
             Vector3 receivedPosition = (Vector3)stream.ReceiveNext();
-            Vector3 receivedSeed = (Vector3)stream.ReceiveNext();
+            Vector3 receivedVelocity = (Vector3)stream.ReceiveNext();
             Quaternion receivedRotation = (Quaternion)stream.ReceiveNext();
             Vector3 receivedAngularVelocity = (Vector3)stream.ReceiveNext();
             var timestamp = (double)stream.ReceiveNext();
@@ -89,7 +89,7 @@ public partial class NetworkRigidbody : Photon.MonoBehaviour
             {
                 timestamp = timestamp,
                 pos = receivedPosition,
-                velocity = receivedSeed,
+                velocity = receivedVelocity,
                 rot = receivedRotation,
                 angularVelocity = receivedAngularVelocity,
                 steerAngle = CarSteeringAngle
@@ -165,9 +165,9 @@ public partial class NetworkRigidbody : Photon.MonoBehaviour
             var angularSpeed = m_BufferedState[0].angularVelocity.magnitude;
             // A zero angular velocity divides by zero and gives a NaN axis, which AngleAxis turns into no rotation.
             var axis = m_BufferedState[0].angularVelocity / angularSpeed;
-            var angleInDegress = angularSpeed * extrapolationLength * Mathf.Rad2Deg;
+            var angleInDegrees = angularSpeed * extrapolationLength * Mathf.Rad2Deg;
 
-            var targetRotation = m_BufferedState[0].rot * Quaternion.AngleAxis(angleInDegress, axis);
+            var targetRotation = m_BufferedState[0].rot * Quaternion.AngleAxis(angleInDegrees, axis);
 
             transform.position = Vector3.Lerp(transform.position, targetPosition, interpolationConstant);
             transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, interpolationConstant);
