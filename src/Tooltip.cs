@@ -103,10 +103,10 @@ public partial class Tooltip : MonoBehaviour
                 break;
             case TipType.CarToken:
                 // Dictionary indexing throws KeyNotFoundException if the item id is not a car.
-                var cardDef = _definitions.Defs.CarDefDict[_itemDef.Id];
+                var carDef = _definitions.Defs.CarDefDict[_itemDef.Id];
                 // The rarity-coloured bold name goes into a separate builder, then into the
                 // localized hint's {0}.
-                _nameBuilder.ConcatFormat("<color=#{0}><b>{1}</b></color>", _rarity.GetRarity(cardDef.Rarity).GetHexColor(), _localizationData.Get(cardDef.Name));
+                _nameBuilder.ConcatFormat("<color=#{0}><b>{1}</b></color>", _rarity.GetRarity(carDef.Rarity).GetHexColor(), _localizationData.Get(carDef.Name));
                 _stringBuilder.ConcatFormat(_localizationData.Get("CarTokenHint"), _nameBuilder.ToString());
                 break;
             case TipType.WeaponToken:
