@@ -37,14 +37,14 @@ public partial class LootboxProbability : MonoBehaviour
 		// Returns an empty description for unknown chest tags, so the box shows only the caption.
 		var chestDesc = GetChestDescById(chestTag);
 		chestName = _localization.Get(chestName);
-		GenericMessageBoxDef move = new GenericMessageBoxDef()
+		GenericMessageBoxDef msgBox = new GenericMessageBoxDef()
 		{
 			Caption = chestName,
 			Description = chestDesc,
 			ButtonAAction = () => { },
 			ButtonALabel = _localization.Get("OK")
 		};
-		GenericMessageBoxScreen.Show(move);
+		GenericMessageBoxScreen.Show(msgBox);
 	}
 
 	public string GetChestDescById(string id)
