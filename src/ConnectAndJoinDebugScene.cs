@@ -33,8 +33,8 @@ public partial class ConnectAndJoinDebugScene : Photon.PunBehaviour
 		// A fresh seed gives a random user id each session. Range excludes int.MaxValue as its
 		// upper bound.
 		UnityEngine.Random.seed = System.Guid.NewGuid().GetHashCode();
-		string temp = UnityEngine.Random.Range(int.MinValue, int.MaxValue).ToString();
-		PhotonNetwork.AuthValues = new AuthenticationValues(temp);
+		string userId = UnityEngine.Random.Range(int.MinValue, int.MaxValue).ToString();
+		PhotonNetwork.AuthValues = new AuthenticationValues(userId);
 	}
 
 	// Connect with Photon on level start

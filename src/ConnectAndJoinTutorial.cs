@@ -32,8 +32,8 @@ public partial class ConnectAndJoinTutorial : Photon.PunBehaviour
 
         // Random per-session user id, seeded anew each session.
         UnityEngine.Random.seed = System.Guid.NewGuid().GetHashCode();
-        string temp = UnityEngine.Random.Range(int.MinValue, int.MaxValue).ToString();
-        PhotonNetwork.AuthValues = new AuthenticationValues(temp);
+        string userId = UnityEngine.Random.Range(int.MinValue, int.MaxValue).ToString();
+        PhotonNetwork.AuthValues = new AuthenticationValues(userId);
     }
 
     // Connect with Photon on level start
