@@ -83,15 +83,15 @@ public partial class Carousel : MonoBehaviour {
 
         // Length of the full list if every element existed. With 10 elements of 120 and a 500
         // viewport, the bar size is 0.42. Horizontal starts at 0 (left), vertical at 1 (top).
-        var octuSize = numElements * elemSize;
+        var fullListSize = numElements * elemSize;
         if (scrollRect.horizontal)
         {
-            scrollRect.horizontalScrollbar.size = scrollRect.viewport.rect.width / octuSize;
+            scrollRect.horizontalScrollbar.size = scrollRect.viewport.rect.width / fullListSize;
             scrollRect.horizontalScrollbar.value = 0;
         }
         else
         {
-            scrollRect.verticalScrollbar.size = scrollRect.viewport.rect.height / octuSize;
+            scrollRect.verticalScrollbar.size = scrollRect.viewport.rect.height / fullListSize;
             scrollRect.verticalScrollbar.value = 1;
         }
     }
@@ -183,7 +183,7 @@ public partial class Carousel : MonoBehaviour {
         float elemSize = scrollRect.horizontal ? grid.cellSize.x + grid.spacing.x :
                                                  grid.cellSize.y + grid.spacing.y;
 
-        var octuSize = numElements * elemSize;
+        var fullListSize = numElements * elemSize;
         var path = lastPosition - scrollRect.content.anchoredPosition;
 
         if (scrollRect.horizontal)
@@ -244,8 +244,8 @@ public partial class Carousel : MonoBehaviour {
             // content holds only the window.
             float addition = (positionIndex - minElements + 1) * elemSize;
             float leftSide = scrollRect.content.anchoredPosition.x - addition;
-            scrollRect.horizontalScrollbar.size = (float)scrollRect.viewport.rect.width / (octuSize);
-            scrollRect.horizontalScrollbar.value = -(viewBounds.min.x - leftSide) / (viewBounds.size.x - (octuSize));
+            scrollRect.horizontalScrollbar.size = scrollRect.viewport.rect.width / (fullListSize);
+            scrollRect.horizontalScrollbar.value = -(viewBounds.min.x - leftSide) / (viewBounds.size.x - (fullListSize));
         }
         else
         {
@@ -297,8 +297,8 @@ public partial class Carousel : MonoBehaviour {
             // Length of the data that still lies after the window.
             var toTheEdge = (numElements - 1 - positionIndex) * elemSize;
 
-            scrollRect.verticalScrollbar.size = (float)scrollRect.viewport.rect.height / (octuSize);
-            scrollRect.verticalScrollbar.value = -(viewBounds.min.y - (upSide - toTheEdge)) / (viewBounds.size.y - (octuSize));
+            scrollRect.verticalScrollbar.size = scrollRect.viewport.rect.height / (fullListSize);
+            scrollRect.verticalScrollbar.value = -(viewBounds.min.y - (upSide - toTheEdge)) / (viewBounds.size.y - (fullListSize));
         }
 
         // Stored so the next call can tell the scroll direction.
