@@ -48,7 +48,7 @@ public partial class RewardsPopupScreen : MonoBehaviour
     private ChestDef _def;
     private List<ChestsRewardDef> _rewards;
     private int currentRewardIndex;
-    private float smallRewardsSpeedFacor;
+    private float smallRewardsSpeedFactor;
     private bool showAll;
     private Coroutine enableClaimButtonRoutine;
 
@@ -63,7 +63,7 @@ public partial class RewardsPopupScreen : MonoBehaviour
         _claimButton.GetComponent<Button>().onClick.AddListener(Claim);
         showAllButton.GetComponent<Button>().onClick.AddListener(() => StartCoroutine(ShowAllRewards()));
         okButton.onClick.AddListener(Close);
-        speedupSmallRewards.onClick.AddListener(() => smallRewardsSpeedFacor = 5);
+        speedupSmallRewards.onClick.AddListener(() => smallRewardsSpeedFactor = 5);
         speedupMain.onClick.AddListener(SpeedUp);
         _rewardCard.RewardShown += OnRewardShown;
 
@@ -118,7 +118,7 @@ public partial class RewardsPopupScreen : MonoBehaviour
         lootBoxName.text    = _def != null ? _localizationData.Get(_def.Name) : _localizationData.Get("Congratulations");
         currentRewardIndex  = 0;
         // The summary starts at normal speed; its speed-up button sets 5x.
-        smallRewardsSpeedFacor = 1;
+        smallRewardsSpeedFactor = 1;
         // The list must not be empty, because the first reward is loaded before any claim.
         SetupReward(_rewards[0]);
         _animator.speed        = 1;
@@ -272,7 +272,7 @@ public partial class RewardsPopupScreen : MonoBehaviour
             while (timer > 0)
             {
                 yield return null;
-                timer -= Time.deltaTime * smallRewardsSpeedFacor;
+                timer -= Time.deltaTime * smallRewardsSpeedFactor;
             }
         }
 
