@@ -90,7 +90,7 @@ public partial class AdsManager : MonoBehaviour
             es.enabled = false;
 
             var so = new ShowOptions();
-            so.resultCallback = r => { AdCallbackhandler(r); es.enabled = true; };
+            so.resultCallback = r => { AdCallbackHandler(r); es.enabled = true; };
 
             Advertisement.Show(zone, so);
         }
@@ -107,7 +107,7 @@ public partial class AdsManager : MonoBehaviour
     }
 
 
-    void AdCallbackhandler(ShowResult result)
+    void AdCallbackHandler(ShowResult result)
     {
         switch (result)
         {
