@@ -193,11 +193,11 @@ public partial class CarScript : Photon.PunBehaviour
         var protoCarState = (byte[]) data[0];
         var carState = MessagePack.MessagePackSerializer.Deserialize<CarState>(protoCarState);
         Team team = (Team) data[1];
-        int spawnPointInddex = (int) data[2];
+        int spawnPointIndex = (int) data[2];
         bool isBot = (bool) data[3];
 
 
-        SpawnCar(carState, team, spawnPointInddex, isBot);
+        SpawnCar(carState, team, spawnPointIndex, isBot);
 
         var bounds = _bodyChanger.GetBoundingBox();
         ParticleSystem.ShapeModule emitterParams = healEffect.shape;
@@ -224,11 +224,11 @@ public partial class CarScript : Photon.PunBehaviour
         _nicknameHolder.Init(this);
     }
 
-    public void SpawnCar(CarState carState, Team team, int spawnPointIndex = 0, bool spawnRespawnTime = false)
+    public void SpawnCar(CarState carState, Team team, int spawnPointIndex = 0, bool isBot = false)
     {
         _spawnPointIndex = spawnPointIndex;
         Team = team;
-        _isBot = spawnRespawnTime;
+        _isBot = isBot;
         if (_isBot)
         {
             name = "BOT_" + photonView.viewID;

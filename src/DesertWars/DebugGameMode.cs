@@ -101,7 +101,7 @@ namespace DesertWars
 			view.ownerId = PhotonNetwork.player.ID;
 			view.viewID = PhotonNetwork.AllocateViewID();
 			var carScript = carGo.GetComponent<CarScript>();
-			carScript.SpawnCar(playerModule, Team.Alpha, spawnRespawnTime: false);
+			carScript.SpawnCar(playerModule, Team.Alpha, isBot: false);
 
 			var vehicle = carGo.GetComponent<VehicleController>();
 			var restoreCar = carGo.GetComponent<CarRestoreScript>();
@@ -192,7 +192,7 @@ namespace DesertWars
 					var carScript = carGo.GetComponent<CarScript>();
 					// Respawning the player restores its state, and the car is then reset to the
 					// spawn point with no velocity.
-					carScript.SpawnCar(playerModule, Team.Alpha, spawnRespawnTime: false);
+					carScript.SpawnCar(playerModule, Team.Alpha, isBot: false);
 					carGo.transform.position = playerStawnPoint.position;
 					carGo.transform.rotation = playerStawnPoint.rotation;
 					carGo.GetComponent<Rigidbody>().velocity = Vector3.zero;
@@ -228,7 +228,7 @@ namespace DesertWars
 					};
 
 					var carScript = carGo.GetComponent<CarScript>();
-					carScript.SpawnCar(playerModule, Team.Alpha, spawnRespawnTime: false);
+					carScript.SpawnCar(playerModule, Team.Alpha, isBot: false);
 					carGo.transform.position = playerStawnPoint.position;
 					carGo.transform.rotation = playerStawnPoint.rotation;
 					carGo.GetComponent<Rigidbody>().velocity = Vector3.zero;
@@ -311,7 +311,7 @@ namespace DesertWars
 			};
 			var botCar = botGo.GetComponent<CarScript>();
 			botCar.UnitId = view.viewID;
-			botCar.SpawnCar(botCarState, Team.Beta, spawnRespawnTime: true);
+			botCar.SpawnCar(botCarState, Team.Beta, isBot: true);
 			botCar.transform.position = position;
 			botCar.transform.rotation = rotation;
 
