@@ -883,7 +883,7 @@ public partial class CarScript : Photon.PunBehaviour
 
             // The progress bar fills only over the second half of the cooldown. With a cooldown of
             // 4, charge 2 maps to 0, charge 3 to 0.5 and charge 4 to 1.
-            visibilityEffect.progress = Mathf.Clamp01(2 * ((float) charge / _abilitiesSettings.InvisibilityCooldown - 0.5f));
+            visibilityEffect.progress = Mathf.Clamp01(2 * (charge / _abilitiesSettings.InvisibilityCooldown - 0.5f));
 
             // Exact equality works because charge is clamped to exactly the cooldown value once it
             // passes it.
@@ -1772,9 +1772,8 @@ public partial class CarScript : Photon.PunBehaviour
 
         // Keys are removed only after the loop over healEffects, because removing from a
         // Dictionary while enumerating it throws.
-        foreach (var t in toRemove)
+        foreach (var id in toRemove)
         {
-            var id = t;
             healEffects.Remove(id);
         }
         toRemove.Clear();
