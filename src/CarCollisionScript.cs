@@ -119,18 +119,18 @@ public partial class CarCollisionScript : MonoBehaviour
 					{
 						// Share of the closing speed supplied by this car, e.g. 6 of 10 m/s gives
 						// 0.6.
-						var results = projectedVelocity.magnitude / collision.relativeVelocity.magnitude;
+						var speedShare = projectedVelocity.magnitude / collision.relativeVelocity.magnitude;
 						var damage = Mathf.Max(0, angle * projectedVelocity.magnitude);
-						var nitrop = 200f;
+						var damageDivisor = 200f;
 						// Damage scales with this car's own max hitpoints: with 400 max HP and
 						// coefficient plus boost of 1, each unit of projected speed deals 2 HP.
-						var result = _carScript.damageable.maxHitpoints / nitrop * (_carScript._upgradeDef.RamDamageCoeff + _carScript.RamDamageBoost);
-						damageable.ApplyDamage(_carScript.ViewId, damage * result,true);
+						var damageFactor = _carScript.damageable.maxHitpoints / damageDivisor * (_carScript._upgradeDef.RamDamageCoeff + _carScript.RamDamageBoost);
+						damageable.ApplyDamage(_carScript.ViewId, damage * damageFactor,true);
 						if (_carScript.CarType == CarType.Police)
 						{
-							damageable.AddForceAtPosition(_carScript.transform.forward * results * 30, point.point);
+							damageable.AddForceAtPosition(_carScript.transform.forward * speedShare * 30, point.point);
 						}
-						if (_carScript.IsMainPlayer && results > 0.5f)
+						if (_carScript.IsMainPlayer && speedShare > 0.5f)
 						{
 							ContainerHolder.Container.Resolve<BattleResultsCollector>().OnRam();
 						}
