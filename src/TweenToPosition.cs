@@ -50,8 +50,7 @@ public partial class TweenToPosition : MonoBehaviour
 
         // Elastic bounds come back once the travel ends, the delay having been waited above, e.g.
         // 0.3 + 0.5 = 0.8 s after the start.
-        var time = _durationToOrigin;
-        StartCoroutine(EnableScrollingEffects(time));
+        StartCoroutine(EnableScrollingEffects(_durationToOrigin));
     }
 
     public void TweenAway()
