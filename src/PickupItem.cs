@@ -256,10 +256,10 @@ public partial class PickupItem : Photon.MonoBehaviour, IPunObservable
 
         if (_pickableType == PickableType.PickableHealth)
         {
-            var owner2 = CarScript.GetByViewId(pickuperPhotonView);
+            var pickuperCar = CarScript.GetByViewId(pickuperPhotonView);
             // Blue when the pickuper is on the local player's team. Red otherwise, including when
             // the car is not found.
-            if (owner2 != null && owner2.Team == CarScript.PlayerTeam)
+            if (pickuperCar != null && pickuperCar.Team == CarScript.PlayerTeam)
             {
                 SetMainLightColor(_blueGrad);
                 _lightLowQualityRay.SetColor(Color.blue);
