@@ -27,8 +27,8 @@ public partial class BotTestTarget : MonoBehaviour
             speed = Mathf.MoveTowards(speed, maxSpeed, acc * Time.deltaTime);
         }
         
-        var distance = 1f / Spline.GetArcLength();
-        t += distance * speed * Time.deltaTime;
+        var inverseArcLength = 1f / Spline.GetArcLength();
+        t += inverseArcLength * speed * Time.deltaTime;
 
         Target.position = Spline.GetPosition(t % 1);
     }
