@@ -20,9 +20,9 @@ public partial class PuppetWheelsController : MonoBehaviour
         {
             var wheel = _vehicleController.wheels[i];
             // At quality 0 the wheel colliders are off and the wheel meshes are not posed.
-            wheel.wheelCollider.enabled = _qualitySettingsManager.CurrentQuality > 0;
+            wheel.wheelCollider.enabled = _qualitySettingsManager.CurrentQuality > QualityLevel.Low;
         }
-        enabled = _qualitySettingsManager.CurrentQuality > 0;
+        enabled = _qualitySettingsManager.CurrentQuality > QualityLevel.Low;
     }
 
     private void Update()
