@@ -56,26 +56,26 @@ public partial class FlaresRenderer : MonoBehaviour
 		Graphics.DrawMeshNow( _mesh, Matrix4x4.identity );
 
 		//Create Quater Scale copy of source to reduce blur count
-		RenderTexture bluerSurfaceSrc = RenderTexture.GetTemporary( flareIntensityBuffer.width/4, flareIntensityBuffer.height/4, src.depth, src.format );
-		RenderTexture bluerSurfaceDst = RenderTexture.GetTemporary( bluerSurfaceSrc.width/2, bluerSurfaceSrc.height/2, src.depth, src.format );
+		RenderTexture blurSurfaceSrc = RenderTexture.GetTemporary( flareIntensityBuffer.width/4, flareIntensityBuffer.height/4, src.depth, src.format );
+		RenderTexture blurSurfaceDst = RenderTexture.GetTemporary( blurSurfaceSrc.width/2, blurSurfaceSrc.height/2, src.depth, src.format );
 
-		Graphics.Blit( flareIntensityBuffer, bluerSurfaceSrc );
+		Graphics.Blit( flareIntensityBuffer, blurSurfaceSrc );
 
-		DoBlur( bluerSurfaceSrc, bluerSurfaceDst );
-		DoBlur( bluerSurfaceDst, bluerSurfaceSrc );
+		DoBlur( blurSurfaceSrc, blurSurfaceDst );
+		DoBlur( blurSurfaceDst, blurSurfaceSrc );
 
 		// The blurred flares are added onto the source before it is copied to the destination.
-		Graphics.Blit( bluerSurfaceSrc, src, _blitAddMaterial );
+		Graphics.Blit( blurSurfaceSrc, src, _blitAddMaterial );
 
 		Graphics.Blit( src, dest );
 
 		// Debug view: overwrites the output with the blurred intensity buffer.
 		if(_drawOcclusionBuffer)
-			Graphics.Blit( bluerSurfaceSrc, dest );
+			Graphics.Blit( blurSurfaceSrc, dest );
 
 		RenderTexture.ReleaseTemporary( flareIntensityBuffer );
-		RenderTexture.ReleaseTemporary( bluerSurfaceSrc );
-		RenderTexture.ReleaseTemporary( bluerSurfaceDst );
+		RenderTexture.ReleaseTemporary( blurSurfaceSrc );
+		RenderTexture.ReleaseTemporary( blurSurfaceDst );
 	}
 
 	void DoBlur( RenderTexture from, RenderTexture to )
