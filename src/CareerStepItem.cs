@@ -192,7 +192,7 @@ public partial class CareerStepItem : MonoBehaviour
 		_questProgress.SetText(StringCache.builder.ConcatFormat("{0}/{1}", revenueUsed, nQuests));
 
 		// Division by zero gives NaN or infinity for the fill if no quest slot is set.
-		_slider.fillAmount = (float)revenueUsed/(float)nQuests;
+		_slider.fillAmount = (float)revenueUsed/nQuests;
 
 		_slider.color = _currentColor;
 
@@ -312,7 +312,7 @@ public partial class CareerStepItem : MonoBehaviour
 			ParticleSystem.EmissionModule em = ps.emission;
 			// Each particle system takes its rate from the same index in emissionsRates, so both
 			// arrays must line up.
-			em.rateOverTime = new ParticleSystem.MinMaxCurve((float)emissionsRates[i]);
+			em.rateOverTime = new ParticleSystem.MinMaxCurve(emissionsRates[i]);
 
 			ps.Play();
 		}
