@@ -190,8 +190,8 @@ public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
         try
         {
             var bots = _botGenerator.GenerateBots(botCount);
-            var dwCm = new DesertWarsClientMessage { BotStates = bots };
-            PhotonServerInterface.SendMessageToServer(dwCm);
+            var msg = new DesertWarsClientMessage { BotStates = bots };
+            PhotonServerInterface.SendMessageToServer(msg);
         }
         catch (Exception e)
         {
