@@ -36,10 +36,10 @@ public partial class CarCollisionScript : MonoBehaviour
 		ContainerHolder.Container.BuildUp(this);
 		_rigidbody = GetComponent<Rigidbody>();
 
-		var firstOrDefault = Effects.FirstOrDefault(x => x.CarType == _carScript.CarType);
+		var effect = Effects.FirstOrDefault(x => x.CarType == _carScript.CarType);
 		
-		if (firstOrDefault != null)
-			_collisionEffect = firstOrDefault.Effect;
+		if (effect != null)
+			_collisionEffect = effect.Effect;
 
 		OBRELINPoolManager.Pools["GeneratedPool"].IncrementItemsCount(_collisionEffect);
 	}
