@@ -1432,7 +1432,7 @@ public partial class CarScript : Photon.PunBehaviour
             }
 
             RespawnScreen rs = _gui.Show<RespawnScreen>(GuiScreenType.Blocking);
-            rs.Setup(_localizationData.Get("Respawning"), _localizationData.Get("Getready"), 10.0f,
+            rs.Setup(_localizationData.Get("Respawning"), _localizationData.Get("Getready"), ResetAfterDeathTime,
                 () =>
                 {
                     _gui.Hide(rs.gameObject);
@@ -1462,7 +1462,7 @@ public partial class CarScript : Photon.PunBehaviour
 
         if (Lives > 0)
         {
-            _resetAfterDeath = StartCoroutine(ResetAfterDeath(10.0f, false));
+            _resetAfterDeath = StartCoroutine(ResetAfterDeath(ResetAfterDeathTime, false));
         }
 
         // The local player car may be gone already.
