@@ -40,12 +40,12 @@ public partial class InputNavigator : MonoBehaviour
 
             if (next != null)
             {
-                InputField i = next.GetComponent<InputField>();
-                if (i != null)
+                InputField inputField = next.GetComponent<InputField>();
+                if (inputField != null)
                 {
                     // A simulated click lets an InputField reached by key react as it would to a
                     // tap.
-                    i.OnPointerClick(new PointerEventData(system));
+                    inputField.OnPointerClick(new PointerEventData(system));
                 }
                 system.SetSelectedGameObject(next.gameObject, new BaseEventData(system));
             }
