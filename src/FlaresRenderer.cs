@@ -137,10 +137,10 @@ public partial class FlaresRenderer : MonoBehaviour
 				continue;
 			}
 			Transform flareTransform = flares[j].transform;
-			Matrix4x4 transform = Matrix4x4.TRS(flareTransform.position, cameraRotation, flareTransform.localScale);
+			Matrix4x4 flareMatrix = Matrix4x4.TRS(flareTransform.position, cameraRotation, flareTransform.localScale);
 			for(int i = 0; i < meshVertices.Length; i++)
 			{
-				_vertices.Add(transform.MultiplyPoint3x4(meshVertices[i]));	
+				_vertices.Add(flareMatrix.MultiplyPoint3x4(meshVertices[i]));	
 			}
 		}
 		_mesh.SetVertices(_vertices);
