@@ -208,7 +208,7 @@ public class VehicleTests : SceneTest
         hitBox.SetActive(true);
         Assert.True(faces.Values.All(f => f.parent == hitBox.GetComponent<BoxCollider>()));
 
-        checker.RecaclulateTriggerSizes();
+        checker.RecalculateTriggerSizes();
         var front = faces["Front"].GetComponent<BoxCollider>();
         Assert.Equal((new Vector3(0, 0, 2), new Vector3(1.8f, 0.9f, 0.1f)), (front.center, front.size));
         var left = faces["Left"].GetComponent<BoxCollider>();

@@ -263,7 +263,7 @@ namespace DesertWars
 
             var triggers = GetComponentInChildren<CollisionChecker>();
             // Must follow the hit box update because trigger sizes are taken from that box.
-            triggers.RecaclulateTriggerSizes();
+            triggers.RecalculateTriggerSizes();
 
             var carScript = GetComponent<CarScript>();
             var bounds = GetCarBodyRenderer().bounds;

@@ -33,7 +33,7 @@ namespace DesertWars
 		/// Runs in edit mode via the context menu, and from BodyChanger after the hit box changes.
 		/// </summary>
 		[ContextMenu("RecaclulateTriggerSizes")]
-		public void RecaclulateTriggerSizes () {
+		public void RecalculateTriggerSizes () {
 			var build = GetComponent<BoxCollider>();
 
 			Front.gameObject.transform.localPosition = Vector3.zero;
