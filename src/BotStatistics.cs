@@ -32,7 +32,7 @@ public partial class BotStatistics : MonoBehaviour
                 continue;
             }
 
-            if (botBrain.CurrenTargetType == BotBrain.TargetType.Car)
+            if (botBrain.CurrentTargetType == BotBrain.TargetType.Car)
             {
                 if (botBrain.TargetCar == CarScript.Player)
                 {

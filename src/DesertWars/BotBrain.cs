@@ -17,7 +17,7 @@ namespace DesertWars
         private VehiclePath _path;
 
         public CarScript TargetCar { get; private set; }
-        public TargetType CurrenTargetType { get; private set; }
+        public TargetType CurrentTargetType { get; private set; }
 
         private void Awake()
         {
@@ -38,7 +38,7 @@ namespace DesertWars
             TargetCar = _car.Enemies.Where(e => e.damageable.isAlive && !e.IsInvisible)
                 .OrderBy(e => (e.transform.position - transform.position).sqrMagnitude)
                 .FirstOrDefault();
-            CurrenTargetType = TargetCar != null ? TargetType.Car : TargetType.None;
+            CurrentTargetType = TargetCar != null ? TargetType.Car : TargetType.None;
             _path.target = TargetCar != null ? TargetCar.transform : null;
         }
     }

@@ -207,7 +207,7 @@ namespace DesertWars
             // selector target, then the path.
             if (_botBrain != null &&
                 _botBrain.TargetCar != null &&
-                _botBrain.CurrenTargetType == BotBrain.TargetType.Car) {
+                _botBrain.CurrentTargetType == BotBrain.TargetType.Car) {
                 var distance = Vector3.Distance(transform.position, _botBrain.TargetCar.transform.position);
                 // Beyond this distance a car target is followed along the path instead.
                 if (distance < pickNextWaypointDist) {
