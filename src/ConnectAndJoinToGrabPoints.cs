@@ -385,7 +385,7 @@ public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
 		// The game mode object may not exist yet if the drop happens before the battle starts.
 		if (GameModePicker.instance != null && GameModePicker.instance.GameModeObject != null)
 		{
-			GameModePicker.instance.GameModeObject.OnLeaveBatte("Disconnect");
+			GameModePicker.instance.GameModeObject.OnLeaveBattle("Disconnect");
 		}
 	}
 }

@@ -355,7 +355,7 @@ public class BattleHudTests : SceneTest
         var respawns = 0;
         screen.Setup("Respawning", "Go", 10, () => respawns++, preJoin: true);
         Assert.True(Active(screen, "paidRespawnButton"));
-        GameModePicker.instance.GameModeObject.OnLeaveBatte("Quit");
+        GameModePicker.instance.GameModeObject.OnLeaveBattle("Quit");
         Assert.False(Active(screen, "paidRespawnButton"));
         screen.Close();
         for (int i = 0; i < 12; i++) Engine.Step(1f);

@@ -69,7 +69,7 @@ public class MatchStatisticTests : SceneTest
 
         var mode = GameModePicker.GameModeController;
         mode.OnPlayerRespawn();
-        mode.OnLeaveBatte("Death");
+        mode.OnLeaveBattle("Death");
         // An ended match leaves for the menu at once, with no dialog.
         menu.onClick.Invoke();
         Assert.Equal((null, true), (Gui.TopDialog, Gui.IsLoading));

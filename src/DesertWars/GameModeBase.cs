@@ -112,7 +112,7 @@ namespace DesertWars
             var won = _scoreboard.IsPlayerTeamWon();
             _results.OnBattleEnd(won);
             _results.RegisterBattleResult(_results.BattleResult);
-            OnLeaveBatte("MatchEnd");
+            OnLeaveBattle("MatchEnd");
             if (won)
             {
                 MasterAudio.PlaySound("Victory");
@@ -148,11 +148,11 @@ namespace DesertWars
         {
             if (_isResetDisabled)
             {
-                OnLeaveBatte("Death");
+                OnLeaveBattle("Death");
             }
         }
 
-        public void OnLeaveBatte(string reason)
+        public void OnLeaveBattle(string reason)
         {
             Debug.Log("Left the battle: " + reason);
             MatchStarted = false;
