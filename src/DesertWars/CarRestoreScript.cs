@@ -17,7 +17,7 @@ namespace DesertWars
         [SerializeField] private float _dontStoreAfterResetDelay;
 
         private VehicleController _vehicleController;
-        private CollisionChecker _colisionChecker;
+        private CollisionChecker _collisionChecker;
         private CarScript _owner;
         private bool _isOwnerPlayer;
         private readonly List<Tuple> _positionsHistory = new List<Tuple>();
@@ -27,7 +27,7 @@ namespace DesertWars
         private void Start()
         {
             _vehicleController = GetComponent<VehicleController>();
-            _colisionChecker = GetComponentInChildren<CollisionChecker>();
+            _collisionChecker = GetComponentInChildren<CollisionChecker>();
             _lastSamplePosition = transform.position;
             StartCoroutine(StorePositionsRoutine());
             _owner = GetComponent<CarScript>();
@@ -97,7 +97,7 @@ namespace DesertWars
                 correct = correct && wheelData.grounded;
             }
 
-            return correct && !_colisionChecker.Bottom.IsTriggered;
+            return correct && !_collisionChecker.Bottom.IsTriggered;
         }
 
         private void OnDrawGizmos()
