@@ -23,14 +23,14 @@ namespace DesertWars
 
 		[SerializeField] private PhotonView _photonView;
 		[SerializeField] private ParticleSystem _deathEffect;
-		private const float DestoryEffectTime = 2f;
+		private const float DestroyEffectTime = 2f;
 
 		private CarUpgradeDef _upgradeDef;
 		public float HealthRegenAmount;
 		private float _accumulatedDamage;
 		private int _lastDamagerViewId;
 		private bool _isRam;
-		private float _damageAgrigatorTimer;
+		private float _damageAggregatorTimer;
 
 		public static Action OnSomebodyDied = () => { };
 		public Action<int> OnDeath = (int i) => { };
@@ -300,7 +300,7 @@ namespace DesertWars
 		private IEnumerator DebugDestroy()
 		{
 			ShowDeathEffect();
-			yield return new WaitForSeconds(DestoryEffectTime);
+			yield return new WaitForSeconds(DestroyEffectTime);
 
 			Destroy(gameObject);
 			OnDebugDeath();
@@ -360,12 +360,12 @@ namespace DesertWars
 					_battleResultsCollector.OnDeath();
 				}
 				
-				var DesertWarsClientMessage = new DesertWarsClientMessage
+				var clientMessage = new DesertWarsClientMessage
 				{
 					RegisterDeath = new RegisterDeath {KillerId = damagerViewId, VictimId = targetViewId}
 				};
 
-				PhotonServerInterface.SendMessageToServer(DesertWarsClientMessage);
+				PhotonServerInterface.SendMessageToServer(clientMessage);
 			}
 
 			_dotsInfo.Clear();
@@ -405,7 +405,7 @@ namespace DesertWars
 		private IEnumerator DestroyWithEffect()
 		{
 			ShowDeathEffect();
-			yield return new WaitForSeconds(DestoryEffectTime);
+			yield return new WaitForSeconds(DestroyEffectTime);
 			StopCoroutine(StopRotation());
 			if (!isAlive)
 			{
@@ -538,12 +538,12 @@ namespace DesertWars
 
 		public void TrySendDamage()
 		{
-			if (_accumulatedDamage >= _minDamageToSend && _damageAgrigatorTimer >= 0.05f)
+			if (_accumulatedDamage >= _minDamageToSend && _damageAggregatorTimer >= 0.05f)
 			{
 				_photonView.RPC("RemoteApplyDamage", PhotonTargets.All,
 				                _lastDamagerViewId, _photonView.viewID, _accumulatedDamage, _isRam);
 				_accumulatedDamage = 0;
-				_damageAgrigatorTimer = 0;
+				_damageAggregatorTimer = 0;
 				_isRam = false;
 			}
 		}
@@ -571,7 +571,7 @@ namespace DesertWars
 
 			if (_accumulatedDamage > 0)
 			{
-				_damageAgrigatorTimer += Time.deltaTime;
+				_damageAggregatorTimer += Time.deltaTime;
 			}
 
 			if (_owner.IsMainPlayer)
@@ -581,17 +581,17 @@ namespace DesertWars
 					var player = CarScript.PlayersList[i];
 					if (player.Team == CarScript.PlayerTeam) continue;
 
-					var containsAlready = true;
+					var isMissing = true;
 					foreach (var damagerInfo in damagerInfos)
 					{
 						if (damagerInfo.damagerViewId == player.photonView.viewID)
 						{
-							containsAlready = false;
+							isMissing = false;
 							break;
 						}
 					}
 
-					if (!containsAlready) continue;
+					if (!isMissing) continue;
 					var indicator = new DamagerInfo();
 					indicator.damagerViewId = player.PhotonView.viewID;
 					damagerInfos.Add(indicator);
