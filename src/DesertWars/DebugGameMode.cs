@@ -82,7 +82,7 @@ namespace DesertWars
 			
 			// Car and weapon ids are the part before the first underscore of the upgrade id. If
 			// there is no underscore, the whole string is used.
-			var playerModule = new CarState
+			var playerCarState = new CarState
 			{
 				CarId = PlayerCarUpgrade.Split('_')[0],
 				UpgradeId = PlayerCarUpgrade,
@@ -101,7 +101,7 @@ namespace DesertWars
 			view.ownerId = PhotonNetwork.player.ID;
 			view.viewID = PhotonNetwork.AllocateViewID();
 			var carScript = carGo.GetComponent<CarScript>();
-			carScript.SpawnCar(playerModule, Team.Alpha, spawnRespawnTime: false);
+			carScript.SpawnCar(playerCarState, Team.Alpha, spawnRespawnTime: false);
 
 			var vehicle = carGo.GetComponent<VehicleController>();
 			var restoreCar = carGo.GetComponent<CarRestoreScript>();
@@ -181,7 +181,7 @@ namespace DesertWars
 				GUILayout.BeginHorizontal();
 				if (GUILayout.Button(botSpawnPresets[i].verticalName) && carGo != null)
 				{
-					var playerModule = new CarState
+					var playerCarState = new CarState
 					{
 						CarId = PlayerCarUpgrade.Split('_')[0],
 						UpgradeId = PlayerCarUpgrade,
@@ -192,7 +192,7 @@ namespace DesertWars
 					var carScript = carGo.GetComponent<CarScript>();
 					// Respawning the player restores its state, and the car is then reset to the
 					// spawn point with no velocity.
-					carScript.SpawnCar(playerModule, Team.Alpha, spawnRespawnTime: false);
+					carScript.SpawnCar(playerCarState, Team.Alpha, spawnRespawnTime: false);
 					carGo.transform.position = playerStawnPoint.position;
 					carGo.transform.rotation = playerStawnPoint.rotation;
 					carGo.GetComponent<Rigidbody>().velocity = Vector3.zero;
@@ -219,7 +219,7 @@ namespace DesertWars
 
 				if (GUILayout.Button(botSpawnPresets[i].horizontalName) && carGo != null)
 				{
-					var playerModule = new CarState
+					var playerCarState = new CarState
 					{
 						CarId = PlayerCarUpgrade.Split('_')[0],
 						UpgradeId = PlayerCarUpgrade,
@@ -228,7 +228,7 @@ namespace DesertWars
 					};
 
 					var carScript = carGo.GetComponent<CarScript>();
-					carScript.SpawnCar(playerModule, Team.Alpha, spawnRespawnTime: false);
+					carScript.SpawnCar(playerCarState, Team.Alpha, spawnRespawnTime: false);
 					carGo.transform.position = playerStawnPoint.position;
 					carGo.transform.rotation = playerStawnPoint.rotation;
 					carGo.GetComponent<Rigidbody>().velocity = Vector3.zero;
@@ -276,10 +276,10 @@ namespace DesertWars
 			GUILayout.BeginHorizontal(style);
 			GUI.color = Color.green;
 
-			var l = new GUIStyle("label");
-			l.fontSize = 30;
+			var labelStyle = new GUIStyle("label");
+			labelStyle.fontSize = 30;
 			GUILayout.Space(10);
-			GUILayout.Label(destructionTimer.ToString("0.00"), l);
+			GUILayout.Label(destructionTimer.ToString("0.00"), labelStyle);
 			GUI.color = Color.white;
 
 			GUILayout.EndHorizontal();
