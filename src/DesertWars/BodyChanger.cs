@@ -166,9 +166,9 @@ namespace DesertWars
                 opaqueMaterials[i].DisableKeyword("ENABLE_DITHER_FADE");
 
                 if (opaqueMaterials[i].HasProperty("_Color")) {
-                    Color color1 = opaqueMaterials[i].color;
-                    color1.a = 1f;
-                    opaqueMaterials[i].color = color1;
+                    Color color = opaqueMaterials[i].color;
+                    color.a = 1f;
+                    opaqueMaterials[i].color = color;
                 } else if (opaqueMaterials[i].HasProperty("_Alpha")) {
                     opaqueMaterials[i].SetFloat("_Alpha", 1f);
                 }
