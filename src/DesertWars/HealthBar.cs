@@ -30,7 +30,7 @@ namespace DesertWars
         private readonly WaitForSeconds waitForSecond = new WaitForSeconds(1f);
         private readonly StringBuilder _stringBuilder = new StringBuilder();
         private NamesHolderRegistry _namesHolderRegistry;
-        private AlignToWorldObject _allign;
+        private AlignToWorldObject _align;
         private Transform storage;
         private CarScript _owner;
         private int _scoresAmount;
@@ -38,7 +38,7 @@ namespace DesertWars
         private void Awake()
         {
             _namesHolderRegistry = ContainerHolder.Container.Resolve<NamesHolderRegistry>();
-            _allign = GetComponent<AlignToWorldObject>();
+            _align = GetComponent<AlignToWorldObject>();
             _distanceLabel.SetText(ownerName);
             _targetName.SetText(string.Empty);
             _scores.SetText(string.Empty);
@@ -79,10 +79,10 @@ namespace DesertWars
         {
             while (true)
             {
-                if (_allign != null && _allign.Target && CarScript.Player)
+                if (_align != null && _align.Target && CarScript.Player)
                 {
                     _stringBuilder.Length = 0;
-                    int distance = (int)(_allign.Target.position - CarScript.Player.transform.position).magnitude;
+                    int distance = (int)(_align.Target.position - CarScript.Player.transform.position).magnitude;
                     // Rounds down to tens by integer division, so 47 m shows as 40m.
                     distance = distance / 10 * 10;
                     _stringBuilder.ConcatFormat("{0}m", distance);
@@ -308,8 +308,8 @@ namespace DesertWars
 
         private float DurationToValue(float target)
         {
-            CanvasGroup _canvasGroup = _floatingCombatTextPrefab.GetComponent<CanvasGroup>();
-            return Mathf.Abs(_canvasGroup.alpha - target) * _tweenSpeed;
+            CanvasGroup canvasGroup = _floatingCombatTextPrefab.GetComponent<CanvasGroup>();
+            return Mathf.Abs(canvasGroup.alpha - target) * _tweenSpeed;
         }
 
 
