@@ -80,7 +80,7 @@ namespace DesertWars
 		private int _playerScore, _enemyScore;
 		private float _healthValue, _barrierValue;
 		private int _maxHealthPoints, _lastHealthValue;
-		private Color _baseBarrirerBarColor;
+		private Color _baseBarrierBarColor;
 		private bool _blinkBarrierBar;
 		private Effect mainEffect;
 		private bool wasMainEffectDone, wasMainEffectUsed;
@@ -180,7 +180,7 @@ namespace DesertWars
 			SetCarStatusText(string.Empty, Color.white, false);
 
 			HideCarStatusProgress(false);
-			_baseBarrirerBarColor = _barrier.color;
+			_baseBarrierBarColor = _barrier.color;
 
 			_spritesDatabase.GetSprite("hud_white_rect");
 			CarScript.PlayerCarLoaded += OnPlayerCarLoaded;
@@ -248,9 +248,9 @@ namespace DesertWars
 
 				if (CarScript.PlayerTeam == state.Team || _playerTeamIds.Count == 0)
 				{
-					if (!_playerTeamIds.Contains((int) state.UnitId))
+					if (!_playerTeamIds.Contains(state.UnitId))
 					{
-						_playerTeamIds.Add((int) state.UnitId);
+						_playerTeamIds.Add(state.UnitId);
 					}
 					for (int i = 0; i < _enemyTeamIds.Count; i++)
 					{
@@ -263,9 +263,9 @@ namespace DesertWars
 				}
 				else
 				{
-					if (!_enemyTeamIds.Contains((int) state.UnitId))
+					if (!_enemyTeamIds.Contains(state.UnitId))
 					{
-						_enemyTeamIds.Add((int) state.UnitId);
+						_enemyTeamIds.Add(state.UnitId);
 					}
 					for (int i = 0; i < _playerTeamIds.Count; i++)
 					{
@@ -811,8 +811,7 @@ namespace DesertWars
 			{
 				if (blink)
 				{
-					var bc = statusTextColor;
-					var col = Color.Lerp(Color.white, bc, 16 * Mathf.PingPong(Time.unscaledTime, 1f / 16f));
+					var col = Color.Lerp(Color.white, statusTextColor, 16 * Mathf.PingPong(Time.unscaledTime, 1f / 16f));
 					col.a = 0.75f;
 					carStatusText.color = col;
 				}
@@ -869,7 +868,7 @@ namespace DesertWars
 
 			if (!blinkBarrier)
 			{
-				_barrier.color = _baseBarrirerBarColor;
+				_barrier.color = _baseBarrierBarColor;
 			}
 		}
 		#endregion
@@ -906,8 +905,8 @@ namespace DesertWars
 			UpdateHealthBar();
 
 
-			var b = _gui.AnyVisibleDialog;
-			_graphicRaycasterPopups.enabled = _graphicRaycaster.enabled = b;
+			var anyVisibleDialog = _gui.AnyVisibleDialog;
+			_graphicRaycasterPopups.enabled = _graphicRaycaster.enabled = anyVisibleDialog;
 
 			_inactivityText.fontSharedMaterial.SetFloat("_FaceDilate",
 				-0.1f + 0.4f * Mathf.PingPong(Time.unscaledTime, 0.5f));
@@ -916,7 +915,7 @@ namespace DesertWars
 			{
 				var color = Color.red;
 				color.g = 0.25f;
-				_barrier.color = Color.Lerp(color, _baseBarrirerBarColor, 10f * Mathf.PingPong(Time.unscaledTime, 0.1f));
+				_barrier.color = Color.Lerp(color, _baseBarrierBarColor, 10f * Mathf.PingPong(Time.unscaledTime, 0.1f));
 			}
 
 			if (mainEffect != null)
