@@ -44,7 +44,7 @@ namespace DesertWars
                 return;
             }
             // The cube marker is shown only when the current game mode is GrabPoints.
-            _isCubeMode.SetActiveFast((GameModePicker.GameMode == GameMode.GrabPoints));
+            _isCubeMode.SetActiveFast(GameModePicker.GameMode == GameMode.GrabPoints);
         }
 
         public void Init(bool isPlayerTeam)
@@ -95,7 +95,7 @@ namespace DesertWars
         /// </summary>
         private void ShowPlayerInternal(ScoreboardPlayerState player)
         {
-            if (!(CarScript.GetByUnitId(player.UnitId) == null))
+            if (CarScript.GetByUnitId(player.UnitId) != null)
             {
                 _fragsText.text = StringCache.ToStringFast(player.Kills);
                 _deathsText.text = StringCache.ToStringFast(player.Deaths);
@@ -126,7 +126,7 @@ namespace DesertWars
             _selected.SetActiveFast(true);
             _waiting.SetActiveFast(false);
             _stats.SetActive(true);
-            global::LordaraLib.SharedLogic.Modules.CarState activeCarClone = _carsModule.ActiveCarClone;
+            CarState activeCarClone = _carsModule.ActiveCarClone;
             SetUpPlayerInfo(_definitionsContainer.Defs.CarDefDict[activeCarClone.CarId], _definitionsContainer.Defs.CarUpgradeDefDict[activeCarClone.UpgradeId], _definitionsContainer.Defs.WeaponDefDict[activeCarClone.MainWeaponId], _definitionsContainer.Defs.WeaponUpgradeDefDict[activeCarClone.MainWeaponUpgradeId]);
             _icon.gameObject.SetActiveFast(true);
             _teamBand.color = _playerColor;
