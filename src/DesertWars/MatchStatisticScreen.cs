@@ -95,9 +95,9 @@ namespace DesertWars
         /// </summary>
         private void UpdateView()
         {
-            if (!(_screenContainer != null) || !(_screenContainer.activeSelf == false))
+            if (_screenContainer == null || _screenContainer.activeSelf)
             {
-                if (base.gameObject.activeSelf)
+                if (gameObject.activeSelf)
                 {
                     // With no scoreboard state yet, every slot shows waiting and the first
                     // player-team slot shows the local player.
