@@ -140,12 +140,12 @@ namespace DesertWars
         /// The paid button is only offered on the plain respawn path; with the statistics screen it
         /// is hidden, and the skirmish button appears only when the wait is at least 10 seconds.
         /// </summary>
-        public void Setup(string processMessage, string lastSecondMessage, float duration, Action onComplete, bool showStatisticsScreen = false, bool showPogressBar = true, bool preJoin = false)
+        public void Setup(string processMessage, string lastSecondMessage, float duration, Action onComplete, bool showStatisticsScreen = false, bool showProgressBar = true, bool preJoin = false)
         {
             _showStatisticsScreen = showStatisticsScreen;
             Setup(processMessage, lastSecondMessage, duration, onComplete);
             ActivatePaidButton(!_showStatisticsScreen);
-            _progressBar.SetActive(showPogressBar);
+            _progressBar.SetActive(showProgressBar);
             // Costs 1 unit of premium currency, so the button is disabled below a balance of 1.
             _paidRespawnButton.GetComponent<Button>().interactable = _moneyModule.Real >= 1;
             _hud = _gui.Get<HUD>();
