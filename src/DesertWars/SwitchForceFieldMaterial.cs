@@ -15,12 +15,12 @@ namespace DesertWars
 		[SerializeField] private float bubleRadius;
 
 		private int opacity;
-		private int multiplyer;
+		private int multiplier;
 
 		private IEnumerator Start()
 		{
 			opacity = Shader.PropertyToID("_Opacity");
-			multiplyer = Shader.PropertyToID("_VertexColorMultiplier");
+			multiplier = Shader.PropertyToID("_VertexColorMultiplier");
 
 
 			// Copies the shared assets so the per-frame opacity writes below do not alter every
@@ -34,13 +34,12 @@ namespace DesertWars
 
 			while (true)
 			{
-				var fieldMobile = _forcefieldMobile;
 				// Team can change mid-match, so the choice is re-evaluated every second rather
 				// than once.
 				var material = PhotonNetwork.player.GetTeam() != _team ? _enemyMaterial : _allyMaterial;
 
 				_renderer.material = material;
-				fieldMobile.mat = material;
+				_forcefieldMobile.mat = material;
 
 				yield return new WaitForSeconds(1);
 			}
@@ -58,7 +57,7 @@ namespace DesertWars
 				distance--;
 
 				_renderer.sharedMaterial.SetFloat(opacity, Mathf.Lerp(0.125f, 0.4f, distance));
-				_renderer.sharedMaterial.SetFloat(multiplyer, Mathf.Lerp(4, 2.5f, distance));
+				_renderer.sharedMaterial.SetFloat(multiplier, Mathf.Lerp(4, 2.5f, distance));
 			}
 		}
 	}
