@@ -62,10 +62,10 @@ namespace DesertWars
             
             var recoilDirection = _rigidbody.gameObject.transform.forward *  -_carRecoilHorizontal;
             _rigidbody.AddForce(recoilDirection);
-            var recoilDirection2 = _rigidbody.gameObject.transform.up *  -_carRecoilVertical;
+            var verticalRecoil = _rigidbody.gameObject.transform.up *  -_carRecoilVertical;
             var pos = _rigidbody.gameObject.transform.position;
             // The vertical jolt moves the transform directly instead of applying a force.
-            _rigidbody.gameObject.transform.position = pos + recoilDirection2;
+            _rigidbody.gameObject.transform.position = pos + verticalRecoil;
         }
 
         private void Update()
