@@ -109,8 +109,6 @@ namespace DesertWars
 
         private ScoreboardPlayerState GetByUnitId(int unitId)
         {
-            ScoreboardPlayerState found = null;
-
             foreach (ScoreboardPlayerState state in _scoreboardState.Players)
             {
                 if (state.UnitId == unitId)
@@ -118,7 +116,7 @@ namespace DesertWars
             }
 
             // Returns null when no player carries the unit id.
-            return found;
+            return null;
         }
 
         public int GetFrags(int unitId)
