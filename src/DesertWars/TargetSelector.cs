@@ -76,7 +76,7 @@ namespace DesertWars
             return car!= null && EnemiesInFramesCache.ContainsKey(car) && EnemiesInFramesCache[car];
         }
 
-        private bool IsTargetTooFarTooShoot(CarScript car)
+        private bool IsTargetTooFarToShoot(CarScript car)
         {
             // Squared distance is compared against the squared range plus 5, and that 5 is added
             // in squared units.
@@ -98,7 +98,7 @@ namespace DesertWars
                 return false;
             }
 
-            if (IsTargetTooFarTooShoot(car))
+            if (IsTargetTooFarToShoot(car))
             {
                 return false;
             }
@@ -267,7 +267,7 @@ namespace DesertWars
                 }
             }
 
-            var isInvisible = true;
+            var targetInFrame = true;
             
             // The current target stays in the candidate list even when out of frame, so the lock
             // can decay instead of jumping.
@@ -276,9 +276,8 @@ namespace DesertWars
                 if (!targetableCars.Contains(targetCar))
                 {
                     targetableCars.Add(targetCar);
-                    // isInvisible is actually true when the target is in frame; false means it had
-                    // to be re-added.
-                    isInvisible = false;
+                    // The target is out of frame and had to be re-added.
+                    targetInFrame = false;
                 }
 
                 if (Owner == CarScript.Player)
@@ -298,7 +297,7 @@ namespace DesertWars
             {
                 if (targetCar == targetableCars[0])
                 {
-                    if (isInvisible)
+                    if (targetInFrame)
                     {
                         // Bots lock twice as fast as players.
                         if (Owner.IsBot)
