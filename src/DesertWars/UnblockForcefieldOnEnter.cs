@@ -19,8 +19,8 @@ namespace DesertWars
 			}
 
 			// The CarScript is looked for on the root, so children of the car resolve to it.
-			var dmgObj = collider.transform.root;
-			var car = dmgObj.GetComponent<CarScript>();
+			var root = collider.transform.root;
+			var car = root.GetComponent<CarScript>();
 
 			if (car != null)
 			{
