@@ -206,11 +206,11 @@ namespace DesertWars
 
 			tutorialHud.gameObject.SetActive(true);
 			hud.gameObject.SetActive(true);
-			var skirmishPanel = ExtensionMethods.FindInChildren(hud.gameObject, "SkirmishPanel");
+			var skirmishPanel = hud.gameObject.FindInChildren("SkirmishPanel");
 			skirmishPanel.SetActive(false);
 			var hudLabels = TagRegistry.GetObjectByTag("HudLabels");
 			hudLabels.SetActive(false);
-			var eventsFeed = ExtensionMethods.FindInChildren(hud.gameObject, "EventsFeed");
+			var eventsFeed = hud.gameObject.FindInChildren("EventsFeed");
 			eventsFeed.SetActive(false);
 			hud.statsButton.SetActive(false);
 			hud.scoresGroup.SetActive(false);
