@@ -22,7 +22,7 @@ namespace DesertWars
 					// weakens as the body gets closer to straight above or below.
 					dir = new Vector3(dir.x,0,dir.z);
 
-					otherRigidbody.AddForce((float)this._force * dir * Time.deltaTime, ForceMode.Force );
+					otherRigidbody.AddForce(this._force * dir * Time.deltaTime, ForceMode.Force );
 				}
 			}
 		}
