@@ -218,7 +218,6 @@ namespace DesertWars
 				{
 					if (_expModule.MatchesWon == 0 && CarScript.Player.ViewId != damagerViewId)
 					{
-						var oldamount = damageAmount;
 						damageAmount *= Health;
 						if (Health < .2f)
 						{

@@ -103,7 +103,6 @@ namespace DesertWars
 			var carScript = carGo.GetComponent<CarScript>();
 			carScript.SpawnCar(playerCarState, Team.Alpha, spawnRespawnTime: false);
 
-			var vehicle = carGo.GetComponent<VehicleController>();
 			var restoreCar = carGo.GetComponent<CarRestoreScript>();
 			// The restore script stays off so that it does not move the car away from the test
 			// spawn point.

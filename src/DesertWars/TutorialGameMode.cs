@@ -311,7 +311,6 @@ namespace DesertWars
 			carController.Brake = true;
 			standardInput.enabled = false;
 			carController.steerInput = 0f;
-			var rigidBody = botGo.GetComponent<Rigidbody>();
 			// The legacy Animation clip moves the bot into place and needs legacy set before it is
 			// played.
 			var animation = botGo.AddComponent<Animation>();
