@@ -166,9 +166,9 @@ namespace DesertWars
                 opaqueMaterials[i].DisableKeyword("ENABLE_DITHER_FADE");
 
                 if (opaqueMaterials[i].HasProperty("_Color")) {
-                    Color color1 = opaqueMaterials[i].color;
-                    color1.a = 1f;
-                    opaqueMaterials[i].color = color1;
+                    Color color = opaqueMaterials[i].color;
+                    color.a = 1f;
+                    opaqueMaterials[i].color = color;
                 } else if (opaqueMaterials[i].HasProperty("_Alpha")) {
                     opaqueMaterials[i].SetFloat("_Alpha", 1f);
                 }
@@ -263,7 +263,7 @@ namespace DesertWars
 
             var triggers = GetComponentInChildren<CollisionChecker>();
             // Must follow the hit box update because trigger sizes are taken from that box.
-            triggers.RecaclulateTriggerSizes();
+            triggers.RecalculateTriggerSizes();
 
             var carScript = GetComponent<CarScript>();
             var bounds = GetCarBodyRenderer().bounds;
