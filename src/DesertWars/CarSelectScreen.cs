@@ -346,8 +346,8 @@ namespace DesertWars
 			_selectedItemView = itemView;
 
 			// Every car id must match a CarType name, or Enum.Parse throws and selection fails.
-			CarType en = (CarType)Enum.Parse(typeof(CarType), itemView.ItemId);
-			GarageCameraController.instance.SetCarSelectionPreset(en);
+			CarType carType = (CarType)Enum.Parse(typeof(CarType), itemView.ItemId);
+			GarageCameraController.instance.SetCarSelectionPreset(carType);
 
 			target = itemView.GetComponent<RectTransform>();
 		}
