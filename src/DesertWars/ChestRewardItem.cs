@@ -87,7 +87,7 @@ namespace DesertWars
             IsInitialized = true;
         }
 
-        public void UpdateReward(ChestsRewardDef def, bool upgradeble = false)
+        public void UpdateReward(ChestsRewardDef def, bool upgradable = false)
         {
             // _def is kept so ShowUpgradeScreen can act on the last reward shown; the shared
             // builder is cleared because each case appends to it.
@@ -113,7 +113,7 @@ namespace DesertWars
 
             if (_upgrade != null)
             {
-                _upgrade.SetActiveFast(upgradeble);
+                _upgrade.SetActiveFast(upgradable);
             }
 
             switch (def.ItemType)
@@ -292,14 +292,14 @@ namespace DesertWars
                 // The weapons module gets the next upgrade, or the last one once the item is at
                 // its top level.
                 WeaponUpgradeDef upgradeWeapon = _weaponsModule.GetNextOrLastUpgrade(_def.ItemId);
-                UpgradeScreen gun = _gui.Show<UpgradeScreen>(GuiScreenType.UpgradeScreen, false);
-                gun.ShowUpgrade(new UpgradeInfo(upgradeWeapon), _definitions.WeaponUpgradeDefs);
+                UpgradeScreen upgradeScreen = _gui.Show<UpgradeScreen>(GuiScreenType.UpgradeScreen, false);
+                upgradeScreen.ShowUpgrade(new UpgradeInfo(upgradeWeapon), _definitions.WeaponUpgradeDefs);
             }
             else
             {
                 CarUpgradeDef upgradeCar = _carsModule.GetNextOrLastUpgrade(_def.ItemId);
-                UpgradeScreen gun = _gui.Show<UpgradeScreen>(GuiScreenType.UpgradeScreen, false);
-                gun.ShowUpgrade(new UpgradeInfo(upgradeCar), _definitions.CarUpgradeDefs);
+                UpgradeScreen upgradeScreen = _gui.Show<UpgradeScreen>(GuiScreenType.UpgradeScreen, false);
+                upgradeScreen.ShowUpgrade(new UpgradeInfo(upgradeCar), _definitions.CarUpgradeDefs);
             }
         }
     }
