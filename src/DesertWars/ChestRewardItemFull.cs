@@ -68,7 +68,7 @@ namespace DesertWars
 
             string header = string.Empty;
             string childHeader = string.Empty;
-            bool maxLevelReach = false;
+            bool upgradeAvailable = false;
 
             if (def.ItemType == "tokens")
             {
@@ -112,9 +112,9 @@ namespace DesertWars
 
                     // Enough owned parts for the next step colours the slider fill with the
                     // upgrade colour.
-                    maxLevelReach = currentAmount >= tokensNeeded;
-                    _slider.fillRect.GetComponent<Image>().color = maxLevelReach ? _upgradeColor : _defaultColor;
-                    if (maxLevelReach)
+                    upgradeAvailable = currentAmount >= tokensNeeded;
+                    _slider.fillRect.GetComponent<Image>().color = upgradeAvailable ? _upgradeColor : _defaultColor;
+                    if (upgradeAvailable)
                     {
                         bool isUnlock = nextLevel == 1;
                         _unlockIcon.enabled = isUnlock;
@@ -159,8 +159,8 @@ namespace DesertWars
                 _cardTypeText.SetText(childHeader);
             }
 
-            // maxLevelReach is false for currency, so the upgrade marker starts hidden for those.
-            UpdateReward(def, maxLevelReach);
+            // upgradeAvailable is false for currency, so the upgrade marker starts hidden for those.
+            UpdateReward(def, upgradeAvailable);
         }
 
         protected void Update()
@@ -182,8 +182,8 @@ namespace DesertWars
 
             // The fill is clamped to 0..1, but the upgrade check below uses the raw ratio, so it
             // turns on once the animated count reaches tokensNeeded.
-            _slider.value = Mathf.Clamp01((beforeAmount + (currentAmount - beforeAmount) * progressBarValue) / (float)tokensNeeded);
-            _upgrade.SetActiveFast((beforeAmount + (currentAmount - beforeAmount) * progressBarValue) / (float)tokensNeeded >= 1.0f);
+            _slider.value = Mathf.Clamp01((beforeAmount + (currentAmount - beforeAmount) * progressBarValue) / tokensNeeded);
+            _upgrade.SetActiveFast((beforeAmount + (currentAmount - beforeAmount) * progressBarValue) / tokensNeeded >= 1.0f);
         }
     }
 }
