@@ -14,10 +14,10 @@ namespace DesertWars
         [Inject] private Rarity _rarity;
         [Inject] private ChipModule _chipModule;
 
-        private bool _isSeleted;
+        private bool _isSelected;
         private int _index;
         private ChipPicker _chipPicker;
-        private LordaraLib.SharedLogic.Modules.ChipDef _chipDef;
+        private ChipDef _chipDef;
 
         public string InstanceId { get; private set; }
 
@@ -25,16 +25,16 @@ namespace DesertWars
         {
             get
             {
-                return _isSeleted;
+                return _isSelected;
             }
             set
             {
-                _isSeleted = value;
+                _isSelected = value;
                 _selected.SetActiveFast(value);
             }
         }
 
-        public void Setup(ChipPicker picker, int index, string instanceId, LordaraLib.SharedLogic.Modules.ChipDef def)
+        public void Setup(ChipPicker picker, int index, string instanceId, ChipDef def)
         {
             // Injection happens in Setup rather than Awake, so the injected modules are available
             // only after Setup.
