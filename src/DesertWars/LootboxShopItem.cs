@@ -135,10 +135,10 @@ namespace DesertWars
                 
                 // The daily free chest goes first; the ad is offered only when no daily chest was
                 // given.
-                if (TryRecieveDailyReward())
+                if (TryReceiveDailyReward())
                     return;
                 
-                TryRecieveAdsReward();
+                TryReceiveAdsReward();
             }
 
             protected override void UpdateFreeLabels()
@@ -190,7 +190,7 @@ namespace DesertWars
                 }
             }
         
-            private bool TryRecieveAdsReward()
+            private bool TryReceiveAdsReward()
             {
                 if (_freeStuffModule.IsOnAdsCooldown(FreeStuffModule.CooldownTypes.Chest,_sharedTime.Now))
                 {
@@ -200,11 +200,11 @@ namespace DesertWars
 
                 // The reward is given only from the ad callback, so the chest is not granted
                 // before the video is shown.
-                _ads.ShowAd(RecieveAdsChest, "rewardedVideo");
+                _ads.ShowAd(ReceiveAdsChest, "rewardedVideo");
                 return true;
             }
 
-            void RecieveAdsChest()
+            void ReceiveAdsChest()
             {
                 List<ChestsRewardDef> list = SharedLogicCommand.FreeStuffModule.GiveAdsChestToPlayer(_def.Tag);
                 // A null list means the chest was not granted, so there is no animation and no
@@ -218,7 +218,7 @@ namespace DesertWars
                 GameStatistics.OnVideoWatched("PremiumShopScreen","FreeChest", _def.Tag);
             }
 
-            private bool TryRecieveDailyReward()
+            private bool TryReceiveDailyReward()
             {
                 List<ChestsRewardDef> list = SharedLogicCommand.FreeStuffModule.GiveDailyChestToPlayer(_def.Tag);
                 // On failure the blocker is left to the ad path, which raises it only when the ad

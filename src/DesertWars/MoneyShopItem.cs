@@ -214,13 +214,13 @@ namespace DesertWars
             }
             
             // One click grants at most one reward, the daily one before the ad one.
-            if(TryRecieveDailyReward())
+            if(TryReceiveDailyReward())
                 return;
 
-            TryRecieveAdsReward();
+            TryReceiveAdsReward();
         }
 
-        private bool TryRecieveDailyReward()
+        private bool TryReceiveDailyReward()
         {
             if (_freeStuffModule.IsOnDailyCooldown(_moneyType, _sharedTime.Now))
             {
@@ -246,7 +246,7 @@ namespace DesertWars
             return true;
         }
 
-        private bool TryRecieveAdsReward()
+        private bool TryReceiveAdsReward()
         {
             if (_freeStuffModule.IsOnAdsCooldown(_moneyType, _sharedTime.Now))
             {
@@ -264,12 +264,12 @@ namespace DesertWars
                 {
                     SharedLogicCommand.FreeStuffModule.GiveAdsSoftToPlayer(_def.Id);
                 }
-                RecieveAdsItem();
+                ReceiveAdsItem();
             }, "rewardedVideo");
             return true;
         }
 
-        private void RecieveAdsItem()
+        private void ReceiveAdsItem()
         {
             _adsCooldown = RestartOnProvider(_adsCooldown, AdsCooldownCoroutine());
             _blocker.SetActiveFast(true);
