@@ -64,18 +64,18 @@ namespace DesertWars
         /// </summary>
         public virtual void SetupRewardItems(List<ChestsRewardDef> defs)
         {
-            for (int num = _rewardItems.Count; num < defs.Count; num++)
+            for (int i = _rewardItems.Count; i < defs.Count; i++)
             {
                 // New widgets go under the same parent as the template so they share its layout.
                 _rewardItems.Add(Object.Instantiate(_rewardItemPrefab, _rewardItemPrefab.transform.parent, worldPositionStays: false));
             }
             for (int i = 0; i < _rewardItems.Count; i++)
             {
-                _rewardItems[i].gameObject.SetActive(value: false);
+                _rewardItems[i].gameObject.SetActive(false);
             }
             for (int j = 0; j < defs.Count; j++)
             {
-                _rewardItems[j].gameObject.SetActive(value: true);
+                _rewardItems[j].gameObject.SetActive(true);
                 _rewardItems[j].UpdateReward(defs[j], false);
             }
         }
@@ -103,7 +103,7 @@ namespace DesertWars
         /// </summary>
         internal OfferItem Clone()
         {
-            OfferItem offerItem = Object.Instantiate(this, base.transform.parent);
+            OfferItem offerItem = Object.Instantiate(this, transform.parent);
             offerItem._rewardItems = _rewardItems;
             return offerItem;
         }
