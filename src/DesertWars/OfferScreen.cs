@@ -60,7 +60,7 @@ namespace DesertWars
             _offersModule.OnAddedOffer.Subscribe(OnAddedOffer);
             _offersModule.OnBuyOffer.Subscribe(OnOfferPurchased);
             _loc.OnChangeLocale += UpdateLocalizationTexts;
-            foreach (global::LordaraLib.SharedLogic.Modules.OfferState currentOffer in _offersModule.GetCurrentOffersList())
+            foreach (OfferState currentOffer in _offersModule.GetCurrentOffersList())
             {
                 AddOfferItem(currentOffer);
             }
@@ -82,7 +82,7 @@ namespace DesertWars
             _loc.OnChangeLocale -= UpdateLocalizationTexts;
         }
 
-        private void OnAddedOffer(global::LordaraLib.SharedLogic.Modules.OfferState offer)
+        private void OnAddedOffer(OfferState offer)
         {
             AddOfferItem(offer);
         }
@@ -91,7 +91,7 @@ namespace DesertWars
         /// The item kind is picked by offer type, and each item is registered with the tab and
         /// button lists so tab switching covers it.
         /// </summary>
-        private void AddOfferItem(global::LordaraLib.SharedLogic.Modules.OfferState offer)
+        private void AddOfferItem(OfferState offer)
         {
             OfferDef offerDef = _defs.OfferDefDict[offer.OfferId];
             OfferItem newItem = SpawnOfferItemOfType(offerDef.OfferType);
@@ -207,25 +207,24 @@ namespace DesertWars
         }
 
         /// <summary>
-        /// The parameter shadows the field of the same name, so the filter passed in is the one
-        /// applied.
+        /// The filter passed in is the one applied, not the field.
         /// </summary>
-        private void FilterOffersAndUpdateScrollView(Func<OfferItem, bool> _currentOffersFilter)
+        private void FilterOffersAndUpdateScrollView(Func<OfferItem, bool> offersFilter)
         {
-            int num = 0;
+            int shownCount = 0;
             foreach (OfferItem offerItem in _offerItems)
             {
-                if (_currentOffersFilter(offerItem))
+                if (offersFilter(offerItem))
                 {
                     offerItem.Show();
-                    num++;
+                    shownCount++;
                 }
                 else
                 {
                     offerItem.Hide();
                 }
             }
-            UpdateScrollByItemsCount(num);
+            UpdateScrollByItemsCount(shownCount);
         }
 
         private void ShowGarageItemOffers(OfferType type)
@@ -256,8 +255,8 @@ namespace DesertWars
             {
                 // The price string is split at the first space; element 0 is colored and element 1
                 // printed after it, or nothing when the price string holds no space.
-                string[] array = _purchaser.GetPriceString(_offerDef.BankId, 1m).Split(' ');
-                _price.SetText(StringCache.builder.ConcatFormat("<color=#74E3E8FF>{0}</color> {1}", array[0], array.Length > 1 ? array[1] : string.Empty));
+                string[] priceParts = _purchaser.GetPriceString(_offerDef.BankId, 1m).Split(' ');
+                _price.SetText(StringCache.builder.ConcatFormat("<color=#74E3E8FF>{0}</color> {1}", priceParts[0], priceParts.Length > 1 ? priceParts[1] : string.Empty));
             }
             else
             {
@@ -265,12 +264,12 @@ namespace DesertWars
             }
         }
 
-        private void SetOfferLocalizedName(TMPro.TextMeshProUGUI name, OfferDef offerDef)
+        private void SetOfferLocalizedName(TextMeshProUGUI name, OfferDef offerDef)
         {
             StringCache.builder.Length = 0;
             // If no matching car or weapon is found, the lookup key stays empty and is still
             // passed to the localizer.
-            string username = string.Empty;
+            string itemName = string.Empty;
             switch (offerDef.OfferType)
             {
                 case OfferType.Car:
@@ -278,9 +277,9 @@ namespace DesertWars
                         CarDef carDef = _defs.CarDefs.FirstOrDefault((CarDef x) => x.Id == offerDef.ItemId);
                         if (carDef != null)
                         {
-                            username = carDef.Name;
+                            itemName = carDef.Name;
                         }
-                        name.SetText(StringCache.builder.ConcatFormat(_loc.Get(offerDef.Name), _loc.Get(username)));
+                        name.SetText(StringCache.builder.ConcatFormat(_loc.Get(offerDef.Name), _loc.Get(itemName)));
                         break;
                     }
                 case OfferType.CarWeapon:
@@ -288,9 +287,9 @@ namespace DesertWars
                         WeaponDef weaponDef = _defs.WeaponDefs.FirstOrDefault((WeaponDef x) => x.Id == offerDef.ItemId);
                         if (weaponDef != null)
                         {
-                            username = weaponDef.Name;
+                            itemName = weaponDef.Name;
                         }
-                        name.SetText(StringCache.builder.ConcatFormat(_loc.Get(offerDef.Name), _loc.Get(username)));
+                        name.SetText(StringCache.builder.ConcatFormat(_loc.Get(offerDef.Name), _loc.Get(itemName)));
                         break;
                     }
                 default:
@@ -326,7 +325,7 @@ namespace DesertWars
             {
                 if (_currentOffersFilter(offerItem))
                 {
-                    global::LordaraLib.SharedLogic.Modules.OfferState currentOffer = _offersModule.GetCurrentOffer(offerItem.Definition.Id);
+                    OfferState currentOffer = _offersModule.GetCurrentOffer(offerItem.Definition.Id);
                     timeLeft = _offersModule.RemainTime(currentOffer, _sharedTime.Now);
                     if (timeLeft.Ticks > 0)
                     {
