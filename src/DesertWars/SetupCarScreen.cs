@@ -207,9 +207,9 @@ namespace DesertWars
             // visible again when one returns.
             if (_offersModule.HasOffer(OfferType.GarageBanner))
             {
-                OfferState os = _offersModule.GetCurrentOffer(OfferType.GarageBanner);
+                OfferState offer = _offersModule.GetCurrentOffer(OfferType.GarageBanner);
                 _offerBanner.gameObject.SetActive(true);
-                _offerBanner.SetOffer(os);
+                _offerBanner.SetOffer(offer);
             }
             else
             {
