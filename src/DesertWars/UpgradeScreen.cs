@@ -283,10 +283,10 @@ namespace DesertWars
                     // Damage gain is measured against the next-or-last upgrade, not against
                     // upgradeInfo.Def. Distance, fire rate and the special stat all come from the
                     // current weapon.
-                    var maxLevel = _weaponsModule.GetNextOrLastUpgrade(upgradeInfo.Def.ItemId);
+                    var nextUpgrade = _weaponsModule.GetNextOrLastUpgrade(upgradeInfo.Def.ItemId);
                     var defaultWeaponForItemId = _weaponsModule.GetUpgrade(upgradeInfo.Def.ItemId) ?? _weaponsModule.GetFirstUpgrade(upgradeInfo.Def.ItemId);
 
-                    var delta = defaultWeaponForItemId == null ? 0 : maxLevel.UIDamage - defaultWeaponForItemId.UIDamage;
+                    var delta = defaultWeaponForItemId == null ? 0 : nextUpgrade.UIDamage - defaultWeaponForItemId.UIDamage;
                     _rarity.ColorElements(_definitions.WeaponDefDict[upgradeInfo.Def.ItemId].Rarity, _rarityImages);
                     _rarity.ColorElements(_definitions.WeaponDefDict[upgradeInfo.Def.ItemId].Rarity, _rarityTexts);
 
