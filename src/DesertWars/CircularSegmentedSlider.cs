@@ -25,7 +25,7 @@ namespace DesertWars
             // Integer division: a count that does not divide 360 leaves a gap; e.g. 7 segments are
             // 51 degrees apart, 357 in all.
             int angle = 360 / _totalSegments;
-            int currrentAngle = 0;
+            int currentAngle = 0;
             
             // Rounds up, so any progress above zero lights at least one segment; e.g. 0.3 of 12
             // segments, with 30 degrees each, gives 3.6, which lights 4.
@@ -38,9 +38,9 @@ namespace DesertWars
                 // A pivot x of -0.5 sets the rotation centre half a width to the left of the
                 // segment, so each segment turns around the ring's centre.
                 _segments[i].rectTransform.pivot = new Vector2(-0.5f, 0.5f);
-                _segments[i].rectTransform.localRotation = Quaternion.Euler(new Vector3(0, 0, currrentAngle));
+                _segments[i].rectTransform.localRotation = Quaternion.Euler(new Vector3(0, 0, currentAngle));
                 _segments[i].color = Color.gray;
-                currrentAngle += angle;
+                currentAngle += angle;
             }
 
             for (int i = 0; i < _segments.Length && i < activeCount; i++)

@@ -39,8 +39,7 @@ namespace DesertWars
                 _fill.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 0);
                 // Within the corner width, only the corner image fills, by its share
                 // fillWidth/cornerWidth.
-                float val = fillWidth / cornerWidth;
-                _corner.fillAmount = val;
+                _corner.fillAmount = fillWidth / cornerWidth;
                 return;
             }
             _corner.fillAmount = 1;
