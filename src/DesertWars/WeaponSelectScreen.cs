@@ -194,8 +194,8 @@ namespace DesertWars
       if (Tutorial.CurrentStep == TutorialStep.WeaponSelection)
       {              
         ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == "ShotGun"));
-        if ((UnityEngine.Object) itemView != (UnityEngine.Object) null)
-          ((Behaviour) ((Component) itemView).GetComponent<Tutorial>()).enabled = true;
+        if (itemView != null)
+          itemView.GetComponent<Tutorial>().enabled = true;
       }
     }
 
@@ -269,7 +269,7 @@ namespace DesertWars
     private void OnWeaponsUpgradeFinished(UpgradeInfo info)
     {
       ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == info.Def.ItemId));
-      if ((UnityEngine.Object) itemView != (UnityEngine.Object) null)
+      if (itemView != null)
         itemView.SetUpgradeInProgress(false);
       this.FullRedraw();
     }
@@ -293,9 +293,9 @@ namespace DesertWars
       this._weaponsModule.OnUnlockCompleted.Subscribe(new Action<string>(this.OnWeaponUnlocked));
       this._upgradesModule.OnUpgradeFinished.Subscribe(new Action<UpgradeInfo>(this.OnWeaponsUpgradeFinished));
       this._upgradesModule.OnUpgradeStarted.Subscribe(new Action<UpgradeInfo>(this.OnWeaponsUpgradeStarted));
-      ((TMP_Text) this._description).fontSizeMax = this._localizationData.IsAsian ? 32f : 24f;
+      this._description.fontSizeMax = this._localizationData.IsAsian ? 32f : 24f;
       // Before a garage car exists there is nothing to aim the camera at, so nothing is selected.
-      if ((UnityEngine.Object) SetupCarScreen.GarageCar == (UnityEngine.Object) null)
+      if (SetupCarScreen.GarageCar == null)
         return;
       ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == this._carsModule.ActiveCarClone.MainWeaponId));
       this.OnSelect(itemView);
@@ -305,7 +305,7 @@ namespace DesertWars
     {
       // If the player looked at a weapon without equipping it, the car's models are set back to
       // the weapon it really has.
-      if ((UnityEngine.Object) this._selectedItemView != (UnityEngine.Object) null && this._selectedItemView.ItemId != this._carsModule.CurrentMainWeapon.Id)
+      if (this._selectedItemView != null && this._selectedItemView.ItemId != this._carsModule.CurrentMainWeapon.Id)
         this.OnWeaponChanged(this._carsModule.CurrentMainWeapon.Id);
       this._moneyModule.OnTokenChanged.Unsubscribe(new Action(this.FullRedraw));
       this._carsModule.OnWeaponChanged.Unsubscribe(new Action<string>(this.OnWeaponChanged));
@@ -320,23 +320,23 @@ namespace DesertWars
       if (this._offersModule.HasOffer(OfferType.WeaponsRestricted))
       {
         OfferState currentOffer = this._offersModule.GetCurrentOffer(OfferType.WeaponsRestricted);
-        ((Component) this._offerBanner).gameObject.SetActive(true);
+        this._offerBanner.gameObject.SetActive(true);
         this._offerBanner.SetOffer(currentOffer);
       }
       else
-        ((Component) this._offerBanner).gameObject.SetActive(false);
+        this._offerBanner.gameObject.SetActive(false);
     }
 
     private void OnSelect(ItemView itemView)
     {
       for (int index = 0; index < this._items.Count; ++index)
-        this._items[index].Selected = (UnityEngine.Object) this._items[index] == (UnityEngine.Object) itemView;
+        this._items[index].Selected = this._items[index] == itemView;
       this._selectedItemView = itemView;
       this.OnWeaponChanged(this._selectedItemView.ItemId);
       // SetupCarScreen.GarageCar must be set here, because nothing checks it for null.
       GarageCameraController.instance.SetWeaponSelectionCam(SetupCarScreen.GarageCar._weaponRight);
       // The target is saved so that SetupGrid can scroll this item to the middle of the frame.
-      this.target = ((Component) itemView).GetComponent<RectTransform>();
+      this.target = itemView.GetComponent<RectTransform>();
     }
 
     public void OnSelect(string itemId, bool highlight = false)
@@ -350,90 +350,90 @@ namespace DesertWars
     private void OnWeaponChanged(string weaponId)
     {
       WeaponDef defById = this._weaponsModule.GetDefById(weaponId);
-      F3DFXController componentInChildren1 = ((Component) SetupCarScreen.GarageCar).GetComponentInChildren<F3DFXController>(true);
-      componentInChildren1.WeaponDef = defById;
-      F3DFXController componentInChildren2 = ((Component) SetupCarScreen.CurrentCar).GetComponentInChildren<F3DFXController>(true);
-      componentInChildren2.WeaponDef = defById;
+      F3DFXController garageCarWeaponFx = SetupCarScreen.GarageCar.GetComponentInChildren<F3DFXController>(true);
+      garageCarWeaponFx.WeaponDef = defById;
+      F3DFXController currentCarWeaponFx = SetupCarScreen.CurrentCar.GetComponentInChildren<F3DFXController>(true);
+      currentCarWeaponFx.WeaponDef = defById;
 
       // The weapon on the current car is moved to the menu background layer so the menu camera
       // renders it.
       int layer = LayerMask.NameToLayer("MenuBackgroundCar");
 
-      foreach (Transform trf in ((Component) componentInChildren2).GetComponentsInChildren<Transform>(true))
-        ((Component) trf).gameObject.layer = layer;
+      foreach (Transform child in currentCarWeaponFx.GetComponentsInChildren<Transform>(true))
+        child.gameObject.layer = layer;
       this.FullRedraw();
     }
 
     private void UpdateButtons()
     {
       WeaponDef weaponDef = this._definitions.WeaponDefDict[this._selectedItemView.ItemId];
-      ((TMP_Text) this._description).text = this._localizationData.Get(weaponDef.Description);
-      ((TMP_Text) this._name).text = this._localizationData.Get(weaponDef.Name);
+      this._description.text = this._localizationData.Get(weaponDef.Description);
+      this._name.text = this._localizationData.Get(weaponDef.Name);
       int index;
       for (index = 0; index < this._buttons.Count; ++index)
-        ((Component) ((Component) this._buttons[index]).transform.parent).gameObject.SetActive(false);      
+        this._buttons[index].transform.parent.gameObject.SetActive(false);      
       if (this._weaponsModule.IsWeaponUnlocked(this._selectedItemView.ItemId))
       {
-        ((Component) ((Component) this._equippedButton).transform.parent).gameObject.SetActive(this._selectedItemView.Equipped);
-        ((Component) ((Component) this._equipButton).transform.parent).gameObject.SetActive(!this._selectedItemView.Equipped);
+        this._equippedButton.transform.parent.gameObject.SetActive(this._selectedItemView.Equipped);
+        this._equipButton.transform.parent.gameObject.SetActive(!this._selectedItemView.Equipped);
       }
-      ((Component) this._upgradeButton).gameObject.SetActive(!this._weaponsModule.IsLastUpgradeInstalled(this._selectedItemView.ItemId));
+      this._upgradeButton.gameObject.SetActive(!this._weaponsModule.IsLastUpgradeInstalled(this._selectedItemView.ItemId));
       // Before the first upgrade, the stats come from the first upgrade step.
       this._upgradeDef = this._weaponsModule.GetUpgrade(this._selectedItemView.ItemId) ?? this._weaponsModule.GetFirstUpgrade(this._selectedItemView.ItemId);
       this._nextUpgradeDef = this._weaponsModule.GetNextOrLastUpgrade(this._selectedItemView.ItemId);
-      int num1 = this._moneyModule.Tokens(this._selectedItemView.ItemId);
-      ((TMP_Text) this._upgradeCost).text = string.Format("{0}/{1}", (object) num1, (object) this._nextUpgradeDef.TokenPrice);
+      int tokens = this._moneyModule.Tokens(this._selectedItemView.ItemId);
+      this._upgradeCost.text = string.Format("{0}/{1}", tokens, this._nextUpgradeDef.TokenPrice);
       // Fill share clamped to 0 to 1; e.g. 30 of 20 tokens still fills it fully. A price of 0
       // gives infinity, or NaN when the player also has 0 tokens.
-      float num2 = Mathf.Clamp01((float) num1 / (float) this._nextUpgradeDef.TokenPrice);
-      this._upgradeSliderFill.fillAmount = num2;
-      this._upgradeReanyAnim.SetActive((double) num2 >= 1.0);
+      float fill = Mathf.Clamp01((float) tokens / (float) this._nextUpgradeDef.TokenPrice);
+      this._upgradeSliderFill.fillAmount = fill;
+      this._upgradeReanyAnim.SetActive(fill >= 1.0);
       this._damage.text = Mathf.RoundToInt(this._upgradeDef.UIDamage).ToString();
       // StringCache.builder is shared, so it is cleared before every use.
       StringCache.builder.Length = 0;
       StringCache.builder.ConcatFormat<string, int, string>(this._parameterFormat, this._localizationData.Get("damage"), Mathf.RoundToInt(this._upgradeDef.UIDamage), string.Empty);
-      ((TMP_Text) this._damage).SetText(StringCache.builder);
+      this._damage.SetText(StringCache.builder);
       this._tooltips[0].SetupTooltip(Tooltip.TipType.DamageParameter, null);
       StringCache.builder.Length = 0;
       StringCache.builder.ConcatFormat<string, int, string>(this._parameterFormat, this._localizationData.Get("Distance"), this._upgradeDef.MaxDistance, this._localizationData.Get("meters_short"));
-      ((TMP_Text) this._range).SetText(StringCache.builder);
+      this._range.SetText(StringCache.builder);
       this._tooltips[1].SetupTooltip(Tooltip.TipType.DistanceParameter, null);
       StringCache.builder.Length = 0;
       if (this._firearms.Contains(this._upgradeDef.ItemId))
       {
         StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("firerate"), this._upgradeDef.UI_FireRate.ToString("G3"), this._localizationData.Get("seconds_short"));
-        ((TMP_Text) this._fireRate).SetText(StringCache.builder);
+        this._fireRate.SetText(StringCache.builder);
         this._tooltips[2].SetupTooltip(Tooltip.TipType.FirerateParameter, null);
       }
       else if (this._beams.Contains(this._upgradeDef.ItemId))
       {
         StringCache.builder.Append(this._localizationData.Get("beam"));
-        ((TMP_Text) this._fireRate).SetText(StringCache.builder);
+        this._fireRate.SetText(StringCache.builder);
         this._tooltips[2].SetupTooltip(Tooltip.TipType.FirerateBeamParameter, null);
       }
       else
-        Debug.LogError((object) ("Can't set firerate for " + this._upgradeDef.ItemId));
+        Debug.LogError("Can't set firerate for " + this._upgradeDef.ItemId);
       StringCache.builder.Length = 0;
       this._specialGO.SetActive(true);
       // Only these weapons show a special stat; every other weapon hides that row.
       if (this._upgradeDef.ItemId == "SoloGun" || this._upgradeDef.ItemId == "RailGun")
       {
         StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("Impulse"), this._upgradeDef.UI_Special.ToString("G3"), string.Empty);
-        ((TMP_Text) this._special).SetText(StringCache.builder);
+        this._special.SetText(StringCache.builder);
         this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_impulse");
         this._tooltips[3].SetupTooltip(Tooltip.TipType.ImpulseParameter, null);
       }
       else if (this._upgradeDef.ItemId == "Seeker")
       {
         StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("blast_radius"), this._upgradeDef.UI_Special.ToString("G3"), this._localizationData.Get("meters_short"));
-        ((TMP_Text) this._special).SetText(StringCache.builder);
+        this._special.SetText(StringCache.builder);
         this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_burstradius");
         this._tooltips[3].SetupTooltip(Tooltip.TipType.BlastRadiusParameter, null);
       }
       else if (this._upgradeDef.ItemId == "FlameRed")
       {
         StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("burn_damage"), this._upgradeDef.UI_Special.ToString("G3"), string.Empty);
-        ((TMP_Text) this._special).SetText(StringCache.builder);
+        this._special.SetText(StringCache.builder);
         this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_burndamage");
         this._tooltips[3].SetupTooltip(Tooltip.TipType.BurnDamageParameter, null);
       }
@@ -442,18 +442,18 @@ namespace DesertWars
       StringCache.builder.Length = 0;
       // Levels are counted from zero, while the screen shows them from one.
       StringCache.builder.Append(this._upgradeDef.Level + 1);
-      ((TMP_Text) this._level).SetText(StringCache.builder);
+      this._level.SetText(StringCache.builder);
       StringCache.builder.Length = 0;
       StringCache.builder.Append(!this._weaponsModule.IsWeaponUnlocked(this._selectedItemView.ItemId) ? this._localizationData.Get("unlock") : this._localizationData.Get("toUpgrade"));
-      ((TMP_Text) this._upgradeButtonText).SetText(StringCache.builder);
+      this._upgradeButtonText.SetText(StringCache.builder);
       this._rarity.ColorElements(weaponDef.Rarity, this._rarityImages);
       this._rarity.ColorElements(weaponDef.Rarity, this._rarityTexts);
       UpgradeInfo? currentUpgrade = this._upgradesModule.CurrentUpgrade;
       this._upgradeSlider.gameObject.SetActiveFast(!currentUpgrade.HasValue || currentUpgrade.Value.Def.ItemId != weaponDef.Id);
-      ((Component) this._upgradeTime).gameObject.SetActiveFast(currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == weaponDef.Id);
+      this._upgradeTime.gameObject.SetActiveFast(currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == weaponDef.Id);
       if (currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == weaponDef.Id)
-        ((TMP_Text) this._upgradeButtonText).text = this._localizationData.Get("upgrade_speed_up");
-      this._upgradeMarker.ShowMarker(this._weaponsModule.IsReadyToUnlock(this._selectedItemView.ItemId), num1 >= this._nextUpgradeDef.TokenPrice);
+        this._upgradeButtonText.text = this._localizationData.Get("upgrade_speed_up");
+      this._upgradeMarker.ShowMarker(this._weaponsModule.IsReadyToUnlock(this._selectedItemView.ItemId), tokens >= this._nextUpgradeDef.TokenPrice);
     }
 
     public void Equip()
@@ -475,12 +475,12 @@ namespace DesertWars
         // Remaining time below zero means the upgrade is over but not yet finished on the server
         // side, so the label shows the completed text.
         if (timeSpan.TotalSeconds < 0.0)
-          ((TMP_Text) this._upgradeButtonText).text = this._localizationData.Get("upgrade_completed");
+          this._upgradeButtonText.text = this._localizationData.Get("upgrade_completed");
         else
         {
           this._stringBuilder.Length = 0;
           this._stringBuilder.Append(StringCache.FormatTime(timeSpan, this._localizationData));
-          ((TMP_Text) this._upgradeTime).SetText(this._stringBuilder);
+          this._upgradeTime.SetText(this._stringBuilder);
         }
       }
     }
