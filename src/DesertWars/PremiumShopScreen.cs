@@ -190,11 +190,11 @@ namespace DesertWars
 
             // Button indexes follow tab order: 0 deals, 1 chests, 3 crystals. No soft-currency
             // indicator is set on button 2.
-            _buttons[1].ShowFreeIndicator(freeCrate);
-            _buttons[3].ShowFreeIndicator(freeMoney);
+            _buttons[(int) ShopTabNumbers.Lootboxes].ShowFreeIndicator(freeCrate);
+            _buttons[(int) ShopTabNumbers.Hard].ShowFreeIndicator(freeMoney);
 
             var seenNewCards = _tokenShopModule.IsSeenAfterRefresh();
-            _buttons[0].ShowNotification((seenNewCards == false));
+            _buttons[(int) ShopTabNumbers.Tokens].ShowNotification((seenNewCards == false));
 
             // Particles play only on the free item of the tab being shown, so switching tabs has
             // to call this again to turn them off.
@@ -421,7 +421,7 @@ namespace DesertWars
 
         public void ShowTokenShopScreen()
         {
-            ShowTab(tabs[0]);
+            ShowTab(tabs[(int) ShopTabNumbers.Tokens]);
             _currentTab = (int) ShopTabNumbers.Tokens;
             // Marking deals seen clears the notification that UpdateFreeStuff puts on button 0
             // below.
@@ -436,28 +436,28 @@ namespace DesertWars
 
         public void ShowChestsScreen()
         {
-            ShowTab(tabs[1]);
+            ShowTab(tabs[(int) ShopTabNumbers.Lootboxes]);
             _currentTab = (int) ShopTabNumbers.Lootboxes;
             UpdateFreeStuff(FreeStuffModule.CooldownTypes.Chest);
         }
 
         public void ShowSoftScreen()
         {
-            ShowTab(tabs[2]);
+            ShowTab(tabs[(int) ShopTabNumbers.Soft]);
             _currentTab = (int) ShopTabNumbers.Soft;
             UpdateFreeStuff(FreeStuffModule.CooldownTypes.Soft);
         }
 
         public void ShowCrystalsScreen()
         {
-            ShowTab(tabs[3]);
+            ShowTab(tabs[(int) ShopTabNumbers.Hard]);
             _currentTab = (int) ShopTabNumbers.Hard;
             UpdateFreeStuff(FreeStuffModule.CooldownTypes.Premium);
         }
 
         public void ShowPremiumScreen()
         {
-            ShowTab(tabs[4]);
+            ShowTab(tabs[(int) ShopTabNumbers.Premium]);
             _currentTab = (int) ShopTabNumbers.Premium;
             UpdateFreeStuff(FreeStuffModule.CooldownTypes.Premium);
         }
