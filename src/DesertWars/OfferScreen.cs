@@ -320,7 +320,7 @@ namespace DesertWars
         /// </summary>
         private void Update()
         {
-            int num = 0;
+            int shownCount = 0;
             foreach (OfferItem offerItem in _offerItems)
             {
                 if (_currentOffersFilter(offerItem))
@@ -333,7 +333,7 @@ namespace DesertWars
                         _stringBuilder.Length = 0;
                         _stringBuilder.Append(StringCache.FormatTime(timeLeft, _loc));
                         offerItem.UpdateTimer(_stringBuilder);
-                        num++;
+                        shownCount++;
                         continue;
                     }
                     // Closes the expired offer and resizes the scroll by the filtered count; this
