@@ -189,11 +189,11 @@ namespace DesertWars
     private void Start()
     {
       this._localizationData.OnChangeLocale += new Action(this.UpdateOffers);
-      this._offersModule.OnBuyOffer.Subscribe(this._onBuyOffer = (Action<OfferDef, List<ChestsRewardDef>>) ((x, y) => this.UpdateOffers()));
-      this._offersModule.OnAddedOffer.Subscribe(this._onAddedOffer = (Action<OfferState>) (x => this.UpdateOffers()));
+      this._offersModule.OnBuyOffer.Subscribe(this._onBuyOffer = (x, y) => this.UpdateOffers());
+      this._offersModule.OnAddedOffer.Subscribe(this._onAddedOffer = x => this.UpdateOffers());
       if (Tutorial.CurrentStep == TutorialStep.WeaponSelection)
       {              
-        ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == "ShotGun"));
+        ItemView itemView = this._items.FirstOrDefault(i => i.ItemId == "ShotGun");
         if (itemView != null)
           itemView.GetComponent<Tutorial>().enabled = true;
       }
@@ -268,7 +268,7 @@ namespace DesertWars
 
     private void OnWeaponsUpgradeFinished(UpgradeInfo info)
     {
-      ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == info.Def.ItemId));
+      ItemView itemView = this._items.FirstOrDefault(i => i.ItemId == info.Def.ItemId);
       if (itemView != null)
         itemView.SetUpgradeInProgress(false);
       this.FullRedraw();
@@ -297,7 +297,7 @@ namespace DesertWars
       // Before a garage car exists there is nothing to aim the camera at, so nothing is selected.
       if (SetupCarScreen.GarageCar == null)
         return;
-      ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == this._carsModule.ActiveCarClone.MainWeaponId));
+      ItemView itemView = this._items.FirstOrDefault(i => i.ItemId == this._carsModule.ActiveCarClone.MainWeaponId);
       this.OnSelect(itemView);
     }
 
@@ -341,7 +341,7 @@ namespace DesertWars
 
     public void OnSelect(string itemId, bool highlight = false)
     {
-      ItemView itemView = this._items.FirstOrDefault<ItemView>((Func<ItemView, bool>) (i => i.ItemId == itemId));
+      ItemView itemView = this._items.FirstOrDefault(i => i.ItemId == itemId);
       // itemView is null for an unknown id, which throws here.
       itemView.HighLight(highlight);
       this.OnSelect(itemView);
