@@ -213,9 +213,9 @@ namespace DesertWars
                         // If the id matches neither a car nor a weapon, ItemDef stays null and the
                         // next line throws.
                         ItemDef = _definitions.WeaponDefs.FirstOrDefault(w => w.Id == def.ItemId);
-                        var spritew = _spritesDatabase.GetSprite(ItemDef.Icon);
+                        var weaponSprite = _spritesDatabase.GetSprite(ItemDef.Icon);
                         _weaponTokenIcon.gameObject.SetActive(true);
-                        _weaponTokenIcon.sprite = spritew;
+                        _weaponTokenIcon.sprite = weaponSprite;
 
                         TooltipType = Tooltip.TipType.WeaponToken;
                     }
@@ -232,21 +232,21 @@ namespace DesertWars
                     // Glow appears only for rarities above 0.
                     _glow.enabled = ItemDef.Rarity > 0;
 
-                    var rC = _rarity.GetRarity(ItemDef.Rarity).Color;
-                    _border.color = rC;
-                    _overlay.color = rC;
+                    var rarityColor = _rarity.GetRarity(ItemDef.Rarity).Color;
+                    _border.color = rarityColor;
+                    _overlay.color = rarityColor;
                     // Only the car token icon is tinted, even when the weapon icon is the one
                     // shown.
-                    _carTokenIcon.color = rC;
+                    _carTokenIcon.color = rarityColor;
 
                     if (_headerLine != null)
-                        _headerLine.color = rC;
+                        _headerLine.color = rarityColor;
 
                     // Blur and glow take the same rarity colour at 0.6 alpha; the border, overlay
                     // and header line above stay opaque.
-                    rC.a = 0.6f;
-                    _blur.color = rC;
-                    _glow.color = rC;
+                    rarityColor.a = 0.6f;
+                    _blur.color = rarityColor;
+                    _glow.color = rarityColor;
 
                     if (ChestReward)
                         _stringBuilder.ConcatFormat("+{0}", def.Amount);
