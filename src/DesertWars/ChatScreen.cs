@@ -90,7 +90,7 @@ namespace DesertWars
             }
 
             // The name is rebuilt on every show because the subscription may have started or ended
-            // since. The "<premium>" prefix is what OnRecieveMessage looks for to colour the
+            // since. The "<premium>" prefix is what OnReceiveMessage looks for to colour the
             // sender.
             var name = string.Format("{0}{1}", _desertWarsPurchaser.IsAnySubscriptionActive() ? "<premium>" : string.Empty, _playerIdentity.PlayerName);
             _chat.RenamePlayer(name);
@@ -143,7 +143,7 @@ namespace DesertWars
 
             _chat.OnConnected += OnChangeConnection;
             _chat.OnDisconnected += OnChangeConnection;
-            _chat.OnReceiveMessage += OnRecieveMessage;
+            _chat.OnReceiveMessage += OnReceiveMessage;
 
             _chat.OnConnected += () => Log.Debug("ChatClient: Connected");
             _chat.OnDisconnected += () => Log.Debug("ChatClient: Disconnected");
@@ -182,7 +182,7 @@ namespace DesertWars
             _chat.Connect(_chatChannelName, _requestQueue.PlayerId);
         }
 
-        private void OnRecieveMessage(string from, string msg)
+        private void OnReceiveMessage(string from, string msg)
         {
             // The premium marker must be read before StripHTML, because stripping removes it from
             // the name.
@@ -226,7 +226,7 @@ namespace DesertWars
             // stay attached to _chat.
             _chat.OnConnected -= OnChangeConnection;
             _chat.OnDisconnected -= OnChangeConnection;
-            _chat.OnReceiveMessage -= OnRecieveMessage;
+            _chat.OnReceiveMessage -= OnReceiveMessage;
             _chat.Disconnect();
 
             _sendMessageButton.onClick.RemoveAllListeners();

@@ -30,7 +30,7 @@ namespace DesertWars.Assets.DesertWars.scripts.Chat
             _chat.OnDisconnected += () => { Debug.LogFormat("ChatClient: Disconnected"); };
             _chat.OnJoinChannel += (s) => { Debug.LogFormat("ChatClient: Joined channel {0}", s); };
             _chat.OnLeaveChannel += (s) => { Debug.LogFormat("ChatClient: Left channel {0}", s); };
-            _chat.OnReceiveMessage += OnRecieveMessage;
+            _chat.OnReceiveMessage += OnReceiveMessage;
             // A new Guid each run gives every session a different identity.
             _chat.Connect("main", System.Guid.NewGuid());
 
@@ -54,7 +54,7 @@ namespace DesertWars.Assets.DesertWars.scripts.Chat
             }
         }
 
-        private void OnRecieveMessage(string arg1, string arg2)
+        private void OnReceiveMessage(string arg1, string arg2)
         {
             Debug.Log("Atata "+ arg1 + " mes " + arg2);
         }
