@@ -79,14 +79,14 @@ namespace DesertWars
 
 			var charArray = uniqueChars.ToArray();
 			// Characters come in hash set order; the output is unordered and has no duplicates.
-			string UckResult = new string(charArray);
+			string charsResult = new string(charArray);
 			Debug.Log(uniqueChars.Count + " chars");
-			Debug.Log(UckResult);
+			Debug.Log(charsResult);
 
 			string path = Application.dataPath + "/chars.txt";
 			Debug.Log(path);
 
-			File.WriteAllText(path, UckResult);
+			File.WriteAllText(path, charsResult);
 			
 			
 			var jpKrCharArray = uniqueJpKrChars.ToArray();
