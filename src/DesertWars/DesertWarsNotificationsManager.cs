@@ -46,7 +46,7 @@ namespace DesertWars
             // Only the "ShotGun" unlock may show during the tutorial and skips the screen checks,
             // so it appears even outside the main menu.
             bool isTutorialItem = itemId == "ShotGun";
-            AddNotification(new global::S.NotificationContainer
+            AddNotification(new S.NotificationContainer
             {
                 ContentId = itemId,
                 Type = NotificationType.ItemUnlocked,
@@ -70,7 +70,7 @@ namespace DesertWars
 
         public void AddNotification(NotificationType notificationType, string contentId = null, int contentAmount = 0)
         {
-            AddNotification(new global::S.NotificationContainer()
+            AddNotification(new S.NotificationContainer()
             {
                 Type = notificationType,
                 ContentId = contentId,
@@ -79,12 +79,12 @@ namespace DesertWars
         }
 
 
-        public void AddNotification(global::S.NotificationContainer notification)
+        public void AddNotification(S.NotificationContainer notification)
         {
             StartCoroutine(AddNotificationRoutine(notification));
         }
 
-        private IEnumerator AddNotificationRoutine(global::S.NotificationContainer notification)
+        private IEnumerator AddNotificationRoutine(S.NotificationContainer notification)
         {
             // Waits one frame so the caller finishes its own work before the notification is
             // queued and maybe shown.
@@ -210,7 +210,7 @@ namespace DesertWars
             SharedLogicCommand.NotificationModule.RemoveNotification();
         }
 
-        private void NextLeagueNotification(global::S.NotificationContainer container)
+        private void NextLeagueNotification(S.NotificationContainer container)
         {
             var league = _leaderboardLeagues[container.ContentId];
             var leagueRewardScreen = _gui.Show<LeaderboardRewardScreen>(GuiScreenType.Dialog, false);
@@ -221,7 +221,7 @@ namespace DesertWars
                 revenueDef.Real);
         }
 
-        private void UpgradeCompletedNotification(global::S.NotificationContainer container)
+        private void UpgradeCompletedNotification(S.NotificationContainer container)
         {
             // If an upgrade dialog is already on top, nothing new opens, but the caller still
             // removes the notification.
@@ -249,13 +249,13 @@ namespace DesertWars
             }
         }
 
-        private void QuestCompletedNotification(global::S.NotificationContainer container)
+        private void QuestCompletedNotification(S.NotificationContainer container)
         {
             var questPopup = _gui.Show<QuestPopup>(GuiScreenType.Popup, false);
             questPopup.Show(_definitions.QuestDefDict[container.ContentId]);
         }
 
-        private void LevelupNotification(global::S.NotificationContainer container)
+        private void LevelupNotification(S.NotificationContainer container)
         {
             var exp = _definitions.ExperienceDefDict[container.ContentId];
 
@@ -263,7 +263,7 @@ namespace DesertWars
             popup.Setup(exp, container.ContentAmount);
         }
 
-        private void ItemUnlockedNotification(global::S.NotificationContainer container)
+        private void ItemUnlockedNotification(S.NotificationContainer container)
         {
             // An id found in neither dictionary still opens the unlock screen, with an empty name.
             var itemName = string.Empty;
@@ -281,7 +281,7 @@ namespace DesertWars
             item.Setup(itemName);
         }
         
-        private void OfferScreenNotification(global::S.NotificationContainer container)
+        private void OfferScreenNotification(S.NotificationContainer container)
         {
             var item = _gui.Show<OfferScreen>(GuiScreenType.Dialog, false);
             item.ShowOfferForItem(container.ContentId);
