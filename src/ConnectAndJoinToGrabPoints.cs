@@ -381,7 +381,7 @@ public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
 		};
 		GenericMessageBoxScreen.Show(msgBox);
 
-		DesertWars.GameStatistics.OnDisconneect(cause.ToString());
+		DesertWars.GameStatistics.OnDisconnect(cause.ToString());
 		// The game mode object may not exist yet if the drop happens before the battle starts.
 		if (GameModePicker.instance != null && GameModePicker.instance.GameModeObject != null)
 		{

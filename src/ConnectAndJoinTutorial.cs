@@ -139,6 +139,6 @@ public partial class ConnectAndJoinTutorial : Photon.PunBehaviour
 		};
 		GenericMessageBoxScreen.Show(msgBox);
 
-		DesertWars.GameStatistics.OnDisconneect(cause.ToString());
+		DesertWars.GameStatistics.OnDisconnect(cause.ToString());
 	}
 }

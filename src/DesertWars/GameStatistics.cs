@@ -9,7 +9,7 @@ namespace DesertWars
         internal static readonly List<string> Events = new List<string>();
 
         public static void OnUnableToConnect(string reason) => Report("UnableToConnect", reason);
-        public static void OnDisconneect(string reason) => Report("Disconnect", reason);
+        public static void OnDisconnect(string reason) => Report("Disconnect", reason);
         public static void OnCareerQuestClaimed(string questId) => Report("CareerQuestClaimed", questId);
         public static void OnShopItemClick(string itemId, string cameFrom, int sessions) => Report("ShopItemClick", itemId, cameFrom, sessions);
         public static void OnDailyDealPurchased(string itemId, bool open, int sessions) => Report("DailyDealPurchased", itemId, open, sessions);
