@@ -18,7 +18,7 @@ namespace DesertWars
         [Inject] private ExperienceModule _experienceModule;
         [Inject] private LocalizationData _localizationData;
         [Inject] private Gui _gui;
-        // LevelInitializer, once the battle levels are in the game.
+        // The LevelInitializer.
         [Inject(true)] private LocalE2CLevelController _levelInitializer;
 
         [SerializeField] private Button _serverButton;

@@ -27,7 +27,7 @@ namespace DesertWars
         [Inject] private GooglePlayLoginIntegration _googlePlayLoginIntegration;
         [Inject] private QualitySettingsManager _qualitySettingsManager;
         [Inject] private AndroidNotifications _androidNotifications;
-        // LevelInitializer, once the battle levels are in the game.
+        // The LevelInitializer.
         [Inject(true)] private LocalE2CLevelController _levelInitializer;
 
         [SerializeField] private AudioMixer _audioMixer;
