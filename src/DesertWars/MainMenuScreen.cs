@@ -111,7 +111,7 @@ namespace DesertWars
             
             _actions = new Dictionary<string, UnityAction>()
             {
-                {"League", OpenLeadeboard},
+                {"League", OpenLeaderboard},
                 {"QuestCaption", OpenQuests},
                 {"Garage", OpenGarage},
                 {"Shop", OpenPremium},
@@ -336,7 +336,7 @@ namespace DesertWars
             _gui.Show<SettingsScreen>();
         }
 
-        public void OpenLeadeboard()
+        public void OpenLeaderboard()
         {
             if (_config.UseLocalState)
             {

@@ -97,7 +97,7 @@ namespace DesertWars
 			_profileButton.onClick.AddListener(OpenProfile);
 			_levelButton.onClick.AddListener(OpenProfile);
 			_backButton.onClick.AddListener(BackButton);
-			_ratingButton.onClick.AddListener(OpenLeadeboard);
+			_ratingButton.onClick.AddListener(OpenLeaderboard);
 			_settingsButton.onClick.AddListener(OpenSettings);
 			_desertWarsLeaderboardModule.OnHonorPointsChanged.Subscribe(OnHonorPointsChanged);
 			_chat.OnReceiveMessage += ChatOnOnReceiveMessage;
@@ -504,7 +504,7 @@ namespace DesertWars
 			screen.ShowTab(0);
 		}
 
-		private void OpenLeadeboard()
+		private void OpenLeaderboard()
 		{
 			// With local state there is no server rating, so a notice is shown instead.
 			if (_config.UseLocalState)
