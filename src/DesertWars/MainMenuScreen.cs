@@ -356,7 +356,7 @@ namespace DesertWars
 
         public void OpenProfile()
         {
-            var profileScreen = _gui.Show<ProfileScreen>();
+            _gui.Show<ProfileScreen>();
         }
 
         public void OpenPremium()
