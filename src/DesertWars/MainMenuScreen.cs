@@ -154,9 +154,9 @@ namespace DesertWars
             _rollChestPrice.SetText(StringCache.builder.ConcatFormat("{0} <sprite name=money_chest>", _chestSlotsModule.GetCurrentChestPrice()));
             UpdateChestMarker();
             // The king chest needs 25 stars. For example, 10 stars gives a slider value of 0.4.
-            _kingChestSlider.value = _kingChestModule.Stars / 25f;
+            _kingChestSlider.value = _kingChestModule.Stars / (float)KingChestModule.StarsToOpen;
             StringCache.builder.Length = 0;
-            _kingChestCounter.SetText(StringCache.builder.ConcatFormat("<color=#74E3E8FF>{0}</color>/{1}", _kingChestModule.Stars, 25));
+            _kingChestCounter.SetText(StringCache.builder.ConcatFormat("<color=#74E3E8FF>{0}</color>/{1}", _kingChestModule.Stars, KingChestModule.StarsToOpen));
         }
 
         private void Update()

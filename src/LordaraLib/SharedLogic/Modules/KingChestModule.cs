@@ -8,7 +8,7 @@ namespace LordaraLib.SharedLogic.Modules
     // cools down for a day, and no stars are collected until the cooldown is over.
     public class KingChestModule : SharedLogicModule<KingChestModule.ModuleState>
     {
-        private const int StarsToOpen = 25;
+        public const int StarsToOpen = 25;
         private const string ChestTag = "chest_crown";
         private static readonly TimeSpan Cooldown = TimeSpan.FromDays(1);
 
