@@ -70,11 +70,11 @@ namespace DesertWars
 		private int _expAmount;
 		private bool _hasFreeStuff;
 		private float _maxCoolness;
-		private readonly Action<string> _calculaceCoolness;
+		private readonly Action<string> _calculateCoolness;
 
 		public PlayerStatsOverlay()
 		{
-			_calculaceCoolness = carId => CalculateCarCoolness();
+			_calculateCoolness = carId => CalculateCarCoolness();
 		}
 
 		private void Awake()
@@ -89,7 +89,7 @@ namespace DesertWars
 			_experienceModule.OnExperienceChanged.Subscribe(UpdateExp);
 			_localizationData.OnChangeLocale += UpdateExp;
 			_experienceModule.OnLevelUp.Subscribe(LevelUp);
-			_carsModule.OnCarChanged.Subscribe(_calculaceCoolness);
+			_carsModule.OnCarChanged.Subscribe(_calculateCoolness);
 			_gui.OnChangeScreen += ShowBackButton;
 			_upgradesModule.OnUpgradeFinished.Subscribe(ShowGainedExp);
 			_addMoneyButton.onClick.AddListener(OpenBankScreen);
@@ -224,7 +224,7 @@ namespace DesertWars
 
 			if(_carsModule != null)
 			{
-				_carsModule.OnCarChanged.Unsubscribe(_calculaceCoolness);
+				_carsModule.OnCarChanged.Unsubscribe(_calculateCoolness);
 			}
 
 			if (_upgradesModule != null)
