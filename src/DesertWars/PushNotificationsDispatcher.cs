@@ -148,9 +148,9 @@ namespace DesertWars
             switch (cooldownType)
             {
                 case FreeStuffModule.CooldownTypes.Chest:
-                    float refCooldown = _freeStuffModule.GetCooldownInSeconds(cooldownType);
+                    float chestCooldown = _freeStuffModule.GetCooldownInSeconds(cooldownType);
                     // The float cooldown plus 5 is truncated to whole seconds, e.g. 59.7 gives 64.
-                    _notificationsTracker.ScheduleNotification("pn_ads_chest_available", (int) (refCooldown + 5));
+                    _notificationsTracker.ScheduleNotification("pn_ads_chest_available", (int) (chestCooldown + 5));
                     break;
                 case FreeStuffModule.CooldownTypes.Premium:
                     float hcCooldown = _freeStuffModule.GetCooldownInSeconds(cooldownType);
