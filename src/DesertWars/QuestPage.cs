@@ -70,12 +70,12 @@ namespace DesertWars
         {
             // Only the Hours component is shown, so whole days are dropped. For example, 1 day 2 h
             // 5 min shows as "2:05".
-            var formatedSpan = $"{timeToNextReroll.Hours:D1}:{timeToNextReroll.Minutes:D2}";
+            var formattedSpan = $"{timeToNextReroll.Hours:D1}:{timeToNextReroll.Minutes:D2}";
             
             var errorDef = new GenericMessageBoxDef()
             {
                 Caption = _localizationData.Get("Message"),
-                Description = string.Format(_localizationData.Get("QuestRerollFailed"), formatedSpan),
+                Description = string.Format(_localizationData.Get("QuestRerollFailed"), formattedSpan),
                 ButtonAAction = () => { },
                 ButtonALabel = _localizationData.Get("OK")
             };
