@@ -62,7 +62,7 @@ public class CareerTests : SceneTest
     {
         Boot();
         Finish("c_tutorial", "c_try_battle");
-        _screen.ShowDailyReawards();
+        _screen.ShowDailyRewards();
         Assert.Equal(new[] { (false, 0f), (false, 0f) }, Particles);
         _screen.ShowCareerGoals();
         Assert.Equal(new[] { (true, 10f), (true, 20f) }, Particles);

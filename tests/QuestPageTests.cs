@@ -184,7 +184,7 @@ public class QuestPageTests : SceneTest
         _screen.ShowCombatMissions();
         Engine.Step(86400f);
         Assert.False(Shown(Days[1], "claimButton"));
-        _screen.ShowDailyReawards();
+        _screen.ShowDailyRewards();
         Assert.Equal((true, true), (Shown(Days[1], "claimButton"), Sparkles(Days[1])));
     }
 

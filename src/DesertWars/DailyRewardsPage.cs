@@ -97,7 +97,7 @@ namespace DesertWars
             _chestAnimator.OnRewardsClaimed -= OnChestReceived;
             _onRewardsPopupClosed = true;
 
-            _questScreen.ShowDailyReawards();
+            _questScreen.ShowDailyRewards();
             
             // Restarting the coroutine clears the flag that was just set. The week animation then
             // waits for the next popup close instead of running under the chest reward popup.

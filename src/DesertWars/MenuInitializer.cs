@@ -107,7 +107,7 @@ namespace DesertWars
                         // Only the first matching quest-screen tab opens, in this priority order.
                         if (_dailyRewardModule.IsShowDailyRewardsPage(_sharedTime.Now))
                         {
-                            _gui.Show<QuestScreen>().ShowDailyReawards();
+                            _gui.Show<QuestScreen>().ShowDailyRewards();
                         }
                         else if (_questsModule.AnyCompletedQuests)
                         {

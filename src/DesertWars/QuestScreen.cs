@@ -31,7 +31,7 @@ namespace DesertWars
             // is built.
             _actions = new Dictionary<string, UnityAction>()
             {
-                {"DailyBonus", ShowDailyReawards},
+                {"DailyBonus", ShowDailyRewards},
                 {"CombatMissions", ShowCombatMissions},
                 {"CareerGoals", ShowCareerGoals},
                 {"Achievements_button", ShowAchievements}
@@ -66,7 +66,7 @@ namespace DesertWars
                 // Sends the shared-logic command before switching tabs, so the module records that
                 // the daily rewards page was shown.
                 SharedLogicCommand.DesertWarsDailyRewardModule.ShowDailyRewards();
-                ShowDailyReawards();
+                ShowDailyRewards();
             }
             else if (_questModule.AnyCompletedCareerQuests || _questModule.AnyCompleteSteps)
             {
@@ -82,7 +82,7 @@ namespace DesertWars
             }
             else if (!_dailyRewardsModule.IsInCooldown(_sharedTime.Now))
             {
-                ShowDailyReawards();
+                ShowDailyRewards();
             }
             else
             {
@@ -123,7 +123,7 @@ namespace DesertWars
             CheckNews();
         }
 
-        public void ShowDailyReawards()
+        public void ShowDailyRewards()
         {
             ShowTab(tabs[0]);
         }
