@@ -389,8 +389,8 @@ namespace DesertWars
         {
             // The result is decoded from the raw response data with MessagePack, not taken from
             // the Response object.
-            var respose = MessagePackSerializer.Deserialize<UsePromoResponse>(dataCollection.Data);
-            switch (respose.PromoResponseCode)
+            var promoResponse = MessagePackSerializer.Deserialize<UsePromoResponse>(dataCollection.Data);
+            switch (promoResponse.PromoResponseCode)
             {
                 case PromoCodeResponseCode.PromocodeTypeLimitReached:
                     ShowPromoCodeResult("promocode_limit_reached");
@@ -401,8 +401,8 @@ namespace DesertWars
                 case PromoCodeResponseCode.PromocodeAccepted:
                     // Only an accepted code applies its reward locally, using the function and
                     // parameter returned by the server.
-                    LordaraLib.SharedLogicClient.SharedLogicCommand.PromoModule.UsePromo(respose.PromoCode, respose.Function,
-                        respose.Parameter);
+                    LordaraLib.SharedLogicClient.SharedLogicCommand.PromoModule.UsePromo(promoResponse.PromoCode, promoResponse.Function,
+                        promoResponse.Parameter);
                     ShowPromoCodeResult("promocode_activated");
                     break;
                 case PromoCodeResponseCode.PromocodeNotFound:
