@@ -92,7 +92,7 @@ public static class BootScene
         Add<AudioMixerSettingsLoader>("AudioMixerSettingsLoader", "_audioMixer", mixer);
         new GameObject("PushNotificationsDispatcher", typeof(PushNotificationsDispatcher));
         new GameObject("ScatterRoot", typeof(ScatterRoot));
-        new GameObject("GeneratedPool", typeof(OBRELINPoolManager));
+        new GameObject("GeneratedPool", typeof(F3DPoolManager));
         new GameObject("QuitOnEscapeOrBack", typeof(QuitOnEscapeOrBack));
         new GameObject("EventSystem", typeof(EventSystem));
         GaragePrefabs.Garage(garage.GetComponent<GarageCameraController>());

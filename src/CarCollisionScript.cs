@@ -41,7 +41,7 @@ public partial class CarCollisionScript : MonoBehaviour
 		if (firstOrDefault != null)
 			_collisionEffect = firstOrDefault.Effect;
 
-		OBRELINPoolManager.Pools["GeneratedPool"].IncrementItemsCount(_collisionEffect);
+		F3DPoolManager.Pools["GeneratedPool"].IncrementItemsCount(_collisionEffect);
 	}
 
 	private void FixedUpdate()
@@ -177,7 +177,7 @@ public partial class CarCollisionScript : MonoBehaviour
 
 				// Uses _collisionEffect2, while SpawnPieces uses _collisionEffect, the one whose
 				// pool count Start raises.
-				OBRELINPoolManager.Pools["GeneratedPool"].Spawn(_collisionEffect2, collisionPos, dir);
+				F3DPoolManager.Pools["GeneratedPool"].Spawn(_collisionEffect2, collisionPos, dir);
 				
 				CameraShake.instance.ProcessCollision(collision.relativeVelocity, normalizedSpeed);
 			}
@@ -190,7 +190,7 @@ public partial class CarCollisionScript : MonoBehaviour
 	/// </summary>
 	public void SpawnPieces(Vector3 collisionPos, Quaternion dir, float normalizedSpeed)
 	{
-		var collider = OBRELINPoolManager.Pools["GeneratedPool"].Spawn(_collisionEffect, collisionPos, dir);
+		var collider = F3DPoolManager.Pools["GeneratedPool"].Spawn(_collisionEffect, collisionPos, dir);
 		if (collider != null)
 		{
 			var particleSystem = collider.GetComponent<ParticleSystem>();

@@ -280,7 +280,7 @@ public partial class PickupItem : Photon.MonoBehaviour, IPunObservable
         _trigger.SetActive(false);
         _model.SetActive(false);
 
-        OBRELINPoolManager.Pools["GeneratedPool"].Spawn(_pickupEffectPrefab, transform.position, Quaternion.identity);
+        F3DPoolManager.Pools["GeneratedPool"].Spawn(_pickupEffectPrefab, transform.position, Quaternion.identity);
         
         // The handle lets PunRespawn cancel the pending disable.
         _waitAndDisable = StartCoroutine(WaitAndDisable());

@@ -58,7 +58,7 @@ public class CombatTests : SceneTest
     }
 
     // The pool's copies of the effect that are out.
-    static Transform[] Spawned(string effect) => OBRELINPoolManager.Pools["GeneratedPool"].GetComponentsInChildren<Transform>()
+    static Transform[] Spawned(string effect) => F3DPoolManager.Pools["GeneratedPool"].GetComponentsInChildren<Transform>()
         .Where(t => t.name == effect + "(Clone)").ToArray();
 
     // Another player's car, owned by actor 2.

@@ -68,7 +68,7 @@ public class WeaponTests : SceneTest
 
     static T Held<T>(F3DFXController weapon) => weapon.CurrentSocket.GetComponentInChildren<T>();
 
-    static Transform Pool => OBRELINPoolManager.Pools["GeneratedPool"].transform;
+    static Transform Pool => F3DPoolManager.Pools["GeneratedPool"].transform;
 
     [Fact]
     public void BeamHitScansAndDamagesByBeamType()

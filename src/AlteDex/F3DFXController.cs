@@ -83,7 +83,7 @@ namespace AlteDex
             return _weaponAngles;
         }
 
-        private static OBRELINPoolManager Pool => OBRELINPoolManager.Pools["GeneratedPool"];
+        private static F3DPoolManager Pool => F3DPoolManager.Pools["GeneratedPool"];
 
         private bool ClipEmpty => WeaponUpgradeDef.Ammo > 0 && ammo <= 0;
 
@@ -124,7 +124,7 @@ namespace AlteDex
             {
                 var hitBox = targetCar.damageable.hitBox.transform.position;
                 if (Random.value < GetHitChance(Vector3.Distance(CurrentSocket.position, hitBox)))
-                    OBRELINProjectile.TryToApplyDamage(OwnerCar.photonView.viewID, CurrentSocket, targetCar.gameObject, WeaponUpgradeDef.PhysImpulse, hitBox, WeaponUpgradeDef.Damage * DamageKoeff);
+                    F3DProjectile.TryToApplyDamage(OwnerCar.photonView.viewID, CurrentSocket, targetCar.gameObject, WeaponUpgradeDef.PhysImpulse, hitBox, WeaponUpgradeDef.Damage * DamageKoeff);
             }
 
             if (WeaponUpgradeDef.Ammo > 0)
@@ -176,7 +176,7 @@ namespace AlteDex
 
         private void DespawnLater(Transform effect)
         {
-            OBRELINTime.time.AddTimer(_effectLifetime, 1, () => Pool.Despawn(effect));
+            F3DTime.time.AddTimer(_effectLifetime, 1, () => Pool.Despawn(effect));
         }
 
         public void SniperImpact(Vector3 position)

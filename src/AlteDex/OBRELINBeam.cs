@@ -111,7 +111,7 @@ namespace AlteDex
 			// beam from stepping frames after despawn.
 			if (FrameTimerID != -1)
 			{
-				OBRELINTime.time.RemoveTimer(FrameTimerID);
+				F3DTime.time.RemoveTimer(FrameTimerID);
 				FrameTimerID = -1;
 			}
 		}
@@ -192,7 +192,7 @@ namespace AlteDex
                             // Impact effects play on every client, but only the client owning
                             // DamagerViewId applies damage.
                             if (DamagerViewId.isMine)
-                                OBRELINProjectile.TryToApplyDamage(DamagerViewId.viewID,
+                                F3DProjectile.TryToApplyDamage(DamagerViewId.viewID,
                                     transform, 
                                     hitPoint.transform.gameObject, 
                                     _weaponDef.PhysImpulse, 
@@ -204,7 +204,7 @@ namespace AlteDex
 						{
                             _fxController.RailgunImpact(hitPoint.point + (hitPoint.normal * fxOffset));
                             if (DamagerViewId.isMine)
-                                OBRELINProjectile.TryToApplyDamage(DamagerViewId.viewID,
+                                F3DProjectile.TryToApplyDamage(DamagerViewId.viewID,
                                     transform, 
                                     hitPoint.transform.gameObject, 
                                     _weaponDef.PhysImpulse,
@@ -231,7 +231,7 @@ namespace AlteDex
 
                                 // Scaling by deltaTime makes Damage a per-second rate across
                                 // repeated raycasts.
-                                OBRELINProjectile.TryToApplyDamage(DamagerViewId.viewID,
+                                F3DProjectile.TryToApplyDamage(DamagerViewId.viewID,
                                     transform,
                                     hitPoint.transform.gameObject, 
                                     _weaponDef.PhysImpulse, 
@@ -244,7 +244,7 @@ namespace AlteDex
 						{
                             if (DamagerViewId.isMine)
                             {
-                                OBRELINProjectile.TryToApplyDamage(DamagerViewId.viewID,
+                                F3DProjectile.TryToApplyDamage(DamagerViewId.viewID,
                                     transform, 
                                     hitPoint.transform.gameObject, 
                                     _weaponDef.PhysImpulse,
@@ -292,7 +292,7 @@ namespace AlteDex
 				lineRenderer.material.mainTexture = BeamFrames[frameNo];
 
 				//Setup
-				FrameTimerID = OBRELINTime.time.AddTimer(FrameStep, BeamFrames.Length - 1, OnFrameStep);
+				FrameTimerID = F3DTime.time.AddTimer(FrameStep, BeamFrames.Length - 1, OnFrameStep);
                 frameNo = 1;
             }
         }

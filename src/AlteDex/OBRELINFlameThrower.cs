@@ -38,7 +38,7 @@ namespace AlteDex
 
         void OnDespawn()
         {
-            OBRELINPoolManager.Pools["GeneratedPool"].Despawn(transform);
+            F3DPoolManager.Pools["GeneratedPool"].Despawn(transform);
         }
 
         public void Despawn()
@@ -49,7 +49,7 @@ namespace AlteDex
             {
                 transform.SetParent(null, true);
                 despawn = true;
-                OBRELINTime.time.AddTimer(1, 1, OnDespawn);
+                F3DTime.time.AddTimer(1, 1, OnDespawn);
                 ps.Stop();
                 if (heat)
                     heat.Stop();

@@ -33,7 +33,7 @@ namespace AlteDex
             if (Oscillate && Points > 0 && OscillateTimerID == -1)
             {
                 // Apply the preview
-                OscillateTimerID = OBRELINTime.time.AddTimer(OscillateTime, OnOscillate);                
+                OscillateTimerID = F3DTime.time.AddTimer(OscillateTime, OnOscillate);                
             }
         }
 
@@ -41,7 +41,7 @@ namespace AlteDex
         {
             if (OscillateTimerID != -1)
             {
-                OBRELINTime.time.RemoveTimer(OscillateTimerID);
+                F3DTime.time.RemoveTimer(OscillateTimerID);
                 // Clearing the ID lets OscillateThis schedule again after the object is
                 // re-enabled.
                 OscillateTimerID = -1;

@@ -5,15 +5,15 @@ using UnityEngine;
 namespace AlteDex
 {
     /// <summary>
-    /// Frame-driven timers for the effects. The scene's instance, or one made on first use, is OBRELINTime.time.
+    /// Frame-driven timers for the effects. The scene's instance, or one made on first use, is F3DTime.time.
     /// </summary>
-    public class OBRELINTime : MonoBehaviour
+    public class F3DTime : MonoBehaviour
     {
-        private static OBRELINTime _time;
+        private static F3DTime _time;
 
-        public static OBRELINTime time
+        public static F3DTime time
         {
-            get { return _time != null ? _time : new GameObject("OBRELINTime").AddComponent<OBRELINTime>(); }
+            get { return _time != null ? _time : new GameObject("OBRELINTime").AddComponent<F3DTime>(); }
         }
 
         private class Timer

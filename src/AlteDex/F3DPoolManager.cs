@@ -7,9 +7,9 @@ namespace AlteDex
     /// A named pool of effect copies, registered in Pools under its name. Copies are made on demand and reused once
     /// despawned; spawned copies get OnSpawned, despawned ones OnDespawned.
     /// </summary>
-    public class OBRELINPoolManager : MonoBehaviour
+    public class F3DPoolManager : MonoBehaviour
     {
-        public static readonly Dictionary<string, OBRELINPoolManager> Pools = new Dictionary<string, OBRELINPoolManager>();
+        public static readonly Dictionary<string, F3DPoolManager> Pools = new Dictionary<string, F3DPoolManager>();
 
         [SerializeField] private string _poolName = "GeneratedPool";
 

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace AlteDex
 {
     // A hit on something: a car takes the damage and a push along the shot; anything else takes nothing.
-    public static class OBRELINProjectile
+    public static class F3DProjectile
     {
         public static void TryToApplyDamage(int viewId, Transform source, GameObject target, float impulse, Vector3 point, float damage)
         {
