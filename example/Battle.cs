@@ -220,7 +220,7 @@ public static class BattlePrefabs
     static void WeaponParts(CarScript car)
     {
         var weapon = car.WeaponController;
-        var beam = Engine.CreatePrefab("RailGunBeam").AddComponent<OBRELINBeam>();
+        var beam = Engine.CreatePrefab("RailGunBeam").AddComponent<F3DBeam>();
         beam.GetComponent<LineRenderer>().sharedMaterial = new Material((Shader)null);
         (beam.fxType, beam.OneShot, beam.beamScale, beam.fxOffset) = (F3DFXType.RailGun, true, 1f, 0.1f);
         Set(beam, "_useLineAlpha", true);

@@ -39,7 +39,7 @@ public class EffectsTests : SceneTest
     {
         var dest = new GameObject("Target").transform;
         dest.position = new Vector3(10, 0, 0);
-        var beam = Make<OBRELINCurvedBeam>("Beam", "dest", dest, "curvePoints", 5, "curveHeight", 2f, "UVTime", 1f, "beamScale", 10f);
+        var beam = Make<F3DCurvedBeam>("Beam", "dest", dest, "curvePoints", 5, "curveHeight", 2f, "UVTime", 1f, "beamScale", 10f);
         var line = beam.GetComponent<LineRenderer>();
         line.sharedMaterial = NewMaterial();
         Engine.Step(0.5f);

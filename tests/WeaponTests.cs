@@ -48,18 +48,18 @@ public class WeaponTests : SceneTest
         return weapon;
     }
 
-    static OBRELINBeam Beam(F3DFXType type = F3DFXType.Sniper)
+    static F3DBeam Beam(F3DFXType type = F3DFXType.Sniper)
     {
-        var beam = Engine.CreatePrefab("Beam").AddComponent<OBRELINBeam>();
+        var beam = Engine.CreatePrefab("Beam").AddComponent<F3DBeam>();
         beam.GetComponent<LineRenderer>().sharedMaterial = new Material((Shader)null);
         beam.fxType = type;
         return beam;
     }
 
     // Kept off, as the pool wakes a copy when it spawns it.
-    static OBRELINFlameThrower Flame()
+    static F3DFlameThrower Flame()
     {
-        var flame = Engine.CreatePrefab("Flame").AddComponent<OBRELINFlameThrower>();
+        var flame = Engine.CreatePrefab("Flame").AddComponent<F3DFlameThrower>();
         flame.gameObject.AddComponent<ParticleSystem>();
         flame.gameObject.SetActive(false);
         Set(flame, "_carsLayerMask", (LayerMask)LayerMask.GetMask("Car"));
@@ -113,7 +113,7 @@ public class WeaponTests : SceneTest
         var weapon = Fire(Battle(), Beam(F3DFXType.LaserTazer));
         var enemy = Car(Team.Beta, new Vector3(0, -0.5f, 10), owner: 2);
         Engine.Step(0.02f);
-        var beam = Held<OBRELINBeam>(weapon);
+        var beam = Held<F3DBeam>(weapon);
         Assert.Equal((60f, true), (beam.MaxBeamLength, weapon.IsShootingContiniuing()));
         // Ended by a second without a target or the car's death.
         weapon.TurretController.TimeWithouTarget = 1f;
@@ -144,7 +144,7 @@ public class WeaponTests : SceneTest
     {
         var weapon = Fire(Battle(), Flame());
         Engine.Step(0.1f);
-        var flame = Held<OBRELINFlameThrower>(weapon);
+        var flame = Held<F3DFlameThrower>(weapon);
         var fire = flame.GetComponent<ParticleSystem>();
         // Fired again, the same flame comes back.
         for (int i = 0; i < 2; i++)

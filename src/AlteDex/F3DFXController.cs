@@ -50,7 +50,7 @@ namespace AlteDex
         private float _nextShotTime;
         // A beam or flame that stays on the socket while the weapon fires, and its beam if it is one.
         private Transform _continuousShot;
-        private OBRELINBeam _beam;
+        private F3DBeam _beam;
         private WeaponDefDependent[] _shotParts;
 
         // A new definition puts its weapon model on the view.
@@ -143,12 +143,12 @@ namespace AlteDex
             {
                 part.DamagerViewId = OwnerCar.photonView;
                 part.SetTurret(TurretController);
-                part.SetOBRELINFxController(this);
+                part.SetF3DFxController(this);
                 part.ApplyWeaponDef(WeaponUpgradeDef);
             }
 
-            var beam = shot.GetComponentInChildren<OBRELINBeam>();
-            if (beam != null && !beam.OneShot || shot.GetComponentInChildren<OBRELINFlameThrower>() != null)
+            var beam = shot.GetComponentInChildren<F3DBeam>();
+            if (beam != null && !beam.OneShot || shot.GetComponentInChildren<F3DFlameThrower>() != null)
             {
                 shot.SetParent(socket);
                 _continuousShot = shot;
@@ -165,7 +165,7 @@ namespace AlteDex
             if (_continuousShot == null)
                 return;
             // A flame lets its fire die down before it goes back to the pool.
-            var flame = _continuousShot.GetComponentInChildren<OBRELINFlameThrower>();
+            var flame = _continuousShot.GetComponentInChildren<F3DFlameThrower>();
             if (flame != null)
                 flame.Despawn();
             else

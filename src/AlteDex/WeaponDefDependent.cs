@@ -8,7 +8,7 @@ namespace AlteDex
         PhotonView DamagerViewId { get; set; }
         void OnShoot();
         void SetTurret(OBRELINPlayerTurretController2 turret);
-        void SetOBRELINFxController(F3DFXController fxController);
+        void SetF3DFxController(F3DFXController fxController);
         void ApplyWeaponDef(WeaponUpgradeDef weaponDef);
     }
 }

@@ -5,7 +5,7 @@ using LordaraLib.SharedLogic.Modules;
 namespace AlteDex
 {
 	[RequireComponent(typeof(LineRenderer))]
-    public partial class OBRELINBeam : MonoBehaviour, WeaponDefDependent
+    public partial class F3DBeam : MonoBehaviour, WeaponDefDependent
     {
         public F3DFXType fxType;
         // A one-shot beam hits once when fired; the others hit on every physics step while they last.
@@ -98,7 +98,7 @@ namespace AlteDex
             _turret = turret;
         }
 
-        public void SetOBRELINFxController(F3DFXController fd3fxController)
+        public void SetF3DFxController(F3DFXController fd3fxController)
         {
             _fxController = fd3fxController;
         }

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace AlteDex
 {
 	[RequireComponent(typeof(LineRenderer))]
-    public partial class OBRELINCurvedBeam : MonoBehaviour
+    public partial class F3DCurvedBeam : MonoBehaviour
     {
         public Transform dest;
         public int curvePoints;

@@ -3,7 +3,7 @@ using LordaraLib.SharedLogic.Modules;
 
 namespace AlteDex
 {
-    public partial class OBRELINFlameThrower : MonoBehaviour, WeaponDefDependent
+    public partial class F3DFlameThrower : MonoBehaviour, WeaponDefDependent
     {
         public ParticleSystem heat;
         [SerializeField] private LayerMask _carsLayerMask;
@@ -163,7 +163,7 @@ namespace AlteDex
             
         }
 
-        public void SetOBRELINFxController(F3DFXController fd3fxController)
+        public void SetF3DFxController(F3DFXController fd3fxController)
         {
             _fxController = fd3fxController;
         }
