@@ -164,7 +164,7 @@ public static class BattlePrefabs
         var nickname = car.AddComponent<OwnerNicknameHolder>();
         var turret = Turret(car.transform, view);
         var carScript = car.AddComponent<CarScript>();
-        Set(turret.GetComponent<OBRELINPlayerTurretController2>(), "_carScript", carScript);
+        Set(turret.GetComponent<F3DPlayerTurretController2>(), "_carScript", carScript);
         carScript.WeaponController = turret;
         carScript.damageable = damageable;
         carScript.shieldEffect = Effect(car.transform, "Shield");
@@ -225,18 +225,18 @@ public static class BattlePrefabs
         (beam.fxType, beam.OneShot, beam.beamScale, beam.fxOffset) = (F3DFXType.RailGun, true, 1f, 0.1f);
         Set(beam, "_useLineAlpha", true);
         Set(weapon, "_shots", new[] { (F3DFXType.Vulcan, Engine.CreatePrefab("VulcanFlash")), (F3DFXType.ShotGun, Engine.CreatePrefab("ShotGunFlash")), (F3DFXType.RailGun, beam.gameObject) }
-            .Select(shot => new OBRELINWeaponPreset { Type = shot.Item1, Prefab = shot.Item2 }).ToList());
+            .Select(shot => new F3DWeaponPreset { Type = shot.Item1, Prefab = shot.Item2 }).ToList());
         Set(weapon, "_sniperImpact", Engine.CreatePrefab("SniperImpact").transform);
         Set(weapon, "_railgunImpact", Engine.CreatePrefab("RailGunImpact").transform);
         var recoil = weapon.gameObject.AddComponent<ShotRecoil>();
         foreach (var (field, value) in new[] { ("_gunRecoilHorizontal", 0.1f), ("_gunRecoilVertical", 0.01f), ("_carRecoilHorizontal", 1f), ("_carRecoilVertical", 0.01f) })
             Set(recoil, field, value);
         var controller = weapon.TurretController;
-        var switcher = car.gameObject.AddComponent<OBRELINTurretPresetSwitcher>();
+        var switcher = car.gameObject.AddComponent<F3DTurretPresetSwitcher>();
         Set(switcher, "_carScript", car);
-        Set(switcher, "_turret", weapon.GetComponent<OBRELINTurret>());
+        Set(switcher, "_turret", weapon.GetComponent<F3DTurret>());
         Set(switcher, "_presets", new[] { ("Default", true), ("Sniper", false) }
-            .Select(preset => new OBRELINTurretPreset { Name = preset.Item1, TargetAreaActive = preset.Item2, TurretController = controller }).ToArray());
+            .Select(preset => new F3DTurretPreset { Name = preset.Item1, TargetAreaActive = preset.Item2, TurretController = controller }).ToArray());
         Set(switcher, "_turretControllers", new Behaviour[] { controller });
     }
 
@@ -251,13 +251,13 @@ public static class BattlePrefabs
     static F3DFXController Turret(Transform car, PhotonView view)
     {
         var go = Child("Turret", car);
-        var weaponView = go.AddComponent<OBRELINWeaponView>();
-        weaponView.Presets = new[] { F3DFXType.Vulcan, F3DFXType.ShotGun, F3DFXType.RailGun }.Select(type => new OBRELINWeaponPreset { Type = type, Prefab = WeaponModel(type) }).ToList();
-        var turret = go.AddComponent<OBRELINTurret>();
+        var weaponView = go.AddComponent<F3DWeaponView>();
+        weaponView.Presets = new[] { F3DFXType.Vulcan, F3DFXType.ShotGun, F3DFXType.RailGun }.Select(type => new F3DWeaponPreset { Type = type, Prefab = WeaponModel(type) }).ToList();
+        var turret = go.AddComponent<F3DTurret>();
         Set(turret, "_view", weaponView);
         var weapon = go.AddComponent<F3DFXController>();
         weapon._view = weaponView;
-        var controller = go.AddComponent<OBRELINPlayerTurretController2>();
+        var controller = go.AddComponent<F3DPlayerTurretController2>();
         weapon.TurretController = controller;
         Set(controller, "_target", Child("Target", go.transform).transform);
         Set(controller, "_photonView", view);

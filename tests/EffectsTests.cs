@@ -316,8 +316,8 @@ public class EffectsTests : SceneTest
     {
         var model = new GameObject("Sniper", typeof(MeshRenderer), typeof(HitChance));
         foreach (var part in new[] { "yaw", "pitch", "shootslot1", "shootslot2" }) new GameObject(part).transform.SetParent(model.transform);
-        var view = Make<OBRELINWeaponView>("View");
-        view.Presets.Add(new OBRELINWeaponPreset { Type = F3DFXType.Sniper, Prefab = model });
+        var view = Make<F3DWeaponView>("View");
+        view.Presets.Add(new F3DWeaponPreset { Type = F3DFXType.Sniper, Prefab = model });
         Transform changed = null;
         view.OnChangeModel = t => changed = t;
         view.SetCurrentWeapon(F3DFXType.Sniper);

@@ -33,7 +33,7 @@ public class UpgradeTests : SceneTest
     static T Resolve<T>() => ContainerHolder.Container.Resolve<T>();
     static string Text(Component root, string part) => root.transform.Find(part).GetComponent<TMP_Text>().text;
     static string Shown(Component root, params string[] parts) => string.Join(" ", parts.Where(part => root.transform.Find(part).gameObject.activeSelf));
-    static GameObject Model(BodyChanger car) => car.GetComponentInChildren<OBRELINWeaponView>().CurrentWeaponInstance;
+    static GameObject Model(BodyChanger car) => car.GetComponentInChildren<F3DWeaponView>().CurrentWeaponInstance;
     static ItemView[] Cards(Component screen) => screen.transform.Find("container").GetComponentsInChildren<ItemView>();
 
     // The garage's gun button, over the show cars as the menu's loader places them: body, weapon mount, gun with its models.
@@ -46,8 +46,8 @@ public class UpgradeTests : SceneTest
             car._weaponRight.position = Vector3.up;
             var gun = BootScene.Child("Turret", car.transform).AddComponent<F3DFXController>();
             gun.enabled = false;
-            gun._view = gun.gameObject.AddComponent<OBRELINWeaponView>();
-            gun._view.Presets = new[] { F3DFXType.Vulcan, F3DFXType.RailGun }.Select(type => new OBRELINWeaponPreset { Type = type, Prefab = Engine.CreatePrefab(type + "") }).ToList();
+            gun._view = gun.gameObject.AddComponent<F3DWeaponView>();
+            gun._view.Presets = new[] { F3DFXType.Vulcan, F3DFXType.RailGun }.Select(type => new F3DWeaponPreset { Type = type, Prefab = Engine.CreatePrefab(type + "") }).ToList();
             gun._view.Presets.ForEach(preset => BootScene.Child("pitch", BootScene.Child("yaw", preset.Prefab.transform).transform));
             typeof(SetupCarScreen).GetField(name).SetValue(null, car);
         }

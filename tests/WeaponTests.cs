@@ -42,7 +42,7 @@ public class WeaponTests : SceneTest
     {
         var weapon = car.WeaponController;
         if (shot != null)
-            Set(weapon, "_shots", new[] { new OBRELINWeaponPreset { Type = weapon.WeaponDef.WeaponType, Prefab = shot.gameObject } }.ToList());
+            Set(weapon, "_shots", new[] { new F3DWeaponPreset { Type = weapon.WeaponDef.WeaponType, Prefab = shot.gameObject } }.ToList());
         weapon.TurretController.enabled = false;
         weapon.IsShooting = true;
         return weapon;
@@ -190,15 +190,15 @@ public class WeaponTests : SceneTest
     public void TheMainPlayerSwitchesTheDefaultAndSniperPresetsAndTheCameraWithFire2OrSetPreset()
     {
         var player = Battle();
-        var turret = player.WeaponController.GetComponent<OBRELINTurret>();
+        var turret = player.WeaponController.GetComponent<F3DTurret>();
         var area = ContainerHolder.Container.Resolve<RectTransform>("TargetArea").gameObject;
         (string, bool, Mode) Preset() => (turret._TurretPreset.Name, area.activeSelf, player.CameraController.mode);
-        Assert.Equal((("Default", true, Mode.SmoothFollow), false), (Preset(), Car(Team.Alpha, Vector3.right * 5, bot: true).GetComponent<OBRELINTurretPresetSwitcher>().enabled));
+        Assert.Equal((("Default", true, Mode.SmoothFollow), false), (Preset(), Car(Team.Alpha, Vector3.right * 5, bot: true).GetComponent<F3DTurretPresetSwitcher>().enabled));
         Input.SetKey(KeyCode.LeftAlt, true);
         Engine.Step(0.02f);
         Assert.Equal((("Sniper", false, Mode.MouseOrbit), true), (Preset(), player.WeaponController.TurretController.enabled));
         Input.SetKey(KeyCode.LeftAlt, false);
-        player.GetComponent<OBRELINTurretPresetSwitcher>().SetPreset("Zoom");
+        player.GetComponent<F3DTurretPresetSwitcher>().SetPreset("Zoom");
         Engine.Step(0.02f);
         Input.SetKey(KeyCode.Mouse1, true);
         Engine.Step(0.02f);

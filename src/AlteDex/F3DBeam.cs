@@ -28,7 +28,7 @@ namespace AlteDex
         GradientAlphaKey[] _defaultAplhaKeys;
         GradientColorKey[] _defaultColorKeys;
         GradientAlphaKey[] _aplhaKeys;
-        OBRELINPlayerTurretController2 _turret;
+        F3DPlayerTurretController2 _turret;
         F3DFXController _fxController;
         int frameNo;
         int FrameTimerID = -1;
@@ -93,7 +93,7 @@ namespace AlteDex
 		/// </summary>
 		private static RaycastHit[] raycastHits = new RaycastHit[20];
 
-        public void SetTurret(OBRELINPlayerTurretController2 turret)
+        public void SetTurret(F3DPlayerTurretController2 turret)
         {
             _turret = turret;
         }

@@ -9,10 +9,10 @@ namespace AlteDex
     // A car's weapon: its definition and upgrade, ammo and reload, what it aims at, and its fire: the shots it spawns and the hits they make.
     public class F3DFXController : MonoBehaviour
     {
-        public OBRELINWeaponView _view;
-        public OBRELINPlayerTurretController2 TurretController;
+        public F3DWeaponView _view;
+        public F3DPlayerTurretController2 TurretController;
         // The shot effects of each weapon type; each car carrying the type adds a copy of them to the effect pool.
-        [SerializeField] private List<OBRELINWeaponPreset> _shots = new List<OBRELINWeaponPreset>();
+        [SerializeField] private List<F3DWeaponPreset> _shots = new List<F3DWeaponPreset>();
         // A bot sees targets within these horizontal and vertical angles off its car's forward.
         [SerializeField] private Vector2 _weaponAngles = new Vector2(30f, 20f);
         [SerializeField] private Transform _sniperImpact;

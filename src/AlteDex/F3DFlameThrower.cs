@@ -158,7 +158,7 @@ namespace AlteDex
             
         }
 
-        public void SetTurret(OBRELINPlayerTurretController2 turret)
+        public void SetTurret(F3DPlayerTurretController2 turret)
         {
             
         }

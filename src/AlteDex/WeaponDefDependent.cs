@@ -7,7 +7,7 @@ namespace AlteDex
     {
         PhotonView DamagerViewId { get; set; }
         void OnShoot();
-        void SetTurret(OBRELINPlayerTurretController2 turret);
+        void SetTurret(F3DPlayerTurretController2 turret);
         void SetF3DFxController(F3DFXController fxController);
         void ApplyWeaponDef(WeaponUpgradeDef weaponDef);
     }

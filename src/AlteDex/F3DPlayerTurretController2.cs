@@ -12,7 +12,7 @@ namespace AlteDex
     /// Управляет башней
     /// Отправляет сообщение о выстрелах на оружие
     /// </summary>
-    public partial class OBRELINPlayerTurretController2 : MonoBehaviour
+    public partial class F3DPlayerTurretController2 : MonoBehaviour
     {
         public TargetSelector TargetSelector { get; set; }
         public WeaponUpgradeDef weapon;
@@ -22,7 +22,7 @@ namespace AlteDex
         [SerializeField] private Transform _target;
         [SerializeField] private PhotonView _photonView;
         [SerializeField] private F3DFXController fxController;
-        [SerializeField] private OBRELINTurret turret;
+        [SerializeField] private F3DTurret turret;
         [SerializeField] private CarScript _carScript;
 
         private static RaycastHit[] raycastHits = new RaycastHit[10];

@@ -8,7 +8,7 @@ namespace AlteDex
     /// A weapon model of the weapon view, by effect type.
     /// </summary>
     [Serializable]
-    public class OBRELINWeaponPreset
+    public class F3DWeaponPreset
     {
         public F3DFXType Type;
         public GameObject Prefab;

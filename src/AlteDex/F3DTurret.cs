@@ -6,11 +6,11 @@ namespace AlteDex
     /// The weapon's turret: turns the weapon model's yaw part about its up axis and its pitch part up and down toward
     /// a world point, at a limited speed or at once.
     /// </summary>
-    public class OBRELINTurret : MonoBehaviour
+    public class F3DTurret : MonoBehaviour
     {
-        public OBRELINTurretPreset _TurretPreset;
+        public F3DTurretPreset _TurretPreset;
 
-        [SerializeField] private OBRELINWeaponView _view;
+        [SerializeField] private F3DWeaponView _view;
         [SerializeField] private float _turnSpeed = 180f;
 
         public void SetNewTarget(Vector3 target)

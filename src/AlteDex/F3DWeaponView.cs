@@ -6,9 +6,9 @@ using UnityEngine;
 
 namespace AlteDex
 {
-    public partial class OBRELINWeaponView : MonoBehaviour
+    public partial class F3DWeaponView : MonoBehaviour
     {
-        public List<OBRELINWeaponPreset> Presets = new List<OBRELINWeaponPreset>();
+        public List<F3DWeaponPreset> Presets = new List<F3DWeaponPreset>();
 
         public GameObject CurrentWeaponInstance;
         public HitChance HitChance;

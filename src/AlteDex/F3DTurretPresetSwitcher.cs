@@ -5,11 +5,11 @@ using UnityStandardAssets.CrossPlatformInput;
 
 namespace AlteDex
 {
-    public partial class OBRELINTurretPresetSwitcher : MonoBehaviour
+    public partial class F3DTurretPresetSwitcher : MonoBehaviour
     {
         [SerializeField] private CarScript _carScript;
-        [SerializeField] private OBRELINTurret _turret;
-        [SerializeField] private OBRELINTurretPreset[] _presets = new OBRELINTurretPreset[0];
+        [SerializeField] private F3DTurret _turret;
+        [SerializeField] private F3DTurretPreset[] _presets = new F3DTurretPreset[0];
         [SerializeField] private Behaviour[] _turretControllers = new Behaviour[0];
 
         private string _currentPreset;

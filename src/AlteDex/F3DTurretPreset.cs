@@ -7,7 +7,7 @@ namespace AlteDex
     /// A named aiming mode of the turret: whether the HUD's target area shows, and which turret controller aims.
     /// </summary>
     [Serializable]
-    public class OBRELINTurretPreset
+    public class F3DTurretPreset
     {
         public string Name;
         public bool TargetAreaActive;
