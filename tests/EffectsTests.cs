@@ -24,7 +24,7 @@ public class EffectsTests : SceneTest
     [Fact]
     public void BurnoutFollowsSinOfTime()
     {
-        var burnout = Make<OBRELINBurnoutExample>("Turret");
+        var burnout = Make<F3DBurnoutExample>("Turret");
         var part = new GameObject("Part").AddComponent<MeshRenderer>();
         part.sharedMaterial = NewMaterial();
         part.transform.SetParent(burnout.transform);
@@ -54,7 +54,7 @@ public class EffectsTests : SceneTest
     [Fact]
     public void ParticleScaleStoresTheStartScale()
     {
-        var scale = Make<OBRELINParticleScale>("Fx", "ParticleScale", 2f);
+        var scale = Make<F3DParticleScale>("Fx", "ParticleScale", 2f);
         Engine.Step(0.1f);
         Assert.Equal(2f, Get(scale, "prevScale"));
     }
@@ -64,7 +64,7 @@ public class EffectsTests : SceneTest
     {
         var prefab = new GameObject("Spark", typeof(Probe)).transform;
         var clip = Resources.Load<AudioClip>("Sounds/Zap");
-        var pool = Make<OBRELINPoolOld>("Pool", "poolItems", new[] { prefab }, "poolLength", new[] { 2 },
+        var pool = Make<F3DPoolOld>("Pool", "poolItems", new[] { prefab }, "poolLength", new[] { 2 },
             "audioPoolItems", new[] { clip }, "audioPoolLength", new[] { 1 }, "audioSourcePrefab", new GameObject("Audio", typeof(AudioSource)).transform);
         Engine.Step(0.1f);
         Assert.Equal(3, pool.transform.childCount);
@@ -86,7 +86,7 @@ public class EffectsTests : SceneTest
     {
         var renderer = Make<MeshRenderer>("Wave");
         renderer.sharedMaterial = NewMaterial();
-        var wave = renderer.gameObject.AddComponent<OBRELINPulsewave>();
+        var wave = renderer.gameObject.AddComponent<F3DPulsewave>();
         wave.ScaleSize = new Vector3(4, 4, 4);
         wave.duration = 2f;
         wave.maxAlpha = 0.5f;
@@ -104,7 +104,7 @@ public class EffectsTests : SceneTest
     {
         var line = Make<LineRenderer>("Line");
         line.sharedMaterial = NewMaterial();
-        var lightning = Make<ObrelinLightningAdditional>("Lightning", "LineRendererMain", line, "Oscillate", true, "Points", 5,
+        var lightning = Make<F3DLightningAdditional>("Lightning", "LineRendererMain", line, "Oscillate", true, "Points", 5,
             "OscillateTime", 0.1f, "BeamLength", 20f, "Amplitude", 1f, "AnimateUV", true, "UVTime", 1.5f);
         lightning.OscillateThis();
         Engine.Step(0.1f);

@@ -10,7 +10,7 @@ public class FoundationTests : SceneTest
     [Fact]
     public void NebulaDriftsTowardMinusZAndWrapsPastTheEnd()
     {
-        var nebula = Make<OBRELINNebula>("Nebula");
+        var nebula = Make<F3DNebula>("Nebula");
         Engine.Step(0.01f);
         Assert.Equal(-40f, nebula.transform.position.z, 3);
 
@@ -24,7 +24,7 @@ public class FoundationTests : SceneTest
     [Fact]
     public void TurnTableSpinsAboutLocalYAtSpeed()
     {
-        var table = Make<OBRELINTurnTable>("TurnTable", "speed", 90f);
+        var table = Make<F3DTurnTable>("TurnTable", "speed", 90f);
         table.transform.rotation = Quaternion.Euler(90, 0, 0);
         Engine.Step(0.5f);
         Assert.True(Quaternion.Angle(Quaternion.Euler(90, 0, 0) * Quaternion.Euler(0, 45, 0), table.transform.rotation) < 0.01f);

@@ -213,7 +213,7 @@ public class MotionTests : SceneTest
     [Fact]
     public void TrailExampleCirclesItsStart()
     {
-        var trail = Make<OBRELINTrailExample>("Trail", "TimeMult", 1f, "Mult", 2f);
+        var trail = Make<F3DTrailExample>("Trail", "TimeMult", 1f, "Mult", 2f);
         trail.transform.position = new Vector3(1, 0, 1);
         Engine.Step(Mathf.PI / 2);
         Near(new Vector3(3, 0, 1), trail.transform.position);
@@ -222,7 +222,7 @@ public class MotionTests : SceneTest
     [Fact]
     public void RiftRotatesAndMorphsItsDepth()
     {
-        var rift = Make<OBRELINRift>("Rift", "RotationSpeed", 90f, "MorphSpeed", Mathf.PI / 2, "MorphFactor", 0.5f);
+        var rift = Make<F3DRift>("Rift", "RotationSpeed", 90f, "MorphSpeed", Mathf.PI / 2, "MorphFactor", 0.5f);
         rift.transform.localScale = new Vector3(2, 2, 2);
         Engine.Step(1f);
         Assert.Equal(new Vector3(2, 2, 2.5f), rift.transform.localScale);
@@ -232,7 +232,7 @@ public class MotionTests : SceneTest
     [Fact]
     public void RandomizeScalesFromTheOriginalAndSpinsOnEachEnable()
     {
-        var randomize = Make<OBRELINRandomize>("Explosion", "RandomScale", true, "MinScale", 2f, "MaxScale", 3f,
+        var randomize = Make<F3DRandomize>("Explosion", "RandomScale", true, "MinScale", 2f, "MaxScale", 3f,
             "RandomRotation", true, "MinRotation", 10f, "MaxRotaion", 20f);
         var first = randomize.transform.localScale.x;
         var firstAngle = randomize.transform.eulerAngles.z;
@@ -248,8 +248,8 @@ public class MotionTests : SceneTest
     public void PredictGivesTheInterceptPoint()
     {
         Engine.Step(1f);
-        Near(new Vector3(10, 0, 10), OBRELINPredictTrajectory.Predict(Vector3.zero, new Vector3(10, 0, 0), new Vector3(10, 0, -1), Mathf.Sqrt(2f)));
-        Assert.Equal(new Vector3(10, 0, 0), OBRELINPredictTrajectory.Predict(Vector3.zero, new Vector3(10, 0, 0), new Vector3(10, 0, -1), 0.5f));
+        Near(new Vector3(10, 0, 10), F3DPredictTrajectory.Predict(Vector3.zero, new Vector3(10, 0, 0), new Vector3(10, 0, -1), Mathf.Sqrt(2f)));
+        Assert.Equal(new Vector3(10, 0, 0), F3DPredictTrajectory.Predict(Vector3.zero, new Vector3(10, 0, 0), new Vector3(10, 0, -1), 0.5f));
     }
 
     class SpawnListener : MonoBehaviour
@@ -261,7 +261,7 @@ public class MotionTests : SceneTest
     [Fact]
     public void DummyEventBroadcastsOnSpawnedOnStart()
     {
-        var root = Make<OBRELINDummyEvent>("Effect");
+        var root = Make<F3DDummyEvent>("Effect");
         var child = new GameObject("Part").AddComponent<SpawnListener>();
         child.transform.SetParent(root.transform);
         Engine.Step(0.02f);

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace AlteDex
 {
-    public partial class OBRELINBurnoutExample : MonoBehaviour
+    public partial class F3DBurnoutExample : MonoBehaviour
     {
         private int BurnoutID;
         private MeshRenderer[] turretParts;

@@ -5,7 +5,7 @@ namespace AlteDex
     /// <summary>
     /// Use it to predict target position.
     /// </summary>
-    public class OBRELINPredictTrajectory : MonoBehaviour
+    public class F3DPredictTrajectory : MonoBehaviour
     {
         // Returns predicted target position
         public static Vector3 Predict(Vector3 sPos, Vector3 tPos, Vector3 tLastPos, float pSpeed)

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace AlteDex
 {
     // This script animates the pulse wave
-    public partial class OBRELINPulsewave : MonoBehaviour
+    public partial class F3DPulsewave : MonoBehaviour
     {
         public bool Reverse;
         public Vector3 ScaleSize;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace AlteDex
 {
-    public class OBRELINDummyEvent : MonoBehaviour
+    public class F3DDummyEvent : MonoBehaviour
     {
         void Start()
         {

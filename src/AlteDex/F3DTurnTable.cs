@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace AlteDex
 {
-    public partial class OBRELINTurnTable : MonoBehaviour
+    public partial class F3DTurnTable : MonoBehaviour
     {
         [SerializeField] private float speed;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace AlteDex
 {
-    public class OBRELINNebula : MonoBehaviour
+    public class F3DNebula : MonoBehaviour
     {
         void Update()
         {

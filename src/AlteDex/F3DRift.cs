@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace AlteDex
 {
-    public partial class OBRELINRift : MonoBehaviour
+    public partial class F3DRift : MonoBehaviour
     {
         public float RotationSpeed;
         public float MorphSpeed;

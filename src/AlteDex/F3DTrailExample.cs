@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace AlteDex
 {
-    public partial class OBRELINTrailExample : MonoBehaviour
+    public partial class F3DTrailExample : MonoBehaviour
     {
         public float TimeMult;
         public float Mult;

@@ -6,7 +6,7 @@ namespace AlteDex
     /// Adjust all particle system parameters by scale factor
     /// </summary>
     [ExecuteInEditMode]
-    public partial class OBRELINParticleScale : MonoBehaviour
+    public partial class F3DParticleScale : MonoBehaviour
     {
         public float ParticleScale = 1.0f;
         private float prevScale;

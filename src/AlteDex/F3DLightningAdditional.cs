@@ -3,7 +3,7 @@ using UnityEngine;
 namespace AlteDex
 {
     // Additional helper component for the lightning beam
-    partial class ObrelinLightningAdditional: MonoBehaviour 
+    partial class F3DLightningAdditional: MonoBehaviour 
     {
         public LineRenderer LineRendererMain;
         public bool Oscillate;

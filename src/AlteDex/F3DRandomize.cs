@@ -5,7 +5,7 @@ namespace AlteDex
     /// <summary>
     /// Helper component to randomize the object scale and rotation.
     /// </summary>
-    public partial class OBRELINRandomize : MonoBehaviour
+    public partial class F3DRandomize : MonoBehaviour
     {
         public bool RandomScale;
         public float MinScale;

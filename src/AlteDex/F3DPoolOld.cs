@@ -6,9 +6,9 @@ namespace AlteDex
     /// <summary>
     /// Obsolete, use pooling manager instead.
     /// </summary>
-    public partial class OBRELINPoolOld : MonoBehaviour
+    public partial class F3DPoolOld : MonoBehaviour
     {
-        public static OBRELINPoolOld instance;
+        public static F3DPoolOld instance;
 
         public Transform[] poolItems;
         public int[] poolLength;
