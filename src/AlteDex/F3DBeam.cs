@@ -98,9 +98,9 @@ namespace AlteDex
             _turret = turret;
         }
 
-        public void SetF3DFxController(F3DFXController fd3fxController)
+        public void SetF3DFxController(F3DFXController fxController)
         {
-            _fxController = fd3fxController;
+            _fxController = fxController;
         }
 
 		void OnDespawned()

@@ -163,9 +163,9 @@ namespace AlteDex
             
         }
 
-        public void SetF3DFxController(F3DFXController fd3fxController)
+        public void SetF3DFxController(F3DFXController fxController)
         {
-            _fxController = fd3fxController;
+            _fxController = fxController;
         }
     }
 }
