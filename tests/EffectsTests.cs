@@ -76,9 +76,9 @@ public class EffectsTests : SceneTest
         pool.Despawn(copy);
         Assert.Equal((false, 1, pool.transform), (copy.gameObject.activeSelf, copy.GetComponent<Probe>().despawned, copy.parent));
 
-        var source = pool.SpawnAudi2o(clip, Vector3.one, null);
+        var source = pool.SpawnAudio(clip, Vector3.one, null);
         Assert.Equal((clip, Vector3.one), (source.clip, source.transform.position));
-        Assert.Null(pool.SpawnAudi2o(clip, Vector3.one, null));
+        Assert.Null(pool.SpawnAudio(clip, Vector3.one, null));
     }
 
     [Fact]

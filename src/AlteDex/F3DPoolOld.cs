@@ -115,7 +115,7 @@ namespace AlteDex
         /// <summary>
         /// Works like Spawn but is keyed by clip. It neither sets rotation nor starts playback.
         /// </summary>
-        public AudioSource SpawnAudi2o(AudioClip clip, Vector3 pos, Transform parent)
+        public AudioSource SpawnAudio(AudioClip clip, Vector3 pos, Transform parent)
         {
             for (int i = 0; i < audioPool[clip].Length; i++)
             {
