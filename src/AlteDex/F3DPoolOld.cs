@@ -39,7 +39,7 @@ namespace AlteDex
                     {
                         // Every copy starts at the origin, inactive and parented under the pool,
                         // until Spawn claims it.
-                        Transform currentItem = Instantiate(poolItems[p], Vector3.zero, Quaternion.identity) as Transform;
+                        Transform currentItem = Instantiate(poolItems[p], Vector3.zero, Quaternion.identity);
                         // Turn off
                         currentItem.gameObject.SetActive(false);
                         // Make it children of this parent
@@ -66,7 +66,7 @@ namespace AlteDex
                     for (int p = 0; p < audioPoolLength[a]; p++)
                     {
                         // Create audio source
-                        AudioSource currentAudioSource = (Instantiate(audioSourcePrefab, Vector3.zero, Quaternion.identity) as Transform).GetComponent<AudioSource>();
+                        AudioSource currentAudioSource = Instantiate(audioSourcePrefab, Vector3.zero, Quaternion.identity).GetComponent<AudioSource>();
                         // The clip is assigned up front, so a source looked up by clip already
                         // carries it.
                         currentAudioSource.clip = audioPoolItems[a];
