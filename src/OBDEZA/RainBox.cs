@@ -19,7 +19,7 @@ namespace OBDEZA
         IEnumerator Start()
         {
             // Waits until the end of the first frame before reading from the parent RainManager.
-            // Until line 20 runs, mf is null and Update does nothing.
+            // Until mf is set below, it is null and Update does nothing.
             yield return new WaitForEndOfFrame();
             manager = transform.parent.GetComponent<RainManager>();
             mf = GetComponent<MeshFilter>();
