@@ -25,9 +25,9 @@ namespace AlteDex
         LineRenderer lineRenderer;
         float initialBeamOffset;
         Gradient _gradient;
-        GradientAlphaKey[] _defaultAplhaKeys;
+        GradientAlphaKey[] _defaultAlphaKeys;
         GradientColorKey[] _defaultColorKeys;
-        GradientAlphaKey[] _aplhaKeys;
+        GradientAlphaKey[] _alphaKeys;
         F3DPlayerTurretController2 _turret;
         F3DFXController _fxController;
         int frameNo;
@@ -55,9 +55,9 @@ namespace AlteDex
             if (_useLineAlpha)
             {
                 _gradient = lineRenderer.colorGradient;
-                _defaultAplhaKeys = lineRenderer.colorGradient.alphaKeys;
+                _defaultAlphaKeys = lineRenderer.colorGradient.alphaKeys;
                 _defaultColorKeys = lineRenderer.colorGradient.colorKeys;
-                _aplhaKeys = lineRenderer.colorGradient.alphaKeys;
+                _alphaKeys = lineRenderer.colorGradient.alphaKeys;
 
                 // Alpha mode uses three vertices: the muzzle, a middle point and the hit point,
                 // all set in Raycast.
@@ -78,11 +78,11 @@ namespace AlteDex
             }
             else
             {
-                for (int i = 0; i < _defaultAplhaKeys.Length; i++)
+                for (int i = 0; i < _defaultAlphaKeys.Length; i++)
                 {
                     // Restarts the fade: the first key becomes transparent and every other key
                     // fully opaque, and Update then fades them all toward zero.
-                    _defaultAplhaKeys[i].alpha = (i == 0) ? 0 : 1;
+                    _defaultAlphaKeys[i].alpha = (i == 0) ? 0 : 1;
                 }
             }
             
@@ -363,16 +363,16 @@ namespace AlteDex
         {
             if (this._useLineAlpha && this.lineRenderer.enabled)
             {
-                for (int i = 0; i < _defaultAplhaKeys.Length; i++)
+                for (int i = 0; i < _defaultAlphaKeys.Length; i++)
                 {
                     // This is an exponential fade toward zero. At 60 fps each frame keeps about
                     // 97% of the alpha, so after one second about 13% remains.
-                    _defaultAplhaKeys[i].alpha = Mathf.Lerp(_defaultAplhaKeys[i].alpha, 0, Time.deltaTime * 2f);
+                    _defaultAlphaKeys[i].alpha = Mathf.Lerp(_defaultAlphaKeys[i].alpha, 0, Time.deltaTime * 2f);
                 }
 
                 // colorGradient returns a copy, so the keys are written into the cached gradient
                 // and then assigned back.
-                _gradient.SetKeys(_defaultColorKeys, _defaultAplhaKeys);
+                _gradient.SetKeys(_defaultColorKeys, _defaultAlphaKeys);
                 lineRenderer.colorGradient = _gradient;
             }
         }
