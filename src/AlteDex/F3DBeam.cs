@@ -116,7 +116,7 @@ namespace AlteDex
 			}
 		}
 
-		private LordaraLib.SharedLogic.Modules.WeaponUpgradeDef _weaponDef;
+		private WeaponUpgradeDef _weaponDef;
 
 		void Raycast()
 		{
