@@ -114,16 +114,16 @@ public class WeaponTests : SceneTest
         var enemy = Car(Team.Beta, new Vector3(0, -0.5f, 10), owner: 2);
         Engine.Step(0.02f);
         var beam = Held<F3DBeam>(weapon);
-        Assert.Equal((60f, true), (beam.MaxBeamLength, weapon.IsShootingContiniuing()));
+        Assert.Equal((60f, true), (beam.MaxBeamLength, weapon.IsShootingContinuing()));
         // Ended by a second without a target or the car's death.
         weapon.TurretController.TimeWithouTarget = 1f;
-        Assert.False(weapon.IsShootingContiniuing());
+        Assert.False(weapon.IsShootingContinuing());
         weapon.TurretController.TimeWithouTarget = 0f;
         enemy.damageable.isAlive = false;
-        Assert.False(weapon.IsShootingContiniuing());
+        Assert.False(weapon.IsShootingContinuing());
         weapon.IsShooting = false;
         Engine.Step(0f);
-        Assert.Equal((false, Pool), (weapon.IsShootingContiniuing(), beam.transform.parent));
+        Assert.Equal((false, Pool), (weapon.IsShootingContinuing(), beam.transform.parent));
     }
 
     [Fact]

@@ -335,7 +335,7 @@ namespace AlteDex
 		/// Use lased hit point to identify, is Shoot Continiung stil in process or not
 		/// </summary>
 		/// <returns></returns>
-		public bool IsShootContiniuing()
+		public bool IsShootContinuing()
         {
             switch (fxType)
             {

@@ -190,9 +190,9 @@ namespace AlteDex
         }
 
         // Only a laser tazer's beam continues its shot on the last target.
-        public bool IsShootingContiniuing()
+        public bool IsShootingContinuing()
         {
-            return _beam != null && _beam.IsShootContiniuing();
+            return _beam != null && _beam.IsShootContinuing();
         }
 
         public void IncrementPooledObjects(F3DFXType type)

@@ -104,7 +104,7 @@ namespace AlteDex
 
                 // The target is kept while a shot is still continuing, so that shot stays on the
                 // same car. Zero is sent as the empty target id.
-                if (!fxController.IsShootingContiniuing())
+                if (!fxController.IsShootingContinuing())
                 {
                     _targetViewId = 0;
                     _targetObject = null;
@@ -139,7 +139,7 @@ namespace AlteDex
             // target or a dead owner. Distance bounds are exclusive.
             fxController.IsShooting = TargetSelector != null && TargetSelector.targetCar != null && TargetSelector.targetCar.damageable.isAlive && TargetSelector.TargetLocked
                                       && TargetSelector.DistanceToCar[TargetSelector.targetCar] > weapon.MinDistance && TargetSelector.DistanceToCar[TargetSelector.targetCar] < weapon.MaxDistance
-                                      && fxController.OwnerCar.damageable.isAlive || fxController.IsShootingContiniuing();
+                                      && fxController.OwnerCar.damageable.isAlive || fxController.IsShootingContinuing();
         }
 
         private void CheckForTurn()
