@@ -42,8 +42,8 @@ namespace AlteDex
 			float arcConst = (Mathf.PI) / (curvePoints - 1);
 			for (int i = 1; i < curvePoints-1; i++)
 			{
-				float lenghtCoeff = curLength / (curvePoints-1);
-				Vector3 lerpVar = Vector3.Normalize(dest.position - transform.position) * lenghtCoeff * i;
+				float lengthCoeff = curLength / (curvePoints-1);
+				Vector3 lerpVar = Vector3.Normalize(dest.position - transform.position) * lengthCoeff * i;
 				float heightOffsetFactor = Mathf.Sin(arcConst * i);
 				float heightOffset = heightOffsetFactor * curveHeight;
 				// The arc bends along the emitter's up axis, not world up.
