@@ -87,15 +87,15 @@ namespace AlteDex
         /// <summary>
         /// Spawns an item from the pool
         /// </summary>
-        public Transform Spawn(Transform obj, Vector3 pos, Quaternion rot, Transform parent)
+        public Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot, Transform parent)
         {
             // This throws KeyNotFoundException for a prefab that was never pooled. The first
             // inactive copy is reused.
-            for (int i = 0; i < pool[obj].Length; i++)
+            for (int i = 0; i < pool[prefab].Length; i++)
             {
-                if (!pool[obj][i].gameObject.activeSelf)
+                if (!pool[prefab][i].gameObject.activeSelf)
                 {
-                    Transform currentPoolItem = pool[obj][i];
+                    Transform currentPoolItem = pool[prefab][i];
                     currentPoolItem.parent = parent;
                     currentPoolItem.position = pos;
                     currentPoolItem.rotation = rot;
@@ -138,14 +138,14 @@ namespace AlteDex
         /// <summary>
         /// Returns an item to the pool
         /// </summary>
-        public void Despawn(Transform obj)
+        public void Despawn(Transform item)
         {
             // Broadcasting must come before deactivation so receivers still get OnDespawned. The
             // object goes back under the pool, so it outlives the parent it was spawned under.
-            obj.BroadcastMessage("OnDespawned", SendMessageOptions.DontRequireReceiver);
+            item.BroadcastMessage("OnDespawned", SendMessageOptions.DontRequireReceiver);
             // Turn off object
-            obj.gameObject.SetActive(false);
-            obj.parent = this.transform;
+            item.gameObject.SetActive(false);
+            item.parent = this.transform;
         }
 
     }
