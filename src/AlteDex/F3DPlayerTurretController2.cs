@@ -146,14 +146,14 @@ namespace AlteDex
         {
             if (_targetObject == null)
             {
-                var raycast = Physics.RaycastNonAlloc(transform.position, transform.forward,
+                var raycastsCount = Physics.RaycastNonAlloc(transform.position, transform.forward,
                     raycastHits, weapon.MaxDistance, _layerMask, QueryTriggerInteraction.Ignore);
 
                 bool worldHit = false;
                 Vector3 point = Vector3.zero;
                 float distance = float.MaxValue;
 
-                for (int i = 0; i < raycast; i++)
+                for (int i = 0; i < raycastsCount; i++)
                 {
                     // Skips this car's own hit box.
                     if (raycastHits[i].collider == _carScript.damageable.hitBox)
