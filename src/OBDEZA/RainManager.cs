@@ -96,13 +96,13 @@ namespace OBDEZA
                 verts[vi + 3] = cameraRight * width - cameraUp * height;
 
                 Quaternion quaternion = Quaternion.Euler(Random.Range(0, 360), Random.Range(0, 360), Random.Range(0, 360));
-                Matrix4x4 m2 = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
+                Matrix4x4 rotation = Matrix4x4.TRS(Vector3.zero, quaternion, Vector3.one);
                 // The random rotation is applied to the offsets before they are added to pos, so
                 // each flake turns around its own centre.
-                verts[vi] = m2 * verts[vi];
-                verts[vi + 1] = m2 * verts[vi + 1];
-                verts[vi + 2] = m2 * verts[vi + 2];
-                verts[vi + 3] = m2 * verts[vi + 3];
+                verts[vi] = rotation * verts[vi];
+                verts[vi + 1] = rotation * verts[vi + 1];
+                verts[vi + 2] = rotation * verts[vi + 2];
+                verts[vi + 3] = rotation * verts[vi + 3];
 
                 // Negating opposite offsets gives four corners centred on pos.
                 verts[vi] = pos - verts[vi];
