@@ -42,24 +42,24 @@ public class WeaponTests : SceneTest
     {
         var weapon = car.WeaponController;
         if (shot != null)
-            Set(weapon, "_shots", new[] { new OBRELINWeaponPreset { Type = weapon.WeaponDef.WeaponType, Prefab = shot.gameObject } }.ToList());
+            Set(weapon, "_shots", new[] { new F3DWeaponPreset { Type = weapon.WeaponDef.WeaponType, Prefab = shot.gameObject } }.ToList());
         weapon.TurretController.enabled = false;
         weapon.IsShooting = true;
         return weapon;
     }
 
-    static OBRELINBeam Beam(F3DFXType type = F3DFXType.Sniper)
+    static F3DBeam Beam(F3DFXType type = F3DFXType.Sniper)
     {
-        var beam = Engine.CreatePrefab("Beam").AddComponent<OBRELINBeam>();
+        var beam = Engine.CreatePrefab("Beam").AddComponent<F3DBeam>();
         beam.GetComponent<LineRenderer>().sharedMaterial = new Material((Shader)null);
         beam.fxType = type;
         return beam;
     }
 
     // Kept off, as the pool wakes a copy when it spawns it.
-    static OBRELINFlameThrower Flame()
+    static F3DFlameThrower Flame()
     {
-        var flame = Engine.CreatePrefab("Flame").AddComponent<OBRELINFlameThrower>();
+        var flame = Engine.CreatePrefab("Flame").AddComponent<F3DFlameThrower>();
         flame.gameObject.AddComponent<ParticleSystem>();
         flame.gameObject.SetActive(false);
         Set(flame, "_carsLayerMask", (LayerMask)LayerMask.GetMask("Car"));
@@ -68,7 +68,7 @@ public class WeaponTests : SceneTest
 
     static T Held<T>(F3DFXController weapon) => weapon.CurrentSocket.GetComponentInChildren<T>();
 
-    static Transform Pool => OBRELINPoolManager.Pools["GeneratedPool"].transform;
+    static Transform Pool => F3DPoolManager.Pools["GeneratedPool"].transform;
 
     [Fact]
     public void BeamHitScansAndDamagesByBeamType()
@@ -113,17 +113,17 @@ public class WeaponTests : SceneTest
         var weapon = Fire(Battle(), Beam(F3DFXType.LaserTazer));
         var enemy = Car(Team.Beta, new Vector3(0, -0.5f, 10), owner: 2);
         Engine.Step(0.02f);
-        var beam = Held<OBRELINBeam>(weapon);
-        Assert.Equal((60f, true), (beam.MaxBeamLength, weapon.IsShootingContiniuing()));
+        var beam = Held<F3DBeam>(weapon);
+        Assert.Equal((60f, true), (beam.MaxBeamLength, weapon.IsShootingContinuing()));
         // Ended by a second without a target or the car's death.
         weapon.TurretController.TimeWithouTarget = 1f;
-        Assert.False(weapon.IsShootingContiniuing());
+        Assert.False(weapon.IsShootingContinuing());
         weapon.TurretController.TimeWithouTarget = 0f;
         enemy.damageable.isAlive = false;
-        Assert.False(weapon.IsShootingContiniuing());
+        Assert.False(weapon.IsShootingContinuing());
         weapon.IsShooting = false;
         Engine.Step(0f);
-        Assert.Equal((false, Pool), (weapon.IsShootingContiniuing(), beam.transform.parent));
+        Assert.Equal((false, Pool), (weapon.IsShootingContinuing(), beam.transform.parent));
     }
 
     [Fact]
@@ -144,7 +144,7 @@ public class WeaponTests : SceneTest
     {
         var weapon = Fire(Battle(), Flame());
         Engine.Step(0.1f);
-        var flame = Held<OBRELINFlameThrower>(weapon);
+        var flame = Held<F3DFlameThrower>(weapon);
         var fire = flame.GetComponent<ParticleSystem>();
         // Fired again, the same flame comes back.
         for (int i = 0; i < 2; i++)
@@ -190,15 +190,15 @@ public class WeaponTests : SceneTest
     public void TheMainPlayerSwitchesTheDefaultAndSniperPresetsAndTheCameraWithFire2OrSetPreset()
     {
         var player = Battle();
-        var turret = player.WeaponController.GetComponent<OBRELINTurret>();
+        var turret = player.WeaponController.GetComponent<F3DTurret>();
         var area = ContainerHolder.Container.Resolve<RectTransform>("TargetArea").gameObject;
         (string, bool, Mode) Preset() => (turret._TurretPreset.Name, area.activeSelf, player.CameraController.mode);
-        Assert.Equal((("Default", true, Mode.SmoothFollow), false), (Preset(), Car(Team.Alpha, Vector3.right * 5, bot: true).GetComponent<OBRELINTurretPresetSwitcher>().enabled));
+        Assert.Equal((("Default", true, Mode.SmoothFollow), false), (Preset(), Car(Team.Alpha, Vector3.right * 5, bot: true).GetComponent<F3DTurretPresetSwitcher>().enabled));
         Input.SetKey(KeyCode.LeftAlt, true);
         Engine.Step(0.02f);
         Assert.Equal((("Sniper", false, Mode.MouseOrbit), true), (Preset(), player.WeaponController.TurretController.enabled));
         Input.SetKey(KeyCode.LeftAlt, false);
-        player.GetComponent<OBRELINTurretPresetSwitcher>().SetPreset("Zoom");
+        player.GetComponent<F3DTurretPresetSwitcher>().SetPreset("Zoom");
         Engine.Step(0.02f);
         Input.SetKey(KeyCode.Mouse1, true);
         Engine.Step(0.02f);

@@ -9,10 +9,10 @@ namespace AlteDex
     // A car's weapon: its definition and upgrade, ammo and reload, what it aims at, and its fire: the shots it spawns and the hits they make.
     public class F3DFXController : MonoBehaviour
     {
-        public OBRELINWeaponView _view;
-        public OBRELINPlayerTurretController2 TurretController;
+        public F3DWeaponView _view;
+        public F3DPlayerTurretController2 TurretController;
         // The shot effects of each weapon type; each car carrying the type adds a copy of them to the effect pool.
-        [SerializeField] private List<OBRELINWeaponPreset> _shots = new List<OBRELINWeaponPreset>();
+        [SerializeField] private List<F3DWeaponPreset> _shots = new List<F3DWeaponPreset>();
         // A bot sees targets within these horizontal and vertical angles off its car's forward.
         [SerializeField] private Vector2 _weaponAngles = new Vector2(30f, 20f);
         [SerializeField] private Transform _sniperImpact;
@@ -50,7 +50,7 @@ namespace AlteDex
         private float _nextShotTime;
         // A beam or flame that stays on the socket while the weapon fires, and its beam if it is one.
         private Transform _continuousShot;
-        private OBRELINBeam _beam;
+        private F3DBeam _beam;
         private WeaponDefDependent[] _shotParts;
 
         // A new definition puts its weapon model on the view.
@@ -83,7 +83,7 @@ namespace AlteDex
             return _weaponAngles;
         }
 
-        private static OBRELINPoolManager Pool => OBRELINPoolManager.Pools["GeneratedPool"];
+        private static F3DPoolManager Pool => F3DPoolManager.Pools["GeneratedPool"];
 
         private bool ClipEmpty => WeaponUpgradeDef.Ammo > 0 && ammo <= 0;
 
@@ -124,7 +124,7 @@ namespace AlteDex
             {
                 var hitBox = targetCar.damageable.hitBox.transform.position;
                 if (Random.value < GetHitChance(Vector3.Distance(CurrentSocket.position, hitBox)))
-                    OBRELINProjectile.TryToApplyDamage(OwnerCar.photonView.viewID, CurrentSocket, targetCar.gameObject, WeaponUpgradeDef.PhysImpulse, hitBox, WeaponUpgradeDef.Damage * DamageKoeff);
+                    F3DProjectile.TryToApplyDamage(OwnerCar.photonView.viewID, CurrentSocket, targetCar.gameObject, WeaponUpgradeDef.PhysImpulse, hitBox, WeaponUpgradeDef.Damage * DamageKoeff);
             }
 
             if (WeaponUpgradeDef.Ammo > 0)
@@ -143,12 +143,12 @@ namespace AlteDex
             {
                 part.DamagerViewId = OwnerCar.photonView;
                 part.SetTurret(TurretController);
-                part.SetOBRELINFxController(this);
+                part.SetF3DFxController(this);
                 part.ApplyWeaponDef(WeaponUpgradeDef);
             }
 
-            var beam = shot.GetComponentInChildren<OBRELINBeam>();
-            if (beam != null && !beam.OneShot || shot.GetComponentInChildren<OBRELINFlameThrower>() != null)
+            var beam = shot.GetComponentInChildren<F3DBeam>();
+            if (beam != null && !beam.OneShot || shot.GetComponentInChildren<F3DFlameThrower>() != null)
             {
                 shot.SetParent(socket);
                 _continuousShot = shot;
@@ -165,7 +165,7 @@ namespace AlteDex
             if (_continuousShot == null)
                 return;
             // A flame lets its fire die down before it goes back to the pool.
-            var flame = _continuousShot.GetComponentInChildren<OBRELINFlameThrower>();
+            var flame = _continuousShot.GetComponentInChildren<F3DFlameThrower>();
             if (flame != null)
                 flame.Despawn();
             else
@@ -176,7 +176,7 @@ namespace AlteDex
 
         private void DespawnLater(Transform effect)
         {
-            OBRELINTime.time.AddTimer(_effectLifetime, 1, () => Pool.Despawn(effect));
+            F3DTime.time.AddTimer(_effectLifetime, 1, () => Pool.Despawn(effect));
         }
 
         public void SniperImpact(Vector3 position)
@@ -190,9 +190,9 @@ namespace AlteDex
         }
 
         // Only a laser tazer's beam continues its shot on the last target.
-        public bool IsShootingContiniuing()
+        public bool IsShootingContinuing()
         {
-            return _beam != null && _beam.IsShootContiniuing();
+            return _beam != null && _beam.IsShootContinuing();
         }
 
         public void IncrementPooledObjects(F3DFXType type)

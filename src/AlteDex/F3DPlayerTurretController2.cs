@@ -12,7 +12,7 @@ namespace AlteDex
     /// Управляет башней
     /// Отправляет сообщение о выстрелах на оружие
     /// </summary>
-    public partial class OBRELINPlayerTurretController2 : MonoBehaviour
+    public partial class F3DPlayerTurretController2 : MonoBehaviour
     {
         public TargetSelector TargetSelector { get; set; }
         public WeaponUpgradeDef weapon;
@@ -22,7 +22,7 @@ namespace AlteDex
         [SerializeField] private Transform _target;
         [SerializeField] private PhotonView _photonView;
         [SerializeField] private F3DFXController fxController;
-        [SerializeField] private OBRELINTurret turret;
+        [SerializeField] private F3DTurret turret;
         [SerializeField] private CarScript _carScript;
 
         private static RaycastHit[] raycastHits = new RaycastHit[10];
@@ -104,7 +104,7 @@ namespace AlteDex
 
                 // The target is kept while a shot is still continuing, so that shot stays on the
                 // same car. Zero is sent as the empty target id.
-                if (!fxController.IsShootingContiniuing())
+                if (!fxController.IsShootingContinuing())
                 {
                     _targetViewId = 0;
                     _targetObject = null;
@@ -139,21 +139,21 @@ namespace AlteDex
             // target or a dead owner. Distance bounds are exclusive.
             fxController.IsShooting = TargetSelector != null && TargetSelector.targetCar != null && TargetSelector.targetCar.damageable.isAlive && TargetSelector.TargetLocked
                                       && TargetSelector.DistanceToCar[TargetSelector.targetCar] > weapon.MinDistance && TargetSelector.DistanceToCar[TargetSelector.targetCar] < weapon.MaxDistance
-                                      && fxController.OwnerCar.damageable.isAlive || fxController.IsShootingContiniuing();
+                                      && fxController.OwnerCar.damageable.isAlive || fxController.IsShootingContinuing();
         }
 
         private void CheckForTurn()
         {
             if (_targetObject == null)
             {
-                var raycast = Physics.RaycastNonAlloc(transform.position, transform.forward,
+                var raycastsCount = Physics.RaycastNonAlloc(transform.position, transform.forward,
                     raycastHits, weapon.MaxDistance, _layerMask, QueryTriggerInteraction.Ignore);
 
                 bool worldHit = false;
                 Vector3 point = Vector3.zero;
                 float distance = float.MaxValue;
 
-                for (int i = 0; i < raycast; i++)
+                for (int i = 0; i < raycastsCount; i++)
                 {
                     // Skips this car's own hit box.
                     if (raycastHits[i].collider == _carScript.damageable.hitBox)

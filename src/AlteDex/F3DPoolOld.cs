@@ -6,9 +6,9 @@ namespace AlteDex
     /// <summary>
     /// Obsolete, use pooling manager instead.
     /// </summary>
-    public partial class OBRELINPoolOld : MonoBehaviour
+    public partial class F3DPoolOld : MonoBehaviour
     {
-        public static OBRELINPoolOld instance;
+        public static F3DPoolOld instance;
 
         public Transform[] poolItems;
         public int[] poolLength;
@@ -39,7 +39,7 @@ namespace AlteDex
                     {
                         // Every copy starts at the origin, inactive and parented under the pool,
                         // until Spawn claims it.
-                        Transform currentItem = Instantiate(poolItems[p], Vector3.zero, Quaternion.identity) as Transform;
+                        Transform currentItem = Instantiate(poolItems[p], Vector3.zero, Quaternion.identity);
                         // Turn off
                         currentItem.gameObject.SetActive(false);
                         // Make it children of this parent
@@ -66,7 +66,7 @@ namespace AlteDex
                     for (int p = 0; p < audioPoolLength[a]; p++)
                     {
                         // Create audio source
-                        AudioSource currentAudioSource = (Instantiate(audioSourcePrefab, Vector3.zero, Quaternion.identity) as Transform).GetComponent<AudioSource>();
+                        AudioSource currentAudioSource = Instantiate(audioSourcePrefab, Vector3.zero, Quaternion.identity).GetComponent<AudioSource>();
                         // The clip is assigned up front, so a source looked up by clip already
                         // carries it.
                         currentAudioSource.clip = audioPoolItems[a];
@@ -87,15 +87,15 @@ namespace AlteDex
         /// <summary>
         /// Spawns an item from the pool
         /// </summary>
-        public Transform Spawn(Transform obj, Vector3 pos, Quaternion rot, Transform parent)
+        public Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot, Transform parent)
         {
             // This throws KeyNotFoundException for a prefab that was never pooled. The first
             // inactive copy is reused.
-            for (int i = 0; i < pool[obj].Length; i++)
+            for (int i = 0; i < pool[prefab].Length; i++)
             {
-                if (!pool[obj][i].gameObject.activeSelf)
+                if (!pool[prefab][i].gameObject.activeSelf)
                 {
-                    Transform currentPoolItem = pool[obj][i];
+                    Transform currentPoolItem = pool[prefab][i];
                     currentPoolItem.parent = parent;
                     currentPoolItem.position = pos;
                     currentPoolItem.rotation = rot;
@@ -115,7 +115,7 @@ namespace AlteDex
         /// <summary>
         /// Works like Spawn but is keyed by clip. It neither sets rotation nor starts playback.
         /// </summary>
-        public AudioSource SpawnAudi2o(AudioClip clip, Vector3 pos, Transform parent)
+        public AudioSource SpawnAudio(AudioClip clip, Vector3 pos, Transform parent)
         {
             for (int i = 0; i < audioPool[clip].Length; i++)
             {
@@ -138,14 +138,14 @@ namespace AlteDex
         /// <summary>
         /// Returns an item to the pool
         /// </summary>
-        public void Despawn(Transform obj)
+        public void Despawn(Transform item)
         {
             // Broadcasting must come before deactivation so receivers still get OnDespawned. The
             // object goes back under the pool, so it outlives the parent it was spawned under.
-            obj.BroadcastMessage("OnDespawned", SendMessageOptions.DontRequireReceiver);
+            item.BroadcastMessage("OnDespawned", SendMessageOptions.DontRequireReceiver);
             // Turn off object
-            obj.gameObject.SetActive(false);
-            obj.parent = this.transform;
+            item.gameObject.SetActive(false);
+            item.parent = this.transform;
         }
 
     }

@@ -5,7 +5,7 @@ using LordaraLib.SharedLogic.Modules;
 namespace AlteDex
 {
 	[RequireComponent(typeof(LineRenderer))]
-    public partial class OBRELINBeam : MonoBehaviour, WeaponDefDependent
+    public partial class F3DBeam : MonoBehaviour, WeaponDefDependent
     {
         public F3DFXType fxType;
         // A one-shot beam hits once when fired; the others hit on every physics step while they last.
@@ -25,10 +25,10 @@ namespace AlteDex
         LineRenderer lineRenderer;
         float initialBeamOffset;
         Gradient _gradient;
-        GradientAlphaKey[] _defaultAplhaKeys;
+        GradientAlphaKey[] _defaultAlphaKeys;
         GradientColorKey[] _defaultColorKeys;
-        GradientAlphaKey[] _aplhaKeys;
-        OBRELINPlayerTurretController2 _turret;
+        GradientAlphaKey[] _alphaKeys;
+        F3DPlayerTurretController2 _turret;
         F3DFXController _fxController;
         int frameNo;
         int FrameTimerID = -1;
@@ -55,9 +55,9 @@ namespace AlteDex
             if (_useLineAlpha)
             {
                 _gradient = lineRenderer.colorGradient;
-                _defaultAplhaKeys = lineRenderer.colorGradient.alphaKeys;
+                _defaultAlphaKeys = lineRenderer.colorGradient.alphaKeys;
                 _defaultColorKeys = lineRenderer.colorGradient.colorKeys;
-                _aplhaKeys = lineRenderer.colorGradient.alphaKeys;
+                _alphaKeys = lineRenderer.colorGradient.alphaKeys;
 
                 // Alpha mode uses three vertices: the muzzle, a middle point and the hit point,
                 // all set in Raycast.
@@ -78,11 +78,11 @@ namespace AlteDex
             }
             else
             {
-                for (int i = 0; i < _defaultAplhaKeys.Length; i++)
+                for (int i = 0; i < _defaultAlphaKeys.Length; i++)
                 {
                     // Restarts the fade: the first key becomes transparent and every other key
                     // fully opaque, and Update then fades them all toward zero.
-                    _defaultAplhaKeys[i].alpha = (i == 0) ? 0 : 1;
+                    _defaultAlphaKeys[i].alpha = (i == 0) ? 0 : 1;
                 }
             }
             
@@ -93,14 +93,14 @@ namespace AlteDex
 		/// </summary>
 		private static RaycastHit[] raycastHits = new RaycastHit[20];
 
-        public void SetTurret(OBRELINPlayerTurretController2 turret)
+        public void SetTurret(F3DPlayerTurretController2 turret)
         {
             _turret = turret;
         }
 
-        public void SetOBRELINFxController(F3DFXController fd3fxController)
+        public void SetF3DFxController(F3DFXController fxController)
         {
-            _fxController = fd3fxController;
+            _fxController = fxController;
         }
 
 		void OnDespawned()
@@ -111,12 +111,12 @@ namespace AlteDex
 			// beam from stepping frames after despawn.
 			if (FrameTimerID != -1)
 			{
-				OBRELINTime.time.RemoveTimer(FrameTimerID);
+				F3DTime.time.RemoveTimer(FrameTimerID);
 				FrameTimerID = -1;
 			}
 		}
 
-		private LordaraLib.SharedLogic.Modules.WeaponUpgradeDef _weaponDef;
+		private WeaponUpgradeDef _weaponDef;
 
 		void Raycast()
 		{
@@ -192,7 +192,7 @@ namespace AlteDex
                             // Impact effects play on every client, but only the client owning
                             // DamagerViewId applies damage.
                             if (DamagerViewId.isMine)
-                                OBRELINProjectile.TryToApplyDamage(DamagerViewId.viewID,
+                                F3DProjectile.TryToApplyDamage(DamagerViewId.viewID,
                                     transform, 
                                     hitPoint.transform.gameObject, 
                                     _weaponDef.PhysImpulse, 
@@ -204,7 +204,7 @@ namespace AlteDex
 						{
                             _fxController.RailgunImpact(hitPoint.point + (hitPoint.normal * fxOffset));
                             if (DamagerViewId.isMine)
-                                OBRELINProjectile.TryToApplyDamage(DamagerViewId.viewID,
+                                F3DProjectile.TryToApplyDamage(DamagerViewId.viewID,
                                     transform, 
                                     hitPoint.transform.gameObject, 
                                     _weaponDef.PhysImpulse,
@@ -231,7 +231,7 @@ namespace AlteDex
 
                                 // Scaling by deltaTime makes Damage a per-second rate across
                                 // repeated raycasts.
-                                OBRELINProjectile.TryToApplyDamage(DamagerViewId.viewID,
+                                F3DProjectile.TryToApplyDamage(DamagerViewId.viewID,
                                     transform,
                                     hitPoint.transform.gameObject, 
                                     _weaponDef.PhysImpulse, 
@@ -244,7 +244,7 @@ namespace AlteDex
 						{
                             if (DamagerViewId.isMine)
                             {
-                                OBRELINProjectile.TryToApplyDamage(DamagerViewId.viewID,
+                                F3DProjectile.TryToApplyDamage(DamagerViewId.viewID,
                                     transform, 
                                     hitPoint.transform.gameObject, 
                                     _weaponDef.PhysImpulse,
@@ -292,7 +292,7 @@ namespace AlteDex
 				lineRenderer.material.mainTexture = BeamFrames[frameNo];
 
 				//Setup
-				FrameTimerID = OBRELINTime.time.AddTimer(FrameStep, BeamFrames.Length - 1, OnFrameStep);
+				FrameTimerID = F3DTime.time.AddTimer(FrameStep, BeamFrames.Length - 1, OnFrameStep);
                 frameNo = 1;
             }
         }
@@ -335,7 +335,7 @@ namespace AlteDex
 		/// Use lased hit point to identify, is Shoot Continiung stil in process or not
 		/// </summary>
 		/// <returns></returns>
-		public bool IsShootContiniuing()
+		public bool IsShootContinuing()
         {
             switch (fxType)
             {
@@ -363,16 +363,16 @@ namespace AlteDex
         {
             if (this._useLineAlpha && this.lineRenderer.enabled)
             {
-                for (int i = 0; i < _defaultAplhaKeys.Length; i++)
+                for (int i = 0; i < _defaultAlphaKeys.Length; i++)
                 {
                     // This is an exponential fade toward zero. At 60 fps each frame keeps about
                     // 97% of the alpha, so after one second about 13% remains.
-                    _defaultAplhaKeys[i].alpha = Mathf.Lerp(_defaultAplhaKeys[i].alpha, 0, Time.deltaTime * 2f);
+                    _defaultAlphaKeys[i].alpha = Mathf.Lerp(_defaultAlphaKeys[i].alpha, 0, Time.deltaTime * 2f);
                 }
 
                 // colorGradient returns a copy, so the keys are written into the cached gradient
                 // and then assigned back.
-                _gradient.SetKeys(_defaultColorKeys, _defaultAplhaKeys);
+                _gradient.SetKeys(_defaultColorKeys, _defaultAlphaKeys);
                 lineRenderer.colorGradient = _gradient;
             }
         }

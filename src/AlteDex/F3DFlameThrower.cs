@@ -3,7 +3,7 @@ using LordaraLib.SharedLogic.Modules;
 
 namespace AlteDex
 {
-    public partial class OBRELINFlameThrower : MonoBehaviour, WeaponDefDependent
+    public partial class F3DFlameThrower : MonoBehaviour, WeaponDefDependent
     {
         public ParticleSystem heat;
         [SerializeField] private LayerMask _carsLayerMask;
@@ -38,7 +38,7 @@ namespace AlteDex
 
         void OnDespawn()
         {
-            OBRELINPoolManager.Pools["GeneratedPool"].Despawn(transform);
+            F3DPoolManager.Pools["GeneratedPool"].Despawn(transform);
         }
 
         public void Despawn()
@@ -49,7 +49,7 @@ namespace AlteDex
             {
                 transform.SetParent(null, true);
                 despawn = true;
-                OBRELINTime.time.AddTimer(1, 1, OnDespawn);
+                F3DTime.time.AddTimer(1, 1, OnDespawn);
                 ps.Stop();
                 if (heat)
                     heat.Stop();
@@ -158,14 +158,14 @@ namespace AlteDex
             
         }
 
-        public void SetTurret(OBRELINPlayerTurretController2 turret)
+        public void SetTurret(F3DPlayerTurretController2 turret)
         {
             
         }
 
-        public void SetOBRELINFxController(F3DFXController fd3fxController)
+        public void SetF3DFxController(F3DFXController fxController)
         {
-            _fxController = fd3fxController;
+            _fxController = fxController;
         }
     }
 }
