@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using LordaraLib.SharedLogic.Defs;
 
 namespace LordaraLib.SharedLogic.Modules
