@@ -57,7 +57,7 @@ namespace LordaraLib.SharedLogic.Modules
 
         private static BaseItem GetItem(UpgradeDef def, Definitions definitions)
         {
-            return def.UpgradeType == UpgradeType.Car ? (BaseItem)definitions.CarDefDict[def.ItemId] : definitions.WeaponDefDict[def.ItemId];
+            return def.UpgradeType == UpgradeType.Car ? definitions.CarDefDict[def.ItemId] : definitions.WeaponDefDict[def.ItemId];
         }
     }
 }

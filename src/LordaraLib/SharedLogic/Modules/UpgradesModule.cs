@@ -32,7 +32,7 @@ namespace LordaraLib.SharedLogic.Modules
         // Another upgrade is running: the one asked for is not started.
         public ModuleEvent<UpgradeInfo> OnUpgradeConflict { get; } = new ModuleEvent<UpgradeInfo>();
 
-        public UpgradeInfo? CurrentUpgrade => State.UpgradeId == null ? (UpgradeInfo?)null : new UpgradeInfo(GetDef(State.UpgradeId));
+        public UpgradeInfo? CurrentUpgrade => State.UpgradeId == null ? null : new UpgradeInfo(GetDef(State.UpgradeId));
 
         public TimeSpan RemainUpgradeTime(DateTime now)
         {
@@ -105,7 +105,7 @@ namespace LordaraLib.SharedLogic.Modules
         private UpgradeDef GetDef(string upgradeId)
         {
             CarUpgradeDef car;
-            return Defs.CarUpgradeDefDict.TryGetValue(upgradeId, out car) ? car : (UpgradeDef)Defs.WeaponUpgradeDefDict[upgradeId];
+            return Defs.CarUpgradeDefDict.TryGetValue(upgradeId, out car) ? car : Defs.WeaponUpgradeDefDict[upgradeId];
         }
     }
 }
