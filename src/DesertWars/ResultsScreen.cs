@@ -209,7 +209,7 @@ namespace DesertWars
       if (_kingChestModule.CanOpen())
       {
         _stringBuilder.Length = 0;
-        _stringBuilder.ConcatFormat("<color=#74E3E8FF>{0}</color>/{1}", _kingChestModule.Stars, 25);
+        _stringBuilder.ConcatFormat("<color=#74E3E8FF>{0}</color>/{1}", _kingChestModule.Stars, KingChestModule.StarsToOpen);
         _kingChestCounter.SetText(_stringBuilder);
       }
 
@@ -463,11 +463,11 @@ namespace DesertWars
     {
       yield return new WaitForSeconds(delay);
       _stringBuilder.Length = 0;
-      _stringBuilder.ConcatFormat("<color=#74E3E8FF>{0}</color>/{1}", value, 25);
+      _stringBuilder.ConcatFormat("<color=#74E3E8FF>{0}</color>/{1}", value, KingChestModule.StarsToOpen);
       text.SetText(_stringBuilder);
       // The slider uses the module's final star count, not the value being displayed, so it jumps
       // to the end on the first tick.
-      _kingChestSlider.value = _kingChestModule.Stars * 1f / 25f;
+      _kingChestSlider.value = _kingChestModule.Stars * 1f / KingChestModule.StarsToOpen;
     }
 
     private void WatchAds()

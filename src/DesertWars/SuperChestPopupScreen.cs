@@ -26,8 +26,8 @@ namespace DesertWars
             // never stack handlers.
             _closeOnTapAnywhere.onClick.AddListener(CloseOnTapAnywhere);
             _closeButton.onClick.AddListener(CloseOnTapAnywhere);
-            // The progress target of 25 stars is fixed here, and only the current count is tinted.
-            _progressText.text = $"<color=#74E3E8FF>{_kingChestModule.Stars}</color>/{25}";
+            // Only the current count is tinted.
+            _progressText.text = $"<color=#74E3E8FF>{_kingChestModule.Stars}</color>/{KingChestModule.StarsToOpen}";
         }
 
         private void OnDisable()
