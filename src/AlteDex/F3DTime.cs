@@ -13,7 +13,7 @@ namespace AlteDex
 
         public static F3DTime time
         {
-            get { return _time != null ? _time : new GameObject("OBRELINTime").AddComponent<F3DTime>(); }
+            get { return _time != null ? _time : new GameObject("F3DTime").AddComponent<F3DTime>(); }
         }
 
         private class Timer
