@@ -190,10 +190,10 @@ public partial class CarCollisionScript : MonoBehaviour
 	/// </summary>
 	public void SpawnPieces(Vector3 collisionPos, Quaternion dir, float normalizedSpeed)
 	{
-		var collider = F3DPoolManager.Pools["GeneratedPool"].Spawn(_collisionEffect, collisionPos, dir);
-		if (collider != null)
+		var collisionEffect = F3DPoolManager.Pools["GeneratedPool"].Spawn(_collisionEffect, collisionPos, dir);
+		if (collisionEffect != null)
 		{
-			var particleSystem = collider.GetComponent<ParticleSystem>();
+			var particleSystem = collisionEffect.GetComponent<ParticleSystem>();
 			var emissionModule = particleSystem.emission;
 			var burst = emissionModule.GetBurst(0);
 			
