@@ -294,18 +294,17 @@ public partial class CarScript : Photon.PunBehaviour
     public void ApplyCarState(LordaraLib.SharedLogic.Modules.CarState carState)
     {
         _definitions = global::UnityDI.ContainerHolder.Container.Resolve<LordaraLib.SharedLogic.Definitions>();
-        var definitions = _definitions;
         _weaponsModule = global::UnityDI.ContainerHolder.Container.Resolve<LordaraLib.SharedLogic.Modules.WeaponsModule>();
         _carsModule = global::UnityDI.ContainerHolder.Container.Resolve<CarsModule>();
 
-        var weaponDef = definitions.WeaponDefDict[carState.MainWeaponId];
+        var weaponDef = _definitions.WeaponDefDict[carState.MainWeaponId];
 
         WeaponController.WeaponDef = weaponDef;
 
         WeaponController.OwnerCar = this;
 
         var weaponUpgradeDef = !string.IsNullOrEmpty(carState.MainWeaponUpgradeId) ? 
-            definitions.WeaponUpgradeDefDict[carState.MainWeaponUpgradeId] : _weaponsModule.GetFirstUpgrade(carState.MainWeaponId);
+            _definitions.WeaponUpgradeDefDict[carState.MainWeaponUpgradeId] : _weaponsModule.GetFirstUpgrade(carState.MainWeaponId);
 
         if (weaponUpgradeDef.ItemId != weaponDef.Id)
         {
@@ -318,13 +317,13 @@ public partial class CarScript : Photon.PunBehaviour
 
         WeaponController.TurretController.weapon = weaponUpgradeDef;
 
-        if (!definitions.CarUpgradeDefDict.ContainsKey(carState.UpgradeId))
+        if (!_definitions.CarUpgradeDefDict.ContainsKey(carState.UpgradeId))
         {
             Debug.LogError(name + " upgrade def not found " + carState.UpgradeId);
         }
-        _upgradeDef = definitions.CarUpgradeDefDict[carState.UpgradeId];
+        _upgradeDef = _definitions.CarUpgradeDefDict[carState.UpgradeId];
 
-        var carDef = definitions.CarDefDict[carState.CarId];
+        var carDef = _definitions.CarDefDict[carState.CarId];
 
         WeaponController.DamageKoeff = _upgradeDef.DamageKoeff;
         if (_isBot && _experienceModule.IsNoob)
