@@ -105,7 +105,7 @@ public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
 			// JoinRandomRoom matches only rooms whose lobby properties equal all of these.
 			// Changing a key or value here splits matchmaking from rooms created with the old set.
 			// Integrity is 1 only when the check passes and ping is at most 200.
-			Hashtable expectedCustomRoomProperties = new Hashtable
+			return new Hashtable
 			{
 				{ "version", _config.PhotonServerVersion },
 				{ "Noob", IsNoob ? 1 : 0 },
@@ -114,8 +114,6 @@ public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
 				{ "Level", SceneManagerExtensions.CurrentSceneName },
 				{ "Mode", GetPhotonPropertiesMode() },
 			};
-
-			return expectedCustomRoomProperties;
 		}
 	}
 
