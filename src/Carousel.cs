@@ -184,7 +184,6 @@ public partial class Carousel : MonoBehaviour {
                                                  grid.cellSize.y + grid.spacing.y;
 
         var fullListSize = numElements * elemSize;
-        var path = lastPosition - scrollRect.content.anchoredPosition;
 
         if (scrollRect.horizontal)
         {
