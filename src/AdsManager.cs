@@ -33,12 +33,12 @@ public partial class AdsManager : MonoBehaviour
             if (Advertisement.IsReady("video"))
             {
                 // UI input is disabled during the ad and re-enabled from the result callback.
-                var es = EventSystem.current;
-                es.enabled = false;
+                var eventSystem = EventSystem.current;
+                eventSystem.enabled = false;
 
-                var so = new ShowOptions();
-                so.resultCallback = r => { es.enabled = true; };
-                Advertisement.Show("video", so);
+                var showOptions = new ShowOptions();
+                showOptions.resultCallback = r => { eventSystem.enabled = true; };
+                Advertisement.Show("video", showOptions);
                 PlayerPrefs.SetInt("last_forced_ad_day", currentDay);
                 PlayerPrefs.SetInt("ads_matches_counter", 0);
 
@@ -56,12 +56,12 @@ public partial class AdsManager : MonoBehaviour
                 // the next match.
                 if (Advertisement.IsReady("video"))
                 {
-                    var es = EventSystem.current;
-                    es.enabled = false;
+                    var eventSystem = EventSystem.current;
+                    eventSystem.enabled = false;
 
-                    var so = new ShowOptions();
-                    so.resultCallback = r => { es.enabled = true; };
-                    Advertisement.Show("video", so);
+                    var showOptions = new ShowOptions();
+                    showOptions.resultCallback = r => { eventSystem.enabled = true; };
+                    Advertisement.Show("video", showOptions);
                     PlayerPrefs.SetInt("last_forced_ad_day", currentDay);
                     PlayerPrefs.SetInt("ads_matches_counter", 0);
                 }
@@ -86,13 +86,13 @@ public partial class AdsManager : MonoBehaviour
         successCallback = onSuccess;
         if (Advertisement.IsReady(zone))
         {
-            var es = EventSystem.current;
-            es.enabled = false;
+            var eventSystem = EventSystem.current;
+            eventSystem.enabled = false;
 
-            var so = new ShowOptions();
-            so.resultCallback = r => { AdCallbackHandler(r); es.enabled = true; };
+            var showOptions = new ShowOptions();
+            showOptions.resultCallback = r => { AdCallbackHandler(r); eventSystem.enabled = true; };
 
-            Advertisement.Show(zone, so);
+            Advertisement.Show(zone, showOptions);
         }
         else
         {
