@@ -160,7 +160,6 @@ public partial class PlanarShadowRenderer : MonoBehaviour
 		Shader.SetGlobalFloat("_PlanarShadowFarClipPlane", _shadowOrthoMatrix.FarClipPlane);
 
 		_camera.Render();
-		return;
 	}
 
 	UnityEngine.Rendering.CommandBuffer GenerateCommandBuffer()
