@@ -104,19 +104,19 @@ namespace DesertWars
     {
       ContainerHolder.Container.BuildUp(this);
       _premiumModule.OnBuyPremium.Subscribe(OnBuyPremium);
-      _victoryStar.gameObject.SetActive(false);
-      _fragsStar.gameObject.SetActive(false);
-      _pickupsStar.gameObject.SetActive(false);
-      _mvpStar.gameObject.SetActive(false);
-      _premiumCrateGo.gameObject.SetActive(false);
-      _premiumIngameGo.gameObject.SetActive(false);
-      _premiumRealGo.gameObject.SetActive(false);
-      _ingameRewardGo.gameObject.SetActive(false);
-      _premiumChestMoneyGo.gameObject.SetActive(false);
-      _premiumAdsCrateGo.gameObject.SetActive(false);
-      _chestMoneyGo.gameObject.SetActive(false);
-      _crate.gameObject.SetActive(false);
-      _premiumDefaultCrateGo.gameObject.SetActive(false);
+      _victoryStar.SetActive(false);
+      _fragsStar.SetActive(false);
+      _pickupsStar.SetActive(false);
+      _mvpStar.SetActive(false);
+      _premiumCrateGo.SetActive(false);
+      _premiumIngameGo.SetActive(false);
+      _premiumRealGo.SetActive(false);
+      _ingameRewardGo.SetActive(false);
+      _premiumChestMoneyGo.SetActive(false);
+      _premiumAdsCrateGo.SetActive(false);
+      _chestMoneyGo.SetActive(false);
+      _crate.SetActive(false);
+      _premiumDefaultCrateGo.SetActive(false);
       _kingChestButton.onClick.AddListener(OnKingChestClick);
       _isCubeMode.SetActiveFast(GameModePicker.GameMode == GameMode.GrabPoints);
     }
@@ -218,10 +218,10 @@ namespace DesertWars
       _delay = 0;
       // SetActive and Enable add 0.4 to _delay before yielding, so each earned star pushes later
       // calls back; with victory and MVP only, delays are 0, 0.4, 0.8.
-      StartCoroutine(SetActive(_victoryStar.gameObject, _delay, result.Victory));
-      StartCoroutine(SetActive(_fragsStar.gameObject, _delay, result.MostKills));
-      StartCoroutine(SetActive(_pickupsStar.gameObject, _delay, result.MostPickups));
-      StartCoroutine(SetActive(_mvpStar.gameObject, _delay, result.MVP));
+      StartCoroutine(SetActive(_victoryStar, _delay, result.Victory));
+      StartCoroutine(SetActive(_fragsStar, _delay, result.MostKills));
+      StartCoroutine(SetActive(_pickupsStar, _delay, result.MostPickups));
+      StartCoroutine(SetActive(_mvpStar, _delay, result.MVP));
       StartCoroutine(Enable(_kingChestTween, _delay, _kingChestModule.CanOpen()));
 
       // Captured after the star coroutines ran, so the money rows appear after the last earned
