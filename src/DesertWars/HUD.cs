@@ -1011,7 +1011,7 @@ namespace DesertWars
 
 		#endregion
 
-		#region PundIntegration
+		#region PunIntegration
 		public void ShowHint(string text)
 		{
 			_updateProvider.StartCoroutine(DoShowHint(text, 4, 2));
