@@ -426,29 +426,29 @@ namespace DesertWars
 		}
 
 		/// <summary>
-		/// Only waypoint wid stays active; wid must be below the waypoint count.
+		/// Only the waypoint at index stays active; index must be below the waypoint count.
 		/// </summary>
-		void ActivateWaypoint(int wid)
+		void ActivateWaypoint(int index)
 		{
 			for (var i = 0; i < waypoints.Length; i++)
 			{
 				waypoints[i].gameObject.SetActive(false);
 			}
 
-			waypoints[wid].gameObject.SetActive(true);
+			waypoints[index].gameObject.SetActive(true);
 		}
 
 		/// <summary>
-		/// Only inclination trigger wid stays active.
+		/// Only the inclination trigger at index stays active.
 		/// </summary>
-		void ActivateInclinationTrigger(int wid)
+		void ActivateInclinationTrigger(int index)
 		{
 			for (var i = 0; i < inclinationTriggers.Length; i++)
 			{
 				inclinationTriggers[i].gameObject.SetActive(false);
 			}
 
-			inclinationTriggers[wid].gameObject.SetActive(true);
+			inclinationTriggers[index].gameObject.SetActive(true);
 		}
 
 		void OnDestroy()
@@ -498,8 +498,8 @@ namespace DesertWars
 
 			PhotonNetwork.Disconnect();
 
-			var mi = ContainerHolder.Container.Resolve<MenuInitializer>();
-			mi.GotoMainMenu();
+			var menuInitializer = ContainerHolder.Container.Resolve<MenuInitializer>();
+			menuInitializer.GotoMainMenu();
 		}
 	}
 }
