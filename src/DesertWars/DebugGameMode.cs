@@ -208,11 +208,11 @@ namespace DesertWars
 
 					for (var j = 0; j < botSpawnPresets[i].spawnPoints.Count; j++)
 					{
-						var b = botSpawnPresets[i].spawnPoints[j];
+						var spawnPoint = botSpawnPresets[i].spawnPoints[j];
 						StartCoroutine(SpawnBot(
-							position: b.point.position,
-							rotation: b.point.rotation,
-							health: b.health));
+							position: spawnPoint.point.position,
+							rotation: spawnPoint.point.rotation,
+							health: spawnPoint.health));
 					}
 				}
 
@@ -242,10 +242,10 @@ namespace DesertWars
 
 					for (var j = 0; j < botSpawnPresets[i].spawnPoints.Count; j++)
 					{
-						var b = botSpawnPresets[i].spawnPoints[j];
+						var spawnPoint = botSpawnPresets[i].spawnPoints[j];
 						// Same reset as the vertical button, but bots face sideways to the
 						// player's line of fire.
-						StartCoroutine(SpawnBot(position: b.point.position, rotation: b.point.rotation * Quaternion.AngleAxis(90, Vector3.up), health: b.health));
+						StartCoroutine(SpawnBot(position: spawnPoint.point.position, rotation: spawnPoint.point.rotation * Quaternion.AngleAxis(90, Vector3.up), health: spawnPoint.health));
 					}
 				}
 
@@ -325,13 +325,13 @@ namespace DesertWars
 
 			// Driving input, target selection and path following are switched off so that the bot
 			// stays a still target.
-			var vbc = botGo.GetComponent<VehicleBotInput>();
-			vbc.enabled = false;
+			var vehicleBotInput = botGo.GetComponent<VehicleBotInput>();
+			vehicleBotInput.enabled = false;
 
-			var vc = botGo.GetComponent<VehicleController>();
-			vc.throttleInput = 0f;
-			vc.brakeInput = 0;
-			vc.steerInput = 0;
+			var vehicleController = botGo.GetComponent<VehicleController>();
+			vehicleController.throttleInput = 0f;
+			vehicleController.brakeInput = 0;
+			vehicleController.steerInput = 0;
 
 			var targetSelector = botCar.GetComponentInChildren<TargetSelector>();
 			targetSelector.enabled = false;
