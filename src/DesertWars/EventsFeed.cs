@@ -57,7 +57,7 @@ namespace DesertWars
             SetEventIcon(eventType, counter);
 
             //бегущая строка
-            string s = string.Empty;
+            string text = string.Empty;
             // Reset first so a case that set no colour would not inherit the previous banner's
             // colour.
             _eventText.color = Color.white;
@@ -68,59 +68,59 @@ namespace DesertWars
                     // Returns before the tween so the hidden feed does not pop back in.
                     return;
                 case EventType.KILL:
-                    s = _localizationData.Get("KILL");
+                    text = _localizationData.Get("KILL");
                     _eventText.color = _red;
                     break;
                 case EventType.MULTIKILL:
-                    s = _localizationData.Get("MULTIKILL");
+                    text = _localizationData.Get("MULTIKILL");
                     _eventText.color = _red;
                     break;
                 case EventType.SPLASHKILL:
-                    s = _localizationData.Get("SPLASHKILL");
+                    text = _localizationData.Get("SPLASHKILL");
                     _eventText.color = _red;
                     break;
                 case EventType.LONGRANGEKILL:
-                    s = _localizationData.Get("LONGRANGEKILL");
+                    text = _localizationData.Get("LONGRANGEKILL");
                     _eventText.color = _red;
                     break;
                 case EventType.ASSIST:
-                    s = _localizationData.Get("ASSIST");
+                    text = _localizationData.Get("ASSIST");
                     _eventText.color = _orange;
                     break;
                 case EventType.RAM:
-                    s = _localizationData.Get("RAM");
+                    text = _localizationData.Get("RAM");
                     _eventText.color = _orange;
                     break;
                 case EventType.RAMKILL:
-                    s = _localizationData.Get("RAMKILL");
+                    text = _localizationData.Get("RAMKILL");
                     _eventText.color = _red;
                     break;
                 case EventType.CUBEKILL:
-                    s = _localizationData.Get("CUBEKILL");
+                    text = _localizationData.Get("CUBEKILL");
                     _eventText.color = _red;
                     break;
                 case EventType.PICKUP_DAMAGE:
-                    s = _localizationData.Get("PICKUP_DAMAGE");
+                    text = _localizationData.Get("PICKUP_DAMAGE");
                     _eventText.color = _red;
                     break;
                 case EventType.PICKUP_HEAL:
-                    s = _localizationData.Get("HEAL_PICKUP");
+                    text = _localizationData.Get("HEAL_PICKUP");
                     _eventText.color = _blue;
                     break;
                 case EventType.PICKUP_BARRIER:
-                    s = _localizationData.Get("BARRIER_PICKUP");
+                    text = _localizationData.Get("BARRIER_PICKUP");
                     _eventText.color = _blue;
                     break;
                 case EventType.FLIGHT_DAMAGE:
-                    s = _localizationData.Get("FLIGHT_DAMAGE");
+                    text = _localizationData.Get("FLIGHT_DAMAGE");
                     _eventText.color = _orange;
                     break;
                 case EventType.FLIGHT_LONG:
-                    s = _localizationData.Get("FLIGHT_LONG");
+                    text = _localizationData.Get("FLIGHT_LONG");
                     _eventText.color = _blue;
                     break;
                 case EventType.CARRYING_CUBES:
-                    s = _localizationData.Get("CARRYING_CUBES");
+                    text = _localizationData.Get("CARRYING_CUBES");
                     _eventText.color = _orange;
                     break;
                 default:
@@ -129,7 +129,7 @@ namespace DesertWars
                     throw new ArgumentOutOfRangeException("eventType", eventType, null);
             }
 
-            ChangeWithTween(ref _bigTextTween, _eventText, s, 0);
+            ChangeWithTween(ref _bigTextTween, _eventText, text, 0);
         }
 
 
