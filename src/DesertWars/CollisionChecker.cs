@@ -37,11 +37,11 @@ namespace DesertWars
 			var build = GetComponent<BoxCollider>();
 
 			Front.gameObject.transform.localPosition = Vector3.zero;
-			var cf = Front.gameObject.GetComponent<BoxCollider>();
+			var front = Front.gameObject.GetComponent<BoxCollider>();
 			// Each trigger centers on one face of the body box, thin by TriggerCollSize and scaled
 			// by the factor along that face.
-			cf.center = new Vector3(0, 0, build.size.z / 2);
-			cf.size = new Vector3(build.size.x * TriggerCollSizeKoeff, build.size.y * TriggerCollSizeKoeff, TriggerCollSize);
+			front.center = new Vector3(0, 0, build.size.z / 2);
+			front.size = new Vector3(build.size.x * TriggerCollSizeKoeff, build.size.y * TriggerCollSizeKoeff, TriggerCollSize);
 
 			Back.gameObject.transform.localPosition = Vector3.zero;
 			var back = Back.gameObject.GetComponent<BoxCollider>();
