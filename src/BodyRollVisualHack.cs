@@ -10,12 +10,12 @@ public partial class BodyRollVisualHack : MonoBehaviour
     private void Start()
     {
         // Taken from a marker object instead of being computed from colliders.
-        _rigidbody.centerOfMass = _centerOfMass.transform.localPosition;
+        _rigidbody.centerOfMass = _centerOfMass.localPosition;
     }
 
     void Update()
     {
-        _target.transform.position = _source.position;
-        _target.transform.rotation = _source.rotation;
+        _target.position = _source.position;
+        _target.rotation = _source.rotation;
     }
 }
