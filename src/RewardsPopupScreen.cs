@@ -78,7 +78,7 @@ public partial class RewardsPopupScreen : MonoBehaviour
         {
             GameObject empty = Instantiate(_rewardEmptyPrefab, allRewardsGrid.transform);
             empty.transform.localScale = Vector3.one;
-            empty.gameObject.SetActive(true);
+            empty.SetActive(true);
             _smallEmptyRewards.Add(empty);
         }
     }

@@ -196,7 +196,7 @@ public class TokenShopItem : MonoBehaviour
         TokenShopSlot slot = _tokenShopModule.GetItemInSlot(slotId);
 
         _price.gameObject.SetActive(!slot.IsBought);
-        _bought.gameObject.SetActive(slot.IsBought);
+        _bought.SetActive(slot.IsBought);
         _button.interactable = !slot.IsBought;
     }
     #endregion
