@@ -1,5 +1,4 @@
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 public partial class BotTestTarget : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;

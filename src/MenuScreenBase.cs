@@ -1,10 +1,7 @@
-using System;
 using System.Collections.Generic;
-using DesertWars;
 using LordaraLib.UI;
 using UnityDI;
 using UnityEngine;
-using UnityEngine.UI;
 
 public abstract partial class MenuScreenBase : MonoBehaviour
 {

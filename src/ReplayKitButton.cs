@@ -1,6 +1,5 @@
 using UnityDI;
 using UnityEngine;
-using UnityEngine.UI;
 
 public class ReplayKitButton : MonoBehaviour
 {
