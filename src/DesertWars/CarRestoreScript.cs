@@ -122,8 +122,7 @@ namespace DesertWars
                         Quaternion.Euler(0, localEulerAngles.y, 0));
                 }
                 
-                var tuple = _positionsHistory[_positionsHistory.Count-1];
-                return tuple;
+                return _positionsHistory[_positionsHistory.Count-1];
             }
         }
 
