@@ -1537,7 +1537,7 @@ public partial class CarScript : Photon.PunBehaviour
             var hpPercent = damageable.hitpoints / _upgradeDef.HitPoints;
             var rage = hpPercent < 1;
 
-            WeaponController.DamageKoeff = (1 - hpPercent) * _abilitiesSettings.RadeDamageFactor +
+            WeaponController.DamageKoeff = (1 - hpPercent) * _abilitiesSettings.RageDamageFactor +
                                               _upgradeDef.DamageKoeff;
 
             if (rage && !currentEffects.Contains(rageEffect))

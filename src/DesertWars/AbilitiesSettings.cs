@@ -16,7 +16,7 @@ namespace DesertWars
         public float HealerRegenRadius = 15f;
         public float HealerRegenPerSec = 20f;
         public float FocusDamageFactor = 0.2f;
-        public float RadeDamageFactor = 0.6f;
+        public float RageDamageFactor = 0.6f;
         public float SedanChangeSpeedOnStartKoeff = 1.5f;
         public float SedanTimeIncreaseSpeedOnStart = 3f;
     }
