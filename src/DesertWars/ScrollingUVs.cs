@@ -16,12 +16,12 @@ namespace DesertWars
 		{
 			// Offset keeps accumulating while the renderer is disabled, so scrolling stays in
 			// time.
-			this.uvOffset += this.uvAnimationRate * Time.deltaTime;
+			uvOffset += uvAnimationRate * Time.deltaTime;
 
-			if (this._renderer.enabled)
+			if (_renderer.enabled)
 			{
 				// Accessing materials creates per-renderer material instances.
-				this._renderer.materials[this.materialIndex].SetTextureOffset(this.textureName, this.uvOffset);
+				_renderer.materials[materialIndex].SetTextureOffset(textureName, uvOffset);
 			}
 		}
 	}
