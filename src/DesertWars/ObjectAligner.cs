@@ -32,8 +32,8 @@ namespace DesertWars
                 // the list.
                 if (target != null && target.gameObject.activeSelf)
                 {
-                    target.transform.position = transform.position;
-                    target.transform.rotation = transform.rotation;
+                    target.position = transform.position;
+                    target.rotation = transform.rotation;
                 }
                 else
                 {
