@@ -101,7 +101,7 @@ public partial class ConnectAndJoinDebugScene : Photon.PunBehaviour
 				ButtonALabel = _localizationData.Get("common_ok"),
 				ButtonAAction = () =>
 				{
-					var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.LevelInitializer>(null);
+					var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.LevelInitializer>();
 					loaderLevel.ReloadLevel("Desert_Cosmodrome");
 				},
 			};
@@ -133,7 +133,7 @@ public partial class ConnectAndJoinDebugScene : Photon.PunBehaviour
 			ButtonALabel = _localizationData.Get("common_ok"),
 			ButtonAAction = () =>
 			{
-				var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.LevelInitializer>(null);
+				var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.LevelInitializer>();
 				loaderLevel.ReloadLevel("Desert_Cosmodrome");
 			},
 		};

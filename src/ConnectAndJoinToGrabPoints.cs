@@ -320,7 +320,7 @@ public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
 				// Everyone else retries the connection.
 				if (_config.SkipTutorial || _tutorialModule.FirstBattleFinished)
 				{
-					var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.MenuInitializer>(null);
+					var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.MenuInitializer>();
 					loaderLevel.GotoMainMenu(false);
 				}
 				else
@@ -341,12 +341,12 @@ public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
 		PunState = State.None;		
 		if (_tutorialModule.FirstBattleFinished)
 		{
-			var menuInit = UnityDI.ContainerHolder.Container.Resolve<DesertWars.MenuInitializer>(null);
+			var menuInit = UnityDI.ContainerHolder.Container.Resolve<DesertWars.MenuInitializer>();
 			menuInit.GotoMainMenu(false);
 		}
 		else
 		{
-			var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<LevelInitializer>(null);
+			var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<LevelInitializer>();
 			loaderLevel.ReloadLevel("Desert_Cosmodrome");
 		}
 	}

@@ -101,7 +101,7 @@ public partial class ConnectAndJoinTutorial : Photon.PunBehaviour
 				ButtonALabel = _localizationData.Get("common_ok"),
 				ButtonAAction = () =>
 				{
-					var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.LevelInitializer>(null);
+					var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.LevelInitializer>();
 					loaderLevel.ReloadLevel("Desert_Cosmodrome");
 				},
 			};
@@ -132,7 +132,7 @@ public partial class ConnectAndJoinTutorial : Photon.PunBehaviour
 			ButtonALabel = _localizationData.Get("common_ok"),
 			ButtonAAction = () =>
 			{
-				var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.LevelInitializer>(null);
+				var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.LevelInitializer>();
 				// The tutorial always restarts from Desert_Cosmodrome after a drop.
 				loaderLevel.ReloadLevel("Desert_Cosmodrome");
 			},
