@@ -20,7 +20,7 @@ public partial class RateGameScreen : MonoBehaviour
 
     private void Awake()
     {
-        ContainerHolder.Container.BuildUp<RateGameScreen>(this);
+        ContainerHolder.Container.BuildUp(this);
 
         // Stores the star colors from the scene once, so OnEnable can put them back after a rating
         // has tinted them.

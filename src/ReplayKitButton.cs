@@ -5,7 +5,7 @@ public class ReplayKitButton : MonoBehaviour
 {
     private void Awake()
     {
-        ContainerHolder.Container.BuildUp<ReplayKitButton>(this);
+        ContainerHolder.Container.BuildUp(this);
 
         // Turns itself off right after injection, so the button never shows.
         gameObject.SetActive(false);
