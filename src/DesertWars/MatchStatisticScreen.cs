@@ -32,7 +32,7 @@ namespace DesertWars
         private void Awake()
         {
             ContainerHolder.Container.BuildUp(this);
-            _playerStatsPrefab.gameObject.SetActive(value: false);
+            _playerStatsPrefab.gameObject.SetActive(false);
             _scoreboardStateHolder.OnUpdateState += UpdateView;
             InitTeam(_greenTeam, isPlayerTeam: true);
             InitTeam(_redTeam, isPlayerTeam: false);
@@ -59,7 +59,7 @@ namespace DesertWars
                 matchPlayerStatistic.Init(isPlayerTeam);
                 // Keeps local layout values so the row fits the team container.
                 matchPlayerStatistic.transform.SetParent(team.Container, worldPositionStays: false);
-                matchPlayerStatistic.gameObject.SetActive(value: true);
+                matchPlayerStatistic.gameObject.SetActive(true);
             }
         }
 
