@@ -101,7 +101,7 @@ public partial class AdsManager : MonoBehaviour
             def.Caption = _localizationData.Get("attention");
             def.Description = _localizationData.Get("no_ads_available");
             def.ButtonALabel = _localizationData.Get("common_ok");
-            def.ButtonAAction = () => { return; };
+            def.ButtonAAction = () => { };
             LordaraLib.UI.GenericMessageBoxScreen.Show(def);
         }
     }
