@@ -307,15 +307,15 @@ public partial class PickupItem : Photon.MonoBehaviour, IPunObservable
             var angle = Random.Range(0, 360);
             var impulseVal = Random.Range(impulseCoeff / 2, impulseCoeff);
             var x = 0f;
-            var y = 0f;
+            var z = 0f;
             if (randomizeDirection)
             {
                 x = impulseVal * Mathf.Cos(angle);
-                y = impulseVal * Mathf.Sin(angle);
+                z = impulseVal * Mathf.Sin(angle);
             }
 
             var upForce = Random.Range(0.9f, 1.1f);
-            var impulse = new Vector3(x, _impulse * upForce, y);
+            var impulse = new Vector3(x, _impulse * upForce, z);
             if (!useImpulse)
                 impulse = Vector3.zero;
 
