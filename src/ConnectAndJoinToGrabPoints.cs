@@ -320,8 +320,8 @@ public partial class ConnectAndJoinToGrabPoints : Photon.PunBehaviour
 				// Everyone else retries the connection.
 				if (_config.SkipTutorial || _tutorialModule.FirstBattleFinished)
 				{
-					var loaderLevel = UnityDI.ContainerHolder.Container.Resolve<DesertWars.MenuInitializer>();
-					loaderLevel.GotoMainMenu(false);
+					var menuInit = UnityDI.ContainerHolder.Container.Resolve<DesertWars.MenuInitializer>();
+					menuInit.GotoMainMenu(false);
 				}
 				else
 				{
