@@ -219,8 +219,8 @@ namespace DesertWars
             if (camera != null) {
                 // The camera dummy sits behind the car, so its negated local z is the positive
                 // view distance.
-                _vehicleViewConfig.viewDistance = -camera.transform.localPosition.z;
-                _vehicleViewConfig.viewHeight = camera.transform.localPosition.y;
+                _vehicleViewConfig.viewDistance = -camera.localPosition.z;
+                _vehicleViewConfig.viewHeight = camera.localPosition.y;
             }
 
             foreach (var flareInfo in _flaresDict) {
