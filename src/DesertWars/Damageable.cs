@@ -174,7 +174,7 @@ namespace DesertWars
 		[PunRPC]
 		public void RemoteApplyDamage(int damagerViewId, int targetViewId, float damageAmount, bool isRam)
 		{
-			var owner = CarScript.GetByViewId(damagerViewId);
+			var damager = CarScript.GetByViewId(damagerViewId);
 			if (photonView.viewID == targetViewId && _owner.IsInvincible)
 				return;
 
@@ -284,7 +284,7 @@ namespace DesertWars
 				{
 					var indicator = damagerInfos[i];
 
-					if (indicator.damagerViewId == damagerViewId && owner != null)
+					if (indicator.damagerViewId == damagerViewId && damager != null)
 					{
 						indicator.recentDamage += damageAmount / maxHitpoints * 10;
 						indicator.recentDamage = Mathf.Clamp01(indicator.recentDamage);
