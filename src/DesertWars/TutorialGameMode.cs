@@ -293,7 +293,7 @@ namespace DesertWars
 
 			GameStatistics.OnTutorialStatStep("Finished_Rings");
 
-			tutorialHud.ShowStep(missionStepIndex++, null);
+			tutorialHud.ShowStep(missionStepIndex++);
 			botGo.SetActive(true);
 			var camera = GameObject.FindGameObjectWithTag("CameraController");
 			var vehicleCameraController = camera.GetComponent<VehicleCameraController>();
@@ -346,7 +346,7 @@ namespace DesertWars
 
 			yield return new WaitForSeconds(0.7f);
 
-			tutorialHud.ShowStep(missionStepIndex++, null);
+			tutorialHud.ShowStep(missionStepIndex++);
 
 			while (animation.IsPlaying("botCubePickup"))
 			{
@@ -364,7 +364,7 @@ namespace DesertWars
 			yield return new WaitForSeconds(0.5f);
 
 			vehicleCameraController.smoothFollow.returnDamping = 0.5f;
-			tutorialHud.ShowStep(missionStepIndex++, null);
+			tutorialHud.ShowStep(missionStepIndex++);
 			carTarget.enabled = true;
 			var playerTargetSelector = carGo.GetComponentInChildren<TargetSelector>();
 			yield return new WaitForSeconds(1.0f);
@@ -421,8 +421,6 @@ namespace DesertWars
 			{
 				b.SetActive(true);
 			}
-
-			yield break;
 		}
 
 		/// <summary>
