@@ -1686,7 +1686,7 @@ public partial class CarScript : Photon.PunBehaviour
         if (IsMainPlayer)
         {
             // update target area
-            var ammoMax = Mathf.Clamp(WeaponController.WeaponUpgradeDef.Ammo, 0, ResetAfterDeathTime);
+            var ammoMax = Mathf.Clamp(WeaponController.WeaponUpgradeDef.Ammo, 0, 10);
             
             if (TargetSelector.enabled)
             {
@@ -1708,7 +1708,7 @@ public partial class CarScript : Photon.PunBehaviour
 
             TargetArea.instance.SetMaxAmmo(ammoMax);
             TargetArea.instance.ammoBlock.SetActive(WeaponController.WeaponUpgradeDef.Ammo > 0);
-            if (WeaponController.WeaponUpgradeDef.Ammo < ResetAfterDeathTime)
+            if (WeaponController.WeaponUpgradeDef.Ammo < 10)
             {
                 TargetArea.instance.AmmoPercent = (float) WeaponController.ammo / WeaponController.WeaponUpgradeDef.Ammo;
             }
@@ -1716,7 +1716,7 @@ public partial class CarScript : Photon.PunBehaviour
             {
                 // Above the threshold the percentage is rounded up into tenths of the ammo display
                 // instead of being a plain ratio.
-                TargetArea.instance.AmmoPercent = (WeaponController.ammo * ResetAfterDeathTime / WeaponController.WeaponUpgradeDef.Ammo + 1) / 10f;
+                TargetArea.instance.AmmoPercent = (WeaponController.ammo * 10 / WeaponController.WeaponUpgradeDef.Ammo + 1) / 10f;
             }
 
             TargetArea.instance.ReloadPercent = WeaponController.reloadTimer / WeaponController.WeaponUpgradeDef.ReloadTime;
