@@ -154,28 +154,28 @@ public partial class TokenPacksScreen : MonoBehaviour
 
         for (int i = 0; i < 3; i++)
         {
-            var currentPack = packItems[i];
+            var packItem = packItems[i];
             // Icons grow with the slot index: scales 1.0, 1.1 and 1.2.
-            currentPack.icon.transform.localScale = Vector3.one * (1 + i / 10f);
-            currentPack.icon.sprite = _spriteDatabase.GetSprite(item.Icon);
-            currentPack.blur.color = _rarity.GetRarity(item.Rarity).ColorWithAlpha;
+            packItem.icon.transform.localScale = Vector3.one * (1 + i / 10f);
+            packItem.icon.sprite = _spriteDatabase.GetSprite(item.Icon);
+            packItem.blur.color = _rarity.GetRarity(item.Rarity).ColorWithAlpha;
             _stringBuilder.Length = 0;
-            currentPack.packAmountText.SetText(_stringBuilder.ConcatFormat("х{0}", currentPacks[i].Amount));
+            packItem.packAmountText.SetText(_stringBuilder.ConcatFormat("х{0}", currentPacks[i].Amount));
             if (currentPacks[i].FreeAmount > 0)
             {
                 _stringBuilder.Length = 0;
                 _stringBuilder.Append("+");
-                currentPack.packFreeAmountText.SetText(_stringBuilder.ConcatFormat(_localizationData.Get("n_free"), currentPacks[i].FreeAmount));
+                packItem.packFreeAmountText.SetText(_stringBuilder.ConcatFormat(_localizationData.Get("n_free"), currentPacks[i].FreeAmount));
             }
             else
             {
-                currentPack.packFreeAmountText.text = string.Empty;
+                packItem.packFreeAmountText.text = string.Empty;
             }
             _stringBuilder.Length = 0;
             // The price string is split at its spaces, for example "4.99 USD" giving "4.99" and
             // "USD"; without a space the second part is empty.
             var priceString = _purchaser.GetPriceString(currentPacks[i].Id, 1m).Split(' ');
-            currentPack.priceText.SetText(_stringBuilder.ConcatFormat(priceFormat, priceString[0], priceString.Length > 1 ? priceString[1] : string.Empty));
+            packItem.priceText.SetText(_stringBuilder.ConcatFormat(priceFormat, priceString[0], priceString.Length > 1 ? priceString[1] : string.Empty));
         }
     }
 
