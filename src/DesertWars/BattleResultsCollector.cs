@@ -271,9 +271,9 @@ namespace DesertWars
 			_result.MostPickups = mostPickups;
 		}
 
-		public void SetWaveCount(int wcount)
+		public void SetWaveCount(int waveCount)
 		{
-			_result.WaveCount = wcount;
+			_result.WaveCount = waveCount;
 		}
 
 		/// <summary>
