@@ -169,7 +169,7 @@ public partial class CarScript : Photon.PunBehaviour
 
     void Awake()
     {
-        global::UnityDI.ContainerHolder.Container.BuildUp(this);
+        ContainerHolder.Container.BuildUp(this);
 
         _bodyChanger = GetComponent<BodyChanger>();
         _rigidbodyView = GetComponent<RigidbodyView>();
@@ -293,9 +293,9 @@ public partial class CarScript : Photon.PunBehaviour
 
     public void ApplyCarState(LordaraLib.SharedLogic.Modules.CarState carState)
     {
-        _definitions = global::UnityDI.ContainerHolder.Container.Resolve<LordaraLib.SharedLogic.Definitions>();
-        _weaponsModule = global::UnityDI.ContainerHolder.Container.Resolve<LordaraLib.SharedLogic.Modules.WeaponsModule>();
-        _carsModule = global::UnityDI.ContainerHolder.Container.Resolve<CarsModule>();
+        _definitions = ContainerHolder.Container.Resolve<LordaraLib.SharedLogic.Definitions>();
+        _weaponsModule = ContainerHolder.Container.Resolve<LordaraLib.SharedLogic.Modules.WeaponsModule>();
+        _carsModule = ContainerHolder.Container.Resolve<CarsModule>();
 
         var weaponDef = _definitions.WeaponDefDict[carState.MainWeaponId];
 
@@ -1117,7 +1117,7 @@ public partial class CarScript : Photon.PunBehaviour
 
     void Start()
     {
-        global::UnityDI.ContainerHolder.Container.BuildUp(this);
+        ContainerHolder.Container.BuildUp(this);
 
         _scoreboardStateHolder.OnUpdateState += ScoreboardStateHolderOnOnUpdateState;
 
