@@ -217,13 +217,11 @@ namespace DesertWars
         public void ShowHit(int damage)
         {
             TextMeshProUGUI textObj = null;
-            int index;
-            TextMeshProUGUI item;
             // Takes the first disabled pooled label. If all are in use, a new one is made and kept
             // in the pool.
-            for (index = 0; index < numbersPool.Count; index++)
+            for (int index = 0; index < numbersPool.Count; index++)
             {
-                item = numbersPool[index];
+                TextMeshProUGUI item = numbersPool[index];
                 if (!item.enabled)
                 {
                     textObj = item;
