@@ -156,8 +156,7 @@ namespace DesertWars
 		{
 			var pix = new Color[width * height];
 
-			int i;
-			for (i = 0; i < pix.Length; i++)
+			for (int i = 0; i < pix.Length; i++)
 			{
 				pix[i] = col;
 			}
