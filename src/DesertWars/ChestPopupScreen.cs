@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.AccessControl;
 using DesertWars;
 using DG.Tweening;
 using LordaraLib.SharedLogic.Modules;
@@ -11,7 +10,6 @@ using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
-using Random = System.Random;
 
 namespace DesertWars
 {
