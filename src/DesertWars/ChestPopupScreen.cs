@@ -287,7 +287,7 @@ namespace DesertWars
                 // For non-subscribers the premium bar is the normal fraction shifted down by the
                 // premium saving. For example, if the factor were 0.8, a fraction of 0.5 would
                 // show 0.3. A chest that is not opening shows the factor itself.
-                _timeLeftPremiumSlider.value = _slotInfo.IsOpening ? (_sliderValue - (1 - PremiumModule.ChestOpenTimeFactor)) : 1 * PremiumModule.ChestOpenTimeFactor;
+                _timeLeftPremiumSlider.value = _slotInfo.IsOpening ? (_sliderValue - (1 - PremiumModule.ChestOpenTimeFactor)) : PremiumModule.ChestOpenTimeFactor;
             }
 
 
