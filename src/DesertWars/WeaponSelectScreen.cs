@@ -84,7 +84,7 @@ namespace DesertWars
       {
         ItemView itemView = UnityEngine.Object.Instantiate<ItemView>(this._itemViewPrefab, this._container, false);
         itemView.Setup(this._definitions.WeaponDefDict[weaponDef.Id]);
-        itemView.OnSelect += new Action<ItemView>(this.OnSelect);
+        itemView.OnSelect += this.OnSelect;
         this._items.Add(itemView);
       }
       this.UpdateOffers();
@@ -188,7 +188,7 @@ namespace DesertWars
 
     private void Start()
     {
-      this._localizationData.OnChangeLocale += new Action(this.UpdateOffers);
+      this._localizationData.OnChangeLocale += this.UpdateOffers;
       this._offersModule.OnBuyOffer.Subscribe(this._onBuyOffer = (x, y) => this.UpdateOffers());
       this._offersModule.OnAddedOffer.Subscribe(this._onAddedOffer = x => this.UpdateOffers());
       if (Tutorial.CurrentStep == TutorialStep.WeaponSelection)
@@ -201,7 +201,7 @@ namespace DesertWars
 
     private void OnDestroy()
     {
-      this._localizationData.OnChangeLocale -= new Action(this.UpdateOffers);
+      this._localizationData.OnChangeLocale -= this.UpdateOffers;
       this._offersModule.OnBuyOffer.Unsubscribe(this._onBuyOffer);
       this._offersModule.OnAddedOffer.Unsubscribe(this._onAddedOffer);
     }
@@ -287,12 +287,12 @@ namespace DesertWars
     {
       // Subscribed here and removed in OnDisable, so a hidden screen does not redraw. Removal
       // works because each delegate is compared by its target and method.
-      this._moneyModule.OnTokenChanged.Subscribe(new Action(this.FullRedraw));
-      this._carsModule.OnWeaponChanged.Subscribe(new Action<string>(this.OnWeaponChanged));
-      this._weaponsModule.OnWeaponsChanged.Subscribe(new Action(this.FullRedraw));
-      this._weaponsModule.OnUnlockCompleted.Subscribe(new Action<string>(this.OnWeaponUnlocked));
-      this._upgradesModule.OnUpgradeFinished.Subscribe(new Action<UpgradeInfo>(this.OnWeaponsUpgradeFinished));
-      this._upgradesModule.OnUpgradeStarted.Subscribe(new Action<UpgradeInfo>(this.OnWeaponsUpgradeStarted));
+      this._moneyModule.OnTokenChanged.Subscribe(this.FullRedraw);
+      this._carsModule.OnWeaponChanged.Subscribe(this.OnWeaponChanged);
+      this._weaponsModule.OnWeaponsChanged.Subscribe(this.FullRedraw);
+      this._weaponsModule.OnUnlockCompleted.Subscribe(this.OnWeaponUnlocked);
+      this._upgradesModule.OnUpgradeFinished.Subscribe(this.OnWeaponsUpgradeFinished);
+      this._upgradesModule.OnUpgradeStarted.Subscribe(this.OnWeaponsUpgradeStarted);
       this._description.fontSizeMax = this._localizationData.IsAsian ? 32f : 24f;
       // Before a garage car exists there is nothing to aim the camera at, so nothing is selected.
       if (SetupCarScreen.GarageCar == null)
@@ -307,12 +307,12 @@ namespace DesertWars
       // the weapon it really has.
       if (this._selectedItemView != null && this._selectedItemView.ItemId != this._carsModule.CurrentMainWeapon.Id)
         this.OnWeaponChanged(this._carsModule.CurrentMainWeapon.Id);
-      this._moneyModule.OnTokenChanged.Unsubscribe(new Action(this.FullRedraw));
-      this._carsModule.OnWeaponChanged.Unsubscribe(new Action<string>(this.OnWeaponChanged));
-      this._weaponsModule.OnWeaponsChanged.Unsubscribe(new Action(this.FullRedraw));
-      this._weaponsModule.OnUnlockCompleted.Unsubscribe(new Action<string>(this.OnWeaponUnlocked));
-      this._upgradesModule.OnUpgradeFinished.Unsubscribe(new Action<UpgradeInfo>(this.OnWeaponsUpgradeFinished));
-      this._upgradesModule.OnUpgradeStarted.Unsubscribe(new Action<UpgradeInfo>(this.OnWeaponsUpgradeStarted));
+      this._moneyModule.OnTokenChanged.Unsubscribe(this.FullRedraw);
+      this._carsModule.OnWeaponChanged.Unsubscribe(this.OnWeaponChanged);
+      this._weaponsModule.OnWeaponsChanged.Unsubscribe(this.FullRedraw);
+      this._weaponsModule.OnUnlockCompleted.Unsubscribe(this.OnWeaponUnlocked);
+      this._upgradesModule.OnUpgradeFinished.Unsubscribe(this.OnWeaponsUpgradeFinished);
+      this._upgradesModule.OnUpgradeStarted.Unsubscribe(this.OnWeaponsUpgradeStarted);
     }
 
     private void UpdateOffers()
