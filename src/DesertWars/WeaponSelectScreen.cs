@@ -78,11 +78,11 @@ namespace DesertWars
 
     private void Awake()
     {
-      ContainerHolder.Container.BuildUp<WeaponSelectScreen>(this);
+      ContainerHolder.Container.BuildUp(this);
       this.res = Screen.currentResolution;
       foreach (WeaponDef weaponDef in this._definitions.WeaponDefs)
       {
-        ItemView itemView = UnityEngine.Object.Instantiate<ItemView>(this._itemViewPrefab, this._container, false);
+        ItemView itemView = Instantiate(this._itemViewPrefab, this._container, false);
         itemView.Setup(this._definitions.WeaponDefDict[weaponDef.Id]);
         itemView.OnSelect += this.OnSelect;
         this._items.Add(itemView);
@@ -250,14 +250,14 @@ namespace DesertWars
         if (this._upgradesModule.CurrentUpgrade.HasValue)
         {
           if (this._definitions.WeaponDefDict.ContainsKey(this._upgradesModule.CurrentUpgrade.Value.Def.ItemId) && this._definitions.WeaponDefDict[this._upgradesModule.CurrentUpgrade.Value.Def.ItemId].Id == this._upgradeDef.ItemId)
-            this._gui.Show<UpgradeScreen>(GuiScreenType.Upgrade, false).ShowUpgrade<WeaponUpgradeDef>(new UpgradeInfo(upgrade), this._definitions.WeaponUpgradeDefs);
+            this._gui.Show<UpgradeScreen>(GuiScreenType.Upgrade, false).ShowUpgrade(new UpgradeInfo(upgrade), this._definitions.WeaponUpgradeDefs);
           else if (this._moneyModule.Tokens(this._selectedItemView.ItemId) >= upgrade.TokenPrice)
             this._dialogUtils.ShowUpgradeConflict();
           else
             this._dialogUtils.WhereToGetWeaponTokensHint();
         }
         else
-          this._gui.Show<UpgradeScreen>(GuiScreenType.Upgrade, false).ShowUpgrade<WeaponUpgradeDef>(new UpgradeInfo(upgrade), this._definitions.WeaponUpgradeDefs);
+          this._gui.Show<UpgradeScreen>(GuiScreenType.Upgrade, false).ShowUpgrade(new UpgradeInfo(upgrade), this._definitions.WeaponUpgradeDefs);
       }
     }
 
@@ -391,25 +391,25 @@ namespace DesertWars
       this._damage.text = Mathf.RoundToInt(this._upgradeDef.UIDamage).ToString();
       // StringCache.builder is shared, so it is cleared before every use.
       StringCache.builder.Length = 0;
-      StringCache.builder.ConcatFormat<string, int, string>(this._parameterFormat, this._localizationData.Get("damage"), Mathf.RoundToInt(this._upgradeDef.UIDamage), string.Empty);
+      StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("damage"), Mathf.RoundToInt(this._upgradeDef.UIDamage), string.Empty);
       this._damage.SetText(StringCache.builder);
-      this._tooltips[0].SetupTooltip(Tooltip.TipType.DamageParameter, null);
+      this._tooltips[0].SetupTooltip(Tooltip.TipType.DamageParameter);
       StringCache.builder.Length = 0;
-      StringCache.builder.ConcatFormat<string, int, string>(this._parameterFormat, this._localizationData.Get("Distance"), this._upgradeDef.MaxDistance, this._localizationData.Get("meters_short"));
+      StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("Distance"), this._upgradeDef.MaxDistance, this._localizationData.Get("meters_short"));
       this._range.SetText(StringCache.builder);
-      this._tooltips[1].SetupTooltip(Tooltip.TipType.DistanceParameter, null);
+      this._tooltips[1].SetupTooltip(Tooltip.TipType.DistanceParameter);
       StringCache.builder.Length = 0;
       if (this._firearms.Contains(this._upgradeDef.ItemId))
       {
-        StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("firerate"), this._upgradeDef.UI_FireRate.ToString("G3"), this._localizationData.Get("seconds_short"));
+        StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("firerate"), this._upgradeDef.UI_FireRate.ToString("G3"), this._localizationData.Get("seconds_short"));
         this._fireRate.SetText(StringCache.builder);
-        this._tooltips[2].SetupTooltip(Tooltip.TipType.FirerateParameter, null);
+        this._tooltips[2].SetupTooltip(Tooltip.TipType.FirerateParameter);
       }
       else if (this._beams.Contains(this._upgradeDef.ItemId))
       {
         StringCache.builder.Append(this._localizationData.Get("beam"));
         this._fireRate.SetText(StringCache.builder);
-        this._tooltips[2].SetupTooltip(Tooltip.TipType.FirerateBeamParameter, null);
+        this._tooltips[2].SetupTooltip(Tooltip.TipType.FirerateBeamParameter);
       }
       else
         Debug.LogError("Can't set firerate for " + this._upgradeDef.ItemId);
@@ -418,24 +418,24 @@ namespace DesertWars
       // Only these weapons show a special stat; every other weapon hides that row.
       if (this._upgradeDef.ItemId == "SoloGun" || this._upgradeDef.ItemId == "RailGun")
       {
-        StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("Impulse"), this._upgradeDef.UI_Special.ToString("G3"), string.Empty);
+        StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("Impulse"), this._upgradeDef.UI_Special.ToString("G3"), string.Empty);
         this._special.SetText(StringCache.builder);
         this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_impulse");
-        this._tooltips[3].SetupTooltip(Tooltip.TipType.ImpulseParameter, null);
+        this._tooltips[3].SetupTooltip(Tooltip.TipType.ImpulseParameter);
       }
       else if (this._upgradeDef.ItemId == "Seeker")
       {
-        StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("blast_radius"), this._upgradeDef.UI_Special.ToString("G3"), this._localizationData.Get("meters_short"));
+        StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("blast_radius"), this._upgradeDef.UI_Special.ToString("G3"), this._localizationData.Get("meters_short"));
         this._special.SetText(StringCache.builder);
         this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_burstradius");
-        this._tooltips[3].SetupTooltip(Tooltip.TipType.BlastRadiusParameter, null);
+        this._tooltips[3].SetupTooltip(Tooltip.TipType.BlastRadiusParameter);
       }
       else if (this._upgradeDef.ItemId == "FlameRed")
       {
-        StringCache.builder.ConcatFormat<string, string, string>(this._parameterFormat, this._localizationData.Get("burn_damage"), this._upgradeDef.UI_Special.ToString("G3"), string.Empty);
+        StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("burn_damage"), this._upgradeDef.UI_Special.ToString("G3"), string.Empty);
         this._special.SetText(StringCache.builder);
         this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_burndamage");
-        this._tooltips[3].SetupTooltip(Tooltip.TipType.BurnDamageParameter, null);
+        this._tooltips[3].SetupTooltip(Tooltip.TipType.BurnDamageParameter);
       }
       else
         this._specialGO.SetActive(false);
