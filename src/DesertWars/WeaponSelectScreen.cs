@@ -92,92 +92,73 @@ namespace DesertWars
 
     private void SetupGrid()
     {
-      Vector2 cellSize;
       // Width over height decides the layout: below 1.45 the weapons sit in two fixed rows,
       // otherwise in one scrolling row; e.g. 1920x1080 gives about 1.78, which means one row.
       float ratio = (float) Screen.width / (float) Screen.height;
       bool twoRows = ratio < 1.45f;
       this._grid.constraintCount = twoRows ? 2 : 1;
-      ((LayoutGroup) this._grid).CalculateLayoutInputVertical();
-      RectTransform component1 = ((Component) this._grid).GetComponent<RectTransform>();
-      ScrollRect component2 = ((Component) this._scrollRectTransform).GetComponent<ScrollRect>();
-      ((Behaviour) component2).enabled = !twoRows;
+      this._grid.CalculateLayoutInputVertical();
+      RectTransform gridRect = this._grid.GetComponent<RectTransform>();
+      ScrollRect scrollRect = this._scrollRectTransform.GetComponent<ScrollRect>();
+      scrollRect.enabled = !twoRows;
       if (twoRows)
       {
-        component1.anchorMin = new Vector2(0.5f, 0.5f);
-        component1.anchorMax = new Vector2(0.5f, 0.5f);
-        component1.pivot = new Vector2(0.5f, 0.5f);
-        ((Transform) component1).SetParent((Transform) this._scrollRectTransform);
-        component1.anchoredPosition = Vector2.zero;
-        Vector2 sizeDelta1 = this._scrollRectTransform.sizeDelta;
-        ref Vector2 local = ref sizeDelta1;
-        double top = (double) ((LayoutGroup) this._grid).padding.top;
-        cellSize = this._grid.cellSize;
-        double num1 = (double) cellSize.y * 2.0;
-        double num2 = (double) this._grid.spacing.y;
+        gridRect.anchorMin = new Vector2(0.5f, 0.5f);
+        gridRect.anchorMax = new Vector2(0.5f, 0.5f);
+        gridRect.pivot = new Vector2(0.5f, 0.5f);
+        gridRect.SetParent(this._scrollRectTransform);
+        gridRect.anchoredPosition = Vector2.zero;
+        Vector2 sizeDelta = this._scrollRectTransform.sizeDelta;
         // Fits the frame to exactly two rows: top padding plus two cell heights plus one row gap;
         // e.g. padding 10, cell 200 and gap 20 give 430.
-        double num3 = top + num1 + num2;
-        local.y = (float) num3;
-        this._scrollRectTransform.sizeDelta = sizeDelta1;
+        sizeDelta.y = (float) (this._grid.padding.top + (double) this._grid.cellSize.y * 2.0 + this._grid.spacing.y);
+        this._scrollRectTransform.sizeDelta = sizeDelta;
       }
       else
       {
-        component1.anchorMin = new Vector2(0.0f, 1f);
-        component1.anchorMax = new Vector2(0.0f, 1f);
-        component1.pivot = new Vector2(0.0f, 1f);
-        ((Transform) component1).SetParent((Transform) component2.viewport);
+        gridRect.anchorMin = new Vector2(0.0f, 1f);
+        gridRect.anchorMax = new Vector2(0.0f, 1f);
+        gridRect.pivot = new Vector2(0.0f, 1f);
+        gridRect.SetParent(scrollRect.viewport);
         Vector2 sizeDelta = this._scrollRectTransform.sizeDelta;
-        if ((double) ratio > 1.85 && (double) ratio < 2.0)
+        if (ratio > 1.85 && ratio < 2.0)
         {
           sizeDelta.x = this.wideScreenScrollXPos;
         }
-        else if ((double) ratio >= 2.0)
+        else if (ratio >= 2.0)
         {
           sizeDelta.x = 2f;
           for (int index = 0; index < this._items.Count; ++index)
-            ((Component) this._items[index]).transform.localScale = this._res22Scale;
+            this._items[index].transform.localScale = this._res22Scale;
           this._infoContainer.transform.localScale = this._res22Scale;
-          this._grid.spacing = (Vector2) this._gridSpacing22;
+          this._grid.spacing = this._gridSpacing22;
         }
         else
         {
           sizeDelta.x = 2f;
         }
-        ref Vector2 local1 = ref sizeDelta;
-        double top = (double) ((LayoutGroup) this._grid).padding.top;
-        cellSize = this._grid.cellSize;
-        double y = (double) cellSize.y;
         // One row needs only the top padding plus one cell height.
-        double num = top + y;
-        local1.y = (float) num;
+        sizeDelta.y = (float) (this._grid.padding.top + (double) this._grid.cellSize.y);
         this._scrollRectTransform.sizeDelta = sizeDelta;
-        if ((UnityEngine.Object) this.target == (UnityEngine.Object) null)
+        if (this.target == null)
         {
-          component1.anchoredPosition = Vector2.zero;
+          gridRect.anchoredPosition = Vector2.zero;
         }
         else
         {
           // IndexOf returns -1 if the target holds no ItemView from this list, which shifts the
           // grid one cell the wrong way.
-          int num1 = this._items.IndexOf(((Component) this.target).GetComponent<ItemView>());
-          float num2 = this._scrollRectTransform.rect.width / 2f;
-          Vector2 cellSize1 = this._grid.cellSize;
-          double num3 = (double) cellSize1.x * num1;
-          Vector2 spacing = this._grid.spacing;
-          double x = (double) spacing.x;
-          double num4 = (double) num1;
-          double num5 = x * num4;
-          double num6 = (double) num2;
+          int index = this._items.IndexOf(this.target.GetComponent<ItemView>());
+          float scrollRectXOffset = this._scrollRectTransform.rect.width / 2f;
           // Offset of the chosen cell's left edge minus half the frame width; e.g. index 3, cell
           // 200 and gap 20 give 660, minus 400 for an 800 frame, so the grid moves left by 260.
-          double y1 = num3 + num5 - num6;
-          component1.anchoredPosition = new Vector2(-(float) y1, 0.0f);
+          double itemXPos = (double) this._grid.cellSize.x * index + (double) this._grid.spacing.x * index - scrollRectXOffset;
+          gridRect.anchoredPosition = new Vector2(-(float) itemXPos, 0.0f);
         }
       }
       // Resets the scroll content so the offset set above is not added on top of an earlier scroll
       // position.
-      component2.content.anchoredPosition = Vector2.zero;
+      scrollRect.content.anchoredPosition = Vector2.zero;
     }
 
     private void OnWeaponsUpgradeStarted(UpgradeInfo info)
