@@ -79,15 +79,15 @@ namespace DesertWars
     private void Awake()
     {
       ContainerHolder.Container.BuildUp(this);
-      this.res = Screen.currentResolution;
-      foreach (WeaponDef weaponDef in this._definitions.WeaponDefs)
+      res = Screen.currentResolution;
+      foreach (WeaponDef weaponDef in _definitions.WeaponDefs)
       {
-        ItemView itemView = Instantiate(this._itemViewPrefab, this._container, false);
-        itemView.Setup(this._definitions.WeaponDefDict[weaponDef.Id]);
-        itemView.OnSelect += this.OnSelect;
-        this._items.Add(itemView);
+        ItemView itemView = Instantiate(_itemViewPrefab, _container, false);
+        itemView.Setup(_definitions.WeaponDefDict[weaponDef.Id]);
+        itemView.OnSelect += OnSelect;
+        _items.Add(itemView);
       }
-      this.UpdateOffers();
+      UpdateOffers();
     }
 
     private void SetupGrid()
@@ -96,23 +96,23 @@ namespace DesertWars
       // otherwise in one scrolling row; e.g. 1920x1080 gives about 1.78, which means one row.
       float ratio = (float) Screen.width / (float) Screen.height;
       bool twoRows = ratio < 1.45f;
-      this._grid.constraintCount = twoRows ? 2 : 1;
-      this._grid.CalculateLayoutInputVertical();
-      RectTransform gridRect = this._grid.GetComponent<RectTransform>();
-      ScrollRect scrollRect = this._scrollRectTransform.GetComponent<ScrollRect>();
+      _grid.constraintCount = twoRows ? 2 : 1;
+      _grid.CalculateLayoutInputVertical();
+      RectTransform gridRect = _grid.GetComponent<RectTransform>();
+      ScrollRect scrollRect = _scrollRectTransform.GetComponent<ScrollRect>();
       scrollRect.enabled = !twoRows;
       if (twoRows)
       {
         gridRect.anchorMin = new Vector2(0.5f, 0.5f);
         gridRect.anchorMax = new Vector2(0.5f, 0.5f);
         gridRect.pivot = new Vector2(0.5f, 0.5f);
-        gridRect.SetParent(this._scrollRectTransform);
+        gridRect.SetParent(_scrollRectTransform);
         gridRect.anchoredPosition = Vector2.zero;
-        Vector2 sizeDelta = this._scrollRectTransform.sizeDelta;
+        Vector2 sizeDelta = _scrollRectTransform.sizeDelta;
         // Fits the frame to exactly two rows: top padding plus two cell heights plus one row gap;
         // e.g. padding 10, cell 200 and gap 20 give 430.
-        sizeDelta.y = (float) (this._grid.padding.top + (double) this._grid.cellSize.y * 2.0 + this._grid.spacing.y);
-        this._scrollRectTransform.sizeDelta = sizeDelta;
+        sizeDelta.y = (float) (_grid.padding.top + (double) _grid.cellSize.y * 2.0 + _grid.spacing.y);
+        _scrollRectTransform.sizeDelta = sizeDelta;
       }
       else
       {
@@ -120,27 +120,27 @@ namespace DesertWars
         gridRect.anchorMax = new Vector2(0.0f, 1f);
         gridRect.pivot = new Vector2(0.0f, 1f);
         gridRect.SetParent(scrollRect.viewport);
-        Vector2 sizeDelta = this._scrollRectTransform.sizeDelta;
+        Vector2 sizeDelta = _scrollRectTransform.sizeDelta;
         if (ratio > 1.85 && ratio < 2.0)
         {
-          sizeDelta.x = this.wideScreenScrollXPos;
+          sizeDelta.x = wideScreenScrollXPos;
         }
         else if (ratio >= 2.0)
         {
           sizeDelta.x = 2f;
-          for (int index = 0; index < this._items.Count; ++index)
-            this._items[index].transform.localScale = this._res22Scale;
-          this._infoContainer.transform.localScale = this._res22Scale;
-          this._grid.spacing = this._gridSpacing22;
+          for (int index = 0; index < _items.Count; ++index)
+            _items[index].transform.localScale = _res22Scale;
+          _infoContainer.transform.localScale = _res22Scale;
+          _grid.spacing = _gridSpacing22;
         }
         else
         {
           sizeDelta.x = 2f;
         }
         // One row needs only the top padding plus one cell height.
-        sizeDelta.y = (float) (this._grid.padding.top + (double) this._grid.cellSize.y);
-        this._scrollRectTransform.sizeDelta = sizeDelta;
-        if (this.target == null)
+        sizeDelta.y = (float) (_grid.padding.top + (double) _grid.cellSize.y);
+        _scrollRectTransform.sizeDelta = sizeDelta;
+        if (target == null)
         {
           gridRect.anchoredPosition = Vector2.zero;
         }
@@ -148,11 +148,11 @@ namespace DesertWars
         {
           // IndexOf returns -1 if the target holds no ItemView from this list, which shifts the
           // grid one cell the wrong way.
-          int index = this._items.IndexOf(this.target.GetComponent<ItemView>());
-          float scrollRectXOffset = this._scrollRectTransform.rect.width / 2f;
+          int index = _items.IndexOf(target.GetComponent<ItemView>());
+          float scrollRectXOffset = _scrollRectTransform.rect.width / 2f;
           // Offset of the chosen cell's left edge minus half the frame width; e.g. index 3, cell
           // 200 and gap 20 give 660, minus 400 for an 800 frame, so the grid moves left by 260.
-          double itemXPos = (double) this._grid.cellSize.x * index + (double) this._grid.spacing.x * index - scrollRectXOffset;
+          double itemXPos = (double) _grid.cellSize.x * index + (double) _grid.spacing.x * index - scrollRectXOffset;
           gridRect.anchoredPosition = new Vector2(-(float) itemXPos, 0.0f);
         }
       }
@@ -164,17 +164,17 @@ namespace DesertWars
     private void OnWeaponsUpgradeStarted(UpgradeInfo info)
     {
       // Passes true only when the upgrade that started belongs to the weapon on show.
-      this._selectedItemView.SetUpgradeInProgress(info.Def.ItemId == this._selectedItemView.ItemId);
+      _selectedItemView.SetUpgradeInProgress(info.Def.ItemId == _selectedItemView.ItemId);
     }
 
     private void Start()
     {
-      this._localizationData.OnChangeLocale += this.UpdateOffers;
-      this._offersModule.OnBuyOffer.Subscribe(this._onBuyOffer = (x, y) => this.UpdateOffers());
-      this._offersModule.OnAddedOffer.Subscribe(this._onAddedOffer = x => this.UpdateOffers());
+      _localizationData.OnChangeLocale += UpdateOffers;
+      _offersModule.OnBuyOffer.Subscribe(_onBuyOffer = (x, y) => UpdateOffers());
+      _offersModule.OnAddedOffer.Subscribe(_onAddedOffer = x => UpdateOffers());
       if (Tutorial.CurrentStep == TutorialStep.WeaponSelection)
       {              
-        ItemView itemView = this._items.FirstOrDefault(i => i.ItemId == "ShotGun");
+        ItemView itemView = _items.FirstOrDefault(i => i.ItemId == "ShotGun");
         if (itemView != null)
           itemView.GetComponent<Tutorial>().enabled = true;
       }
@@ -182,155 +182,155 @@ namespace DesertWars
 
     private void OnDestroy()
     {
-      this._localizationData.OnChangeLocale -= this.UpdateOffers;
-      this._offersModule.OnBuyOffer.Unsubscribe(this._onBuyOffer);
-      this._offersModule.OnAddedOffer.Unsubscribe(this._onAddedOffer);
+      _localizationData.OnChangeLocale -= UpdateOffers;
+      _offersModule.OnBuyOffer.Unsubscribe(_onBuyOffer);
+      _offersModule.OnAddedOffer.Unsubscribe(_onAddedOffer);
     }
 
     private void UnlockWeapon()
     {
-      WeaponUpgradeDef upgrade = this._weaponsModule.GetNextOrLastUpgrade(this._selectedItemView.ItemId);
+      WeaponUpgradeDef upgrade = _weaponsModule.GetNextOrLastUpgrade(_selectedItemView.ItemId);
       // Unlocking costs the token price of the first upgrade step, paid in tokens of this weapon.
-      if (this._moneyModule.Tokens(this._selectedItemView.ItemId) >= upgrade.TokenPrice)
+      if (_moneyModule.Tokens(_selectedItemView.ItemId) >= upgrade.TokenPrice)
       {
-        SharedLogicCommand.WeaponsModule.UnlockWeapon(this._selectedItemView.ItemId);
+        SharedLogicCommand.WeaponsModule.UnlockWeapon(_selectedItemView.ItemId);
         // Records that the unlock was shown for this weapon, so the unlock notice is not shown
         // again.
-        PlayerPrefsExtended.SetBool("ITEM_UNLOCK_SHOWN_" + this._selectedItemView.ItemId, true);
+        PlayerPrefsExtended.SetBool("ITEM_UNLOCK_SHOWN_" + _selectedItemView.ItemId, true);
         // A newly unlocked weapon is equipped at once.
-        this.Equip();
+        Equip();
       }
       else
-        this.ShowNotEnoughTokens();
+        ShowNotEnoughTokens();
     }
 
     private void OnWeaponUnlocked(string weaponId)
     {
-      if (this._offersModule.HasOfferForItem(weaponId))
-        this._notificationsManager.AddNotification(new NotificationContainer()
+      if (_offersModule.HasOfferForItem(weaponId))
+        _notificationsManager.AddNotification(new NotificationContainer()
         {
           ContentId = weaponId,
           Type = NotificationType.OfferScreen
         });
-      this.FullRedraw();
+      FullRedraw();
     }
 
     public void Upgrade()
     {
-      WeaponUpgradeDef upgrade = this._weaponsModule.GetNextOrLastUpgrade(this._selectedItemView.ItemId);
+      WeaponUpgradeDef upgrade = _weaponsModule.GetNextOrLastUpgrade(_selectedItemView.ItemId);
       // For a locked weapon, the upgrade button unlocks it instead.
-      if (!this._weaponsModule.IsWeaponUnlocked(this._selectedItemView.ItemId))
+      if (!_weaponsModule.IsWeaponUnlocked(_selectedItemView.ItemId))
       {
-        this.UnlockWeapon();
+        UnlockWeapon();
       }
       else
       {
         // Only one upgrade can run at a time. If it is for this screen's weapon, the upgrade
         // screen opens; if it is for another weapon, a conflict dialog shows when tokens are
         // enough, and the token hint shows otherwise.
-        if (this._upgradesModule.CurrentUpgrade.HasValue)
+        if (_upgradesModule.CurrentUpgrade.HasValue)
         {
-          if (this._definitions.WeaponDefDict.ContainsKey(this._upgradesModule.CurrentUpgrade.Value.Def.ItemId) && this._definitions.WeaponDefDict[this._upgradesModule.CurrentUpgrade.Value.Def.ItemId].Id == this._upgradeDef.ItemId)
-            this._gui.Show<UpgradeScreen>(GuiScreenType.Upgrade, false).ShowUpgrade(new UpgradeInfo(upgrade), this._definitions.WeaponUpgradeDefs);
-          else if (this._moneyModule.Tokens(this._selectedItemView.ItemId) >= upgrade.TokenPrice)
-            this._dialogUtils.ShowUpgradeConflict();
+          if (_definitions.WeaponDefDict.ContainsKey(_upgradesModule.CurrentUpgrade.Value.Def.ItemId) && _definitions.WeaponDefDict[_upgradesModule.CurrentUpgrade.Value.Def.ItemId].Id == _upgradeDef.ItemId)
+            _gui.Show<UpgradeScreen>(GuiScreenType.Upgrade, false).ShowUpgrade(new UpgradeInfo(upgrade), _definitions.WeaponUpgradeDefs);
+          else if (_moneyModule.Tokens(_selectedItemView.ItemId) >= upgrade.TokenPrice)
+            _dialogUtils.ShowUpgradeConflict();
           else
-            this._dialogUtils.WhereToGetWeaponTokensHint();
+            _dialogUtils.WhereToGetWeaponTokensHint();
         }
         else
-          this._gui.Show<UpgradeScreen>(GuiScreenType.Upgrade, false).ShowUpgrade(new UpgradeInfo(upgrade), this._definitions.WeaponUpgradeDefs);
+          _gui.Show<UpgradeScreen>(GuiScreenType.Upgrade, false).ShowUpgrade(new UpgradeInfo(upgrade), _definitions.WeaponUpgradeDefs);
       }
     }
 
     public void StartUpgrade()
     {
-      SharedLogicCommand.UpgradesModule.BuyUpgrade(this._nextUpgradeDef.Id);
+      SharedLogicCommand.UpgradesModule.BuyUpgrade(_nextUpgradeDef.Id);
     }
 
     private void OnWeaponsUpgradeFinished(UpgradeInfo info)
     {
-      ItemView itemView = this._items.FirstOrDefault(i => i.ItemId == info.Def.ItemId);
+      ItemView itemView = _items.FirstOrDefault(i => i.ItemId == info.Def.ItemId);
       if (itemView != null)
         itemView.SetUpgradeInProgress(false);
-      this.FullRedraw();
+      FullRedraw();
     }
     
     private void FullRedraw()
     {
-      List<WeaponDef> weaponDefs = this._definitions.WeaponDefs;
-      for (int index = 0; index < this._items.Count; ++index)
-        this._items[index].Setup(this._definitions.WeaponDefDict[weaponDefs[index].Id]);
-      this.UpdateButtons();
-      this.UpdateOffers();
+      List<WeaponDef> weaponDefs = _definitions.WeaponDefs;
+      for (int index = 0; index < _items.Count; ++index)
+        _items[index].Setup(_definitions.WeaponDefDict[weaponDefs[index].Id]);
+      UpdateButtons();
+      UpdateOffers();
     }
 
     private void OnEnable()
     {
       // Subscribed here and removed in OnDisable, so a hidden screen does not redraw. Removal
       // works because each delegate is compared by its target and method.
-      this._moneyModule.OnTokenChanged.Subscribe(this.FullRedraw);
-      this._carsModule.OnWeaponChanged.Subscribe(this.OnWeaponChanged);
-      this._weaponsModule.OnWeaponsChanged.Subscribe(this.FullRedraw);
-      this._weaponsModule.OnUnlockCompleted.Subscribe(this.OnWeaponUnlocked);
-      this._upgradesModule.OnUpgradeFinished.Subscribe(this.OnWeaponsUpgradeFinished);
-      this._upgradesModule.OnUpgradeStarted.Subscribe(this.OnWeaponsUpgradeStarted);
-      this._description.fontSizeMax = this._localizationData.IsAsian ? 32f : 24f;
+      _moneyModule.OnTokenChanged.Subscribe(FullRedraw);
+      _carsModule.OnWeaponChanged.Subscribe(OnWeaponChanged);
+      _weaponsModule.OnWeaponsChanged.Subscribe(FullRedraw);
+      _weaponsModule.OnUnlockCompleted.Subscribe(OnWeaponUnlocked);
+      _upgradesModule.OnUpgradeFinished.Subscribe(OnWeaponsUpgradeFinished);
+      _upgradesModule.OnUpgradeStarted.Subscribe(OnWeaponsUpgradeStarted);
+      _description.fontSizeMax = _localizationData.IsAsian ? 32f : 24f;
       // Before a garage car exists there is nothing to aim the camera at, so nothing is selected.
       if (SetupCarScreen.GarageCar == null)
         return;
-      ItemView itemView = this._items.FirstOrDefault(i => i.ItemId == this._carsModule.ActiveCarClone.MainWeaponId);
-      this.OnSelect(itemView);
+      ItemView itemView = _items.FirstOrDefault(i => i.ItemId == _carsModule.ActiveCarClone.MainWeaponId);
+      OnSelect(itemView);
     }
 
     private void OnDisable()
     {
       // If the player looked at a weapon without equipping it, the car's models are set back to
       // the weapon it really has.
-      if (this._selectedItemView != null && this._selectedItemView.ItemId != this._carsModule.CurrentMainWeapon.Id)
-        this.OnWeaponChanged(this._carsModule.CurrentMainWeapon.Id);
-      this._moneyModule.OnTokenChanged.Unsubscribe(this.FullRedraw);
-      this._carsModule.OnWeaponChanged.Unsubscribe(this.OnWeaponChanged);
-      this._weaponsModule.OnWeaponsChanged.Unsubscribe(this.FullRedraw);
-      this._weaponsModule.OnUnlockCompleted.Unsubscribe(this.OnWeaponUnlocked);
-      this._upgradesModule.OnUpgradeFinished.Unsubscribe(this.OnWeaponsUpgradeFinished);
-      this._upgradesModule.OnUpgradeStarted.Unsubscribe(this.OnWeaponsUpgradeStarted);
+      if (_selectedItemView != null && _selectedItemView.ItemId != _carsModule.CurrentMainWeapon.Id)
+        OnWeaponChanged(_carsModule.CurrentMainWeapon.Id);
+      _moneyModule.OnTokenChanged.Unsubscribe(FullRedraw);
+      _carsModule.OnWeaponChanged.Unsubscribe(OnWeaponChanged);
+      _weaponsModule.OnWeaponsChanged.Unsubscribe(FullRedraw);
+      _weaponsModule.OnUnlockCompleted.Unsubscribe(OnWeaponUnlocked);
+      _upgradesModule.OnUpgradeFinished.Unsubscribe(OnWeaponsUpgradeFinished);
+      _upgradesModule.OnUpgradeStarted.Unsubscribe(OnWeaponsUpgradeStarted);
     }
 
     private void UpdateOffers()
     {
-      if (this._offersModule.HasOffer(OfferType.WeaponsRestricted))
+      if (_offersModule.HasOffer(OfferType.WeaponsRestricted))
       {
-        OfferState currentOffer = this._offersModule.GetCurrentOffer(OfferType.WeaponsRestricted);
-        this._offerBanner.gameObject.SetActive(true);
-        this._offerBanner.SetOffer(currentOffer);
+        OfferState currentOffer = _offersModule.GetCurrentOffer(OfferType.WeaponsRestricted);
+        _offerBanner.gameObject.SetActive(true);
+        _offerBanner.SetOffer(currentOffer);
       }
       else
-        this._offerBanner.gameObject.SetActive(false);
+        _offerBanner.gameObject.SetActive(false);
     }
 
     private void OnSelect(ItemView itemView)
     {
-      for (int index = 0; index < this._items.Count; ++index)
-        this._items[index].Selected = this._items[index] == itemView;
-      this._selectedItemView = itemView;
-      this.OnWeaponChanged(this._selectedItemView.ItemId);
+      for (int index = 0; index < _items.Count; ++index)
+        _items[index].Selected = _items[index] == itemView;
+      _selectedItemView = itemView;
+      OnWeaponChanged(_selectedItemView.ItemId);
       // SetupCarScreen.GarageCar must be set here, because nothing checks it for null.
       GarageCameraController.instance.SetWeaponSelectionCam(SetupCarScreen.GarageCar._weaponRight);
       // The target is saved so that SetupGrid can scroll this item to the middle of the frame.
-      this.target = itemView.GetComponent<RectTransform>();
+      target = itemView.GetComponent<RectTransform>();
     }
 
     public void OnSelect(string itemId, bool highlight = false)
     {
-      ItemView itemView = this._items.FirstOrDefault(i => i.ItemId == itemId);
+      ItemView itemView = _items.FirstOrDefault(i => i.ItemId == itemId);
       // itemView is null for an unknown id, which throws here.
       itemView.HighLight(highlight);
-      this.OnSelect(itemView);
+      OnSelect(itemView);
     }
 
     private void OnWeaponChanged(string weaponId)
     {
-      WeaponDef defById = this._weaponsModule.GetDefById(weaponId);
+      WeaponDef defById = _weaponsModule.GetDefById(weaponId);
       F3DFXController garageCarWeaponFx = SetupCarScreen.GarageCar.GetComponentInChildren<F3DFXController>(true);
       garageCarWeaponFx.WeaponDef = defById;
       F3DFXController currentCarWeaponFx = SetupCarScreen.CurrentCar.GetComponentInChildren<F3DFXController>(true);
@@ -342,126 +342,126 @@ namespace DesertWars
 
       foreach (Transform child in currentCarWeaponFx.GetComponentsInChildren<Transform>(true))
         child.gameObject.layer = layer;
-      this.FullRedraw();
+      FullRedraw();
     }
 
     private void UpdateButtons()
     {
-      WeaponDef weaponDef = this._definitions.WeaponDefDict[this._selectedItemView.ItemId];
-      this._description.text = this._localizationData.Get(weaponDef.Description);
-      this._name.text = this._localizationData.Get(weaponDef.Name);
+      WeaponDef weaponDef = _definitions.WeaponDefDict[_selectedItemView.ItemId];
+      _description.text = _localizationData.Get(weaponDef.Description);
+      _name.text = _localizationData.Get(weaponDef.Name);
       int index;
-      for (index = 0; index < this._buttons.Count; ++index)
-        this._buttons[index].transform.parent.gameObject.SetActive(false);      
-      if (this._weaponsModule.IsWeaponUnlocked(this._selectedItemView.ItemId))
+      for (index = 0; index < _buttons.Count; ++index)
+        _buttons[index].transform.parent.gameObject.SetActive(false);      
+      if (_weaponsModule.IsWeaponUnlocked(_selectedItemView.ItemId))
       {
-        this._equippedButton.transform.parent.gameObject.SetActive(this._selectedItemView.Equipped);
-        this._equipButton.transform.parent.gameObject.SetActive(!this._selectedItemView.Equipped);
+        _equippedButton.transform.parent.gameObject.SetActive(_selectedItemView.Equipped);
+        _equipButton.transform.parent.gameObject.SetActive(!_selectedItemView.Equipped);
       }
-      this._upgradeButton.gameObject.SetActive(!this._weaponsModule.IsLastUpgradeInstalled(this._selectedItemView.ItemId));
+      _upgradeButton.gameObject.SetActive(!_weaponsModule.IsLastUpgradeInstalled(_selectedItemView.ItemId));
       // Before the first upgrade, the stats come from the first upgrade step.
-      this._upgradeDef = this._weaponsModule.GetUpgrade(this._selectedItemView.ItemId) ?? this._weaponsModule.GetFirstUpgrade(this._selectedItemView.ItemId);
-      this._nextUpgradeDef = this._weaponsModule.GetNextOrLastUpgrade(this._selectedItemView.ItemId);
-      int tokens = this._moneyModule.Tokens(this._selectedItemView.ItemId);
-      this._upgradeCost.text = string.Format("{0}/{1}", tokens, this._nextUpgradeDef.TokenPrice);
+      _upgradeDef = _weaponsModule.GetUpgrade(_selectedItemView.ItemId) ?? _weaponsModule.GetFirstUpgrade(_selectedItemView.ItemId);
+      _nextUpgradeDef = _weaponsModule.GetNextOrLastUpgrade(_selectedItemView.ItemId);
+      int tokens = _moneyModule.Tokens(_selectedItemView.ItemId);
+      _upgradeCost.text = string.Format("{0}/{1}", tokens, _nextUpgradeDef.TokenPrice);
       // Fill share clamped to 0 to 1; e.g. 30 of 20 tokens still fills it fully. A price of 0
       // gives infinity, or NaN when the player also has 0 tokens.
-      float fill = Mathf.Clamp01((float) tokens / (float) this._nextUpgradeDef.TokenPrice);
-      this._upgradeSliderFill.fillAmount = fill;
-      this._upgradeReanyAnim.SetActive(fill >= 1.0);
-      this._damage.text = Mathf.RoundToInt(this._upgradeDef.UIDamage).ToString();
+      float fill = Mathf.Clamp01((float) tokens / (float) _nextUpgradeDef.TokenPrice);
+      _upgradeSliderFill.fillAmount = fill;
+      _upgradeReanyAnim.SetActive(fill >= 1.0);
+      _damage.text = Mathf.RoundToInt(_upgradeDef.UIDamage).ToString();
       // StringCache.builder is shared, so it is cleared before every use.
       StringCache.builder.Length = 0;
-      StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("damage"), Mathf.RoundToInt(this._upgradeDef.UIDamage), string.Empty);
-      this._damage.SetText(StringCache.builder);
-      this._tooltips[0].SetupTooltip(Tooltip.TipType.DamageParameter);
+      StringCache.builder.ConcatFormat(_parameterFormat, _localizationData.Get("damage"), Mathf.RoundToInt(_upgradeDef.UIDamage), string.Empty);
+      _damage.SetText(StringCache.builder);
+      _tooltips[0].SetupTooltip(Tooltip.TipType.DamageParameter);
       StringCache.builder.Length = 0;
-      StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("Distance"), this._upgradeDef.MaxDistance, this._localizationData.Get("meters_short"));
-      this._range.SetText(StringCache.builder);
-      this._tooltips[1].SetupTooltip(Tooltip.TipType.DistanceParameter);
+      StringCache.builder.ConcatFormat(_parameterFormat, _localizationData.Get("Distance"), _upgradeDef.MaxDistance, _localizationData.Get("meters_short"));
+      _range.SetText(StringCache.builder);
+      _tooltips[1].SetupTooltip(Tooltip.TipType.DistanceParameter);
       StringCache.builder.Length = 0;
-      if (this._firearms.Contains(this._upgradeDef.ItemId))
+      if (_firearms.Contains(_upgradeDef.ItemId))
       {
-        StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("firerate"), this._upgradeDef.UI_FireRate.ToString("G3"), this._localizationData.Get("seconds_short"));
-        this._fireRate.SetText(StringCache.builder);
-        this._tooltips[2].SetupTooltip(Tooltip.TipType.FirerateParameter);
+        StringCache.builder.ConcatFormat(_parameterFormat, _localizationData.Get("firerate"), _upgradeDef.UI_FireRate.ToString("G3"), _localizationData.Get("seconds_short"));
+        _fireRate.SetText(StringCache.builder);
+        _tooltips[2].SetupTooltip(Tooltip.TipType.FirerateParameter);
       }
-      else if (this._beams.Contains(this._upgradeDef.ItemId))
+      else if (_beams.Contains(_upgradeDef.ItemId))
       {
-        StringCache.builder.Append(this._localizationData.Get("beam"));
-        this._fireRate.SetText(StringCache.builder);
-        this._tooltips[2].SetupTooltip(Tooltip.TipType.FirerateBeamParameter);
+        StringCache.builder.Append(_localizationData.Get("beam"));
+        _fireRate.SetText(StringCache.builder);
+        _tooltips[2].SetupTooltip(Tooltip.TipType.FirerateBeamParameter);
       }
       else
-        Debug.LogError("Can't set firerate for " + this._upgradeDef.ItemId);
+        Debug.LogError("Can't set firerate for " + _upgradeDef.ItemId);
       StringCache.builder.Length = 0;
-      this._specialGO.SetActive(true);
+      _specialGO.SetActive(true);
       // Only these weapons show a special stat; every other weapon hides that row.
-      if (this._upgradeDef.ItemId == "SoloGun" || this._upgradeDef.ItemId == "RailGun")
+      if (_upgradeDef.ItemId == "SoloGun" || _upgradeDef.ItemId == "RailGun")
       {
-        StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("Impulse"), this._upgradeDef.UI_Special.ToString("G3"), string.Empty);
-        this._special.SetText(StringCache.builder);
-        this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_impulse");
-        this._tooltips[3].SetupTooltip(Tooltip.TipType.ImpulseParameter);
+        StringCache.builder.ConcatFormat(_parameterFormat, _localizationData.Get("Impulse"), _upgradeDef.UI_Special.ToString("G3"), string.Empty);
+        _special.SetText(StringCache.builder);
+        _specialIcon.sprite = _spritesDatabase.GetSprite("icon_param_impulse");
+        _tooltips[3].SetupTooltip(Tooltip.TipType.ImpulseParameter);
       }
-      else if (this._upgradeDef.ItemId == "Seeker")
+      else if (_upgradeDef.ItemId == "Seeker")
       {
-        StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("blast_radius"), this._upgradeDef.UI_Special.ToString("G3"), this._localizationData.Get("meters_short"));
-        this._special.SetText(StringCache.builder);
-        this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_burstradius");
-        this._tooltips[3].SetupTooltip(Tooltip.TipType.BlastRadiusParameter);
+        StringCache.builder.ConcatFormat(_parameterFormat, _localizationData.Get("blast_radius"), _upgradeDef.UI_Special.ToString("G3"), _localizationData.Get("meters_short"));
+        _special.SetText(StringCache.builder);
+        _specialIcon.sprite = _spritesDatabase.GetSprite("icon_param_burstradius");
+        _tooltips[3].SetupTooltip(Tooltip.TipType.BlastRadiusParameter);
       }
-      else if (this._upgradeDef.ItemId == "FlameRed")
+      else if (_upgradeDef.ItemId == "FlameRed")
       {
-        StringCache.builder.ConcatFormat(this._parameterFormat, this._localizationData.Get("burn_damage"), this._upgradeDef.UI_Special.ToString("G3"), string.Empty);
-        this._special.SetText(StringCache.builder);
-        this._specialIcon.sprite = this._spritesDatabase.GetSprite("icon_param_burndamage");
-        this._tooltips[3].SetupTooltip(Tooltip.TipType.BurnDamageParameter);
+        StringCache.builder.ConcatFormat(_parameterFormat, _localizationData.Get("burn_damage"), _upgradeDef.UI_Special.ToString("G3"), string.Empty);
+        _special.SetText(StringCache.builder);
+        _specialIcon.sprite = _spritesDatabase.GetSprite("icon_param_burndamage");
+        _tooltips[3].SetupTooltip(Tooltip.TipType.BurnDamageParameter);
       }
       else
-        this._specialGO.SetActive(false);
+        _specialGO.SetActive(false);
       StringCache.builder.Length = 0;
       // Levels are counted from zero, while the screen shows them from one.
-      StringCache.builder.Append(this._upgradeDef.Level + 1);
-      this._level.SetText(StringCache.builder);
+      StringCache.builder.Append(_upgradeDef.Level + 1);
+      _level.SetText(StringCache.builder);
       StringCache.builder.Length = 0;
-      StringCache.builder.Append(!this._weaponsModule.IsWeaponUnlocked(this._selectedItemView.ItemId) ? this._localizationData.Get("unlock") : this._localizationData.Get("toUpgrade"));
-      this._upgradeButtonText.SetText(StringCache.builder);
-      this._rarity.ColorElements(weaponDef.Rarity, this._rarityImages);
-      this._rarity.ColorElements(weaponDef.Rarity, this._rarityTexts);
-      UpgradeInfo? currentUpgrade = this._upgradesModule.CurrentUpgrade;
-      this._upgradeSlider.gameObject.SetActiveFast(!currentUpgrade.HasValue || currentUpgrade.Value.Def.ItemId != weaponDef.Id);
-      this._upgradeTime.gameObject.SetActiveFast(currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == weaponDef.Id);
+      StringCache.builder.Append(!_weaponsModule.IsWeaponUnlocked(_selectedItemView.ItemId) ? _localizationData.Get("unlock") : _localizationData.Get("toUpgrade"));
+      _upgradeButtonText.SetText(StringCache.builder);
+      _rarity.ColorElements(weaponDef.Rarity, _rarityImages);
+      _rarity.ColorElements(weaponDef.Rarity, _rarityTexts);
+      UpgradeInfo? currentUpgrade = _upgradesModule.CurrentUpgrade;
+      _upgradeSlider.gameObject.SetActiveFast(!currentUpgrade.HasValue || currentUpgrade.Value.Def.ItemId != weaponDef.Id);
+      _upgradeTime.gameObject.SetActiveFast(currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == weaponDef.Id);
       if (currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == weaponDef.Id)
-        this._upgradeButtonText.text = this._localizationData.Get("upgrade_speed_up");
-      this._upgradeMarker.ShowMarker(this._weaponsModule.IsReadyToUnlock(this._selectedItemView.ItemId), tokens >= this._nextUpgradeDef.TokenPrice);
+        _upgradeButtonText.text = _localizationData.Get("upgrade_speed_up");
+      _upgradeMarker.ShowMarker(_weaponsModule.IsReadyToUnlock(_selectedItemView.ItemId), tokens >= _nextUpgradeDef.TokenPrice);
     }
 
     public void Equip()
     {
-      SharedLogicCommand.CarsModule.SetActiveWeapon(this._selectedItemView.ItemId);
+      SharedLogicCommand.CarsModule.SetActiveWeapon(_selectedItemView.ItemId);
     }
 
     private void ShowNotEnoughTokens()
     {
-      this._dialogUtils.WhereToGetWeaponTokensHint();
+      _dialogUtils.WhereToGetWeaponTokensHint();
     }
 
     private void Update()
     {
-      UpgradeInfo? currentUpgrade = this._upgradesModule.CurrentUpgrade;
-      if (currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == this._selectedItemView.ItemId)
+      UpgradeInfo? currentUpgrade = _upgradesModule.CurrentUpgrade;
+      if (currentUpgrade.HasValue && currentUpgrade.Value.Def.ItemId == _selectedItemView.ItemId)
       {
-        TimeSpan timeSpan = this._upgradesModule.RemainUpgradeTime(this._sharedTime.Now);
+        TimeSpan timeSpan = _upgradesModule.RemainUpgradeTime(_sharedTime.Now);
         // Remaining time below zero means the upgrade is over but not yet finished on the server
         // side, so the label shows the completed text.
         if (timeSpan.TotalSeconds < 0.0)
-          this._upgradeButtonText.text = this._localizationData.Get("upgrade_completed");
+          _upgradeButtonText.text = _localizationData.Get("upgrade_completed");
         else
         {
-          this._stringBuilder.Length = 0;
-          this._stringBuilder.Append(StringCache.FormatTime(timeSpan, this._localizationData));
-          this._upgradeTime.SetText(this._stringBuilder);
+          _stringBuilder.Length = 0;
+          _stringBuilder.Append(StringCache.FormatTime(timeSpan, _localizationData));
+          _upgradeTime.SetText(_stringBuilder);
         }
       }
     }
