@@ -350,8 +350,7 @@ namespace DesertWars
       WeaponDef weaponDef = _definitions.WeaponDefDict[_selectedItemView.ItemId];
       _description.text = _localizationData.Get(weaponDef.Description);
       _name.text = _localizationData.Get(weaponDef.Name);
-      int index;
-      for (index = 0; index < _buttons.Count; ++index)
+      for (int index = 0; index < _buttons.Count; ++index)
         _buttons[index].transform.parent.gameObject.SetActive(false);      
       if (_weaponsModule.IsWeaponUnlocked(_selectedItemView.ItemId))
       {
