@@ -64,7 +64,7 @@ namespace DesertWars
             {
                 AddOfferItem(currentOffer);
             }
-            _currentOffersFilter = (OfferItem x) => _offersModule.IsOfferAvailable(x.Definition.Id);
+            _currentOffersFilter = x => _offersModule.IsOfferAvailable(x.Definition.Id);
         }
 
         private void UpdateLocalizationTexts()
@@ -130,12 +130,12 @@ namespace DesertWars
 
         private bool IsAnyOfferItemActive()
         {
-            return _offerItems.Any((OfferItem x) => x.IsActive);
+            return _offerItems.Any(x => x.IsActive);
         }
 
         private void SelectFirstActiveItem()
         {
-            OfferItem offerItem = _offerItems.FirstOrDefault((OfferItem x) => x.IsActive);
+            OfferItem offerItem = _offerItems.FirstOrDefault(x => x.IsActive);
             if (offerItem != null)
             {
                 MoveToTopAndSelect(offerItem);
@@ -202,7 +202,7 @@ namespace DesertWars
 
         private void ShowAllOfferTypes()
         {
-            _currentOffersFilter = (OfferItem x) => _offersModule.IsOfferAvailable(x.Definition.Id);
+            _currentOffersFilter = x => _offersModule.IsOfferAvailable(x.Definition.Id);
             FilterOffersAndUpdateScrollView(_currentOffersFilter);
         }
 
@@ -229,7 +229,7 @@ namespace DesertWars
 
         private void ShowGarageItemOffers(OfferType type)
         {
-            _currentOffersFilter = (OfferItem x) => _offersModule.IsOfferAvailable(x.Definition.Id) && x.Definition.OfferType == type;
+            _currentOffersFilter = x => _offersModule.IsOfferAvailable(x.Definition.Id) && x.Definition.OfferType == type;
             FilterOffersAndUpdateScrollView(_currentOffersFilter);
         }
 
@@ -274,7 +274,7 @@ namespace DesertWars
             {
                 case OfferType.Car:
                     {
-                        CarDef carDef = _defs.CarDefs.FirstOrDefault((CarDef x) => x.Id == offerDef.ItemId);
+                        CarDef carDef = _defs.CarDefs.FirstOrDefault(x => x.Id == offerDef.ItemId);
                         if (carDef != null)
                         {
                             itemName = carDef.Name;
@@ -284,7 +284,7 @@ namespace DesertWars
                     }
                 case OfferType.CarWeapon:
                     {
-                        WeaponDef weaponDef = _defs.WeaponDefs.FirstOrDefault((WeaponDef x) => x.Id == offerDef.ItemId);
+                        WeaponDef weaponDef = _defs.WeaponDefs.FirstOrDefault(x => x.Id == offerDef.ItemId);
                         if (weaponDef != null)
                         {
                             itemName = weaponDef.Name;
@@ -302,7 +302,7 @@ namespace DesertWars
         {
             // Picks the first offer whose item id matches; it is then shown even if the type
             // filter would have left it hidden.
-            OfferItem offerItem = _offerItems.FirstOrDefault((OfferItem x) => x.Definition.ItemId == contentId);
+            OfferItem offerItem = _offerItems.FirstOrDefault(x => x.Definition.ItemId == contentId);
             if (offerItem != null)
             {
                 ShowOffersFilteredBy(offerItem.Definition.OfferType);
