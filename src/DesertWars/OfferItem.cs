@@ -76,7 +76,7 @@ namespace DesertWars
             for (int j = 0; j < defs.Count; j++)
             {
                 _rewardItems[j].gameObject.SetActive(true);
-                _rewardItems[j].UpdateReward(defs[j], false);
+                _rewardItems[j].UpdateReward(defs[j]);
             }
         }
 
