@@ -206,19 +206,19 @@ namespace DesertWars
 			_grid.constraintCount = shouldBeVertical ? 2 : 1;
 			_grid.CalculateLayoutInputVertical();
 
-			var gameRect = _grid.GetComponent<RectTransform>();
+			var gridRect = _grid.GetComponent<RectTransform>();
 
 			var scrollRect = _scrollRectTransform.GetComponent<ScrollRect>();
 			scrollRect.enabled = !shouldBeVertical;
 
 			if (shouldBeVertical)
 			{
-				gameRect.anchorMin = new Vector2(0.5f, 0.5f);
-				gameRect.anchorMax = new Vector2(0.5f, 0.5f);
-				gameRect.pivot = new Vector2(0.5f, 0.5f);
+				gridRect.anchorMin = new Vector2(0.5f, 0.5f);
+				gridRect.anchorMax = new Vector2(0.5f, 0.5f);
+				gridRect.pivot = new Vector2(0.5f, 0.5f);
 
-				gameRect.SetParent(_scrollRectTransform);
-				gameRect.anchoredPosition = Vector2.zero;
+				gridRect.SetParent(_scrollRectTransform);
+				gridRect.anchoredPosition = Vector2.zero;
 
 				var scrollRectSizeDelta = _scrollRectTransform.sizeDelta;
 				// Height fits two rows: top padding, two cells and one gap between them.
@@ -227,10 +227,10 @@ namespace DesertWars
 			}
 			else
 			{
-				gameRect.anchorMin = new Vector2(0f, 1f);
-				gameRect.anchorMax = new Vector2(0, 1f);
-				gameRect.pivot = new Vector2(0, 1f);
-				gameRect.SetParent(scrollRect.viewport);
+				gridRect.anchorMin = new Vector2(0f, 1f);
+				gridRect.anchorMax = new Vector2(0, 1f);
+				gridRect.pivot = new Vector2(0, 1f);
+				gridRect.SetParent(scrollRect.viewport);
 
 				var scrollRectSizeDelta = _scrollRectTransform.sizeDelta;
 				if (ratio > 1.85 && ratio < 2)
@@ -251,7 +251,7 @@ namespace DesertWars
 
 				if (target == null)
 				{
-					gameRect.anchoredPosition = Vector2.zero;
+					gridRect.anchoredPosition = Vector2.zero;
 				}
 				else
 				{
@@ -261,7 +261,7 @@ namespace DesertWars
 					int index = _items.IndexOf(target.GetComponent<ItemView>());
 					float scrollRectXOffset = _scrollRectTransform.rect.width/2;
 					float carXPos = _grid.cellSize.x*index + _grid.spacing.x * index - scrollRectXOffset;
-					gameRect.anchoredPosition = new Vector2(-carXPos, 0);
+					gridRect.anchoredPosition = new Vector2(-carXPos, 0);
 				}
 			}
 
