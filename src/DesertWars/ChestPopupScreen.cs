@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.AccessControl;
 using DesertWars;
 using DG.Tweening;
 using LordaraLib.SharedLogic.Modules;
@@ -11,7 +10,6 @@ using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;
-using Random = System.Random;
 
 namespace DesertWars
 {
@@ -289,7 +287,7 @@ namespace DesertWars
                 // For non-subscribers the premium bar is the normal fraction shifted down by the
                 // premium saving. For example, if the factor were 0.8, a fraction of 0.5 would
                 // show 0.3. A chest that is not opening shows the factor itself.
-                _timeLeftPremiumSlider.value = _slotInfo.IsOpening ? (_sliderValue - (1 - PremiumModule.ChestOpenTimeFactor)) : 1 * PremiumModule.ChestOpenTimeFactor;
+                _timeLeftPremiumSlider.value = _slotInfo.IsOpening ? (_sliderValue - (1 - PremiumModule.ChestOpenTimeFactor)) : PremiumModule.ChestOpenTimeFactor;
             }
 
 
