@@ -108,7 +108,7 @@ public class ResultsTests : SceneTest
         Boot();
         var kingChest = Resolve<KingChestModule>();
         var cooldowns = new List<long>();
-        kingChest.OnKingChestColdownStarted.Subscribe(cooldowns.Add);
+        kingChest.OnKingChestCooldownStarted.Subscribe(cooldowns.Add);
         var allStars = new BattleResult { Victory = true, MostKills = true, MostPickups = true, MVP = true };
         for (var i = 0; i < 6; i++) Command.BattleResultsModule.RegisterResult(allStars, false);
         Assert.Equal((24, false), (kingChest.Stars, kingChest.CanOpen()));

@@ -35,10 +35,10 @@ namespace DesertWars
             _freeStuffModule.OnAdsStuffClaimed.Subscribe(OnAdsStuffClaimed);
 
             _questModule.QuestCooldownStarted.Subscribe(OnQuestCooldownStarted);
-            _kingChestModule.OnKingChestColdownStarted.Subscribe(OnKingChestColdownStarted);
+            _kingChestModule.OnKingChestCooldownStarted.Subscribe(OnKingChestCooldownStarted);
         }
 
-        private void OnKingChestColdownStarted(long cooldownFinish)
+        private void OnKingChestCooldownStarted(long cooldownFinish)
         {
             const string defId = "pn_king_chest_star_collection_available";
             // Clears the earlier reminder first, so each cooldown start leaves only one pending.
@@ -97,7 +97,7 @@ namespace DesertWars
 
             if (_kingChestModule != null)
             {
-                _kingChestModule.OnKingChestColdownStarted.Unsubscribe(OnKingChestColdownStarted);
+                _kingChestModule.OnKingChestCooldownStarted.Unsubscribe(OnKingChestCooldownStarted);
             }
         }
 

@@ -29,7 +29,7 @@ namespace LordaraLib.SharedLogic.Modules
         }
 
         // The cooldown started; its end, in ticks of the shared time.
-        public ModuleEvent<long> OnKingChestColdownStarted { get; } = new ModuleEvent<long>();
+        public ModuleEvent<long> OnKingChestCooldownStarted { get; } = new ModuleEvent<long>();
 
         public int Stars => State.Stars;
 
@@ -61,7 +61,7 @@ namespace LordaraLib.SharedLogic.Modules
             }
             State.Stars = 0;
             State.CooldownEnd = _time.Now + Cooldown;
-            OnKingChestColdownStarted.Invoke(State.CooldownEnd.Ticks);
+            OnKingChestCooldownStarted.Invoke(State.CooldownEnd.Ticks);
             return _money.GiveChestRewards(ChestTag);
         }
 
