@@ -365,35 +365,35 @@ namespace DesertWars
             // money. Otherwise it opens the premium tab.
             if (_freeStuffModule.HasFreeCrate(_sharedTime.Now))
             {
-                var promoScreen = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
+                var premiumShop = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
                 PremiumShopScreen.CameFrom = "MainMenu";
-                promoScreen.ShowChestsScreen();
+                premiumShop.ShowChestsScreen();
             }
             else if (_freeStuffModule.HasFreeMoney(_sharedTime.Now))
             {
-                var promoScreen = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
+                var premiumShop = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
                 PremiumShopScreen.CameFrom = "MainMenu";
-                promoScreen.ShowCrystalsScreen();
+                premiumShop.ShowCrystalsScreen();
             }
             else if (_freeStuffModule.HasFreeSoftMoney(_sharedTime.Now))
             {
-                var promoScreen = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
+                var premiumShop = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
                 PremiumShopScreen.CameFrom = "MainMenu";
-                promoScreen.ShowSoftScreen();
+                premiumShop.ShowSoftScreen();
             }
             else
             {
-                var promoScreen = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
+                var premiumShop = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
                 PremiumShopScreen.CameFrom = "MainMenu";
-                promoScreen.ShowPremiumScreen();
+                premiumShop.ShowPremiumScreen();
             }
         }
 
         public void OpenChestShop()
         {
-            var promoScreen = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
+            var premiumShop = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
             PremiumShopScreen.CameFrom = "MainMenu";
-            promoScreen.ShowChestsScreen();
+            premiumShop.ShowChestsScreen();
         }
 
         public void OpenQuests()
