@@ -86,8 +86,8 @@ namespace DesertWars
             int group = _playerIdentity.ExperimentGroup;
             // Maps the experiment group to a letter suffix: 97 is 'a', so group 0 gives "a" and
             // group 2 gives "c".
-            char versionSubstring = (char)(97 + group);
-            _buildVersion.text = $"{BuildVersionHelper.GetBuildVersion()}.{versionSubstring}";
+            char groupLetter = (char)(97 + group);
+            _buildVersion.text = $"{BuildVersionHelper.GetBuildVersion()}.{groupLetter}";
 
             for (var i = 0; i < _localization.Languages.Count; i++)
             {
