@@ -1,4 +1,3 @@
-using DesertWars;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.SceneManagement;

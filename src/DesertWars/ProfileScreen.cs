@@ -1,6 +1,5 @@
 using DarkTonic.MasterAudio;
 using LordaraLib.SharedLogic.Modules;
-using TMPro;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.UI;

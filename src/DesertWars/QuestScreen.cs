@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Text;
-using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
-using S;
 using UnityDI;
 using UnityEngine.Events;
 

@@ -1,4 +1,3 @@
-using DesertWars;
 using LordaraLib.TaskQueueLib;
 using LordaraLib.UI;
 using UnityDI;
