@@ -1,4 +1,3 @@
-using DesertWars;
 using UnityEngine;
 
 namespace AlteDex
