@@ -33,7 +33,7 @@ namespace AlteDex
         int frameNo;
         int FrameTimerID = -1;
         RaycastHit hitPoint;
-        RaycastHit? lasHit;
+        RaycastHit? lastHit;
         float _timeOneTargetfire;
         float beamLength;
         float animateUVTime;
@@ -148,9 +148,9 @@ namespace AlteDex
             {
                 // Time on target grows only while consecutive raycasts hit the same transform.
                 // Switching targets or missing resets it to zero.
-                if(lasHit != null)
+                if(lastHit != null)
                 {
-                    if(hitPoint.transform == lasHit.Value.transform)
+                    if(hitPoint.transform == lastHit.Value.transform)
                     {
                         _timeOneTargetfire += Time.deltaTime;
                     }
@@ -164,7 +164,7 @@ namespace AlteDex
                     _timeOneTargetfire = 0;
                 }
 
-                lasHit = hitPoint;
+                lastHit = hitPoint;
                 beamLength = Vector3.Distance(transform.position, hitPoint.point);
 
                 //Renderer
@@ -344,7 +344,7 @@ namespace AlteDex
                         // Returns true only while the last hit belongs to a live car, the turret
                         // has not gone too long without a target, and the hit point is within
                         // MaxBeamLength.
-                        if ((this.lasHit != null) && (this.lasHit.Value.transform.root.GetComponent<CarScript>()) && (this.lasHit.Value.transform.root.GetComponent<CarScript>().damageable.isAlive) && (this._turret.TimeWithouTarget < _fxController.MaxTimeWithoutTarget) && (Vector3.Distance(this.lasHit.Value.point, this.transform.position) < this.MaxBeamLength))
+                        if ((this.lastHit != null) && (this.lastHit.Value.transform.root.GetComponent<CarScript>()) && (this.lastHit.Value.transform.root.GetComponent<CarScript>().damageable.isAlive) && (this._turret.TimeWithouTarget < _fxController.MaxTimeWithoutTarget) && (Vector3.Distance(this.lastHit.Value.point, this.transform.position) < this.MaxBeamLength))
                         {
                             return true;
                         }
