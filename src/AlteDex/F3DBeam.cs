@@ -34,7 +34,7 @@ namespace AlteDex
         int FrameTimerID = -1;
         RaycastHit hitPoint;
         RaycastHit? lastHit;
-        float _timeOneTargetfire;
+        float _timeOnTargetFire;
         float beamLength;
         float animateUVTime;
 
@@ -152,16 +152,16 @@ namespace AlteDex
                 {
                     if(hitPoint.transform == lastHit.Value.transform)
                     {
-                        _timeOneTargetfire += Time.deltaTime;
+                        _timeOnTargetFire += Time.deltaTime;
                     }
                     else
                     {
-                        _timeOneTargetfire = 0;
+                        _timeOnTargetFire = 0;
                     }
                 }
                 else
                 {
-                    _timeOneTargetfire = 0;
+                    _timeOnTargetFire = 0;
                 }
 
                 lastHit = hitPoint;
@@ -219,7 +219,7 @@ namespace AlteDex
                                 // Damage ramps with time on one target. For example, 1.5 s of a 3
                                 // s ramp gives t = 0.5, halfway between the min and max factors,
                                 // and the tint follows the same t.
-                                float t = Mathf.Clamp(_timeOneTargetfire / _fxController.PlasmaBeamTimeToMaxDamage, 0f, 1f);
+                                float t = Mathf.Clamp(_timeOnTargetFire / _fxController.PlasmaBeamTimeToMaxDamage, 0f, 1f);
                                 float damageKoeff = Mathf.Lerp(_fxController.PlasmaBeamMinDamageKoeff, _fxController.PlasmaBeamMaxDamageKoeff, t);
                                 Color color = Color.Lerp(_fxController.PlasmaBeamColorOfMinDamage, _fxController.PlasmaBeamColorOfMaxDamage, t);
                                 // Reading material gives each renderer its own material instance.
@@ -263,7 +263,7 @@ namespace AlteDex
             }
             else
             {
-                _timeOneTargetfire = 0;
+                _timeOnTargetFire = 0;
             }
 
             if (rayMuzzle)
