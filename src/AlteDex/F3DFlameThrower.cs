@@ -78,7 +78,7 @@ namespace AlteDex
             // Colliders beyond the length of _hits are dropped.
             int colliders = Physics.OverlapCapsuleNonAlloc(transform.position, endPoint, _fxController.FireRadius, _hits, (int)_carsLayerMask);
 
-            int hitedCarsCount = 0;
+            int hitCarsCount = 0;
 
             for (int i = 0; i < colliders; i++)
             {
@@ -91,28 +91,28 @@ namespace AlteDex
                     if (!possTarget.damageable.isAlive) continue;
                     // A car with several colliders is taken only once, and only filled slots are
                     // compared.
-                    if (hitedCarsCount >= 1 && possTarget == _targets[0]) continue;
-                    if (hitedCarsCount >= 2 && possTarget == _targets[1]) continue;
-                    if (hitedCarsCount >= 3 && possTarget == _targets[2]) continue;
+                    if (hitCarsCount >= 1 && possTarget == _targets[0]) continue;
+                    if (hitCarsCount >= 2 && possTarget == _targets[1]) continue;
+                    if (hitCarsCount >= 3 && possTarget == _targets[2]) continue;
 
                     if (hit.transform.root == possTarget.transform.root)
                     {
-                        _targets[hitedCarsCount] = possTarget;
-                        hitedCarsCount++;
+                        _targets[hitCarsCount] = possTarget;
+                        hitCarsCount++;
                         break;
                     }
                 }
 
                 // At most three cars are hit per frame, so _targets needs at least three slots.
-                if (hitedCarsCount == 3)
+                if (hitCarsCount == 3)
                 {
                     break;
                 }
             }
 
-            if(hitedCarsCount > 0)
+            if(hitCarsCount > 0)
             {
-                for (int i = 0; i < hitedCarsCount; ++i)
+                for (int i = 0; i < hitCarsCount; ++i)
                 {
                     var targetCar = _targets[i];
                     // Direct damage is a per-second rate through deltaTime. The burn rate is
