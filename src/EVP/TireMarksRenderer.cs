@@ -42,13 +42,13 @@ namespace EVP
 				meshFilter = gameObject.AddComponent<MeshFilter>();
 			}
 				
-			var mshRenderer = gameObject.GetComponent<MeshRenderer>();
+			var meshRenderer = gameObject.GetComponent<MeshRenderer>();
 		
-			if(mshRenderer == null)
+			if(meshRenderer == null)
 			{
-				mshRenderer = gameObject.AddComponent<MeshRenderer>();
-				mshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-				mshRenderer.material = material;
+				meshRenderer = gameObject.AddComponent<MeshRenderer>();
+				meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+				meshRenderer.material = material;
 			}
 
 			// The buffers need at least 10 marks.
