@@ -173,19 +173,19 @@ namespace OBDEZA
             Debug.Log("Replacing!");
             // Starting at float.MinValue makes the first box always win.
             var progress = float.MinValue;
-            var curLM = Vector3.zero;
+            var rearBoxPosition = Vector3.zero;
             for (int i = 0; i < _boxes.Length; i++)
             {
                 var x = _camera.transform.position.x - _boxes[i].transform.position.x;
                 if (x > progress)
                 {
                     progress = x;
-                    curLM = _boxes[i].transform.position;
+                    rearBoxPosition = _boxes[i].transform.position;
                 }
             }
             for (int i = 0; i < _boxes.Length; i++)
             {
-                if (Mathf.Abs(curLM.x - _boxes[i].transform.position.x) < 0.1f)
+                if (Mathf.Abs(rearBoxPosition.x - _boxes[i].transform.position.x) < 0.1f)
                 {
                     var newPos = _boxes[i].transform.position;
                     newPos.x += areaSize * (_boxes.Length / 2);
