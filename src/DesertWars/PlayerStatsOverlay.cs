@@ -262,7 +262,7 @@ namespace DesertWars
 			_chat.OnReceiveMessage -= ChatOnOnReceiveMessage;
 		}
 
-		private void ChatOnOnReceiveMessage(string arg1, string arg2)
+		private void ChatOnOnReceiveMessage(string from, string message)
 		{
 			// Messages arriving while chat is already on top do not raise the unread marker.
 			if (_gui.TopOverlay != null && _gui.TopOverlay.GetType() == typeof(ChatScreen))

@@ -54,9 +54,9 @@ namespace DesertWars.Assets.DesertWars.scripts.Chat
             }
         }
 
-        private void OnReceiveMessage(string arg1, string arg2)
+        private void OnReceiveMessage(string from, string message)
         {
-            Debug.Log("Atata "+ arg1 + " mes " + arg2);
+            Debug.Log("Atata "+ from + " mes " + message);
         }
     }
 }
