@@ -19,7 +19,7 @@ namespace DesertWars
             SceneManagerOnActiveSceneChanged(SceneManager.GetActiveScene(), SceneManager.GetActiveScene());
         }
 
-        private void SceneManagerOnActiveSceneChanged(Scene arg0, Scene scene)
+        private void SceneManagerOnActiveSceneChanged(Scene previousScene, Scene scene)
         {
             // Kills any running fade so it cannot finish after the scene switch and override the
             // new state.
