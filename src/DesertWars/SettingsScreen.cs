@@ -94,9 +94,9 @@ namespace DesertWars
                 // it_IT is never listed, but LanguageId keeps the index into the full Languages
                 // list, so later items keep their true indices.
                 if (_localization.Languages[i] == "it_IT") continue;
-                var l = _localization.Languages[i];
+                var language = _localization.Languages[i];
                 var languageInstance = Instantiate(_languageItem, _languageContainer, false);
-                languageInstance.Name.text = _localization.Get(l);
+                languageInstance.Name.text = _localization.Get(language);
                 languageInstance.LanguageId = i;
                 languageInstance.Language = _localization.Languages[i];
                 languageInstance.SetSelected(_localization.Languages[i] == _localization.CurrentLocale);
