@@ -122,9 +122,9 @@ namespace AlteDex
             // A firearm's shot is only its flash: the bullet hits the target car by the weapon's chance at its distance.
             if (_shotParts.Length == 0 && OwnerCar.photonView.isMine && targetCar != null)
             {
-                var hitBox = targetCar.damageable.hitBox.transform.position;
-                if (Random.value < GetHitChance(Vector3.Distance(CurrentSocket.position, hitBox)))
-                    F3DProjectile.TryToApplyDamage(OwnerCar.photonView.viewID, CurrentSocket, targetCar.gameObject, WeaponUpgradeDef.PhysImpulse, hitBox, WeaponUpgradeDef.Damage * DamageKoeff);
+                var hitBoxPosition = targetCar.damageable.hitBox.transform.position;
+                if (Random.value < GetHitChance(Vector3.Distance(CurrentSocket.position, hitBoxPosition)))
+                    F3DProjectile.TryToApplyDamage(OwnerCar.photonView.viewID, CurrentSocket, targetCar.gameObject, WeaponUpgradeDef.PhysImpulse, hitBoxPosition, WeaponUpgradeDef.Damage * DamageKoeff);
             }
 
             if (WeaponUpgradeDef.Ammo > 0)
