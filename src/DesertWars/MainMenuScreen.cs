@@ -284,11 +284,11 @@ namespace DesertWars
             var rewards = SharedLogicCommand.KingChestModule.TryOpenChest();
             var chestDef = _chestModule.GetChestByTag("chest_crown");
             _chestAnimator.ShowChest(ChestType.Champion, chestDef, rewards);
-            foreach (var t in _kingChestCanOpenEffects)
+            foreach (var effect in _kingChestCanOpenEffects)
             {
                 // Runs after opening, so the glow effects show the state after the stars were
                 // spent.
-                t.SetActiveFast(_kingChestModule.CanOpen());
+                effect.SetActiveFast(_kingChestModule.CanOpen());
             }
             CheckForUnlocks();
         }
