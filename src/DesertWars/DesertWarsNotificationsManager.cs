@@ -277,14 +277,14 @@ namespace DesertWars
                 itemName = _definitions.WeaponDefDict[container.ContentId].Name;
             }
 
-            var item = _gui.Show<ItemUnlockedScreen>(GuiScreenType.Dialog, false);
-            item.Setup(itemName);
+            var unlockedScreen = _gui.Show<ItemUnlockedScreen>(GuiScreenType.Dialog, false);
+            unlockedScreen.Setup(itemName);
         }
         
         private void OfferScreenNotification(S.NotificationContainer container)
         {
-            var item = _gui.Show<OfferScreen>(GuiScreenType.Dialog, false);
-            item.ShowOfferForItem(container.ContentId);
+            var offerScreen = _gui.Show<OfferScreen>(GuiScreenType.Dialog, false);
+            offerScreen.ShowOfferForItem(container.ContentId);
         }
     }
 }
