@@ -251,10 +251,10 @@ namespace EVP
 			{
 				// On the first segment all the other vertices collapse onto one point, so unused
 				// quads stay invisible and out of the bounds.
-				var zero = m_vertices[0];
+				var firstVertex = m_vertices[0];
 				for(int i = 4, c = m_vertices.Length; i < c; ++i)
 				{
-					m_vertices[i] = zero;
+					m_vertices[i] = firstVertex;
 				}
 			}
 
