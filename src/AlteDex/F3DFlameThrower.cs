@@ -76,11 +76,11 @@ namespace AlteDex
 
             // The capsule runs from the emitter to FireRange ahead and checks the cars layer only.
             // Colliders beyond the length of _hits are dropped.
-            int colliders = Physics.OverlapCapsuleNonAlloc(transform.position, endPoint, _fxController.FireRadius, _hits, (int)_carsLayerMask);
+            int colliderCount = Physics.OverlapCapsuleNonAlloc(transform.position, endPoint, _fxController.FireRadius, _hits, (int)_carsLayerMask);
 
             int hitCarsCount = 0;
 
-            for (int i = 0; i < colliders; i++)
+            for (int i = 0; i < colliderCount; i++)
             {
                 var hit = _hits[i];
                 for (int j = 0; j < CarScript.PlayersList.Count; j++)
