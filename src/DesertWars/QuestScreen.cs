@@ -23,7 +23,7 @@ namespace DesertWars
         /// </summary>
         public void Awake()
         {
-            ContainerHolder.Container.BuildUp<QuestScreen>(this);
+            ContainerHolder.Container.BuildUp(this);
 
             // The keys are control names mapped to tab actions; CreateControls runs after this map
             // is built.
