@@ -178,7 +178,7 @@ namespace DesertWars
                 // Non-countable achievements show only "0/1" or "1/1" and an empty or full bar.
                 var progress = !achievementCompleted ? 0 : 1;
                 _progress.SetText(StringCache.builder.ConcatFormat(colorFormat, progress, 1));
-                _slider.fillAmount = (float)progress;
+                _slider.fillAmount = progress;
             }
 
             // Reaching the goal swaps the progress text for the claim button without waiting for a
