@@ -51,8 +51,8 @@ namespace DesertWars
                 button.name = _config.PhotonServers[i].Name;
                 // Copies the loop index so each listener keeps its own server. Capturing i
                 // directly would hand every button the final value of i.
-                var i1 = i;
-                button.onClick.AddListener(() => {OnClickServer(_config.PhotonServers[i1].Name);});
+                var serverIndex = i;
+                button.onClick.AddListener(() => {OnClickServer(_config.PhotonServers[serverIndex].Name);});
                 _serverButtons.Add(_config.PhotonServers[i].Name, button);
                 var textMeshProUGUI = button.GetComponentInChildren<TextMeshProUGUI>(true);
                 var serverResponseTime = _pingServers.GetServerResponseTime(_config.PhotonServers[i]);
