@@ -56,8 +56,8 @@ namespace PlanetCommander
                 // The zero-duration move snaps the highlight back so the next loop starts from the
                 // original position.
                 _sequence
-                    .Append(_target.DOLocalMove(_endPosition, _speed, false))
-                    .Append(_target.DOLocalMove(_originalPosition, 0, false));
+                    .Append(_target.DOLocalMove(_endPosition, _speed))
+                    .Append(_target.DOLocalMove(_originalPosition, 0));
             }
 
             if(_onCompleteEffectTarget != null)
