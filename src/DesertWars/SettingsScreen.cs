@@ -255,9 +255,9 @@ namespace DesertWars
         {
             _androidNotifications.SendNotification(1, "Title", "Description", 7000);
         }
-        public void SetButtons(bool en)
+        public void SetButtons(bool isOn)
         {
-            if (en)
+            if (isOn)
             {
                 // Input mode 0 means buttons and 1 means joystick; Save writes it to disk at once,
                 // and a false from a toggle being switched off is ignored.
@@ -266,9 +266,9 @@ namespace DesertWars
             }
         }
 
-        public void SetJoystick(bool en)
+        public void SetJoystick(bool isOn)
         {
-            if (en)
+            if (isOn)
             {
                 PlayerPrefs.SetInt(InputKey, 1);
                 PlayerPrefs.Save();
