@@ -23,7 +23,7 @@ namespace DesertWars
         private Gui _gui;
         private bool _weekHasChanged;
         private Coroutine _nextWeekAnim;
-        private bool _onRewardsPopupClosed;
+        private bool _rewardsPopupClosed;
         private bool _isActive;
 
         private void Awake()
@@ -72,14 +72,14 @@ namespace DesertWars
         /// </summary>
         private IEnumerator DoChangeWeek()
         {
-            _onRewardsPopupClosed = false;
-            while (!_onRewardsPopupClosed)
+            _rewardsPopupClosed = false;
+            while (!_rewardsPopupClosed)
             {
                 yield return null;
             }
 
             _animator.SetBool("IsWeekChange", true);
-            _onRewardsPopupClosed = false;
+            _rewardsPopupClosed = false;
             _weekHasChanged = false;
             
         }
@@ -95,7 +95,7 @@ namespace DesertWars
             // The chest animator handler removes itself, so each chest claim runs it once. The
             // chest overload below adds it back before every chest.
             _chestAnimator.OnRewardsClaimed -= OnChestReceived;
-            _onRewardsPopupClosed = true;
+            _rewardsPopupClosed = true;
 
             _questScreen.ShowDailyRewards();
             
@@ -151,7 +151,7 @@ namespace DesertWars
                 var screen = _gui.Show<QuestRewardPopupScreen>(GuiScreenType.DialogCenter);
                 screen.SetRewards(rewards, rewards.Amount, () =>
                 {
-                    _onRewardsPopupClosed = true;
+                    _rewardsPopupClosed = true;
                 });
             }
 
