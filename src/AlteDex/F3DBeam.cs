@@ -33,8 +33,8 @@ namespace AlteDex
         int frameNo;
         int FrameTimerID = -1;
         RaycastHit hitPoint;
-        RaycastHit? lasHit;
-        float _timeOneTargetfire;
+        RaycastHit? lastHit;
+        float _timeOnTargetFire;
         float beamLength;
         float animateUVTime;
 
@@ -148,23 +148,23 @@ namespace AlteDex
             {
                 // Time on target grows only while consecutive raycasts hit the same transform.
                 // Switching targets or missing resets it to zero.
-                if(lasHit != null)
+                if(lastHit != null)
                 {
-                    if(hitPoint.transform == lasHit.Value.transform)
+                    if(hitPoint.transform == lastHit.Value.transform)
                     {
-                        _timeOneTargetfire += Time.deltaTime;
+                        _timeOnTargetFire += Time.deltaTime;
                     }
                     else
                     {
-                        _timeOneTargetfire = 0;
+                        _timeOnTargetFire = 0;
                     }
                 }
                 else
                 {
-                    _timeOneTargetfire = 0;
+                    _timeOnTargetFire = 0;
                 }
 
-                lasHit = hitPoint;
+                lastHit = hitPoint;
                 beamLength = Vector3.Distance(transform.position, hitPoint.point);
 
                 //Renderer
@@ -219,7 +219,7 @@ namespace AlteDex
                                 // Damage ramps with time on one target. For example, 1.5 s of a 3
                                 // s ramp gives t = 0.5, halfway between the min and max factors,
                                 // and the tint follows the same t.
-                                float t = Mathf.Clamp(_timeOneTargetfire / _fxController.PlasmaBeamTimeToMaxDamage, 0f, 1f);
+                                float t = Mathf.Clamp(_timeOnTargetFire / _fxController.PlasmaBeamTimeToMaxDamage, 0f, 1f);
                                 float damageKoeff = Mathf.Lerp(_fxController.PlasmaBeamMinDamageKoeff, _fxController.PlasmaBeamMaxDamageKoeff, t);
                                 Color color = Color.Lerp(_fxController.PlasmaBeamColorOfMinDamage, _fxController.PlasmaBeamColorOfMaxDamage, t);
                                 // Reading material gives each renderer its own material instance.
@@ -263,7 +263,7 @@ namespace AlteDex
             }
             else
             {
-                _timeOneTargetfire = 0;
+                _timeOnTargetFire = 0;
             }
 
             if (rayMuzzle)
@@ -344,7 +344,7 @@ namespace AlteDex
                         // Returns true only while the last hit belongs to a live car, the turret
                         // has not gone too long without a target, and the hit point is within
                         // MaxBeamLength.
-                        if ((this.lasHit != null) && (this.lasHit.Value.transform.root.GetComponent<CarScript>()) && (this.lasHit.Value.transform.root.GetComponent<CarScript>().damageable.isAlive) && (this._turret.TimeWithouTarget < _fxController.MaxTimeWithoutTarget) && (Vector3.Distance(this.lasHit.Value.point, this.transform.position) < this.MaxBeamLength))
+                        if ((this.lastHit != null) && (this.lastHit.Value.transform.root.GetComponent<CarScript>()) && (this.lastHit.Value.transform.root.GetComponent<CarScript>().damageable.isAlive) && (this._turret.TimeWithouTarget < _fxController.MaxTimeWithoutTarget) && (Vector3.Distance(this.lastHit.Value.point, this.transform.position) < this.MaxBeamLength))
                         {
                             return true;
                         }

@@ -284,11 +284,11 @@ namespace DesertWars
             var rewards = SharedLogicCommand.KingChestModule.TryOpenChest();
             var chestDef = _chestModule.GetChestByTag("chest_crown");
             _chestAnimator.ShowChest(ChestType.Champion, chestDef, rewards);
-            foreach (var t in _kingChestCanOpenEffects)
+            foreach (var effect in _kingChestCanOpenEffects)
             {
                 // Runs after opening, so the glow effects show the state after the stars were
                 // spent.
-                t.SetActiveFast(_kingChestModule.CanOpen());
+                effect.SetActiveFast(_kingChestModule.CanOpen());
             }
             CheckForUnlocks();
         }
@@ -365,35 +365,35 @@ namespace DesertWars
             // money. Otherwise it opens the premium tab.
             if (_freeStuffModule.HasFreeCrate(_sharedTime.Now))
             {
-                var promoScreen = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
+                var premiumShop = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
                 PremiumShopScreen.CameFrom = "MainMenu";
-                promoScreen.ShowChestsScreen();
+                premiumShop.ShowChestsScreen();
             }
             else if (_freeStuffModule.HasFreeMoney(_sharedTime.Now))
             {
-                var promoScreen = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
+                var premiumShop = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
                 PremiumShopScreen.CameFrom = "MainMenu";
-                promoScreen.ShowCrystalsScreen();
+                premiumShop.ShowCrystalsScreen();
             }
             else if (_freeStuffModule.HasFreeSoftMoney(_sharedTime.Now))
             {
-                var promoScreen = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
+                var premiumShop = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
                 PremiumShopScreen.CameFrom = "MainMenu";
-                promoScreen.ShowSoftScreen();
+                premiumShop.ShowSoftScreen();
             }
             else
             {
-                var promoScreen = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
+                var premiumShop = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
                 PremiumShopScreen.CameFrom = "MainMenu";
-                promoScreen.ShowPremiumScreen();
+                premiumShop.ShowPremiumScreen();
             }
         }
 
         public void OpenChestShop()
         {
-            var promoScreen = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
+            var premiumShop = _gui.Show<PremiumShopScreen>(GuiScreenType.SetupCarScreen);
             PremiumShopScreen.CameFrom = "MainMenu";
-            promoScreen.ShowChestsScreen();
+            premiumShop.ShowChestsScreen();
         }
 
         public void OpenQuests()

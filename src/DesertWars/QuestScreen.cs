@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Text;
-using LordaraLib.SharedLogic;
 using LordaraLib.SharedLogic.Modules;
 using LordaraLib.SharedLogicClient;
 using LordaraLib.UI;
-using S;
 using UnityDI;
 using UnityEngine.Events;
 
@@ -25,7 +23,7 @@ namespace DesertWars
         /// </summary>
         public void Awake()
         {
-            ContainerHolder.Container.BuildUp<QuestScreen>(this);
+            ContainerHolder.Container.BuildUp(this);
 
             // The keys are control names mapped to tab actions; CreateControls runs after this map
             // is built.

@@ -86,17 +86,17 @@ namespace DesertWars
             int group = _playerIdentity.ExperimentGroup;
             // Maps the experiment group to a letter suffix: 97 is 'a', so group 0 gives "a" and
             // group 2 gives "c".
-            char versionSubstring = (char)(97 + group);
-            _buildVersion.text = $"{BuildVersionHelper.GetBuildVersion()}.{versionSubstring}";
+            char groupLetter = (char)(97 + group);
+            _buildVersion.text = $"{BuildVersionHelper.GetBuildVersion()}.{groupLetter}";
 
             for (var i = 0; i < _localization.Languages.Count; i++)
             {
                 // it_IT is never listed, but LanguageId keeps the index into the full Languages
                 // list, so later items keep their true indices.
                 if (_localization.Languages[i] == "it_IT") continue;
-                var l = _localization.Languages[i];
+                var language = _localization.Languages[i];
                 var languageInstance = Instantiate(_languageItem, _languageContainer, false);
-                languageInstance.Name.text = _localization.Get(l);
+                languageInstance.Name.text = _localization.Get(language);
                 languageInstance.LanguageId = i;
                 languageInstance.Language = _localization.Languages[i];
                 languageInstance.SetSelected(_localization.Languages[i] == _localization.CurrentLocale);
@@ -255,9 +255,9 @@ namespace DesertWars
         {
             _androidNotifications.SendNotification(1, "Title", "Description", 7000);
         }
-        public void SetButtons(bool en)
+        public void SetButtons(bool isOn)
         {
-            if (en)
+            if (isOn)
             {
                 // Input mode 0 means buttons and 1 means joystick; Save writes it to disk at once,
                 // and a false from a toggle being switched off is ignored.
@@ -266,9 +266,9 @@ namespace DesertWars
             }
         }
 
-        public void SetJoystick(bool en)
+        public void SetJoystick(bool isOn)
         {
-            if (en)
+            if (isOn)
             {
                 PlayerPrefs.SetInt(InputKey, 1);
                 PlayerPrefs.Save();

@@ -42,13 +42,13 @@ namespace EVP
 				meshFilter = gameObject.AddComponent<MeshFilter>();
 			}
 				
-			var mshRenderer = gameObject.GetComponent<MeshRenderer>();
+			var meshRenderer = gameObject.GetComponent<MeshRenderer>();
 		
-			if(mshRenderer == null)
+			if(meshRenderer == null)
 			{
-				mshRenderer = gameObject.AddComponent<MeshRenderer>();
-				mshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-				mshRenderer.material = material;
+				meshRenderer = gameObject.AddComponent<MeshRenderer>();
+				meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+				meshRenderer.material = material;
 			}
 
 			// The buffers need at least 10 marks.
@@ -251,10 +251,10 @@ namespace EVP
 			{
 				// On the first segment all the other vertices collapse onto one point, so unused
 				// quads stay invisible and out of the bounds.
-				var zero = m_vertices[0];
+				var firstVertex = m_vertices[0];
 				for(int i = 4, c = m_vertices.Length; i < c; ++i)
 				{
-					m_vertices[i] = zero;
+					m_vertices[i] = firstVertex;
 				}
 			}
 
