@@ -16,7 +16,6 @@ public partial class Carousel : MonoBehaviour {
     private int minElements;
     private int positionIndex;
     private Vector2 lastNormalizedPosition;
-    private Vector2 lastPosition;
 
     /// <summary>
     /// One corner buffer shared by every instance, reused by GetRelativeBounds so it does not
@@ -302,7 +301,6 @@ public partial class Carousel : MonoBehaviour {
 
         // Stored so the next call can tell the scroll direction.
         lastNormalizedPosition = scrollRect.normalizedPosition;
-        lastPosition = scrollRect.content.anchoredPosition;
     }
 
     /// <summary>
